@@ -1,0 +1,36 @@
+using System;
+
+namespace Beldevo.Brabetra.Impo
+{
+    public enum BarcodeGenType
+    {
+        BIT32_MEMORY = 0,
+        BIT1_MEMROY = 1,
+        VECT_GRAPHICPATH = 2,
+    }
+
+    /// <summary>
+    /// Flags, so edges combine; Left|Bottom is 9.
+    /// </summary>
+    [Flags]
+    public enum EdgeOption
+    {
+        Left = 1,
+        Top = 2,
+        Right = 4,
+        Bottom = 8,
+    }
+
+    [Flags]
+    public enum FaceOption
+    {
+        Front = 1,
+        Back = 2,
+    }
+
+    public enum FontStyle
+    {
+        Normal = 0,
+        Bold = 1,
+    }
+}

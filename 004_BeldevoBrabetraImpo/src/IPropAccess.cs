@@ -1,0 +1,7 @@
+namespace Beldevo.Brabetra.Impo
+{
+    public interface IPropAccess
+    {
+        IPropBag Bag { get; set; }
+    }
+}

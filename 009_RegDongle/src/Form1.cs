@@ -531,7 +531,8 @@ namespace RegDongle
             dataGridView1.Columns[3].DisplayIndex = 3;
             for (int i = 0; i < 4; i++)
             {
-                dataGridView1.Columns[i].Width = (this.splitContainer1.Panel2.Width - 20) / 4;
+                // Size.Width: on Mono a SplitterPanel's Width reads 0 until the form is shown.
+                dataGridView1.Columns[i].Width = (this.splitContainer1.Panel2.Size.Width - 20) / 4;
             }
         }
 

@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Printing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using DongleInfoCom.Interop;
+using Microsoft.Win32;
+using RegDongle;
+using Xunit;
+
+namespace Brabetra.Tests.RegDongle
+{
+    [Collection("registry")]
+    public class Form1Tests : IDisposable
+    {
+        readonly string jobPath = Path.Combine(Path.GetTempPath(), "regdongle-" + Guid.NewGuid().ToString("N"));
+        readonly object oldJobPath;
+
+        public Form1Tests()
+        {
+            Directory.CreateDirectory(jobPath);
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Beldevo\Elecroc"))
+            {
+                oldJobPath = key.GetValue("JobPath");
+                key.SetValue("JobPath", jobPath);
+            }
+        }
+
+        public void Dispose()
+        {
+            DongleOpClass.Inserted = null;
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Beldevo\Elecroc"))
+            {
+                if (oldJobPath != null) key.SetValue("JobPath", oldJobPath);
+                else key.DeleteValue("JobPath", false);
+            }
+            Directory.Delete(jobPath, true);
+        }
+
+        /// <summary>Runs the action on a UI thread, answering each message box and collecting its text.</summary>
+        static List<string> RunAnsweringMessages(Action action)
+        {
+            var messages = new List<string>();
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                        if (text == null) continue;
+                        messages.Add((string)text.GetValue(f));
+                        f.Close();
+                    }
+                };
+                timer.Start();
+                try { action(); }
+                catch (Exception ex) { error = ex; }
+                timer.Stop();
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(60000), "the form did not finish");
+            if (error != null) throw new Exception("the form failed", error);
+            return messages;
+        }
+
+        static T Field<T>(Form1 form, string name)
+        {
+            return (T)typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        [Fact]
+        public void WithoutDongleShowsTheErrorAndCloses()
+        {
+            Form1 form = null;
+            List<string> messages = RunAnsweringMessages(() => form = new Form1());
+
+            Assert.Equal(new[] { "Error 1: Dongle error 0x00000001" }, messages);
+            Assert.True(form.IsDisposed);
+            Assert.False(File.Exists(Path.Combine(jobPath, "DongleInfo.ini")));
+        }
+
+        [Fact]
+        public void DongleDataFillsTheGridAndDongleInfoIni()
+        {
+            short[] jtp = new short[87];
+            jtp[3] = 1;   // Normal PDF (PART2)
+            jtp[4] = 1;   // Not PDF (PART2)
+            jtp[14] = 1;  // F Preflight (PART3)
+            jtp[0] = 1;   // Encrypt: in no section, never shown
+            DongleOpClass.Inserted = new DongleData
+            {
+                ID = 12345,
+                Time = 86400,
+                NextVerifyDaysLeft = 10,
+                Language = LanguageIDDef.LID_ENGLISH_US,
+                Location = LocationIDDef.LocID_Europe,
+                DeviceID = "DEV-9",
+                JTP = jtp,
+                Num = new short[] { 0, 5, 0 },                  // Client count 5 (PART2)
+                NumLvl = new short[28],
+            };
+            DongleOpClass.Inserted.NumLvl[4] = 2;  // PDF Screen count 2 ...
+            DongleOpClass.Inserted.NumLvl[5] = 3;  // ... level 3 (PART2)
+
+            Form1 form = null;
+            List<string> messages = RunAnsweringMessages(() => form = new Form1());
+            // Ten days left to the next verification: the reminder, and no error.
+            Assert.Equal(new[] { "10 days left to the next dongle verification." }, messages);
+
+            DataGridView grid = Field<DataGridView>(form, "dataGridView1");
+            string[] rows = grid.Rows.Cast<DataGridViewRow>()
+                .Select(r => string.Join("|", r.Cells.Cast<DataGridViewCell>().Select(c => c.Value))).ToArray();
+            string deadline = new DateTime(1970, 1, 2, 8, 0, 0).ToShortDateString();
+            Assert.Equal(new[]
+            {
+                "PART1|||",
+                "Product|Print workflow|Version|6660",
+                "Language|English (US)|Location|Europe",
+                "Dongle ID|12345|Device ID|DEV-9",
+                "Deadline|" + deadline + "||",
+                "PART2|||",
+                "Normal PDF|Yes|Not PDF|Yes",
+                "PDF Screen|Num 2  Level 3|Client|Num 5",
+                "PART3|||",
+                "F Preflight|Yes||",
+                "PART4|||",
+                "PART5|||",
+            }, rows);
+
+            string[] ini = File.ReadAllLines(Path.Combine(jobPath, "DongleInfo.ini"));
+            Assert.Equal(new string(' ', 39) + "License Information", ini[0]);
+            Assert.Equal("Name".PadRight(32) + "Content".PadRight(32) + "Name".PadRight(32) + "Content".PadRight(32), ini[1]);
+            Assert.Equal("Dongle ID".PadRight(32) + "12345".PadRight(32) + "Device ID".PadRight(32) + "DEV-9".PadRight(32), ini[5]);
+            Assert.Equal(2 + rows.Length, ini.Length);
+        }
+
+        [Fact]
+        public void PrintPreviewPrintsTheGrid()
+        {
+            DongleOpClass.Inserted = new DongleData { ID = 7, NextVerifyDaysLeft = 100, JTP = Enumerable.Repeat((short)1, 87).ToArray() };
+            int pages = 0;
+            Bitmap first = null;
+            RunAnsweringMessages(() =>
+            {
+                Form1 form = new Form1();
+                PrintDocument document = Field<PrintDocument>(form, "printDocument");
+                // The handler the preview runs sets the document up from the grid; the dialog is
+                // closed at once, then the document is printed into pictures.
+                var closer = new System.Windows.Forms.Timer { Interval = 300 };
+                closer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.OfType<PrintPreviewDialog>().ToList()) f.Close(); };
+                closer.Start();
+                typeof(Form1).GetMethod("FilePrintPreview_Click", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(form, new object[] { null, EventArgs.Empty });
+                closer.Stop();
+                var controller = new PreviewPrintController();
+                document.PrintController = controller;
+                document.Print();
+                PreviewPageInfo[] info = controller.GetPreviewPageInfo();
+                pages = info.Length;
+                first = new Bitmap(info[0].Image);
+            });
+
+            Assert.Equal(1, pages);
+            bool inked = false;
+            for (int y = 0; y < first.Height && !inked; y += 2)
+                for (int x = 0; x < first.Width && !inked; x += 2)
+                    inked = first.GetPixel(x, y).GetBrightness() < 0.5f;
+            Assert.True(inked);
+        }
+    }
+}

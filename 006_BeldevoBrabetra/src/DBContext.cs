@@ -4,7 +4,6 @@ using System.Data.Linq;
 using System.Linq;
 using Beldevo.Collections;
 using Beldevo.Brabetra.DB;
-using Beldevo.Brabetra.Extension;
 
 namespace Beldevo.Brabetra
 {
@@ -319,7 +318,7 @@ namespace Beldevo.Brabetra
                 x => x.JTPID, y => y.JtpID, (x, y) => y);
         }
 
-        public IQueryable<JTP> JTPFromType(int JTPType)
+        public IQueryable<DB.JTP> JTPFromType(int JTPType)
         {
             return _edc.JTPs.Where(o => o.JTPType == JTPType);
         }
@@ -351,7 +350,7 @@ namespace Beldevo.Brabetra
         /// <summary>
         /// Retrieve JTP By ID. Return null if search failed.
         /// </summary>
-        public JTP JTPFromID(int jtpID)
+        public DB.JTP JTPFromID(int jtpID)
         {
             return _edc.JTPs.Where(o => o.JTPID == jtpID).SingleOrDefault();
         }
@@ -368,7 +367,7 @@ namespace Beldevo.Brabetra
         /// 返回所有的JTP的ID
         /// </summary>
         /// <returns></returns>
-        public IQueryable<JTP> AllJTP()
+        public IQueryable<DB.JTP> AllJTP()
         {
             return _edc.JTPs;
         }
@@ -377,19 +376,19 @@ namespace Beldevo.Brabetra
         /// <summary>
         /// Retrieve Proc By ID
         /// </summary>
-        public Process ProcessFromID(int ProcID)
+        public DB.Process ProcessFromID(int ProcID)
         {
             return _edc.Processes.Where(o => o.ProcessID == ProcID).SingleOrDefault();
         }
 
-        public IEnumerable<Process> ProcessesFromIDs(IEnumerable<int> IDs)
+        public IEnumerable<DB.Process> ProcessesFromIDs(IEnumerable<int> IDs)
         {
             // As with NodesFromIDs, this is joined in memory, and missing ids are dropped.
             return IDs.Join(_edc.Processes, x => x, y => y.ProcessID, (x, y) => y);
         }
 
 
-        public IQueryable<Process> ProcessesFromParent(int parentProcID)
+        public IQueryable<DB.Process> ProcessesFromParent(int parentProcID)
         {
 
             return _edc.Processes.Where(o => o.ParentProcID == parentProcID);

@@ -17,5 +17,14 @@ namespace Beldevo.Brabetra
         /// 获取失败错误码
         /// </summary>
         public int Code { get; private set; }
+
+        /// <summary>The job does not exist.</summary>
+        public const int JobNotExist = 1;
+        /// <summary>The process does not exist.</summary>
+        public const int ProcessNotExist = 2;
+        /// <summary>The process already has its operation.</summary>
+        public const int OpExist = 3;
+        /// <summary>The job is being deleted.</summary>
+        public const int JOBDELETING = 4;
     }
 }

@@ -8,7 +8,6 @@ using Beldevo.Brabetra.DB;
 using System.Runtime.Serialization;
 using Beldevo.Brabetra.Backup;
 using Beldevo.Brabetra.Process;
-using Beldevo.Brabetra.Interface;
 
 
 namespace Beldevo.Brabetra.DB

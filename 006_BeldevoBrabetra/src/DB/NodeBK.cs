@@ -5,8 +5,6 @@ namespace Beldevo.Brabetra.DB
 	using System.Runtime.Serialization;
 	using Beldevo.Brabetra;
 	using Beldevo.Brabetra.Backup;
-	using Beldevo.Brabetra.Flow;
-	using Beldevo.Brabetra.Schema;
 	using Beldevo.Collections;
 	using Beldevo.Brabetra.Stock;
 	using System.Collections.Generic;

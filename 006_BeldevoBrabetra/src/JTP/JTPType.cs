@@ -10,7 +10,6 @@ using System.Linq;
 using Beldevo.Collections;
 using Beldevo.Brabetra.DB;
 
-using Beldevo.Brabetra.Cache;
 #endregion
 
 namespace Beldevo.Brabetra.JTP

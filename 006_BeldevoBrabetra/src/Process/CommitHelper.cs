@@ -1,5 +1,4 @@
 using Beldevo.Collections;
-using Beldevo.Core;
 using Beldevo.Brabetra.DB;
 using Beldevo.Brabetra.JTP;
 using Beldevo.Brabetra.Stock;
@@ -48,7 +47,7 @@ namespace Beldevo.Brabetra.Process
             int userID;
             using (DBContext db = DBContext.Default())
             {
-                ProcessClass proc = db.LoadProcess(procID);
+                ProcessClass proc = db.TryLoadProcess(procID);
                 if (proc == null)
                 {
                     prior = 60;

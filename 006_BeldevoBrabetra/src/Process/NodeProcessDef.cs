@@ -7,7 +7,6 @@ using Beldevo.Brabetra.Stock;
 using System.Diagnostics;
 using System.Data.Linq.SqlClient;
 using Beldevo.Collections;
-using Beldevo.Core;
 
 namespace Beldevo.Brabetra.Process
 {

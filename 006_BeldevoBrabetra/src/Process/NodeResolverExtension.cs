@@ -5,7 +5,6 @@ using Beldevo.Brabetra.Stock;
 using Beldevo.Brabetra.DB;
 using Beldevo.Collections;
 using System.Data.Linq;
-using Beldevo.Brabetra.DB.XElementExt;
 using System.IO;
 using System.Xml.Linq;
 using System.Text.RegularExpressions;

@@ -16,7 +16,7 @@ namespace Beldevo.Brabetra.Process
     /// Wraps a DB.Node row; all properties read and write that row directly. DBRow is null when the
     /// parameterless constructor is used.
     /// </summary>
-    public abstract class NodeBase : INode
+    public abstract class NodeBase
     {
         protected NodeBase()
         {

@@ -7,7 +7,6 @@ using System.Runtime.Remoting.Lifetime;
 using System.Runtime.Serialization;
 using System.Security.Policy;
 using System.Xml.Linq;
-using ElecrocServer;
 using Beldevo.Brabetra.DB;
 using System.Xml.Serialization;
 

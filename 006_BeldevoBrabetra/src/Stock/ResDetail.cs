@@ -1,7 +1,6 @@
 namespace Beldevo.Brabetra.Stock
 {
 	using System;
-	using Beldevo.Brabetra.Schema;
 	using System.Runtime.Serialization;
 
 	[DataContract()]

@@ -7,7 +7,6 @@ namespace Beldevo.Brabetra.Stock {
 
     using Beldevo.Collections;
     using Beldevo.Brabetra.DB;
-    using Beldevo.Brabetra.Stock.SharedData;
 
 	public static class ResourceExtension {
         /// <summary>

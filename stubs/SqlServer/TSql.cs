@@ -655,7 +655,7 @@ namespace Brabetra.SqlServer
             var hints = new List<Col>();
             foreach (var item in Split(t, i, end, ","))
             {
-                Col hint = null;
+                Col hint = Is(At(item, 0), "COUNT_BIG") ? Col.Int(8) : null;
                 if (item.Count > 1 && (Is(item[0], "CONVERT") || Is(item[0], "CAST")) && IsOp(item[1], "("))
                 {
                     int close = Match(item, 1, item.Count);

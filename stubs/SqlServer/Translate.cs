@@ -143,6 +143,7 @@ namespace Brabetra.SqlServer
                             continue;
                         }
                         case "SUBSTRING": o.Add("substr"); continue;
+                        case "COUNT_BIG": o.Add("COUNT"); continue;
                         case "ISNULL": o.Add("IFNULL"); continue;
                         case "LEN": o.Add("LENGTH"); continue;
                         case "SCOPE_IDENTITY": o.Add("last_insert_rowid"); continue;

@@ -58,7 +58,7 @@ namespace Brabetra.Tests.SqlServer
                     ins.Parameters.Add("@p3", SqlDbType.NText).Value = new string('e', 5000);
                     id = (int)ins.ExecuteScalar();
 
-                    var sel = new SqlCommand("SELECT JTPName, JTPType, ErrDes, @when FROM JTPs WHERE JTPID = @id AND WorkCLSID = @g", c, tx);
+                    var sel = new SqlCommand("SELECT JTPName, JTPType, ErrDes, CONVERT(datetime, @when) FROM JTPs WHERE JTPID = @id AND WorkCLSID = @g", c, tx);
                     sel.Parameters.AddWithValue("@id", id);
                     sel.Parameters.AddWithValue("@g", guid);
                     sel.Parameters.AddWithValue("@when", created);
@@ -68,7 +68,7 @@ namespace Brabetra.Tests.SqlServer
                         Assert.Equal("拼版", r.GetString(0));
                         Assert.Equal((byte)160, r.GetByte(1));
                         Assert.Equal(5000, r.GetString(2).Length);
-                        Assert.Equal(created, DateTime.Parse(r.GetString(3)));
+                        Assert.Equal(created, r.GetDateTime(3));
                     }
                     tx.Rollback();
                 }

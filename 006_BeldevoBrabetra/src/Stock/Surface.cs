@@ -39,26 +39,6 @@ namespace Beldevo.Brabetra.Stock
         [DataMember]
         public PagePDFInfo PDFInfo;
 
-        /// <summary>The separations of a pre-separated page; empty for a composite one.</summary>
-        public string[] Separation
-        {
-            get { return PDFInfo == null ? new string[0] : PDFInfo.SepColor; }
-        }
-
-        /// <summary>The page's box, "x0 y0 x1 y1".</summary>
-        public string BBoxString()
-        {
-            if (PDFInfo == null || PDFInfo.BBox == null) return string.Empty;
-            return string.Join(" ", PDFInfo.BBox.Select(o => o.ToString(CultureInfo.InvariantCulture)).ToArray());
-        }
-    }
-
-    /// <summary>
-    /// A page resource placed on a surface.
-    /// </summary>
-    [DataContract]
-    public class ContentObj : PlaceObj
-    {
         private PageFile _page;
 
         /// <summary>
@@ -94,6 +74,27 @@ namespace Beldevo.Brabetra.Stock
                 PDFInfo = value.CopyInfo();
             }
         }
+
+        /// <summary>The separations of a pre-separated page; empty for a composite one.</summary>
+        public string[] Separation
+        {
+            get { return PDFInfo == null ? new string[0] : PDFInfo.SepColor; }
+        }
+
+        /// <summary>The page's box, "x0 y0 x1 y1".</summary>
+        public string BBoxString()
+        {
+            if (PDFInfo == null || PDFInfo.BBox == null) return string.Empty;
+            return string.Join(" ", PDFInfo.BBox.Select(o => o.ToString(CultureInfo.InvariantCulture)).ToArray());
+        }
+    }
+
+    /// <summary>
+    /// A page resource placed on a surface.
+    /// </summary>
+    [DataContract]
+    public class ContentObj : PlaceObj
+    {
     }
 
     /// <summary>
@@ -126,8 +127,16 @@ namespace Beldevo.Brabetra.Stock
         [DataMember]
         public int SheetNo;
 
+        private PlaceObj[] _objs;
+
+        /// <summary>The placed objects, in the order they are drawn.</summary>
         [DataMember]
-        public PlaceObj[] Objs;
+        public PlaceObj[] Objs
+        {
+            get { return _objs; }
+            // kept as a PlaceObj[] (not, say, a ContentObj[]) so that it serializes as declared
+            set { _objs = value == null ? null : value.ToArray<PlaceObj>(); }
+        }
 
         /// <summary>"Front" or "Back", as JDF names the side.</summary>
         public string Side

@@ -99,6 +99,7 @@ namespace Brabetra.Tests.Base
             ExtPoint.Services.Register<INodeChainNotify>(recorder);
             ExtPoint.Services.Register<IFilterFlowRes>(recorder);
             ExtPoint.Services.Register<ISystemPath>(recorder);
+            ExtPoint.Services.Register<IResResolverFinder>(new Beldevo.Brabetra.Stock.Resolver.FindResResolver());
             ExtPoint.Load(typeof(NodeResolver).Assembly);
         }
 
@@ -152,6 +153,17 @@ namespace Brabetra.Tests.Base
             File.Delete(condition);
             parent.FlowNext(res, 60);
             Assert.Equal(new[] { new[] { "p1a" }, new[] { "p1a", "p2b" } }, TestNodeExtension.Process.FlowedIn.Select(o => o.Value));
+        }
+
+        [Fact]
+        public void ResourcesWrapThroughTheResolverOfTheirType()
+        {
+            var rows = new byte[] { 2, 3, 4, 8, 9 }.Select(o => new Resource { Type = o });
+            Assert.Equal(new[] { typeof(PageFile), typeof(PageFile), typeof(PDFFile), typeof(Surface), typeof(ComposerTpl) },
+                rows.WrapRes().Select(o => o.GetType()));
+            // a JTP registers its own types, as the imposition does for AI pages
+            ResourceExtension.Finder().Register((int)T_ResType.PAGEAI, (IResResolver)new Beldevo.Brabetra.Stock.Resolver.PageResolver());
+            Assert.IsType<PageFile>(new Resource { Type = 5, Name = "a.ai|1" }.WrapRes());
         }
 
         [Fact]

@@ -27,6 +27,7 @@ namespace Beldevo.Brabetra.Impo
 			// The gutter settings are read into the bag first; the returned node holds the
 			// ChildElements with the marks.
 			XNode SubNode = PropXML.LoadGutterXML(Node, ((PropBag)Bag).FProp);
+			PropAlias.Apply(((PropBag)Bag).FProp);
 			LoadMarks(SubNode);
 			return true;
 		}

@@ -44,6 +44,7 @@ namespace Beldevo.Brabetra.Impo
         public bool Load(XNode Node)
         {
             PropXML.LoadImposeXML(Node, bag.FProp);
+            PropAlias.Apply(bag.FProp);
             LoadChildren(Node);
             return true;
         }
@@ -219,6 +220,30 @@ namespace Beldevo.Brabetra.Impo
                 FMarks[i].Visit(v);
         }
         #endregion
+
+        [Obsolete]
+        public void Impose(int Col, int Row)
+        {
+            throw new NotSupportedException();
+        }
+
+        [Obsolete]
+        public void Remove()
+        {
+            throw new NotSupportedException();
+        }
+
+        [Obsolete]
+        public IPlaceObj NewCustomMark()
+        {
+            throw new NotSupportedException();
+        }
+
+        [Obsolete]
+        public IPlaceObj NewMark(PlaceObjType type)
+        {
+            throw new NotSupportedException();
+        }
 
         public IPage GetPage(int Inx)
         {

@@ -8,8 +8,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 
 
 using Beldevo.Brabetra.Impo.Contract;
-using Beldevo.Brabetra.Impo.EntityData.Elem;
-using Beldevo.Brabetra.Impo.EntityData;
 
 namespace Beldevo.Brabetra.Impo
 {

@@ -120,6 +120,27 @@ namespace Beldevo.Brabetra.Impo
         }
         #endregion
 
+        /// <summary>
+        /// Sets the signature number of every signature mark of the template.
+        /// </summary>
+        public void SetSigMarkNum(int v)
+        {
+            foreach (TSheet item in FSheet)
+                item.SetSigMarkNum(v);
+        }
+
+        [System.Obsolete]
+        public bool Save(string FileName)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        [System.Obsolete]
+        public ISheet NewSheet()
+        {
+            throw new System.NotSupportedException();
+        }
+
         public string GetSheetName()
         {
             if (FSheet.Count != 0)

@@ -7,6 +7,7 @@ namespace Beldevo.Brabetra.Impo
         BIT32_MEMORY = 0,
         BIT1_MEMROY = 1,
         VECT_GRAPHICPATH = 2,
+        BCGT_NoSpace = 3,
     }
 
     /// <summary>
@@ -19,6 +20,17 @@ namespace Beldevo.Brabetra.Impo
         Top = 2,
         Right = 4,
         Bottom = 8,
+        // The other names the callers give these edges: TGutter.OnEdge, and the bleed flags of
+        // the pages and the imposition JTP.
+        LEFT = Left,
+        TOP = Top,
+        RIGHT = Right,
+        BOTTOM = Bottom,
+        BleedNone = 0,
+        BleedLeft = Left,
+        BleedTop = Top,
+        BleedRight = Right,
+        BleedBottom = Bottom,
     }
 
     [Flags]
@@ -32,5 +44,6 @@ namespace Beldevo.Brabetra.Impo
     {
         Normal = 0,
         Bold = 1,
+        Regular = Normal,
     }
 }

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Drawing.Drawing2D;
 
 namespace Beldevo.Brabetra.Impo
 {
@@ -20,5 +21,9 @@ namespace Beldevo.Brabetra.Impo
         void VisitCrop(IVisitTpl visitor);
         string PartName { get; }
         bool IsZoomToFit { get; set; }
+        /// <summary>
+        /// The matrix that places the page's content on the sheet.
+        /// </summary>
+        Matrix GetCTM();
     }
 }

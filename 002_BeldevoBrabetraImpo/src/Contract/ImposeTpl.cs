@@ -81,7 +81,11 @@ namespace Beldevo.Brabetra.Impo.Contract
         CENTER_RIGHT,
         BOTTOM_LEFT,
         BOTTOM_CENTER,
-        BOTTOM_RIGHT
+        BOTTOM_RIGHT,
+        // The names the imposition JTP gives these points.
+        Center = CENTER,
+        LeftCenter = CENTER_LEFT,
+        RightCenter = CENTER_RIGHT
     }
     /// <summary>
     /// Values are the angles in degrees, so they can be cast to int for a rotation, for example

@@ -11,8 +11,9 @@ namespace Brabetra.Tests.Impo
 {
     /// <summary>
     /// A small imposition template: one sheetwise sheet 600 x 400 with a 2 x 1 imposition at
-    /// (90,40), cells 200 x 300 between gutters of 10; a crop mark, a register mark, a barcode
-    /// mark, and a comment mark in the bottom gutter. Pages hold slots 1/4 and 2/3 (front/back).
+    /// (90,40), cells 200 x 300 between gutters of 10, holding slots 1/4 and 2/3 (front/back); a
+    /// crop mark on the first page, a register and a barcode mark, a comment mark in the bottom
+    /// gutter.
     /// </summary>
     static class ImpoFixture
     {
@@ -27,9 +28,9 @@ namespace Brabetra.Tests.Impo
                 + Fixed("XOffset", x) + Fixed("YOffset", "0") + "</" + face + ">";
         }
 
-        static string Page(string x, int front, int back)
+        static string Page(string x, int front, int back, string crop)
         {
-            return "<Page>" + Fixed("Width", "200") + Fixed("Height", "300") + Fixed("XOffset", x) + Fixed("YOffset", "10")
+            return "<Page>" + crop + Fixed("Width", "200") + Fixed("Height", "300") + Fixed("XOffset", x) + Fixed("YOffset", "10")
                 + Fixed("LeftBleed", "3") + Fixed("TopBleed", "3") + Fixed("RightBleed", "3") + Fixed("BottomBleed", "3")
                 + Content("FrontPageContent", front, "0") + Content("BackPageContent", back, "0") + "</Page>";
         }
@@ -48,9 +49,9 @@ namespace Brabetra.Tests.Impo
             + "<ColumnGutter LeftMargin=\"0\" RightMargin=\"10\" XOffset=\"0\" YOffset=\"0\"/>"
             + "<ColumnGutter LeftMargin=\"5\" RightMargin=\"5\" XOffset=\"210\" YOffset=\"0\"/>"
             + "<ColumnGutter LeftMargin=\"10\" RightMargin=\"0\" XOffset=\"420\" YOffset=\"0\"/>"
-            + Page("10", 1, 4) + Page("220", 2, 3)
+            + Page("10", 1, 4, "<CropMark XOffset=\"-20\" YOffset=\"-20\" Visible=\"true\" MarkLength=\"10\" AmendValue=\"0\" AmenReference=\"0\"/>")
+            + Page("220", 2, 3, "")
             + "</GroupElements><ChildElements>"
-            + "<CutMark XOffset=\"-20\" YOffset=\"-20\" Visible=\"true\" MarkLength=\"10\" AmendValue=\"0\" AmenReference=\"0\"/>"
             + "<RegMark XOffset=\"205\" YOffset=\"-30\" pnMarkColorBlack=\"true\" pnRectWidth=\"20\" pnRectHeight=\"6\"/>"
             + "<BarCodeMark XOffset=\"300\" YOffset=\"-30\" eBarCodeRule=\"000120\" eMRK_Width=\"72\" eMRK_Height=\"18\"/>"
             + "</ChildElements></Impose></ChildElements></Paper></RootElement></Sheet></Sheets></Template>";

@@ -69,12 +69,12 @@ namespace Brabetra.Tests.Impo
             // out by 4 and 1 and 7 in by 4; the bleed is capped by the page's own bleed of 3.
             Assert.Equal(new[] {
                 "BeginTemplate", "BeginSheet S1", "Front", "Prepare 0", "Prepare 1",
-                "Page 0 98,47,204,305 1,0,0,1,104,55", "Page 1 308,47,204,305 1,0,0,1,306,50",
-                "Mark Comment 110,42,100,6 Txt S1-正面-1-1", "Mark CropMark 70,20,10,10",
+                "Page 0 98,47,204,305 1,0,0,1,104,55", "Mark CropMark 80,30,10,10",
+                "Page 1 308,47,204,305 1,0,0,1,306,50", "Mark Comment 110,42,100,6 Txt S1-正面-1-1",
                 "Mark RegMark 295,10,20,6", "Mark BarCodeMark 390,10,72,18", "EndFace",
                 "Back", "Prepare 7", "Prepare 6",
-                "Page 7 298,47,204,305 1,0,0,1,296,50", "Page 6 88,47,204,305 1,0,0,1,94,55",
-                "Mark Comment 390,42,100,6 Txt S1-背面-1-1", "Mark CropMark 520,20,10,10",
+                "Page 7 298,47,204,305 1,0,0,1,296,50", "Mark CropMark 510,30,10,10",
+                "Page 6 88,47,204,305 1,0,0,1,94,55", "Mark Comment 390,42,100,6 Txt S1-背面-1-1",
                 "Mark RegMark 285,10,20,6", "Mark BarCodeMark 138,10,72,18", "EndFace",
                 "EndSheet", "EndTemplate" }, sink.Log);
 

@@ -73,7 +73,7 @@ namespace Brabetra.Tests.Impo
             tpl.Visit(c);
             Assert.Equal(2, c.Pages.Count);
             var types = c.Marks.Select(m => m.TypeID).ToArray();
-            Assert.Equal(new[] { PlaceObjType.Comment, PlaceObjType.CropMark, PlaceObjType.RegMark, PlaceObjType.BarCodeMark }, types);
+            Assert.Equal(new[] { PlaceObjType.CropMark, PlaceObjType.Comment, PlaceObjType.RegMark, PlaceObjType.BarCodeMark }, types);
 
             // Front: page cells at their offsets in the imposition, content at the cell's corner;
             // the default run state flags the left bleed only.
@@ -82,8 +82,9 @@ namespace Brabetra.Tests.Impo
             Assert.Equal("1,0,0,1,100,50", F(c.Pages[0].GetCTM()));
             Assert.Equal("1,0,0,1,310,50", F(c.Pages[1].GetCTM()));
             Assert.Equal(new[] { 0, 1 }, c.Pages.Select(p => ((IPage)p).PageNo()));
-            Assert.Equal(new[] { "Transform 1,0,0,1,110,42", "Txt S1-正面-1-1" }, Draw(c.Marks[0], agent));
-            Assert.Equal(4, Draw(c.Marks[1], agent).Count(s => s.StartsWith("Line ")));
+            Assert.Equal("80,30,10,10", F(c.Marks[0].Rect()));
+            Assert.Equal(4, Draw(c.Marks[0], agent).Count(s => s.StartsWith("Line ")));
+            Assert.Equal(new[] { "Transform 1,0,0,1,110,42", "Txt S1-正面-1-1" }, Draw(c.Marks[1], agent));
             Assert.Equal(new[] { "Transform 1,0,0,1,295,10", "FillRc 0,0 20x6" }, Draw(c.Marks[2], agent));
 
             // The barcode's bitmap is written under JobPath, drawn, then deleted.
@@ -101,7 +102,8 @@ namespace Brabetra.Tests.Impo
             Assert.Equal(new[] { 3, 2 }, c.Pages.Select(p => ((IPage)p).PageNo()));
             Assert.Equal("1,0,0,1,300,50", F(c.Pages[0].GetCTM()));
             Assert.Equal("300,50,203,300", F(c.Pages[0].Rect()));
-            Assert.Equal(new[] { "Transform 1,0,0,1,390,42", "Txt S1-背面-1-1" }, Draw(c.Marks[0], agent));
+            Assert.Equal("510,30,10,10", F(c.Marks[0].Rect()));
+            Assert.Equal(new[] { "Transform 1,0,0,1,390,42", "Txt S1-背面-1-1" }, Draw(c.Marks[1], agent));
         }
 
         [Fact]

@@ -1,7 +1,8 @@
 -- The Elecroc database: the tables the product reads and writes, their seed rows and the stored
 -- procedures it calls. Column types follow the ElecrocBak copies that ProcessInfo creates (Jobs,
--- Process, Oper, RunInfo, Account); the rest follow the code that uses them. Batches are split
--- at GO lines. scripts/start-sqlserver.sh loads it into a fresh database.
+-- Process, Oper, RunInfo, Account); the rest follow the code that uses them. The LINQ to SQL
+-- model of 006 (src/DB/Entities.cs, ElecrocDataContext.cs) maps these tables, columns and
+-- procedure parameters under the same names and types. Batches are split at GO lines. scripts/start-sqlserver.sh loads it into a fresh database.
 
 -- ---- jobs and their flow (006's ElecrocDataContext, 001's pages) ----
 CREATE TABLE Jobs (
@@ -47,7 +48,7 @@ CREATE TABLE Resources (
     Name nvarchar(512) NULL,
     Type tinyint NOT NULL DEFAULT 0,
     JobID int NOT NULL,
-    NodeID int NULL,
+    NodeID int NOT NULL,
     Inx int NOT NULL DEFAULT 0,
     Status int NOT NULL DEFAULT 0,
     LastUpdate datetime NULL,
@@ -77,8 +78,8 @@ CREATE TABLE JTPs (
     JTPType tinyint NOT NULL,
     JTPVersion nvarchar(64) NULL,
     MachineName nvarchar(256) NULL,
-    WorkCLSID uniqueidentifier NULL,
-    SetUpCLSID uniqueidentifier NULL,
+    WorkCLSID uniqueidentifier NOT NULL,
+    SetUpCLSID uniqueidentifier NOT NULL DEFAULT '00000000-0000-0000-0000-000000000000',
     JTPStatus tinyint NOT NULL DEFAULT 0,
     ErrDes nvarchar(1024) NULL,
     XMLName nvarchar(256) NULL,
@@ -137,7 +138,7 @@ CREATE TABLE Store (
     Path nvarchar(512) NULL,
     Name nvarchar(256) NULL,
     Creator nvarchar(256) NULL,
-    CreateTime datetime NULL,
+    CreateTime datetime NOT NULL,
     Description nvarchar(1024) NULL,
     [Index] tinyint NOT NULL DEFAULT 0
 )
@@ -148,7 +149,7 @@ CREATE TABLE StoreResource (
     StoreID int NOT NULL,
     ResID int NOT NULL,
     StoredUser nvarchar(256) NULL,
-    StoredTime datetime NULL,
+    StoredTime datetime NOT NULL,
     StoredCount smallint NOT NULL DEFAULT 0
 )
 GO
@@ -216,10 +217,12 @@ CREATE TABLE SpecialColor (
     replaceBy nvarchar(256) NULL
 )
 GO
+-- The fonts the JTPs registered (WrapperFont.AddFont): font.aspx lists them as fonts, the model
+-- as DBFont.
 CREATE TABLE Fonts (
     FontID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     JTPID int NOT NULL,
-    FontType nvarchar(64) NOT NULL DEFAULT '',
+    FontType nchar(32) NOT NULL DEFAULT '',
     FontName nvarchar(256) NOT NULL
 )
 GO

@@ -31,12 +31,16 @@ namespace Beldevo.Brabetra
 			// any failure in Complete is rethrown as ElecrocDataException so the retry loop can
 			// catch it.
 			TRet val;
+			DBContext kept = null;
+			try
+			{
 			using (TransactionScope co = new TransactionScope(
 				obj.Scope, obj.Options))
 			{
 				// The context is disposed before Complete, so call must finish all its database
 				// work inside this block.
-				using (DBContext db = DBContext.Default())
+				DBContext db = DBContext.Default();
+				using (DisposedHere(db, ref kept))
 				{
 					// An exception thrown by call is not wrapped, so it passes through
 					// TimedTryCommit without any retry.
@@ -53,8 +57,31 @@ namespace Beldevo.Brabetra
 					throw new ElecrocDataException(e);
 				}
 			}
+			}
+			finally
+			{
+				if (kept != null) kept.Dispose();
+			}
 			return val;
 		}
+
+		/// <summary>
+		/// Host adaptation (Mono, mono/mono#16440): a SqlConnection closed inside a TransactionScope
+		/// is detached from the transaction when it ends, and Mono's Transaction.Dispose of its copy
+		/// then rolls back once more through the closed connection, so that the scope's Dispose
+		/// throws TransactionAbortedException (after a commit) or ObjectDisposedException (after a
+		/// rollback). On Mono the context, and with it its connection, is therefore disposed right
+		/// after the scope ends instead of inside it; the scope commits or rolls back as before.
+		/// On .NET the context is disposed where the using block ends, as written.
+		/// </summary>
+		private static DBContext DisposedHere(DBContext db, ref DBContext kept)
+		{
+			if (!OnMono) return db;
+			kept = db;
+			return null;
+		}
+
+		private static readonly bool OnMono = Type.GetType("Mono.Runtime") != null;
 
 		/// <summary>
 		/// 当提交时产生数据修改的冲突时，重试指定次数。

@@ -393,7 +393,9 @@ namespace Brabetra.SqlServer
                     {
                         var msg = ReadMessage(out byte type, out byte status);
                         if (msg == null) return;
-                        if ((status & 0x18) != 0) ResetConnection();
+                        // 0x08 resets the pooled connection; 0x10 resets it but keeps its
+                        // transaction (a TransactionScope's, committed after the close).
+                        if ((status & 0x08) != 0) ResetConnection();
                         switch (type)
                         {
                             case 0x12: PreLogin(); break;

@@ -34,8 +34,11 @@ namespace Brabetra.SqlServer
             }
         }
 
+        /// <summary>The clock as a datetime: rounded to the server's 1/300 second, so that the
+        /// value a client reads back and sends again (LINQ to SQL's update checks) still equals
+        /// the stored one.</summary>
         static string Now(bool local) =>
-            "strftime('%Y-%m-%d %H:%M:%f', 'now'" + (local ? ", 'localtime')" : ")");
+            "strftime('%Y-%m-%d %H:%M:%f', round(julianday('now'" + (local ? ", 'localtime'" : "") + ") * 25920000) / 25920000)";
 
         static string DateUnit(string part)
         {

@@ -44,7 +44,7 @@ namespace Beldevo.Brabetra.DB
         /// Deletes the processes older than days; returns the highest expired process ID.
         /// </summary>
         [Function(Name = "dbo.ClearDB")]
-        public int ClearDB([Parameter(Name = "Days", DbType = "Int")] int? days, [Parameter(Name = "ExpiredProcIDMax", DbType = "Int")] ref int? expiredProcIDMax, [Parameter(Name = "RetVal", DbType = "Int")] ref int? retVal)
+        public int ClearDB([Parameter(Name = "days", DbType = "Int")] int? days, [Parameter(Name = "procIDMax", DbType = "Int")] ref int? expiredProcIDMax, [Parameter(Name = "nResult", DbType = "Int")] ref int? retVal)
         {
             IExecuteResult result = this.ExecuteMethodCall(this, (MethodInfo)MethodInfo.GetCurrentMethod(), days, expiredProcIDMax, retVal);
             expiredProcIDMax = (int?)result.GetParameterValue(1);
@@ -56,7 +56,7 @@ namespace Beldevo.Brabetra.DB
         /// Deletes a job with its nodes, resources and processes.
         /// </summary>
         [Function(Name = "dbo.DelJobInfo")]
-        public int DelJobInfo([Parameter(Name = "JobID", DbType = "Int")] int? jobID, [Parameter(Name = "RetVal", DbType = "Int")] ref int? retVal)
+        public int DelJobInfo([Parameter(Name = "nJobID", DbType = "Int")] int? jobID, [Parameter(Name = "nResult", DbType = "Int")] ref int? retVal)
         {
             IExecuteResult result = this.ExecuteMethodCall(this, (MethodInfo)MethodInfo.GetCurrentMethod(), jobID, retVal);
             retVal = (int?)result.GetParameterValue(1);
@@ -64,7 +64,7 @@ namespace Beldevo.Brabetra.DB
         }
 
         [Function(Name = "dbo.AddFont")]
-        public int AddFont([Parameter(Name = "JTPID", DbType = "Int")] int? jTPID, [Parameter(Name = "Fonts", DbType = "NVarChar(MAX)")] string fonts, [Parameter(Name = "RetVal", DbType = "Int")] ref int? retVal)
+        public int AddFont([Parameter(Name = "JTPID", DbType = "Int")] int? jTPID, [Parameter(Name = "fonts", DbType = "NVarChar(MAX)")] string fonts, [Parameter(Name = "nResult", DbType = "Int")] ref int? retVal)
         {
             IExecuteResult result = this.ExecuteMethodCall(this, (MethodInfo)MethodInfo.GetCurrentMethod(), jTPID, fonts, retVal);
             retVal = (int?)result.GetParameterValue(2);
@@ -72,7 +72,7 @@ namespace Beldevo.Brabetra.DB
         }
 
         [Function(Name = "dbo.DelFont")]
-        public int DelFont([Parameter(Name = "JTPID", DbType = "Int")] int? jTPID, [Parameter(Name = "Fonts", DbType = "NVarChar(MAX)")] string fonts, [Parameter(Name = "RetVal", DbType = "Int")] ref int? retVal)
+        public int DelFont([Parameter(Name = "JTPID", DbType = "Int")] int? jTPID, [Parameter(Name = "fonts", DbType = "NVarChar(MAX)")] string fonts, [Parameter(Name = "nResult", DbType = "Int")] ref int? retVal)
         {
             IExecuteResult result = this.ExecuteMethodCall(this, (MethodInfo)MethodInfo.GetCurrentMethod(), jTPID, fonts, retVal);
             retVal = (int?)result.GetParameterValue(2);
@@ -80,7 +80,7 @@ namespace Beldevo.Brabetra.DB
         }
 
         [Function(Name = "dbo.AddLackFont")]
-        public int AddLackFont([Parameter(Name = "Fonts", DbType = "NVarChar(MAX)")] string fonts, [Parameter(Name = "RetVal", DbType = "Int")] ref int? retVal)
+        public int AddLackFont([Parameter(Name = "fonts", DbType = "NVarChar(MAX)")] string fonts, [Parameter(Name = "nResult", DbType = "Int")] ref int? retVal)
         {
             IExecuteResult result = this.ExecuteMethodCall(this, (MethodInfo)MethodInfo.GetCurrentMethod(), fonts, retVal);
             retVal = (int?)result.GetParameterValue(1);
@@ -88,7 +88,7 @@ namespace Beldevo.Brabetra.DB
         }
 
         [Function(Name = "dbo.ResetFont")]
-        public int ResetFont([Parameter(Name = "RetVal", DbType = "Int")] ref int? retVal)
+        public int ResetFont([Parameter(Name = "nResult", DbType = "Int")] ref int? retVal)
         {
             IExecuteResult result = this.ExecuteMethodCall(this, (MethodInfo)MethodInfo.GetCurrentMethod(), retVal);
             retVal = (int?)result.GetParameterValue(0);
@@ -99,7 +99,7 @@ namespace Beldevo.Brabetra.DB
         /// Moves a JTP to a new ID; retVal is 0 on success.
         /// </summary>
         [Function(Name = "dbo.ModifyExistJTPID")]
-        public int ModifyExistJTPID([Parameter(Name = "JTPID", DbType = "Int")] int? jTPID, [Parameter(Name = "NewJTPID", DbType = "Int")] int? newJTPID, [Parameter(Name = "RetVal", DbType = "Int")] ref int? retVal)
+        public int ModifyExistJTPID([Parameter(Name = "dwJTPID", DbType = "Int")] int? jTPID, [Parameter(Name = "dwNewJTPID", DbType = "Int")] int? newJTPID, [Parameter(Name = "nRst", DbType = "Int")] ref int? retVal)
         {
             IExecuteResult result = this.ExecuteMethodCall(this, (MethodInfo)MethodInfo.GetCurrentMethod(), jTPID, newJTPID, retVal);
             retVal = (int?)result.GetParameterValue(2);
@@ -110,7 +110,7 @@ namespace Beldevo.Brabetra.DB
         /// Writes an operation's log line (RunInfo).
         /// </summary>
         [Function(Name = "dbo.ReportOpInfo")]
-        public int ReportOpInfo([Parameter(Name = "JobID", DbType = "Int")] int? jobID, [Parameter(Name = "ProcessID", DbType = "Int")] int? processID, [Parameter(Name = "JTPID", DbType = "Int")] int? jTPID, [Parameter(Name = "ModName", DbType = "NVarChar(16)")] string modName, [Parameter(Name = "Severity", DbType = "TinyInt")] byte? severity, [Parameter(Name = "Info", DbType = "NVarChar(256)")] string info)
+        public int ReportOpInfo([Parameter(Name = "jobID", DbType = "Int")] int? jobID, [Parameter(Name = "procID", DbType = "Int")] int? processID, [Parameter(Name = "JTPID", DbType = "Int")] int? jTPID, [Parameter(Name = "modName", DbType = "Char(16)")] string modName, [Parameter(Name = "severity", DbType = "TinyInt")] byte? severity, [Parameter(Name = "info", DbType = "NChar(256)")] string info)
         {
             IExecuteResult result = this.ExecuteMethodCall(this, (MethodInfo)MethodInfo.GetCurrentMethod(), jobID, processID, jTPID, modName, severity, info);
             return (int)result.ReturnValue;
@@ -120,7 +120,7 @@ namespace Beldevo.Brabetra.DB
         /// Writes an operation's progress (Oper.Progress).
         /// </summary>
         [Function(Name = "dbo.ReportPrg")]
-        public int ReportPrg([Parameter(Name = "ProcessID", DbType = "Int")] int? processID, [Parameter(Name = "OperID", DbType = "Int")] int? operID, [Parameter(Name = "JTPID", DbType = "Int")] int? jTPID, [Parameter(Name = "Progress", DbType = "Char(64)")] string progress, [Parameter(Name = "RetVal", DbType = "Int")] ref int? retVal)
+        public int ReportPrg([Parameter(Name = "procID", DbType = "Int")] int? processID, [Parameter(Name = "operID", DbType = "Int")] int? operID, [Parameter(Name = "JTPID", DbType = "Int")] int? jTPID, [Parameter(Name = "prg", DbType = "Char(64)")] string progress, [Parameter(Name = "opN", DbType = "Int")] ref int? retVal)
         {
             IExecuteResult result = this.ExecuteMethodCall(this, (MethodInfo)MethodInfo.GetCurrentMethod(), processID, operID, jTPID, progress, retVal);
             retVal = (int?)result.GetParameterValue(4);

@@ -131,7 +131,7 @@ namespace Beldevo.Brabetra.DB
             }
         }
 
-        [Column(DbType="NVarChar(256) NOT NULL", CanBeNull=false)]
+        [Column(DbType="NVarChar(256)", CanBeNull=true)]
         public string Alias { get; set; }
 
         [Column(Storage="_JtpID", DbType="Int")]
@@ -152,7 +152,7 @@ namespace Beldevo.Brabetra.DB
         [Column(DbType="Int NOT NULL")]
         public int NodeType { get; set; }
 
-        [Column(DbType="NVarChar(64) NOT NULL", CanBeNull=false)]
+        [Column(DbType="NVarChar(256)", CanBeNull=true)]
         public string BBox { get; set; }
 
         [Column(DbType="Int NOT NULL")]
@@ -408,7 +408,7 @@ namespace Beldevo.Brabetra.DB
         [Column(AutoSync=AutoSync.OnInsert, DbType="Int NOT NULL IDENTITY", IsPrimaryKey=true, IsDbGenerated=true)]
         public int ID { get; set; }
 
-        [Column(DbType="NVarChar(512) NOT NULL", CanBeNull=false)]
+        [Column(DbType="NVarChar(512)", CanBeNull=true)]
         public string Name { get; set; }
 
         [Column(DbType="TinyInt NOT NULL")]
@@ -456,7 +456,7 @@ namespace Beldevo.Brabetra.DB
         [Column(DbType="BigInt")]
         public long? UpdateStamp { get; set; }
 
-        [Column(DbType="NVarChar(1024)", CanBeNull=true)]
+        [Column(DbType="NVarChar(MAX)", CanBeNull=true)]
         public string DisplayInfo { get; set; }
 
         [Column(DbType="Xml", CanBeNull=true, UpdateCheck=UpdateCheck.Never)]
@@ -795,16 +795,16 @@ namespace Beldevo.Brabetra.DB
         [Column(AutoSync=AutoSync.OnInsert, DbType="Int NOT NULL IDENTITY", IsPrimaryKey=true, IsDbGenerated=true)]
         public int JTPID { get; set; }
 
-        [Column(DbType="NVarChar(64) NOT NULL", CanBeNull=false)]
+        [Column(DbType="NVarChar(256) NOT NULL", CanBeNull=false)]
         public string JTPName { get; set; }
 
         [Column(DbType="TinyInt NOT NULL")]
         public byte JTPType { get; set; }
 
-        [Column(DbType="NVarChar(32)", CanBeNull=true)]
+        [Column(DbType="NVarChar(64)", CanBeNull=true)]
         public string JTPVersion { get; set; }
 
-        [Column(DbType="NVarChar(64)", CanBeNull=true)]
+        [Column(DbType="NVarChar(256)", CanBeNull=true)]
         public string MachineName { get; set; }
 
         [Column(DbType="UniqueIdentifier NOT NULL")]
@@ -816,16 +816,16 @@ namespace Beldevo.Brabetra.DB
         [Column(DbType="TinyInt NOT NULL")]
         public byte JTPStatus { get; set; }
 
-        [Column(DbType="NVarChar(256)", CanBeNull=true)]
+        [Column(DbType="NVarChar(1024)", CanBeNull=true)]
         public string ErrDes { get; set; }
 
         [Column(DbType="NVarChar(256)", CanBeNull=true)]
         public string XMLName { get; set; }
 
-        [Column(DbType="NVarChar(256)", CanBeNull=true)]
+        [Column(DbType="NVarChar(512)", CanBeNull=true)]
         public string XMLLoc { get; set; }
 
-        [Column(DbType="NVarChar(256)", CanBeNull=true)]
+        [Column(DbType="NVarChar(1024)", CanBeNull=true)]
         public string UnitDes { get; set; }
 
         [Column(DbType="NVarChar(1024)", CanBeNull=true)]
@@ -1029,7 +1029,7 @@ namespace Beldevo.Brabetra.DB
         public string UserPermission { get; set; }
     }
 
-    [Table(Name="dbo.Stores")]
+    [Table(Name="dbo.Store")]
     public partial class Store
     {
 
@@ -1062,7 +1062,7 @@ namespace Beldevo.Brabetra.DB
         public byte Index { get; set; }
     }
 
-    [Table(Name="dbo.StoreResources")]
+    [Table(Name="dbo.StoreResource")]
     public partial class StoreResource
     {
 
@@ -1092,7 +1092,7 @@ namespace Beldevo.Brabetra.DB
         public short StoredCount { get; set; }
     }
 
-    [Table(Name="dbo.DBFonts")]
+    [Table(Name="dbo.Fonts")]
     public partial class DBFont
     {
 

@@ -14,11 +14,47 @@ namespace Beldevo.Interop
         void Add(string name, object obj);
     }
 
+    /// <summary>The control of a host process: ForceExit ends it, and what it hosts goes with it.</summary>
+    public interface IComHostRun
+    {
+        void ForceExit(int exitCode);
+    }
+
+    /// <summary>The CLR inside a COM host: named services that the host program offers.</summary>
+    public interface IClrHost
+    {
+        /// <summary>Calls the service registered under the name (COMActivator.RegisterHostSvc).</summary>
+        object HostSvc(string name, params object[] args);
+    }
+
+    /// <summary>An object hosted for one use: Dispose releases it.</summary>
+    public interface IHosted<T> : IDisposable
+    {
+        T Instance { get; }
+    }
+
     public static class COMActivator
     {
-        class NamedHost : IComHost
+        class NamedHost : IComHost, IComHostRun, IClrHost
         {
             readonly Dictionary<string, object> objects = new Dictionary<string, object>();
+
+            public int ExitCode { get; private set; }
+
+            public void ForceExit(int exitCode)
+            {
+                ExitCode = exitCode;
+                lock (objects) objects.Clear();
+            }
+
+            public object HostSvc(string name, params object[] args)
+            {
+                Func<object[], object> svc;
+                lock (services)
+                    if (!services.TryGetValue(name, out svc))
+                        throw new NotSupportedException("No host service " + name);
+                return svc(args);
+            }
 
             public int Exist(string name)
             {
@@ -38,11 +74,30 @@ namespace Beldevo.Interop
         }
 
         static readonly IComHost exeHost = new NamedHost();
+        static readonly Dictionary<string, Func<object[], object>> services = new Dictionary<string, Func<object[], object>>();
+
+        /// <summary>The host program offers a service to the CLR hosts under a name.</summary>
+        public static void RegisterHostSvc(string name, Func<object[], object> svc)
+        {
+            lock (services) services[name] = svc;
+        }
+
+        /// <summary>The CLR inside the host.</summary>
+        public static IClrHost CLRHost(IComHost host)
+        {
+            return (IClrHost)host;
+        }
 
         /// <summary>The out-of-process host: one for the whole process.</summary>
         public static IComHost CreateExeHost()
         {
             return exeHost;
+        }
+
+        /// <summary>Makes an instance of T and hosts it under the name of its class.</summary>
+        public static object HostCOM<T>(IComHost host) where T : new()
+        {
+            return HostCOM<T>(host, typeof(T).FullName);
         }
 
         /// <summary>Makes an instance of T and hosts it under the name.</summary>

@@ -1,0 +1,223 @@
+// Stand-in for Beldevo.Ghost and Beldevo.PUP, the maker's persistence library: an object of a
+// [Persist] class is wrapped in generated "cloaks" that save it whenever it changes, and can be
+// brought back from what was saved. Saving here serialises the object with the formatter into the
+// stream its persistence is given (PersistSink.Target), or keeps the bytes in memory.
+using System;
+using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading;
+
+namespace Beldevo.Ghost
+{
+    /// <summary>A class whose objects are kept by the persistence.</summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class PersistAttribute : Attribute
+    {
+    }
+
+    /// <summary>A constructor whose new object is saved at once.</summary>
+    [AttributeUsage(AttributeTargets.Constructor)]
+    public sealed class BornSaveAttribute : Attribute
+    {
+    }
+
+    /// <summary>A method that changes the object, so that it is saved.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class UpdatingAttribute : Attribute
+    {
+    }
+
+    /// <summary>The base of persistent objects: Update saves the object through the cloak that wraps it.</summary>
+    [Serializable]
+    public abstract class Platformed
+    {
+        [NonSerialized]
+        internal PersistSink sink;
+
+        protected void Update()
+        {
+            var s = sink;
+            if (s != null)
+                s.Update();
+        }
+    }
+
+    /// <summary>Saves an object: into Target with Formatter, or into Saved when there is no target.</summary>
+    public class PersistSink
+    {
+        internal Func<object> Current;
+
+        public IFormatter Formatter { get; set; }
+
+        public Stream Target { get; set; }
+
+        public byte[] Saved { get; private set; }
+
+        public void Update()
+        {
+            var obj = Current == null ? null : Current();
+            if (obj == null)
+                return;
+            var formatter = Formatter ?? new BinaryFormatter();
+            lock (this)
+            {
+                if (Target != null)
+                {
+                    Target.SetLength(0);
+                    formatter.Serialize(Target, obj);
+                    Target.Flush();
+                }
+                else
+                {
+                    using (var mem = new MemoryStream())
+                    {
+                        formatter.Serialize(mem, obj);
+                        Saved = mem.ToArray();
+                    }
+                }
+            }
+        }
+    }
+}
+
+namespace Beldevo.Ghost.Persist
+{
+    using Beldevo.Ghost;
+    using Beldevo.PUP;
+
+    /// <summary>A layer over the object of type T; the calls go to _inner.</summary>
+    [Serializable]
+    public abstract class Cloak<T> where T : class
+    {
+        protected T _inner;
+
+        [NonSerialized]
+        readonly object gate = new object();
+
+        protected void Enter()
+        {
+            Monitor.Enter(gate ?? this);
+        }
+
+        protected void Leave()
+        {
+            Monitor.Exit(gate ?? this);
+        }
+
+        public T Inner
+        {
+            get { return _inner; }
+        }
+    }
+
+    public interface IPersistCloak
+    {
+        PersistSink Persist { get; }
+    }
+
+    /// <summary>The outer layer: it saves the object (Persist) and knows the class that activates it again.</summary>
+    [Serializable]
+    public abstract class PersistCloak<T> : Cloak<T>, IPersistCloak where T : class
+    {
+        [NonSerialized]
+        PersistSink persist = new PersistSink();
+
+        protected PersistCloak()
+        {
+            persist.Current = () => Saving == null ? null : (object)Unwrap(_inner);
+        }
+
+        public PersistSink Persist
+        {
+            get { return persist; }
+        }
+
+        /// <summary>The layer that saves.</summary>
+        protected SavingCloak<T> Saving { get; set; }
+
+        public abstract Type ActivatorType { get; }
+
+        /// <summary>Wraps next, the object itself (ProxyInit.Init joins them).</summary>
+        protected void InitNextCloak(T next)
+        {
+            _inner = next;
+        }
+
+        /// <summary>Takes the loaded object from the loading layer and joins it.</summary>
+        protected void InitLoad(LoadingCloak<T> load)
+        {
+            _inner = load.Inner;
+            ProxyInit.Join(_inner, persist);
+        }
+
+        protected void Update()
+        {
+            persist.Update();
+        }
+
+        static object Unwrap(object obj)
+        {
+            var cloak = obj as Cloak<T>;
+            return cloak == null ? obj : Unwrap(cloak.Inner);
+        }
+    }
+
+    /// <summary>The layer that loads the object from a stream.</summary>
+    [Serializable]
+    public abstract class LoadingCloak<T> : Cloak<T> where T : class
+    {
+        protected LoadingCloak()
+        {
+        }
+
+        protected LoadingCloak(PersistCloak<T> outer, Stream s, IFormatter f)
+        {
+            _inner = (T)f.Deserialize(s);
+            outer.Persist.Formatter = f;
+        }
+    }
+
+    /// <summary>The layer through which the object is saved.</summary>
+    [Serializable]
+    public abstract class SavingCloak<T> : Cloak<T> where T : class
+    {
+    }
+}
+
+namespace Beldevo.PUP
+{
+
+    /// <summary>Registers the class that activates the persistent objects of an interface.</summary>
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class AssemblyRegistrationAttribute : Attribute
+    {
+        public AssemblyRegistrationAttribute(Type activator, Type contract)
+        {
+            Activator = activator;
+            Contract = contract;
+        }
+
+        public Type Activator { get; private set; }
+
+        public Type Contract { get; private set; }
+    }
+
+    public static class ProxyInit
+    {
+        /// <summary>Joins an object (null when it is being loaded) to the cloak that wraps it.</summary>
+        public static void Init(object ghost, object proxy)
+        {
+            var cloak = proxy as Beldevo.Ghost.Persist.IPersistCloak;
+            if (ghost != null && cloak != null)
+                Join(ghost, cloak.Persist);
+        }
+
+        internal static void Join(object ghost, Beldevo.Ghost.PersistSink sink)
+        {
+            var platformed = ghost as Beldevo.Ghost.Platformed;
+            if (platformed != null)
+                platformed.sink = sink;
+        }
+    }
+}

@@ -6,7 +6,6 @@ using Beldevo.Workflow.Execute;
 using Beldevo.Workflow.Resource;
 using Beldevo.Workflow.Resource.RIP;
 using Beldevo.Interop;
-using Beldevo.Workflow.Resource.Document;
 using Beldevo.Workflow.Resource.License;
 using Beldevo.Brabetra.JTP.Screen.Plugin;
 using System.Collections;
@@ -16,8 +15,6 @@ using Beldevo.RIP.Local;
 using System.Diagnostics;
 using Beldevo.Workflow.Process.RIP;
 using Beldevo.Workflow.DigiPress.PlatformService;
-using Beldevo.Workflow.Document.Element;
-using Beldevo.RIP.PageInfo.Local;
 using Beldevo.Collections;
 
 namespace Beldevo.Brabetra.JTP.Screen
@@ -57,6 +54,8 @@ namespace Beldevo.Brabetra.JTP.Screen
 			Slave.Install( new PIReport() );
 			Slave.Install( new PIForcedAbort() );
 			Slave.Install( new PIBmpPolicy() );
+			Slave.Install( new PIDotPathDef() );// where and under which names the dot files are written
+			Slave.Install( new PIDotFileDef() );
 
 			Slave.Install( new PIBuildTIF() );
 			Slave.Install( new PIBlankiller() );// 色阶白条

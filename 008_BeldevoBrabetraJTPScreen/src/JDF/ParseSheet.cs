@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml;
 using Beldevo.Collections;
 using Beldevo.Brabetra.JTP.Screen.Plugin;
-using Beldevo.Brabetra.JTP.Tool.Layout;
 
 namespace Beldevo.Brabetra.JTP.Screen.JDF
 {

@@ -8,7 +8,6 @@ using Beldevo.Ghost.Persist;
 [assembly: AssemblyRegistrationAttribute(typeof(Beldevo.Brabetra.JTP.Screen.Plugin.CIPStoreAct), typeof(Beldevo.Brabetra.JTP.Screen.Plugin.ICIPStore))]
 
 namespace Beldevo.Brabetra.JTP.Screen.Plugin {
-	using Ext;
 	using Cloaks;
 
 	[System.Diagnostics.DebuggerStepThrough]

@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Beldevo.Ghost;
+using Beldevo.Collections;
 using Beldevo.Workflow.Process;
 using Beldevo.Workflow.Process.RIP;
-using Beldevo.Workflow.Process.RIP.Plug;
-using Beldevo.Workflow.Process.RIP.Graph;
 using Beldevo.Workflow.Process.RIP.Ticket;
 using Beldevo.Brabetra.JTP.Screen;
 

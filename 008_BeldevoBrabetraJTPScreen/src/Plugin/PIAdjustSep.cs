@@ -4,8 +4,6 @@ using System.Linq;
 using Beldevo.Ghost;
 using Beldevo.Workflow.Process;
 using Beldevo.Workflow.Process.RIP;
-using Beldevo.Workflow.Process.RIP.Plug;
-using Beldevo.Workflow.Process.RIP.Graph;
 using Beldevo.Workflow.Process.RIP.Ticket;
 
 namespace Beldevo.Brabetra.JTP.Screen.Plugin

@@ -2,18 +2,14 @@ using System;
 using System.Collections.Generic;
 using Beldevo.Workflow.Process;
 using Beldevo.Workflow.Process.RIP;
-using Beldevo.Workflow.JDF;
 using System.IO;
 using Beldevo.Brabetra.JTP;
 using Beldevo.Brabetra.JTP.Screen.JDF;
 using Beldevo.RIP.Local;
 using Beldevo.Workflow.Document;
 using System.Diagnostics;
-using Beldevo.RIP.Local.Dot;
 using Beldevo.RIP;
 using Beldevo.Interop;
-using Beldevo.Workflow.Resource.Document;
-using Beldevo.Workflow.Document.TIF;
 
 namespace Beldevo.Brabetra.JTP.Screen.Plugin
 {

@@ -3,7 +3,6 @@ using Beldevo.Workflow.Process;
 using Beldevo.Workflow.Process.RIP;
 using Beldevo.RIP;
 using Beldevo.Brabetra.JTP;
-using Beldevo.Workflow.Resource.Document;
 
 
 namespace Beldevo.Brabetra.JTP.Screen.Plugin

@@ -6,17 +6,14 @@ using Beldevo.Brabetra.JTP.Screen;
 using Beldevo.PUP;
 using Beldevo.Workflow.Process;
 using Beldevo.Interop;
-using Beldevo.Text;
 using Beldevo.RIP;
 using Beldevo.Workflow.Process.RIP;
 using Beldevo.Workflow.Resource;
 using System.IO;
-using Beldevo.Utils;
+using Beldevo.Brabetra.Client;
 using System.Xml;
 using Microsoft.Win32;
 using Beldevo.Brabetra.JTP;
-using Beldevo.Workflow.Install;
-using Beldevo.Brabetra.JTP.Ext;
 
 namespace Beldevo.Brabetra.JTP.Screen.Plugin
 {

@@ -8,7 +8,6 @@ using Beldevo.Workflow.Process.RIP;
 using Beldevo.Brabetra;
 using Beldevo.Brabetra.JTP.Screen.JDF;
 using Beldevo.Brabetra.JTP;
-using Beldevo.Workflow.Resource.Document;
 using Beldevo.Workflow.Document;
 
 

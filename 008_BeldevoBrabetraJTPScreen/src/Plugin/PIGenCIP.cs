@@ -1,5 +1,4 @@
 using System;
-using Beldevo.Brabetra.JTP.Ext;
 using Beldevo.PUP;
 using Beldevo.Interop;
 using Beldevo.Workflow.Process;

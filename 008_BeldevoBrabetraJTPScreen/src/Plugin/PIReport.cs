@@ -5,7 +5,6 @@ using Beldevo.Workflow;
 using Beldevo.Workflow.Document;
 using Beldevo.Workflow.Process;
 using Beldevo.Workflow.Process.RIP;
-using Beldevo.Workflow.Process.Ticket;
 using Beldevo.Workflow.Resource;
 using System;
 using System.Linq;

@@ -2,7 +2,6 @@ using Beldevo.Brabetra.JTP;
 using Beldevo.Brabetra.JTP.Screen.Plugin;
 using Beldevo.Workflow.Document;
 using Beldevo.Workflow.Process;
-using Beldevo.Workflow.Process.Pdf;
 using Beldevo.Workflow.Process.RIP;
 using Beldevo.Workflow.Process.RIP.Ticket;
 using System;

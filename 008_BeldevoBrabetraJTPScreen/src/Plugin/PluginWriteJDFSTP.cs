@@ -1,5 +1,4 @@
 using Beldevo.Brabetra.JTP.Screen.JDF;
-using Beldevo.Utils;
 using Beldevo.Workflow.Process;
 using ScreenAgent;
 using System;

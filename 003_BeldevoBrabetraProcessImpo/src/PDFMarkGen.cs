@@ -46,7 +46,7 @@ namespace Beldevo.Brabetra.Process.Impo
 
             this.Writer = PdfWriter.GetInstance(this.PDFDoc, this.File);
             // Version is set before Open so it applies to the written file.
-            Writer.SetPdfVersion(PdfWriter.PDF_VERSION_1_6);
+            Writer.SetPdfVersion(PdfWriter.PdfVersion16);
            
             this.Generator = new PDFGenerator()
             {

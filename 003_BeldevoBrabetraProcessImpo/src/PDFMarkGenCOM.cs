@@ -81,7 +81,7 @@ namespace Beldevo.Brabetra.Process.Impo
 		public bool DrawImage(string strImgPath, RectangleF bRc)
 		{
 			// A missing image file is reported as false rather than passed on to Generator.
-			if(!File.Exists(strImgPath))
+			if(!System.IO.File.Exists(strImgPath))
 				return false;
 
 			return Generator.DrawImage(strImgPath, bRc);

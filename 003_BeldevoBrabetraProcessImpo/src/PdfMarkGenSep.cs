@@ -176,7 +176,7 @@ namespace Beldevo.Brabetra.Process.Impo
 
 		public bool DrawImage( string strImgPath, RectangleF bRc)
 		{
-			if(!File.Exists(strImgPath))
+			if(!System.IO.File.Exists(strImgPath))
 				return false;
 
 			// Images are drawn immediately instead of being recorded, so they land on whichever
@@ -356,14 +356,14 @@ namespace Beldevo.Brabetra.Process.Impo
                 for (int i = 1; i <= n; i++)
                 {
                     PdfDictionary pn = reader.GetPageN(i);
-                    PdfIndirectReference parentRef = pn.GetAsIndirectObject(PdfName.PARENT);
+                    PdfIndirectReference parentRef = pn.GetAsIndirectObject(PdfName.Parent);
                     PdfDictionary parent = (PdfDictionary)(reader.GetPdfObject(parentRef.Number));
-                    PdfArray kids = parent.GetAsArray(PdfName.KIDS);
+                    PdfArray kids = parent.GetAsArray(PdfName.Kids);
                     PdfDictionary ph = new PdfDictionary();
                     ph.Put(new PdfName("DeviceColorant"), new PdfString(SepColor[i - 1]));
                     // Pages lists the kids of the parent node, which groups all separations of one
                     // sheet together.
-                    ph.Put(PdfName.PAGES, kids);
+                    ph.Put(PdfName.Pages, kids);
                     pn.Put(new PdfName("SeparationInfo"), ph);
                 }
                 stamper.Close();
@@ -376,8 +376,8 @@ namespace Beldevo.Brabetra.Process.Impo
             }
             // The original can be replaced only after the reader and stamper are closed, since
             // both keep files open.
-            File.Delete(PathName);
-            File.Move(newtempFileName, PathName);
+            System.IO.File.Delete(PathName);
+            System.IO.File.Move(newtempFileName, PathName);
         }
     
     }

@@ -158,11 +158,12 @@ namespace Beldevo.Brabetra.Process.Impo
                 if (templateInstances.Count() > 0)
                 {
                     var templateInstance = templateInstances.ElementAt(0);
-                    var templateDeliverys = templateInstance.Elements(nameSpace + "SSi:ExternalImpositionTemplateDelivery");
+                    XNamespace ssi = templateInstance.GetNamespaceOfPrefix("SSi");
+                    var templateDeliverys = templateInstance.Elements(ssi + "ExternalImpositionTemplateDelivery");
                     if (templateDeliverys.Count() > 0)
                     {
                         var templateDelivery = templateDeliverys.ElementAt(0);
-                        StartPage = Convert.ToInt32(templateDelivery.Attribute("SSi:StartPage").Value);
+                        StartPage = Convert.ToInt32(templateDelivery.Attribute(ssi + "StartPage").Value);
                     }
                 }
                 var numSheets = Sheets.Count();

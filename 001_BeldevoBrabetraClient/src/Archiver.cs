@@ -10,8 +10,6 @@ using System.Globalization;
 using System.IO;
 using Beldevo.Brabetra.JobSvc;
 using Beldevo.Brabetra.DBSvc;
-using Beldevo.Brabetra.SvcUtils;
-using Beldevo.Brabetra.ArchiveSvc;
 using System.Threading;
 
 

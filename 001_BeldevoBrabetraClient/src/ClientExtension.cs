@@ -39,13 +39,13 @@ namespace Beldevo.Brabetra.Client
             return new ElecrocClientClient();
         }
 
-        public static ServerReturn Request(ClientRequest req)
+        public static ServerReturn Request(this ClientRequest req)
         {
             var client = ClientSession.Client();
             return client.Request(req);
         }
 
-        public static TRet Request<TRet>(ClientRequest req) where TRet : ServerReturn
+        public static TRet Request<TRet>(this ClientRequest req) where TRet : ServerReturn
         {
             return (TRet)Request(req);
         }

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Web;
 using System.ServiceModel;
 
-using Beldevo.Brabetra.Utility;
 using Beldevo.Brabetra.Client.Contract;
 using System.Data;
 using Beldevo.Brabetra.Client.Common;

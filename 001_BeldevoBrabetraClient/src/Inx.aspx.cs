@@ -7,7 +7,6 @@ using System.Xml;
 using System.Runtime.InteropServices;
 
 using Beldevo.Brabetra;
-using Beldevo.Brabetra.Common;
 using Beldevo.Brabetra.Client;
 using Beldevo.Brabetra.JobSvc;
 using Beldevo.Brabetra.Client.Common;

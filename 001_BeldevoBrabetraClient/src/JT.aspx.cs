@@ -29,7 +29,6 @@ namespace Beldevo.Brabetra.Client
     using Beldevo.Brabetra.DBSvc;
     using Beldevo.Brabetra.Util;
 	using Beldevo.Brabetra.Client.Contract;
-	using Beldevo.Brabetra.Client.DBOperation;
     using System.Linq;
     using Beldevo.Brabetra.Preview;
     using Beldevo.Brabetra.Client.Common;

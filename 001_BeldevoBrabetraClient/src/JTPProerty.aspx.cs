@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using Beldevo.Brabetra.DBSvc;
-using Elecroc.Contract.Client;
-using Beldevo.Brabetra.ElecrocSvc;
 
 namespace Beldevo.Brabetra.Client
 {
@@ -134,9 +132,9 @@ namespace Beldevo.Brabetra.Client
         private void LoadJTPProperties()
         {
             int jtpid = int.Parse(Request.Params.Get("jtpID"));
-            Elecroc.Contract.Protocol.LoadJTPProps LoadJTPProsMsg = new Elecroc.Contract.Protocol.LoadJTPProps();
+            LoadJTPProps LoadJTPProsMsg = new LoadJTPProps();
             LoadJTPProsMsg.JTPID = jtpid;
-            Elecroc.Contract.Protocol.RetJTPProps LoadJTPPropsRetMsg = LoadJTPProsMsg.Request<Elecroc.Contract.Protocol.RetJTPProps>();
+            RetJTPProps LoadJTPPropsRetMsg = LoadJTPProsMsg.Request<RetJTPProps>();
             string text = LoadJTPPropsRetMsg.Props;
             Response.Output.Write(text);
         }
@@ -150,10 +148,10 @@ namespace Beldevo.Brabetra.Client
             // This adds a second "0" line after the one Page_Load already wrote, so the properties
             // text starts on the third line.
             Response.Output.WriteLine("0");
-            Elecroc.Contract.Protocol.LoadJTPProps LoadJTPProsMsg = new Elecroc.Contract.Protocol.LoadJTPProps();
+            LoadJTPProps LoadJTPProsMsg = new LoadJTPProps();
             LoadJTPProsMsg.JTPID = jtpid;
             LoadJTPProsMsg.isUpdate = true;
-            Elecroc.Contract.Protocol.RetJTPProps LoadJTPPropsRetMsg = LoadJTPProsMsg.Request<Elecroc.Contract.Protocol.RetJTPProps>();
+            RetJTPProps LoadJTPPropsRetMsg = LoadJTPProsMsg.Request<RetJTPProps>();
             string text = LoadJTPPropsRetMsg.Props;
             Response.Output.Write(text);
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Web.UI;
-using Beldevo.Brabetra.Client.Contract.ArchiveRef;
 using System.Collections.Generic;
 using Beldevo.Brabetra.Client.Contract;
 

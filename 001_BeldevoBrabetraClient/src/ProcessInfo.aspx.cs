@@ -8,9 +8,7 @@ using System.Linq;
 using Beldevo.Brabetra.Client.Contract;
 using Beldevo.Brabetra.Client.Common;
 using Beldevo.Brabetra.DBSvc;
-using Beldevo.Brabetra.NodeSvc;
 using Beldevo.Brabetra.JobSvc;
-using Beldevo.Brabetra.DBMgt;
 
 namespace Beldevo.Brabetra.Client
 {
@@ -58,7 +56,7 @@ namespace Beldevo.Brabetra.Client
                 {
                     DateTime start = DateTime.Now;
                     int jobID = GetParam("jobID");
-                    AccessJob.Access(jobID, TicketSvc.LockLevel.WRITE, CommitProcess);
+                    AccessJob.Access(jobID, JobSvc.TicketSvc.LockLevel.WRITE, CommitProcess);
                     if (bTrace)
                     {
                         System.Diagnostics.Trace.WriteLine(
@@ -70,13 +68,13 @@ namespace Beldevo.Brabetra.Client
                 else if(action == "gang")
                 {
                     int jobID = GetParam("jobID");
-                    AccessJob.Access(jobID, TicketSvc.LockLevel.WRITE, CommitGanging);
+                    AccessJob.Access(jobID, JobSvc.TicketSvc.LockLevel.WRITE, CommitGanging);
                 }
                 else if(action == "SubmitGanging")
                 {
                     string strJobID = Request.Params.Get("jobID");
                     int jobID = int.Parse(strJobID, System.Globalization.NumberStyles.HexNumber);
-                    AccessJob.Access(jobID, TicketSvc.LockLevel.WRITE, SubmitGanging);
+                    AccessJob.Access(jobID, JobSvc.TicketSvc.LockLevel.WRITE, SubmitGanging);
                 }
                 else if(action == "checkonline")
                 {

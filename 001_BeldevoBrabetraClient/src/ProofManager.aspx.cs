@@ -5,7 +5,6 @@ using System.Xml;
 using Beldevo.Brabetra.Client.Common;
 using System.Data;
 using Beldevo.Brabetra.IPCServices;
-using Beldevo.Brabetra.Contract.Client;
 using System.Diagnostics;
 using Beldevo.Brabetra.ParamAnalysis;
 using Beldevo.Brabetra.Client.Contract;

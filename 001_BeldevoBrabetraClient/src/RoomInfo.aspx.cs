@@ -2,8 +2,6 @@ using System;
 using System.Xml;
 using System.Runtime.InteropServices;
 
-using Elecroc.Contract.Client;
-using Beldevo.Brabetra.ElecrocSvc;
 
 
 namespace Beldevo.Brabetra.Client

@@ -9,7 +9,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
-using Beldevo.Brabetra.ElecrocSvc;
 using Beldevo.Brabetra.DBSvc;
 using System.IO;
 using System.Data;
@@ -36,7 +35,7 @@ namespace Beldevo.Brabetra.Client
                     int jobid = GetjobID();
                     if (jobid > 0)
                     {
-                        AccessJob.Access(jobid, TicketSvc.LockLevel.EXCLUSIVE, new JobCall(CommitProcess));
+                        AccessJob.Access(jobid, JobSvc.TicketSvc.LockLevel.EXCLUSIVE, new JobCall(CommitProcess));
                     }
                     return;
                 }
@@ -46,7 +45,7 @@ namespace Beldevo.Brabetra.Client
                     int jobid = GetjobID();
                     if (jobid > 0)
                     {
-                        AccessJob.Access(jobid, TicketSvc.LockLevel.EXCLUSIVE, new JobCall(UploadPdfFileViaHttp));
+                        AccessJob.Access(jobid, JobSvc.TicketSvc.LockLevel.EXCLUSIVE, new JobCall(UploadPdfFileViaHttp));
                     }
                     return;
                 }
@@ -130,7 +129,7 @@ namespace Beldevo.Brabetra.Client
                 {
                     string subdir = file.Substring(file.IndexOf("\\"));
                     file = string.Format("{0}\\Upload{1}",
-                        ElecrocSvc.ElecrocSvc.Instance.ServerSetup, subdir);
+                        ElecrocSvc.Instance.ServerSetup, subdir);
                 }
 
                 DirectoryInfo dir = new DirectoryInfo(file);
@@ -168,7 +167,7 @@ namespace Beldevo.Brabetra.Client
             int append = int.Parse(Request["Append"]);
             int finished = int.Parse(Request["Finished"]);
 
-            string path = ElecrocSvc.ElecrocSvc.Instance.ServerSetup + "\\Upload\\";
+            string path = ElecrocSvc.Instance.ServerSetup + "\\Upload\\";
             string folderpath = path + System.IO.Path.GetFileNameWithoutExtension(name);
             //截取文件夹名,e.g ArtWork_10_000502
             //                  ArtWork_文件夹对应的Job文件名_Client端文件夹对应的Job

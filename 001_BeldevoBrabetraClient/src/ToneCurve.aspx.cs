@@ -11,7 +11,6 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
-using Beldevo.Brabetra.ElecrocSvc;
 
 namespace Beldevo.Brabetra.Client
 {
@@ -66,7 +65,7 @@ namespace Beldevo.Brabetra.Client
         }
         private string[] ListGrayCurve()
         {
-            string root = ElecrocSvc.ElecrocSvc.Instance.ServerRoot;
+            string root = ElecrocSvc.Instance.ServerRoot;
             string path = root + "\\Resources\\TuneCurve";
             DirectoryInfo mydir = new DirectoryInfo(path);
             string result = "";
@@ -111,7 +110,7 @@ namespace Beldevo.Brabetra.Client
 
         private string[] ListCmykCurve()
         {
-            string root = ElecrocSvc.ElecrocSvc.Instance.ServerRoot;
+            string root = ElecrocSvc.Instance.ServerRoot;
             string path = root + "\\Resources\\TuneCurve";
             DirectoryInfo mydir = new DirectoryInfo(path);
             string result = "";
@@ -253,15 +252,15 @@ namespace Beldevo.Brabetra.Client
                 string path = "";
                 if (curveType == "0")//校正曲线
                 {
-                    path = CurveFilePath(ElecrocSvc.ElecrocSvc.Instance.ServerRoot + "\\Resources\\CalibrationCurve\\", curveName);
+                    path = CurveFilePath(ElecrocSvc.Instance.ServerRoot + "\\Resources\\CalibrationCurve\\", curveName);
                 }
                 else if (curveType == "1")//调节曲线
                 {
-                    path = CurveFilePath(ElecrocSvc.ElecrocSvc.Instance.ServerRoot + "\\Resources\\TuneCurve\\", curveName);
+                    path = CurveFilePath(ElecrocSvc.Instance.ServerRoot + "\\Resources\\TuneCurve\\", curveName);
                 }
                 else
                 {
-                    path = CurveFilePath(ElecrocSvc.ElecrocSvc.Instance.ServerRoot + "\\Resources\\PressCurve\\", curveName);
+                    path = CurveFilePath(ElecrocSvc.Instance.ServerRoot + "\\Resources\\PressCurve\\", curveName);
                 }
 
                 conn = GetSqlConnection();
@@ -280,7 +279,7 @@ namespace Beldevo.Brabetra.Client
                     ppid = (int)dataReader[0];
                 }
 
-                string filePathName = ElecrocSvc.ElecrocSvc.Instance.ServerRoot + "\\Sysdata\\ColorTuneCurve.xml";
+                string filePathName = ElecrocSvc.Instance.ServerRoot + "\\Sysdata\\ColorTuneCurve.xml";
                 XmlDocument doc = new XmlDocument();
                 doc.Load(filePathName);
                 XmlElement transferCurveSet = doc.CreateElement("TransferCurveSet");
@@ -385,7 +384,7 @@ namespace Beldevo.Brabetra.Client
                 String isToneCurveString = Request.Params.Get("IsToneCurve");
                 string[] controlPoints = Request.Params.GetValues("ControlPoints");
                 string result = "update Curve set SameValue=@SameValue where CurveName=@CurveName"; 
-                string path3 = ElecrocSvc.ElecrocSvc.Instance.ServerRoot + "\\Resources\\TuneCurve\\";
+                string path3 = ElecrocSvc.Instance.ServerRoot + "\\Resources\\TuneCurve\\";
                 string path2 = CurveFilePath(path3, curveName);
                 conn = GetSqlConnection();
                 conn.Open();
@@ -395,7 +394,7 @@ namespace Beldevo.Brabetra.Client
                 cmd.ExecuteNonQuery();
                 FileInfo fi = new FileInfo(path2);
                 fi.Delete();
-                string filePathName = ElecrocSvc.ElecrocSvc.Instance.ServerRoot + "\\Sysdata\\ColorTuneCurve.xml";
+                string filePathName = ElecrocSvc.Instance.ServerRoot + "\\Sysdata\\ColorTuneCurve.xml";
                 XmlDocument doc = new XmlDocument();
                 doc.Load(filePathName);
                 XmlElement transferCurveSet = doc.CreateElement("TransferCurveSet");
@@ -519,7 +518,7 @@ namespace Beldevo.Brabetra.Client
                     Response.Output.WriteLine("IgnoreExpos=" + result.GetValue(15).ToString().Trim());
                     Response.Output.WriteLine("SameValue=" + result.GetValue(16).ToString().Trim());
                 }
-                string filepath = ElecrocSvc.ElecrocSvc.Instance.ServerRoot + "\\Resources\\";
+                string filepath = ElecrocSvc.Instance.ServerRoot + "\\Resources\\";
                 if (curveType == "0")
                 {
                     filepath = filepath + "CalibrationCurve\\";

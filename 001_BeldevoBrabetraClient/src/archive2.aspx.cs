@@ -13,7 +13,6 @@ using Beldevo.Brabetra.Util;
 using Beldevo.Brabetra.Client.Common;
 using Beldevo.Brabetra.Client.Archive;
 using Beldevo.Brabetra.Client.Archive.NodeUpdate;
-using ElecrocSvc;
 
 namespace Beldevo.Brabetra.Client
 {
@@ -81,7 +80,7 @@ namespace Beldevo.Brabetra.Client
                 else if (act == "clearDotRes")
                 {
                     int jobID = int.Parse(Request.Params.Get("jobID"));
-                    AccessJob.Access(jobID, TicketSvc.LockLevel.MAM, new JobCall(ClearDotRes));
+                    AccessJob.Access(jobID, JobSvc.TicketSvc.LockLevel.MAM, new JobCall(ClearDotRes));
                 }
                 else if (act == "getReassignmentInfo")
                 {
@@ -98,7 +97,7 @@ namespace Beldevo.Brabetra.Client
                 else if (act == "reassign") // 4.5升级5.x
                 {
                     int jobID = int.Parse(Request.Params.Get("jobID"));
-                    AccessJob.Access(jobID, TicketSvc.LockLevel.MAM, new JobCall(Reassign));
+                    AccessJob.Access(jobID, JobSvc.TicketSvc.LockLevel.MAM, new JobCall(Reassign));
                 }
                 else if (act == "getJobID")
                 {
@@ -107,7 +106,7 @@ namespace Beldevo.Brabetra.Client
                 else if (act == "updateNodes")
                 {
                     int jobID = int.Parse(Request.Params.Get("jobID"));
-                    AccessJob.Access(jobID, TicketSvc.LockLevel.MAM, new JobCall(UpdateNodes));
+                    AccessJob.Access(jobID, JobSvc.TicketSvc.LockLevel.MAM, new JobCall(UpdateNodes));
                 }
                 else if (act == "delNodeXml")
                 {

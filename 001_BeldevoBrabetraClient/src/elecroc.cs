@@ -7,8 +7,6 @@ using System.Web;
 using Beldevo.Brabetra.JobSvc.TicketSvc;
 using System.Web.UI.WebControls;
 using System.Web.UI;
-using Elecroc.Contract.Client;
-using Beldevo.Brabetra.ElecrocSvr;
 using Beldevo.Brabetra.JobSvc;
 using Beldevo.Brabetra.Client.Common;
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.UI;
-using WebBase;
 using Beldevo.Brabetra.JobSvc;
 using System.Xml;
 using Beldevo.Brabetra.DBSvc;
@@ -70,7 +69,7 @@ namespace Beldevo.Brabetra.Client
 
                     int jobid = int.Parse(Request.Params.Get("jobID"));
 					
-                    AccessJob.Access(jobid, TicketSvc.LockLevel.Release, this.GetJTPParams);
+                    AccessJob.Access(jobid, JobSvc.TicketSvc.LockLevel.Release, this.GetJTPParams);
                     if (bTrace)
                         System.Diagnostics.Trace.WriteLine(string.Format("{0} jtparam.aspx::get (读取参数) consume time : {1} ms", "[Elecroc_WebServer]", (DateTime.Now - start).TotalMilliseconds));
                 }
@@ -81,7 +80,7 @@ namespace Beldevo.Brabetra.Client
                 else if (act == "save")
                 {
                     int jobid = int.Parse(Request.Params.Get("jobID"));
-                    AccessJob.Access(jobid, TicketSvc.LockLevel.Edit, this.SaveJTPParams);
+                    AccessJob.Access(jobid, JobSvc.TicketSvc.LockLevel.Edit, this.SaveJTPParams);
 				}
 				else if (act == "getparamtpllist")
 				{
@@ -732,7 +731,7 @@ namespace Beldevo.Brabetra.Client
         {
             int sessionID = int.Parse(this.Request.Params["sessionID"]);
             bool result = ClientSession.Client().Request<RetInt>(
-                        new Elecroc.Client.PreviewSession.IsSessionChanged
+                        new PreviewSession.IsSessionChanged
                         {
                             SessionID = sessionID
                         }
@@ -748,8 +747,8 @@ namespace Beldevo.Brabetra.Client
             int stripeHeight = int.Parse(this.Request.Params["stripheight"]);
             int sessionID = int.Parse(this.Request.Params["sessionID"]);
 
-            Elecroc.Client.PreviewSession.RetDotProp ret = ClientSession.Client().Request<Elecroc.Client.PreviewSession.RetDotProp>(
-                        new Elecroc.Client.PreviewSession.GetThumbProp
+            PreviewSession.RetDotProp ret = ClientSession.Client().Request<PreviewSession.RetDotProp>(
+                        new PreviewSession.GetThumbProp
                         {
                             SessionID = sessionID,
                             ResXY = resolution,
@@ -768,7 +767,7 @@ namespace Beldevo.Brabetra.Client
 
             int sessionID = int.Parse(this.Request.Params["sessionID"]);
             ClientSession.Client().Request(
-                new Elecroc.Client.PreviewSession.SelectColors
+                new PreviewSession.SelectColors
                 {
                     SessionID = sessionID,
                     Colors = arrayColor
@@ -782,9 +781,9 @@ namespace Beldevo.Brabetra.Client
 		{
             int sessionID = int.Parse(this.Request.Params["sessionID"]);
 
-            Elecroc.Client.PreviewSession.RetDotProp ret = ClientSession.Client().Request<Elecroc.Client.PreviewSession.RetDotProp>
+            PreviewSession.RetDotProp ret = ClientSession.Client().Request<PreviewSession.RetDotProp>
                 (
-                    new Elecroc.Client.PreviewSession.GetDotProp
+                    new PreviewSession.GetDotProp
                     {
                         SessionID = sessionID
                     }
@@ -801,9 +800,9 @@ namespace Beldevo.Brabetra.Client
 		{
             int sessionID = int.Parse(this.Request.Params["sessionID"]);
 
-            Elecroc.Client.PreviewSession.RetDotProp ret = ClientSession.Client().Request<Elecroc.Client.PreviewSession.RetDotProp>
+            PreviewSession.RetDotProp ret = ClientSession.Client().Request<PreviewSession.RetDotProp>
                 (
-                    new Elecroc.Client.PreviewSession.GetDotProp
+                    new PreviewSession.GetDotProp
                     {
                         SessionID = sessionID
                     }
@@ -817,9 +816,9 @@ namespace Beldevo.Brabetra.Client
 		{
             int sessionID =  int.Parse (this.Request.Params["sessionID"]);
 
-            Elecroc.Client.PreviewSession.RetDotProp ret = ClientSession.Client().Request<Elecroc.Client.PreviewSession.RetDotProp>
+            PreviewSession.RetDotProp ret = ClientSession.Client().Request<PreviewSession.RetDotProp>
                 (
-                    new Elecroc.Client.PreviewSession.GetDotProp
+                    new PreviewSession.GetDotProp
                     {
                         SessionID = sessionID
                     }
@@ -881,7 +880,7 @@ namespace Beldevo.Brabetra.Client
             ).ToDictionary(o => o.name, o => o.val);
 
             ClientSession.Client().Request(
-                new Elecroc.Client.PreviewSession.SetSpotCMYK
+                new PreviewSession.SetSpotCMYK
                 {
                     SessionID = sessionID,
                     Colors = spotcolors
@@ -900,7 +899,7 @@ namespace Beldevo.Brabetra.Client
             int sessionID = int.Parse(this.Request.Params["sessionID"]);
 
             string fileName = ClientSession.Client().Request<RetString>(
-                new Elecroc.Client.PreviewSession.CreateDotImage
+                new PreviewSession.CreateDotImage
                 {
                     SessionID = sessionID,
                     Rect = new [] {nLeft, nTop, nWidth, nHeight}
@@ -928,7 +927,7 @@ namespace Beldevo.Brabetra.Client
             int sessionID = int.Parse(this.Request.Params["sessionID"]);
 
             string fileName = ClientSession.Client().Request<RetString>(
-                new Elecroc.Client.PreviewSession.CreateThumbImage
+                new PreviewSession.CreateThumbImage
                 {
                     SessionID = sessionID,
                     ResXY = nResolution,
@@ -964,7 +963,7 @@ namespace Beldevo.Brabetra.Client
                 resolution.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
             int sessionID = ClientSession.Client().Request<RetInt>(
-                     new Elecroc.Client.PreviewSession.NewSession
+                     new PreviewSession.NewSession
                      {
                          TiffName = tiffName, TiffPath = tiffPath
                      }
@@ -974,18 +973,18 @@ namespace Beldevo.Brabetra.Client
 			Response.Output.WriteLine(sessionID);
 		}
 
-		private Elecroc.Preview.TiffPreviewSession GetSession()
+		private Beldevo.Brabetra.Preview.TiffPreviewSession GetSession()
 		{
 			int jobID = int.Parse(this.Request.Params["jobID"]);
 			int sessionID = int.Parse(this.Request.Params["sessionID"]);
             
-            Elecroc.Preview.FindTiffPreviewSessionService service = new Elecroc.Preview.FindTiffPreviewSessionService(sessionID);
+            Beldevo.Brabetra.Preview.FindTiffPreviewSessionService service = new Beldevo.Brabetra.Preview.FindTiffPreviewSessionService(sessionID);
 		    
             JobService js = new JobService(jobID);
-	    	js.AcquireService(TicketSvc.LockLevel.Release, 6000);
+	    	js.AcquireService(JobSvc.TicketSvc.LockLevel.Release, 6000);
             try
             {
-                return (Elecroc.Preview.TiffPreviewSession)js.Ticket.ProcessService(service);
+                return (Beldevo.Brabetra.Preview.TiffPreviewSession)js.Ticket.ProcessService(service);
             }
             catch (Exception s)
             {
@@ -1008,12 +1007,12 @@ namespace Beldevo.Brabetra.Client
             string strColorComp = this.Request.Params.Get("colorComposite");
 
             string srcFileName = tiffPath + "\\" + tiffName;
-            string desPath = Elecroc.Preview.PreviewConfig.DEFAULT_LocalDir + "\\" + jobId + "\\" + nodeId + "\\" + tiffName;
+            string desPath = Beldevo.Brabetra.Preview.PreviewConfig.DEFAULT_LocalDir + "\\" + jobId + "\\" + nodeId + "\\" + tiffName;
             string[] colorComposite = strColorComp.Split(new char[]{'|'});
 
             int retVal = ClientSession.Client().Request<RetInt>
                 (
-                    new Elecroc.Client.PreviewSession.ComposeThumbImg
+                    new PreviewSession.ComposeThumbImg
                     {
                         TiffPathName = srcFileName,
                         DestPath = desPath,

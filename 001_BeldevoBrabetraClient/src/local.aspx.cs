@@ -9,12 +9,9 @@ using System.Collections;
 using System.Linq;
 
 using Beldevo.Brabetra.JobSvc;
-using Beldevo.Brabetra.FrontJobSvc.PageCalculatorSvc;
 using Beldevo.Brabetra.JobSvc.TicketSvc;
-using Beldevo.Brabetra.ExceptionSvr;
 
 using ResID = System.Int32;
-using Beldevo.Brabetra.ElecrocClientService;
 using System.Diagnostics;
 using Beldevo.Brabetra.Client.Common;
 namespace Beldevo.Brabetra.Client
@@ -367,7 +364,7 @@ namespace Beldevo.Brabetra.Client
 		{
 			int nodeID = Int32.Parse(Request.Params["nodeID"]);
 			string key = Request.Params["key"];
-			string val = ElecrocClientService.ClientExtension.Request<RetString>(ClientSession.Client(), new GetNodeProp
+			string val = ClientExtension.Request<RetString>(ClientSession.Client(), new GetNodeProp
 			{
 				NodeID = nodeID,
 				Name = key

@@ -9,7 +9,6 @@ namespace Beldevo.Brabetra.Client
     using DBSvc;
     using JobSvc;
     using JobSvc.TicketSvc;
-    using Proof;
 
 
 

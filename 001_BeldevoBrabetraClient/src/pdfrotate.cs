@@ -279,8 +279,8 @@ namespace Beldevo.Brabetra.Client
                 strTmbRotate = strDir + "\\" + strFileName + "_Tmb_Rotate.jpg";
             }
            
-            Bitmap bmpPre = new Bitmap(strPre);
-            Bitmap bmpTmb = new Bitmap(strTmb);
+            Bitmap bmpPre = new Bitmap(Path.GetFullPath(strPre));
+            Bitmap bmpTmb = new Bitmap(Path.GetFullPath(strTmb));
             switch (nRotate)
             {
                 case 90:
@@ -301,8 +301,8 @@ namespace Beldevo.Brabetra.Client
             }
             if (nRotate != 0)
             {
-                bmpPre.Save(strPreRotate);
-                bmpTmb.Save(strTmbRotate);
+                bmpPre.Save(Path.GetFullPath(strPreRotate));
+                bmpTmb.Save(Path.GetFullPath(strTmbRotate));
             }
             bmpPre.Dispose();
             bmpTmb.Dispose();

@@ -1,6 +1,6 @@
 // Stand-in for Beldevo.PDF, the COM interop of the maker's PDF component: the page information
-// of an opened PDF (its spot colours, its transparency). The interfaces the JTPs call; the object
-// behind them is opened by the host's IPDFOpen service.
+// of an opened PDF (its spot colours, its transparency, its encryption). The JTPs are handed the
+// object by the host's IPDFOpen service; the web service makes a DoPageInfoClass (DoPageInfo.cs).
 namespace Beldevo.PDF
 {
     /// <summary>An opened PDF.</summary>
@@ -11,6 +11,16 @@ namespace Beldevo.PDF
 
         /// <summary>How many transparent objects the page holds, and of which kind.</summary>
         void IsTransparencyEx(out int transparencyCount, out int transparencyType, int pageNo);
+
+        void Open(string path);
+        void Close();
+        int GetTotalPages();
+        /// <summary>The filter of the document's encryption ("" when it has none).</summary>
+        string EncryptType();
+        /// <summary>Sets the keep box, bleed and rotation that MoveElecrocEncrypt writes the page with.</summary>
+        void SetBleedAndRotate(int page, float[] keepBox, int bleed, int rotate, int fitFlag);
+        /// <summary>Writes the document to dst without the maker's encryption.</summary>
+        void MoveElecrocEncrypt(string dst, float[] bleed, int previewResolution, int previewType);
     }
 
     /// <summary>The information of a page: its spot colours, each with its CMYK bytes.</summary>

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Xml;
 using Beldevo.Brabetra.DBSvc;
-using Beldevo.Brabetra.SvcUtils;
 using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
@@ -120,7 +119,7 @@ namespace Beldevo.Brabetra.Client.Archive
             doc.XmlResolver = (XmlResolver)null;
             doc.Load(Request.InputStream);
 
-            string xmlDocTypeFileName = Elecroc.ElecrocSvc.Instance.ServerRoot + @"\sysdata\JDF.DTD";
+            string xmlDocTypeFileName = ElecrocSvc.Instance.ServerRoot + @"\sysdata\JDF.DTD";
             var dt = doc.CreateDocumentType("JDF", null, xmlDocTypeFileName, null);//改为本地服务器的安装路径
             doc.ReplaceChild(dt, doc.DocumentType);
 

@@ -683,7 +683,7 @@ namespace Beldevo.Brabetra.Client.Archive
         private void AdjustGanging(string filePath, string creator)
         {
             XmlDocument xml = new XmlDocument();
-            Trace.WriteLine(filePath);
+            System.Diagnostics.Trace.WriteLine(filePath);
             xml.Load(filePath);
             // Only a root element named Template is changed. Any other document is left untouched
             // and is not saved again.

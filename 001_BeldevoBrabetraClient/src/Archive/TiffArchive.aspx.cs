@@ -28,24 +28,24 @@ namespace Beldevo.Brabetra.Client.Archive
                 if (act == "getScreenNodes")
                 {
                     int jobID_1 = Int32.Parse(Request.Params.Get("jobID"));
-                    AccessJob.Access(jobID_1, TicketSvc.LockLevel.READ, GetScreenNodes);
+                    AccessJob.Access(jobID_1, JobSvc.TicketSvc.LockLevel.READ, GetScreenNodes);
                 }
                 if (act == "getTiffNodes")
                 {
                     int jobID_2 = Int32.Parse(Request.Params.Get("jobID"));
-                    AccessJob.Access(jobID_2, TicketSvc.LockLevel.READ, getTiffNode);
+                    AccessJob.Access(jobID_2, JobSvc.TicketSvc.LockLevel.READ, getTiffNode);
                 }
                 if (act == "containsScreenNode")
                 {
                     int jobID_3 = Int32.Parse(Request.Params.Get("jobID"));
-                    AccessJob.Access(jobID_3, TicketSvc.LockLevel.READ, ContainsScreenNode);
+                    AccessJob.Access(jobID_3, JobSvc.TicketSvc.LockLevel.READ, ContainsScreenNode);
                 }
                 if (act == "uploadTiff") UploadTiff();
                 if (act == "copyTiffToProcesser") CopyTiffToProcesser();
                 if (act == "writeResToSkeleton")
                 {
                     int jobID = Int32.Parse(Request.Params.Get("jobID"));
-                    AccessJob.Access(jobID, TicketSvc.LockLevel.WRITE, WriteResToSkeleton);
+                    AccessJob.Access(jobID, JobSvc.TicketSvc.LockLevel.WRITE, WriteResToSkeleton);
                 }
                 if (act == "uploadOutputIni") UploadOutputIni();
                 if (act == "getTiffInfo") GetTiffInfo();

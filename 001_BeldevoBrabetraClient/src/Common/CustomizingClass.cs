@@ -8,7 +8,10 @@ namespace Beldevo.Brabetra.Client.Common
         Arc_46EN,
         Arc_46COM,
         Arc_46HIFI,
-        Arc_46_1EN
+        Arc_46_1EN,
+        /// <summary>No edition recorded in the archive.</summary>
+        NA,
+        Arc_41INT
     }
 
     public enum EidtionType

@@ -68,14 +68,14 @@ namespace Beldevo.Brabetra.Client.Common
         public static bool IsServerUIRunning()
         {
             bool isRunning = false;
-            Process[] processes = Process.GetProcessesByName("ServerUI");
+            System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcessesByName("ServerUI");
             if (processes.Length == 0)
             {
                 Trace.WriteLine(string.Format("{0} Process ServerUI not find", "[Elecroc_WebServer]"));
             }
             else
             {
-                foreach (Process p in processes)
+                foreach (System.Diagnostics.Process p in processes)
                 {
                     Trace.WriteLine(string.Format("{0} Process name: {1}", "[Elecroc_WebServer]", p.ProcessName));
                 }

@@ -141,7 +141,7 @@ namespace Beldevo.Brabetra.Client.StdJDF
         /// </summary>
         private void GetOtherLicence()
         {
-            Elecroc.Client.Contract.IElecrocClient client = ClientSession.Client();
+            Contract.IElecrocClient client = ClientSession.Client();
             RetCheckEncrypt ret = client.Request<RetCheckEncrypt>(new CheckEncryptRequest());
             Response.Output.WriteLine(ret.ID);
         }
@@ -153,7 +153,7 @@ namespace Beldevo.Brabetra.Client.StdJDF
         {
             if (nLicenseExtValue == 0)
             {
-                Elecroc.Client.Contract.IElecrocClient client = ClientSession.Client();
+                Contract.IElecrocClient client = ClientSession.Client();
                 RetCheckEncrypt ret = client.Request<RetCheckEncrypt>(new CheckEncryptRequest());
                 nLicenseExtValue = ret.ID;
             }

@@ -4,19 +4,13 @@ using System.Text;
 using Beldevo.Brabetra.DBSvc;
 using Beldevo.Brabetra.Client.Common;
 using Beldevo.Brabetra.Client.Contract;
-using Beldevo.Brabetra.Server.Datastruct;
-using Beldevo.Brabetra.DBSvc.Entity;
-using Beldevo.Brabetra.ServiceHelper;
-using Beldevo.Brabetra.DBSvc.Repository;
 using DC=Beldevo.Brabetra.DBSvc;
-using dto=Beldevo.Brabetra.Client.Contract.DTO;
 
 
 using IUpdateCommand=Beldevo.Brabetra.Client.Archive.NodeUpdate.IUpdateCommand;
 
 using System.IO;
 using System.Xml;
-using Beldevo.Brabetra.Client.Archive.NodeUpdate.ArchiveHelper;
 using vc = Beldevo.Brabetra.Client.Contract;
 
 

@@ -1,0 +1,90 @@
+#!/usr/bin/env bash
+# Starts the web service (001): Debian's fastcgi-mono-server4 serving 001_BeldevoBrabetraClient/web
+# behind nginx, both on 127.0.0.1, after writing the registry values the code reads. The server's
+# folders are under run/server (Server_SetupDir; SERVER, jobs, Upload inside); the database is the
+# SQL Server stand-in (scripts/start-sqlserver.sh) on 127.0.0.1,1433. Prints the URL and
+# keeps it in run/web/url; a second call finds the running service and prints its URL again.
+# "start-web.sh stop" ends the service that this checkout started.
+set -e
+root=$(cd "$(dirname "$0")/.." && pwd)
+web="$root/001_BeldevoBrabetraClient/web"
+server="$root/run/server"
+state="$root/run/web"
+mkdir -p "$state"
+
+running() {
+  [ -f "$state/fastcgi.pid" ] && [ -f "$state/nginx.pid" ] &&
+    kill -0 "$(cat "$state/fastcgi.pid")" 2>/dev/null && kill -0 "$(cat "$state/nginx.pid")" 2>/dev/null
+}
+
+if [ "$1" = stop ]; then
+  for p in nginx fastcgi; do
+    [ -f "$state/$p.pid" ] && kill "$(cat "$state/$p.pid")" 2>/dev/null || true
+    rm -f "$state/$p.pid"
+  done
+  exit 0
+fi
+
+if running; then
+  cat "$state/url"
+  exit 0
+fi
+
+[ -f "$web/bin/BeldevoBrabetraClient.dll" ] || { echo "no $web/bin: build first (dotnet build Brabetra.sln)" >&2; exit 1; }
+
+# The server's folders, with the data files 001 ships (kept where they exist), and the registry
+# values that name them (as Windows paths: MONO_IOMAP=all reads the backslashes as slashes).
+mkdir -p "$server/SERVER/Resources" "$server/SERVER/Sysdata/config" "$server/jobs" "$server/Upload" \
+  "$server/JobAlias" "$server/PostProof" "$server/ColorTools"
+cp -rn "$root/001_BeldevoBrabetraClient/server/." "$server/"
+ln -sfn "$server/jobs" "$web/jobs"
+win() { echo "$1" | tr / '\\'; }
+"$root/scripts/set-registry.py" 'SOFTWARE\Beldevo\Elecroc' "Server_SetupDir=$(win "$server")" \
+  "JobPath=$(win "$server/jobs")" "PostProof_SetupDir=$(win "$server/PostProof")" Server=127.0.0.1
+"$root/scripts/set-registry.py" 'SOFTWARE\Beldevo\ColorTools' "InstallDir=$(win "$server/ColorTools")"
+
+port() { python3 -c 'import socket; s=socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])'; }
+http=${WEB_PORT:-$(port)}
+fcgi=$(port)
+cat > "$state/nginx.conf" <<EOF
+daemon off;
+pid $state/nginx.run.pid;
+error_log $state/nginx.err;
+events {}
+http {
+  access_log off;
+  client_max_body_size 0;
+  client_body_temp_path $state;
+  fastcgi_temp_path $state;
+  server {
+    listen 127.0.0.1:$http;
+    location / {
+      root $web;
+      fastcgi_pass 127.0.0.1:$fcgi;
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+      fastcgi_param PATH_INFO "";
+    }
+  }
+}
+EOF
+
+export MONO_IOMAP=all
+cd "$web"
+setsid fastcgi-mono-server4 /applications=/:"$web" /socket=tcp:127.0.0.1:$fcgi \
+  > "$state/fastcgi.log" 2>&1 < /dev/null &
+echo $! > "$state/fastcgi.pid"
+setsid nginx -c "$state/nginx.conf" > "$state/nginx.log" 2>&1 < /dev/null &
+echo $! > "$state/nginx.pid"
+url="http://127.0.0.1:$http/"
+echo "$url" > "$state/url"
+
+# The first request compiles the page: wait until the service answers.
+for i in $(seq 1 120); do
+  code=$(curl -s -o /dev/null -w '%{http_code}' "${url}namerule.aspx" || true)
+  [ "$code" = 200 ] && break
+  running || { echo "the web service did not start; see $state" >&2; exit 1; }
+  sleep 1
+done
+[ "$code" = 200 ] || { echo "the web service does not answer; see $state" >&2; exit 1; }
+echo "$url"

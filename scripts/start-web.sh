@@ -42,6 +42,10 @@ win() { echo "$1" | tr / '\\'; }
 "$root/scripts/set-registry.py" 'SOFTWARE\Beldevo\Elecroc' "Server_SetupDir=$(win "$server")" \
   "JobPath=$(win "$server/jobs")" "PostProof_SetupDir=$(win "$server/PostProof")" Server=127.0.0.1
 "$root/scripts/set-registry.py" 'SOFTWARE\Beldevo\ColorTools' "InstallDir=$(win "$server/ColorTools")"
+# The folders of the spot catalogues, spot rules and tone curves; e3.cfg names the server's
+# folder (ServerPath), where reportjobover reads the job status that it writes there.
+mkdir -p "$server/SERVER/Resources/Spots" "$server/SERVER/Resources/SpotcolorRules" "$server/SERVER/Resources/TuneCurve"
+echo "ServerPath=$(win "$server")" > "$server/e3.cfg"
 
 port() { python3 -c 'import socket; s=socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])'; }
 http=${WEB_PORT:-$(port)}

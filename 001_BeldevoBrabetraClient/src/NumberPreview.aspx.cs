@@ -13,12 +13,9 @@ using System.Drawing.Imaging;
 
 using Beldevo.Brabetra.JobSvc.TicketSvc;
 using Beldevo.Brabetra.Client.Contract;
-using Beldevo.Brabetra.Client.Contract.Domain;
 using Beldevo.Brabetra.JobSvc;
 using Microsoft.Win32;
 using System.Globalization;
-using Beldevo.Brabetra.Client.Models;
-using Utility;
 using Beldevo.DocGenWrapper;
 
 namespace Beldevo.Brabetra.Client
@@ -748,9 +745,9 @@ namespace Beldevo.Brabetra.Client
                             {
                                 if ((pdata[index] & mb[mask_i]) == mb[mask_i])
                                 {
-                                    rgbValues[nValueIndex++] = rr;
-                                    rgbValues[nValueIndex++] = gg;
                                     rgbValues[nValueIndex++] = bb;
+                                    rgbValues[nValueIndex++] = gg;
+                                    rgbValues[nValueIndex++] = rr;
                                     rgbValues[nValueIndex++] = aa;
                                 }
                                 else
@@ -824,7 +821,7 @@ namespace Beldevo.Brabetra.Client
             if (false == bBlank)
             {
                 //原始预览图
-                if_bmp = new Bitmap(strPreviewJpgPath);
+                if_bmp = new Bitmap(Path.GetFullPath(strPreviewJpgPath));
             }
             else
             {
@@ -866,7 +863,7 @@ namespace Beldevo.Brabetra.Client
 
             string strPostPath = strPreviewJpgPath + "_addNumber.jpg";
             
-            if_bmp.Save(strPostPath, ImageFormat.Jpeg);
+            if_bmp.Save(Path.GetFullPath(strPostPath), ImageFormat.Jpeg);
             graphic.Dispose();
             if_bmp.Dispose();
             Response.Output.Write(strPostPath);
@@ -1318,6 +1315,7 @@ namespace Beldevo.Brabetra.Client
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 24)]
             public String m_BeforeString;			// 编号前缀
             public int m_isColor;					// 是否是彩色印
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
             public byte[] Color;					//颜色
             public float m_fPrefixDistance;			//前补空：主要是因为打印机原因出血会把编号前面的WAREN去掉，取前补空为8个空格的宽度（0.8mm）。
             public float m_fPostfixDistance;		//后补空

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Beldevo.Brabetra.Client.Util;
 using Beldevo.Brabetra.Client.Contract;
-using dto = Beldevo.Brabetra.Client.Contract.DTO;
 
 namespace Beldevo.Brabetra.Client
 {

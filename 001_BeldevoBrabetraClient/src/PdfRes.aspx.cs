@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Beldevo.Brabetra.Client.Util;
 using Newtonsoft.Json;
-using dto=Beldevo.Brabetra.Client.Contract.DTO;
 using Beldevo.Brabetra.Client.Contract;
 using Beldevo.Brabetra.Client;
 using Beldevo.Brabetra.DBSvc;
 
-using Beldevo.Brabetra.Client.Contract.DTO;
 using System.IO;
 using System.Text;
 using Beldevo.Brabetra.JobSvc;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Xml;
 using Beldevo.Brabetra.Client.Common;
 using System.Data;
-using Beldevo.Brabetra.IPCServices;
 using System.Diagnostics;
 using Beldevo.Brabetra.ParamAnalysis;
 using Beldevo.Brabetra.Client.Contract;
@@ -13,6 +12,7 @@ using Beldevo.Brabetra.Util;
 
 namespace Beldevo.Brabetra.Client
 {
+    using Process = System.Diagnostics.Process;
     public partial class ProofManager : Page
     {
         private static object synchronizedObj = new object();

@@ -181,7 +181,7 @@ namespace Beldevo.Brabetra.Client
     [DataContract] public class ClearPageSubstituteLog : ClientRequest { [DataMember] public int JobID; }
     [DataContract] public class RetPageSubstituteLog : ServerReturn { [DataMember] public string[] Log; }
     [DataContract] public class ChangeCreep : ClientRequest { [DataMember] public int[] ResID; [DataMember] public float Creep; }
-    [DataContract] public class ChangeColor : ClientRequest { [DataMember] public int[] ResID; [DataMember] public int Color; }
+    [DataContract] public class ChangeColor : ClientRequest { [DataMember] public int[] ResID; [DataMember] public int ColorMode; }
     [DataContract] public class PreCopyPage : ClientRequest { [DataMember] public int DestNodeID; [DataMember] public int[] PageIDs; }
     [DataContract] public class RetPreCopyPage : ServerReturn { [DataMember] public string[] Overwrites; }
     [DataContract] public class CopyPage : ClientRequest { [DataMember] public int DestNodeID; [DataMember] public int[] PageIDs; }

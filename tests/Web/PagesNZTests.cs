@@ -1,0 +1,206 @@
+using System;
+using System.Data.SqlClient;
+using System.Drawing;
+using System.IO;
+using Xunit;
+
+namespace Brabetra.Tests.Web
+{
+    /// <summary>The web service's pages N–Z, each job asked over HTTP as the client asks it.</summary>
+    [Collection("registry")]
+    public class PagesNZTests : IClassFixture<WebHost>
+    {
+        readonly WebHost web;
+
+        public PagesNZTests(WebHost web)
+        {
+            this.web = web;
+        }
+
+        static string P(string windowsPath)
+        {
+            return Uri.EscapeDataString(windowsPath);
+        }
+
+        [Fact]
+        public void NumberPreviewDrawsTheNumberOnABlankPage()
+        {
+            Directory.CreateDirectory(web.Server("jobs/0000007B/Pages"));
+            string jpg = web.Server("jobs/0000007B/Pages/blank_addNumber.jpg");
+            File.Delete(jpg);
+            // Page 1, left top corner 20 mm / 30 mm in, 4 digits from 12, prefix "No.", 18 pt, red.
+            string ini = "[JTPParams_AutoNumber]\nJTPParams_SetNumCount=1\n[AutoNumber_NumberSet]\n"
+                + "NumberParams0=1\tLeftUp\t4\t12\tNo.\t\t20\t30\t18\t2\t0\t0\t0\t0\t0\t255 0 0\n";
+            string reply = web.Get("NumberPreview.aspx?act=numberpreview&jobID=123&pageIndex=0", ini);
+            Assert.StartsWith("0\n", reply);
+            Assert.EndsWith(@"\jobs\0000007B\Pages\blank_addNumber.jpg", reply);
+            using (var bmp = new Bitmap(jpg))
+            {
+                Assert.Equal(595, bmp.Width);
+                int inside = 0, outside = 0;
+                for (int y = 0; y < bmp.Height; y += 1)
+                    for (int x = 0; x < 300; x += 1)
+                    {
+                        Color c = bmp.GetPixel(x, y);
+                        if (c.R > 180 && c.G < 90 && c.B < 90)
+                        {
+                            if (x >= 50 && x < 160 && y >= 80 && y < 110) inside++;
+                            else outside++;
+                        }
+                    }
+                Assert.True(inside > 50, "red pixels of the number: " + inside);
+                Assert.Equal(0, outside);
+            }
+        }
+
+        [Fact]
+        public void ReportedJobsAreFoundAndReset()
+        {
+            const string q = "reportjobover.aspx?jobName=webjob&act=";
+            Assert.Equal("0\n", web.Get(q + "report"));
+            Assert.Equal("0\ntrue\n", web.Get(q + "checkjobstatus"));
+            Assert.Equal("0\n", web.Get(q + "resetjobstatus"));
+            Assert.Equal("0\nfalse\n", web.Get(q + "checkjobstatus"));
+            Assert.StartsWith("-1\n", web.Get(q + "nothing"));
+        }
+
+        [Fact]
+        public void PreflightReportsAreListedAndDeleted()
+        {
+            string dir = web.Server("jobs/0000007C/Pages");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "p1_Report.XML"), "<r/>");
+            File.WriteAllText(Path.Combine(dir, "p1.pdf"), "");
+            Assert.Equal("0\np1_Report.XML\n", web.Get("PreflightReport.aspx?act=getReportList&jobID=124"));
+            Assert.Equal("0\n", web.Get("PreflightReport.aspx?act=deleteReport&jobID=124&reportFile=p1_Report.XML"));
+            Assert.False(File.Exists(Path.Combine(dir, "p1_Report.XML")));
+            Assert.Equal("-1\nparameter error", web.Get("PreflightReport.aspx?act=nothing&jobID=124"));
+        }
+
+        [Fact]
+        public void RemoteFilesAreWrittenListedMovedAndDeleted()
+        {
+            const string q = "RemoteFS.aspx?act=";
+            web.Get(q + "delete&path=" + P(@"Upload\webfs"));
+            Assert.Equal("0\n", web.Get(q + "mkdir&path=" + P(@"Upload\webfs")));
+            Assert.Equal("0\n", web.Get(q + "upload&path=" + P(@"Upload\webfs\a.txt"), "hello"));
+            Assert.Equal("0\n", web.Get(q + "setmetadata&path=" + P(@"Upload\webfs\a.txt"), "[_dir.ini]\nOwner=web\n"));
+            Assert.Contains("Owner=web", web.Get(q + "getmetadata&path=" + P(@"Upload\webfs")));
+            Assert.Equal("0\n", web.Get(q + "copyfile&path=" + P(@"Upload\webfs\a.txt") + "&destpath=" + P(@"Upload\webfs\sub\b.txt")));
+            Assert.Equal("0\n", web.Get(q + "move&path=" + P(@"Upload\webfs\a.txt") + "&destpath=" + P(@"Upload\webfs\c.txt")));
+            Assert.Equal("0\n[Dirs]\nNumber=1\nDir0=sub\n[Files]\nFile0=c.txt\nNumber=1\n", web.Get(q + "list&path=" + P(@"Upload\webfs")));
+            Assert.Equal("0\nhello", web.Get(q + "download&path=" + P(@"Upload\webfs\c.txt")));
+            Assert.Equal("0\nfalse\n", web.Get(q + "exists&path=" + P(@"Upload\webfs\a.txt")));
+            Assert.Equal("-1\n", web.Get(q + "list&path=" + P(@"Upload\..\SERVER")));
+            Assert.Equal("0\n", web.Get(q + "delete&path=" + P(@"Upload\webfs")));
+            Assert.False(Directory.Exists(web.Server("Upload/webfs")));
+        }
+
+        [Fact]
+        public void RoomInfoAnswersTheFreeSpaceAndTheAlert()
+        {
+            string[] reply = web.Get("RoomInfo.aspx?act=getJobRoomSize").Split('\n');
+            Assert.Equal("0", reply[0]);
+            DriveInfo drive = null;
+            foreach (DriveInfo d in DriveInfo.GetDrives())
+                if (web.Server("jobs").StartsWith(d.RootDirectory.FullName) && (drive == null || d.RootDirectory.FullName.Length > drive.RootDirectory.FullName.Length))
+                    drive = d;
+            long free = drive.AvailableFreeSpace / (1024 * 1024);
+            Assert.InRange(long.Parse(reply[1]), free - 512, free + 512);
+            Assert.Equal("500", reply[2]);
+        }
+
+        [Fact]
+        public void SpotCatalogsAreWrittenReadAndModified()
+        {
+            const string q = "SpecialColor.aspx?catalog=webcat&act=";
+            Assert.Equal("0\n", web.Get(q + "addCustomSpotTable&appendMode=true", "<Spots><Spot Name=\"A\" Value=\"1 2 3 4\"/><Spot Name=\"B\" Value=\"5 6 7 8\"/></Spots>"));
+            Assert.Equal("0\nB:5:6:7:8\n", web.Get("SpecialColor.aspx?act=getSpotValueFromCustom&catName=webcat", "B\n"));
+            Assert.Equal("0\n", web.Get("ResourceInfo.aspx?act=modifypage&jobID=5&catName=webcat", "[SpecialColor]\nSpot0=A|9|9|9|9|0\nSpot1=C|1|0.5|1|1|0\n"));
+            Assert.Equal("0\nA:9:9:9:9\nB:5:6:7:8\nC:1:0.5:1:1\n", web.Get(q + "getSpotColorList"));
+            Assert.StartsWith("-1\nInvalid catalog name", web.Get("SpecialColor.aspx?act=getSpotColorList&catalog=" + P(@"..\..\x")));
+            Assert.Equal("0\n", web.Get(q + "removeCustomSpotTable"));
+            Assert.False(File.Exists(web.Server("SERVER/Resources/Spots/webcat.spt")));
+        }
+
+        [Fact]
+        public void SpecialColorsAreKeptInTheDatabase()
+        {
+            string name = "Web" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string added = web.Get("SpecialColor.aspx?act=insert&colorname=" + name + "&colorc=0&colorm=100&colory=90&colork=0&colorAngle=15&type=7");
+            Assert.StartsWith("specialcolor Start\ncolorid=", added);
+            string id = added.Split('\n')[1].Substring("colorid=".Length);
+            Assert.Contains("colorid=" + id + "\ncolorname=" + name + "\ncolorc=0\ncolorm=100\n", web.Get("SpecialColor.aspx?act=refresh&type=7"));
+            Assert.Equal("0\n", web.Get("SpotColor.aspx?act=update&name=" + name + "&c=1&m=2&y=3&k=4&angle=45&type=7"));
+            Assert.Equal("0\n1\n2\n3\n4\n", web.Get("SpecialColor.aspx?act=getSpotValue&spotName=" + name));
+            web.Get("SpecialColor.aspx?act=delete&colorid=" + id);
+            Assert.DoesNotContain("colorname=" + name, web.Get("SpecialColor.aspx?act=refresh&type=7"));
+        }
+
+        [Fact]
+        public void SpotRulesAreConvertedFromTheRipFormat()
+        {
+            const string q = "SpotColor.aspx?act=";
+            Assert.Equal("0\n0\n", web.Get(q + "uploadRule&ruleName=webrule&mode=0", "[SpotEdit]\nBase=Base/0/0.09/2/55.45/0\nSub=Sub/1/Base\nSec=Sec/2\n"));
+            Assert.Equal("0\n[SpotColorRule]\nBase=0/0.09:2:55.45:0\nSub=1/Base/0.09:2:55.45:0\nSec=2\n", web.Get(q + "getRulesData&ruleFile=webrule"));
+            Assert.Equal("0\nwebrule\n", web.Get(q + "checkExists", "webrule\nnone\n"));
+            Assert.StartsWith("-1\nSystem.Exception: Illegal Argument Exception", web.Get(q + "getRulesData&ruleFile=" + P(@"..\..\x")));
+            web.Get(q + "removeRules", "webrule\n");
+            Assert.DoesNotContain("webrule@", web.Get(q + "getRuleFileList"));
+        }
+
+        [Fact]
+        public void ToneCurvesAreListedBySeparation()
+        {
+            string dir = web.Server("SERVER/Resources/TuneCurve");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "webgray.xml"), "<TransferCurve Separation=\"Gray\"/>");
+            File.WriteAllText(Path.Combine(dir, "webcyan.xml"), "<TransferCurve Separation=\"Cyan\"/>");
+            Assert.Contains("webgray", web.Get("ToneCurve.aspx?act=getGrayCurve").Split('\n', ':'));
+            Assert.DoesNotContain("webgray", web.Get("ToneCurve.aspx?act=getCmykCurve").Split('\n', ':'));
+            // The curve table is reached with a Windows login, which the database refuses here.
+            Assert.StartsWith("-1\n", web.Get("ToneCurve.aspx?act=insert&CurveName=web&CurveType=1"));
+        }
+
+        [Fact]
+        public void PdfsAreUploadedIntoTheFolderOfTheClientsJob()
+        {
+            using (var c = new SqlConnection("Data Source=127.0.0.1,1433;Initial Catalog=Elecroc;User ID=sa;Password=sa;Encrypt=false;Pooling=false"))
+            {
+                c.Open();
+                if ((int)new SqlCommand("SELECT COUNT(*) FROM Jobs WHERE JobName LIKE 'gdiprint%'", c).ExecuteScalar() == 0)
+                    new SqlCommand("INSERT INTO Jobs (JobName) VALUES (N'gdiprint')", c).ExecuteNonQuery();
+            }
+            string pdf = web.Server("Upload/ArtWork_10/a.pdf");
+            File.Delete(pdf);
+            const string q = "SubmitPrintJob.aspx?act=UploadPdfFileViaHttp&Name=ArtWork_10_000502_1_a.pdf&Finished=1&Append=";
+            Assert.Equal("0\nArtWork_10_000502_1_a.pdf", web.Get(q + "0", "%PDF"));
+            web.Get(q + "1", "-1.4");
+            Assert.Equal("%PDF-1.4", File.ReadAllText(pdf));
+        }
+
+        [Fact]
+        public void PageNumberFontsAreTheInstalledFamilies()
+        {
+            string list = web.Get("PageNumberFontList.aspx?act=getFontList");
+            Assert.StartsWith("[TTFont2FileMap]\nNumber1=", list);
+            Assert.Contains("=DejaVu Sans\n", list);
+            Assert.EndsWith("\nNumber=" + (list.Split('\n').Length - 2), list);
+        }
+
+        [Fact]
+        public void WorkflowServerActsEndInAConnectionError()
+        {
+            foreach (string q in new[] { "PdfClip.aspx?act=addNode&jobID=1", "PDFTool.aspx?act=addNode&jobID=1",
+                "Store.aspx?act=ListStore&jobID=1", "replace.aspx?act=GetReplacedLog&jobID=1", "ResourceInfo.aspx?act=viewpage&jobID=1&resID=2" })
+            {
+                string reply = web.Get(q);
+                Assert.Matches(@"^(0\n)?-1\n", reply);
+                Assert.Contains("System error.", reply);
+            }
+            Assert.Equal("-1\n", web.Get("pdfmerge.aspx?act=info&jobID=1&resID=1"));
+            Assert.StartsWith("0\n-1\nnone input resource", web.Get("PdfClip.aspx?act=writeRefIn&jobID=1&nodeID=2", ""));
+            Assert.StartsWith("0\n-1\nInvalid Action Argument", web.Get("PdfClip.aspx?act=nothing"));
+        }
+    }
+}

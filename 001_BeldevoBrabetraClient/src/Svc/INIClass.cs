@@ -63,7 +63,8 @@ namespace Beldevo.Brabetra.ParamAnalysis
                 if (last >= 0)
                     lines.Insert(last + 1, line);
             }
-            File.WriteAllLines(_path, lines.ToArray(), Encoding.Default);
+            // As the profile functions write: the system's code page with no byte order mark, CR LF.
+            File.WriteAllBytes(_path, Encoding.Default.GetBytes(string.Join("\r\n", lines.ToArray()) + "\r\n"));
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using EventSys;
 using Beldevo.Brabetra.JobSys;
 
 namespace Beldevo.Brabetra.Client

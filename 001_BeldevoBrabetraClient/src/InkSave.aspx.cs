@@ -6,7 +6,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Xml;
-using ElecrocServer.Util;
 using System.IO;
 
 namespace Beldevo.Brabetra.Client

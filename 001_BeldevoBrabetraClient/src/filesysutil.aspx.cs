@@ -263,7 +263,7 @@ namespace Beldevo.Brabetra.Client
             string dst = Request.Params.Get("dst");
             string type = Request.Params.Get("type");
             ElecrocSvc es = ElecrocSvc.Instance;
-            string profileDir = es.ServerRoot + "/Resources/Profile/" + dst;
+            string profileDir = es.ServerRoot + "/Resources/profile/" + dst;
             
             DirectoryInfo dir = new DirectoryInfo(profileDir);
             string postfix = "";
@@ -366,7 +366,7 @@ namespace Beldevo.Brabetra.Client
             string type = Request.Params.Get("type");
 
             ElecrocSvc es = ElecrocSvc.Instance;
-            string profileDir = es.ServerRoot + "\\Resources\\Profile" + "\\" + "icc" + "\\" + type;
+            string profileDir = es.ServerRoot + "\\Resources\\profile" + "\\" + "icc" + "\\" + type;
 
             DirectoryInfo dir = new DirectoryInfo(profileDir);
             FileInfo[] files = dir.GetFiles();

@@ -386,8 +386,8 @@ namespace Beldevo.Brabetra.Client
     [DataContract] public class BackupingJob : ClientRequest { [DataMember] public int JobID; [DataMember] public string saveDir; }
     [DataContract] public class NodeResInfo : ClientRequest { [DataMember] public int JobID; [DataMember] public string ResFilePath; }
     [DataContract] public class BackupRet : ServerReturn { [DataMember] public bool Sucessed; [DataMember] public char[] FileName; }
-    [DataContract] public class RestoringJob : ClientRequest { [DataMember] public int JobID; [DataMember] public string ResFilePath; [DataMember] public int OldJObID; [DataMember] public string NodeJTPMap; }
-    [DataContract] public class Restore46Job : ClientRequest { [DataMember] public int JobID; [DataMember] public string NodeJTPMap; [DataMember] public string SkeletonFile; }
+    [DataContract] public class RestoringJob : ClientRequest { [DataMember] public int JobID; [DataMember] public string ResFilePath; [DataMember] public int OldJObID; [DataMember] public List<int[]> NodeJTPMap; }
+    [DataContract] public class Restore46Job : ClientRequest { [DataMember] public int JobID; [DataMember] public List<int[]> NodeJTPMap; [DataMember] public string SkeletonFile; }
     [DataContract] public class RestoreRet : ServerReturn { [DataMember] public bool Successed; }
     [DataContract] public class BackupMarks : ClientRequest { [DataMember] public string path; }
     [DataContract] public class ZipRequest : ClientRequest { [DataMember] public int NodeID; [DataMember] public int ProcID; [DataMember] public int JobID; [DataMember] public int ResIn; [DataMember] public string PathName; }

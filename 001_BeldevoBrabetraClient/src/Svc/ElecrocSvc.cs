@@ -117,6 +117,12 @@ namespace Beldevo.Brabetra
             return svc.Process();
         }
 
+        /// <summary>The server's events after the given event ID.</summary>
+        public Beldevo.Brabetra.JobSys.QueuedEvent[] FetchEvents(int eventID)
+        {
+            return Beldevo.Brabetra.JobSys.EventQueue.Fetch(eventID);
+        }
+
         /// <summary>The folder of a job, ending in a backslash.</summary>
         public static string JobPath(int jobID)
         {

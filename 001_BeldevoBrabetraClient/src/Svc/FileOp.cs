@@ -31,6 +31,7 @@ namespace Beldevo.Brabetra
                     // The job's shortcut (name.lnk in JobAlias) holds the path of its folder.
                     Directory.CreateDirectory(ElecrocSvc.Instance.JobAlias);
                     File.WriteAllText(ElecrocSvc.JobAliasPath(_args[1]) + ".lnk", jobPath);
+                    Beldevo.Brabetra.JobSys.EventQueue.Post(nameof(FileOpEnum.EVT_BUILD_JOB_DIR), _args);
                     return true;
             }
             return false;

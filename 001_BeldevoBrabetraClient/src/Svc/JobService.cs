@@ -134,6 +134,27 @@ namespace Beldevo.Brabetra.JobSvc.TicketSvc
 namespace Beldevo.Brabetra.JobSvc
 {
     /// <summary>
+    /// What deleting a job answers: the results of the DelJobInfo procedure (0, or 1 for a job
+    /// that does not exist) and of the checks before it, as WrapperJob.DelJob numbers them.
+    /// </summary>
+    public enum DeleteJobEnum
+    {
+        DELETE_JOB_SUCC = 0,
+        DELETE_JOB_NONE_EXIST = 1,
+        /// <summary>The job still has processes that have not finished.</summary>
+        DELETE_JOB_UNFINISHED = 2,
+        /// <summary>The job is not idle (Jobs.brdStatus).</summary>
+        DELETE_JOB_STATUS_ERROR = 3,
+    }
+
+    /// <summary>Values of Jobs.brdStatus.</summary>
+    public enum JobDBCID
+    {
+        /// <summary>Published and idle: the job may be deleted (JobStatus.Normal).</summary>
+        JOB_PUBLISH_STATUS_PPZDONE = 0,
+    }
+
+    /// <summary>
     /// A job of the server as a page holds it: its folder, its lock and its ticket.
     /// </summary>
     public class JobService
@@ -249,6 +270,28 @@ namespace Beldevo.Brabetra.JobSvc
                 if (Scalar("SELECT COUNT(*) FROM Resources WHERE ID = @ResID AND JobID = @JobID AND NodeID = @NodeID", "@ResID", id, "@NodeID", nodeID) > 0)
                     DeleteResource(id.ToString());
             }
+        }
+
+        /// <summary>Puts the node's output (the resources it made) in the given order.</summary>
+        public void SetNodeOutput(int nodeID, int[] resIDs)
+        {
+            Renumber("UPDATE Resources SET Inx = @Inx WHERE ID = @ID AND NodeID = @NodeID AND JobID = @JobID", resIDs, nodeID);
+        }
+
+        /// <summary>Orders the node's input by the time its resources were last updated.</summary>
+        public void SortNodeInputByTime(int nodeID, bool descent)
+        {
+            int[] ids = Ids("SELECT i.ID FROM NodeResIn i JOIN Resources r ON r.ID = i.ResID WHERE i.NodeID = @NodeID AND r.JobID = @JobID ORDER BY r.LastUpdate"
+                + (descent ? " DESC" : "") + ", i.Inx", nodeID);
+            Renumber("UPDATE NodeResIn SET Inx = @Inx WHERE ID = @ID AND NodeID = @NodeID", ids, nodeID);
+        }
+
+        /// <summary>Orders the node's output by the time its resources were last updated.</summary>
+        public void SortNodeOutputByTime(int nodeID, bool descent)
+        {
+            int[] ids = Ids("SELECT ID FROM Resources WHERE NodeID = @NodeID AND JobID = @JobID ORDER BY LastUpdate"
+                + (descent ? " DESC" : "") + ", Inx", nodeID);
+            SetNodeOutput(nodeID, ids);
         }
 
         /// <summary>Removes a node from the job, with its links.</summary>
@@ -370,6 +413,43 @@ namespace Beldevo.Brabetra.JobSvc
                     trans.Commit();
                 }
             }
+        }
+
+        /// <summary>Gives the rows of the IDs the indexes 0, 1, 2... in their order.</summary>
+        private void Renumber(string update, int[] ids, int nodeID)
+        {
+            using (var conn = new SqlConnection(Beldevo.Brabetra.Common.DBConnectionString))
+            {
+                conn.Open();
+                using (SqlTransaction trans = conn.BeginTransaction())
+                {
+                    for (int i = 0; i < ids.Length; i++)
+                    {
+                        using (SqlCommand cmd = Command(update, conn, new object[] { "@Inx", i, "@ID", ids[i], "@NodeID", nodeID }))
+                        {
+                            cmd.Transaction = trans;
+                            cmd.ExecuteNonQuery();
+                        }
+                    }
+                    trans.Commit();
+                }
+            }
+        }
+
+        private int[] Ids(string sql, int nodeID)
+        {
+            var ids = new List<int>();
+            using (var conn = new SqlConnection(Beldevo.Brabetra.Common.DBConnectionString))
+            using (SqlCommand cmd = Command(sql, conn, new object[] { "@NodeID", nodeID }))
+            {
+                conn.Open();
+                using (IDataReader r = cmd.ExecuteReader())
+                {
+                    while (r.Read())
+                        ids.Add(r.GetInt32(0));
+                }
+            }
+            return ids.ToArray();
         }
 
         private int Scalar(string sql, params object[] parameters)

@@ -80,6 +80,51 @@ namespace Beldevo.Brabetra.Util
     }
 }
 
+namespace Beldevo.Brabetra.Util
+{
+    /// <summary>JTP types the pages switch on.</summary>
+    public static class ElecrocConstant
+    {
+        /// <summary>The screening JTP (JTPs.JTPType 162).</summary>
+        public const int JT162_SCREEN = 162;
+    }
+
+    public static class FileUtil
+    {
+        /// <summary>
+        /// The name of the file a resource was made from: its sources (Depends) are followed up
+        /// to the resource that has none, and that one's name is returned.
+        /// </summary>
+        public static string GetPdfOriginalFile(string resID)
+        {
+            int id = int.Parse(resID);
+            using (var conn = new System.Data.SqlClient.SqlConnection(Beldevo.Brabetra.Common.DBConnectionString))
+            {
+                conn.Open();
+                var seen = new HashSet<int>();
+                while (seen.Add(id))
+                {
+                    object source = Scalar(conn, "SELECT TOP 1 Source FROM Depends WHERE Destination = @ID", id);
+                    if (source == null || source == DBNull.Value)
+                        break;
+                    id = Convert.ToInt32(source);
+                }
+                object name = Scalar(conn, "SELECT Name FROM Resources WHERE ID = @ID", id);
+                return name == null || name == DBNull.Value ? "" : ((string)name).Trim();
+            }
+        }
+
+        private static object Scalar(System.Data.SqlClient.SqlConnection conn, string sql, int id)
+        {
+            using (var cmd = new System.Data.SqlClient.SqlCommand(sql, conn))
+            {
+                cmd.Parameters.AddWithValue("@ID", id);
+                return cmd.ExecuteScalar();
+            }
+        }
+    }
+}
+
 namespace Beldevo.Brabetra.Util.Backup
 {
     /// <summary>Sizes of jobs and of their TIFF output, in bytes.</summary>

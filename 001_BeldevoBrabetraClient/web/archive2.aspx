@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="Beldevo.Brabetra.Client.Archive2" %>

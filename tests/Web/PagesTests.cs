@@ -1,0 +1,239 @@
+using System;
+using System.Data.SqlClient;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Brabetra.Tests.Web
+{
+    /// <summary>The pages of the jobs, resources and files, asked over HTTP as the client asks them.</summary>
+    [Collection("registry")]
+    public class PagesTests : IClassFixture<WebHost>
+    {
+        readonly WebHost web;
+
+        public PagesTests(WebHost web)
+        {
+            this.web = web;
+        }
+
+        static object Sql(string sql, params object[] args)
+        {
+            using (var c = new SqlConnection("Data Source=127.0.0.1,1433;Initial Catalog=Elecroc;User ID=sa;Password=sa;Encrypt=false;Pooling=false"))
+            {
+                c.Open();
+                var cmd = new SqlCommand(sql, c);
+                for (int i = 0; i < args.Length; i++)
+                    cmd.Parameters.AddWithValue("@p" + i, args[i]);
+                return cmd.ExecuteScalar();
+            }
+        }
+
+        static string Name(string prefix)
+        {
+            return prefix + DateTime.Now.Ticks.ToString("x");
+        }
+
+        int CreateJob(string name)
+        {
+            string info = web.Get("job.aspx?act=create", "[JobInfo]\nJobName=" + name + "\nCreator=tester\nUserID=1\nPlanFinishTime=2026-01-01\n");
+            Assert.StartsWith("0\n[JobInfo]\nJobID=", info);
+            return int.Parse(info.Split('\n')[2].Substring(6));
+        }
+
+        [Fact]
+        public void JobsAreCreatedListedAnnouncedAndTheirTemplatesCounted()
+        {
+            string name = Name("job");
+            int id = CreateJob(name);
+            Assert.True(File.Exists(web.Server("jobs/" + id.ToString("X8") + "/jobinfo.ini")));
+            Assert.Contains("JobID=" + id + "\nJobName=" + name + "\n", web.Get("job.aspx?act=listjob"));
+            Assert.Equal("0\n" + id + "\n", web.Get("archive2.aspx?act=getJobID&jobName=" + name));
+            Assert.Matches("<Event ID=\"\\d+\" Type=\"EVT_BUILD_JOB_DIR\" Time=\"[^\"]+\">\\s*<Arg>" + id + "</Arg>\\s*<Arg>" + name + "</Arg>",
+                web.Get("EventEntry.aspx?act=fetch&eventID=0"));
+
+            File.WriteAllText(web.Server("jobs/" + id.ToString("X8") + "/imposetpl/a.tpl"), Impo.ImpoFixture.Xml);
+            Assert.Contains("Name=a.tpl\n", web.Get("job.aspx?act=listtpl&jobID=" + id));
+            Assert.Contains("PageNumber=4\n", web.Get("job.aspx?act=listtpl&jobID=" + id));
+        }
+
+        [Fact]
+        public void UploadedTemplatesAreRegisteredWithTheirPageCounts()
+        {
+            string dir = web.Server("Upload/tplmgr/");
+            Directory.CreateDirectory(dir);
+            const string jdf = "<JDF Version='1.2'><ResourcePool><Layout><Signature><Sheet>"
+                + "<Surface Side='Front' SurfaceContentsBox='0 0 20 10'><ContentObject Ord='0' CTM='1 0 0 1 0 0' ClipBox='0 0 10 10'/>"
+                + "<ContentObject Ord='1' CTM='1 0 0 1 10 0' ClipBox='10 0 20 10'/></Surface>"
+                + "<Surface Side='Back' SurfaceContentsBox='0 0 20 10'><ContentObject Ord='2' CTM='1 0 0 1 0 0' ClipBox='0 0 10 10'/></Surface>"
+                + "</Sheet></Signature></Layout><RunList ID='Pages'/><RunList ID='Marks'/></ResourcePool></JDF>";
+            string q = "TemplateManager.aspx?act=upload&user=tplmgr&type=0&userid=1&path=" + Uri.EscapeDataString(dir) + "&filename=";
+            Assert.Equal("0\n", web.Get(q + "t.tpl", Impo.ImpoFixture.Xml));
+            Assert.Equal("0\n", web.Get(q + "l.jdf", jdf));
+            string list = web.Get("TemplateManager.aspx?act=listtpl");
+            Assert.Matches(@"Name=t\.tpl\nPath=" + Regex.Escape(dir) + @"\n(.*\n){2}PageNumber=4\n", list);
+            Assert.Matches(@"Name=l\.jdf\nPath=" + Regex.Escape(dir) + @"\n(.*\n){2}PageNumber=3\n", list);
+        }
+
+        [Fact]
+        public void LicenceChecksRefuse()
+        {
+            Assert.StartsWith("-4#", web.Get("login.aspx?act=login&user=administrator&pwd="));
+            Assert.Equal("-3\n", web.Get("verify.aspx?act=isAuthorized&clientName=pc1"));
+            Assert.Equal("0\n0\n", web.Get("StdJDF/Licence.aspx?act=getLicence"));
+        }
+
+        [Fact]
+        public void ClientsAreSavedListedAndKicked()
+        {
+            string guid = Name("g");
+            Assert.Equal("0\n", web.Get("ClientManager.aspx?act=save&ip=127.0.0.1&machinename=pc1&guid=" + guid));
+            Assert.Contains("\"machineName\":\"pc1\",\"guid\":\"" + guid + "\"", web.Get("ClientManager.aspx?act=list"));
+            web.Get("ClientManager.aspx?act=kickbyguid&guid=" + guid);
+            Assert.DoesNotContain(guid, web.Get("ClientManager.aspx?act=list"));
+        }
+
+        [Fact]
+        public void NodeResourcesAreOrderedSortedByTimeAndDeleted()
+        {
+            int job = CreateJob(Name("res"));
+            int node = Convert.ToInt32(Sql("INSERT INTO Nodes (NodeID, JobID) VALUES (1, @p0); SELECT SCOPE_IDENTITY()", job));
+            var res = new int[3];
+            for (int i = 0; i < 3; i++)
+            {
+                res[i] = Convert.ToInt32(Sql("INSERT INTO Resources (Name, Type, JobID, NodeID, Inx, LastUpdate) VALUES ('r', 2, @p0, @p1, @p2, @p3); SELECT SCOPE_IDENTITY()",
+                    job, node, i, new DateTime(2026, 1, 3 - i)));
+                Sql("INSERT INTO NodeResIn (NodeID, ResID, Inx) VALUES (@p0, @p1, @p2)", node, res[i], i);
+            }
+            Func<string, int, object> inx = (table, r) => Sql("SELECT Inx FROM " + table + " WHERE " + (table == "Resources" ? "ID" : "ResID") + " = @p0", r);
+            string q = "local.aspx?jobID=" + job + "&nodeID=" + node + "&act=";
+
+            Assert.Equal("0\n", web.Get(q + "saveoutput", res[1] + "|Page\n" + res[2] + "\n" + res[0] + "\n"));
+            Assert.Equal(new object[] { 2, 0, 1 }, Array.ConvertAll(res, r => inx("Resources", r)));
+            web.Get(q + "sortoutput&descent=1");
+            Assert.Equal(new object[] { 0, 1, 2 }, Array.ConvertAll(res, r => inx("Resources", r)));
+            web.Get(q + "sortinput");
+            Assert.Equal(new object[] { 2, 1, 0 }, Array.ConvertAll(res, r => inx("NodeResIn", r)));
+
+            Assert.Equal("0\n0\n", web.Get(q + "deleteCheckLine", res[0] + "\n"));
+            Assert.Equal(0, Convert.ToInt32(Sql("SELECT COUNT(*) FROM Resources WHERE ID = @p0", res[0])));
+            Assert.StartsWith("-1\nno resource\n", web.Get(q + "deleteCheckLine", ""));
+        }
+
+        [Fact]
+        public void InkSavePlansAreSavedExportedImportedAndDeleted()
+        {
+            string icc = web.Server("SERVER/Resources/profile/icc/cmyk/");
+            Directory.CreateDirectory(icc);
+            File.WriteAllText(icc + "in.icc", "cmyk profile");
+            File.WriteAllText(icc + "out.icc", "press profile");
+            string plan = Name("plan"), dir = web.Server("SERVER/Resources/profile/icc/inksave/" + plan + "/");
+            string ini = "[ICC]\nCMYKInputIccFile=cmyk\\in.icc\nDestIccFile=cmyk\\out.icc\n[InkSave]\nTAC=300\n";
+            string q = "InkSave.aspx?planName=" + plan + "&act=";
+
+            // New parameters make the plan's profiles anew; the plan takes them when finished.
+            Assert.Equal("0\n1\n", web.Get(q + "saveParams", ini));
+            Assert.Equal("0\nTrue\n", web.Get(q + "check"));
+            Assert.Equal("0\nFinished|100\n", web.Get(q + "getStatus"));
+            web.Get(q + "finish");
+            Assert.Equal("cmyk profile", File.ReadAllText(dir + "cmyk_src"));
+            Assert.Equal("0\nFalse\n", web.Get(q + "check"));
+            Assert.Equal("0\n0\n", web.Get(q + "saveParams", ini));
+            Assert.Equal("0\n1\n", web.Get(q + "saveParams", ini.Replace("300", "280")));
+            web.Get(q + "cancel&force=false");
+            Assert.Contains("TAC=300", web.Get(q + "getParams"));
+            Assert.Matches("\n" + plan + @"\|\d{4}-", web.Get("InkSave.aspx?act=listplan"));
+
+            string copy = plan + "b";
+            string xml = web.Get(q + "export");
+            Assert.Equal("0\n", web.Get("InkSave.aspx?act=import&blockCount=1&blockIndex=0&importSrcIcc=false&planName=" + copy, xml));
+            Assert.Equal("press profile", File.ReadAllText(web.Server("SERVER/Resources/profile/icc/inksave/" + copy + "/dest_src")));
+            Assert.Equal("0\n", web.Get("InkSave.aspx?act=delete&planName=" + copy));
+            Assert.Equal("-1\n", web.Get("InkSave.aspx?act=delete&planName=" + copy));
+            Assert.StartsWith("-1\nInvalid name", web.Get("InkSave.aspx?act=getParams&planName=..%2F.."));
+        }
+
+        [Fact]
+        public void ClientFoldersAreMappedAndListedAndIccProfilesRead()
+        {
+            string user = Name("u");
+            Directory.CreateDirectory(web.Server("Upload/" + user + "/sub"));
+            Assert.Equal("0\nsub?\n", web.Get("filesysutil.aspx?act=lsdir&dir=file:Upload\\" + user));
+            Assert.EndsWith(@"\run\server\Upload\" + user, web.Get("filesysutil.aspx?act=mappath&path=file:Upload\\" + user));
+            Assert.Equal("True", web.Get("filesysutil.aspx?act=netPathExists&netPath=" + Uri.EscapeDataString(web.Server("Upload"))));
+
+            byte[] header = new byte[128];
+            Encoding.ASCII.GetBytes("CMYKLab ").CopyTo(header, 16);
+            Assert.Equal("0\n", web.Get("filesysutil.aspx?act=import&type=cmyk&fileName=" + user + ".icc", Encoding.GetEncoding(28591).GetString(header)));
+            Assert.Contains("\n" + user + ".icc\n", web.Get("filesysutil.aspx?act=checkIccExists&type=cmyk"));
+            Assert.Equal("0\nCMYKLab \n", web.Get("filesysutil.aspx?act=iccColorMode", web.Server("SERVER/Resources/profile/icc/cmyk/" + user + ".icc")));
+        }
+
+        [Fact]
+        public void ArchivedPdfResourcesAreGroupedUnderTheirProcessAndOriginalFile()
+        {
+            int job = CreateJob(Name("arc"));
+            int src = Convert.ToInt32(Sql("INSERT INTO Resources (Name, Type, JobID, NodeID) VALUES ('orig.pdf', 1, @p0, 0); SELECT SCOPE_IDENTITY()", job));
+            int page = Convert.ToInt32(Sql("INSERT INTO Resources (Name, Type, JobID, NodeID) VALUES ('p1', 2, @p0, 0); SELECT SCOPE_IDENTITY()", job));
+            Sql("INSERT INTO Depends (Source, Destination) VALUES (@p0, @p1)", src, page);
+            string skeleton = web.Server("jobs/" + job.ToString("X8") + "/Skeleton.xml");
+            File.WriteAllText(skeleton, "<Skeleton><Node NodeID='1'><JtpRef JtpType='100'/><ResOut><Resource ResID='" + page + "'/></ResOut></Node></Skeleton>");
+
+            Assert.Equal("0\n", web.Get("archive2.aspx?act=convertPdfResource41&jobID=" + job));
+            string proc = Regex.Match(File.ReadAllText(skeleton), "<Process ProcID=\"(\\d+)\">\\s*<OrigFile FileName=\"orig.pdf\">\\s*<Resource ResID=\"" + page + "\"").Groups[1].Value;
+            Assert.NotEqual("", proc);
+            Assert.Equal("getholdresourcelist Start\n" + page + "\n", web.Get("ProcessInfo.aspx?act=getresourcelist&jobID=" + job + "&procID=" + proc));
+            Assert.Equal("getholdresourcelist Start\njdf is not exist!\n", web.Get("ProcessInfo.aspx?act=getresourcelist&jobID=" + job + "&procID=0"));
+        }
+
+        [Fact]
+        public void TicketFilesAreImportedListedAndTheirDescriptionSaved()
+        {
+            string ticket = Name("t");
+            Assert.Equal("0\n0\n", web.Get("Archive/Archive.aspx?act=importRes&refType=ticket&mode=0&path=" + ticket + "/a.xml", "<a/>"));
+            Assert.Contains(ticket + "/a.xml", web.Get("ticket.aspx?act=listTicketFiles&ticketName=" + ticket).Replace('\\', '/'));
+            File.WriteAllText(web.Server("SERVER/jt/jt.ini"), "");
+            Assert.Equal("0\n", web.Get("JT.aspx?act=saveTicketDes", "[" + ticket + "]\nDes=d\n"));
+            Assert.Contains("Des=d", File.ReadAllText(web.Server("SERVER/jt/jt.ini")));
+            Assert.Equal("0\n", web.Get("JT.aspx?act=deletetemplate&name=" + ticket));
+            Assert.False(Directory.Exists(web.Server("SERVER/jt/" + ticket)));
+            Assert.StartsWith("-1\nparameter error", web.Get("JT.aspx?act=deletetemplate&name=..%2Fjobs"));
+        }
+
+        [Fact]
+        public void JtpBalanceIsSavedAndLoaded()
+        {
+            int jtp = Convert.ToInt32(Sql("INSERT INTO JTPs (JTPName, JTPType, WorkCLSID) VALUES ('bal', 16, @p0); SELECT SCOPE_IDENTITY()", Guid.NewGuid()));
+            Assert.Equal("0\n0\n", web.Get("JTPProerty.aspx?act=savejtpblance&useblance=1&blanceID=7&jtpID=" + jtp));
+            Assert.Equal("0\n1#7\n", web.Get("JTPProerty.aspx?act=loadjtpblance&jtpID=" + jtp));
+            Assert.Contains("JtpID=" + jtp + "\nName=bal\nJtpType=16\n", web.Get("JTPProerty.aspx?act=listjtp"));
+        }
+
+        [Fact]
+        public void NameTemplatesAndTrayNamesAreKept()
+        {
+            string q = "ImposRes.aspx?act=manager&filename=n.xml&type=";
+            web.Get(q + "upload", "<Rule/>");
+            Assert.Equal("0\n1", web.Get(q + "check"));
+            Assert.Equal("<Rule/>\n", web.Get(q + "download"));
+            Directory.CreateDirectory(web.Server("SERVER/jtp"));
+            File.WriteAllText(web.Server("SERVER/jtp/TrayNameList.xml"), "<List num='2'><Value0 str='A4'/><Value1 str='A3'/></List>");
+            Assert.Equal("[PageTypeList]\npageType=A4\fA3", web.Get("jtpparam.aspx?act=loadtraynamelist&param=" + Uri.EscapeDataString("[BasicParam]\noper=get")));
+        }
+
+        [Fact]
+        public void PagesAnswerMissingParametersAndUnknownActs()
+        {
+            Assert.Equal("", web.Get("job.aspx"));
+            Assert.StartsWith("-1\nSystem.Exception: Invalid Action Argument", web.Get("job.aspx?act=nothing"));
+            Assert.Equal("param error\n", web.Get("archive2.aspx?act=nothing"));
+            Assert.Equal("parameter error!\n", web.Get("verify.aspx?act=nothing"));
+            Assert.StartsWith("-1\nIllegal Argument Exception", web.Get("TiffPreviewNew.aspx?act=nothing"));
+            Assert.StartsWith("-1\nValue cannot be null", web.Get("local.aspx?act=sortinput"));
+            Assert.StartsWith("-1\nSystem.ArgumentNullException", web.Get("JTPProerty.aspx?act=loadjtpblance"));
+            Assert.StartsWith("-1\n", web.Get("ProcessInfo.aspx?act=gang&jobID=1&nodeID=1&userID=1", "5\n"));
+            Assert.StartsWith("0\n-1\n", web.Get("Composer.aspx?act=addNode&jobID=1"));
+        }
+    }
+}

@@ -163,6 +163,7 @@ namespace Brabetra.Tests.Web
             Assert.EndsWith(@"\run\server\Upload\" + user, web.Get("filesysutil.aspx?act=mappath&path=file:Upload\\" + user));
             Assert.Equal("True", web.Get("filesysutil.aspx?act=netPathExists&netPath=" + Uri.EscapeDataString(web.Server("Upload"))));
 
+            Directory.CreateDirectory(web.Server("SERVER/Resources/profile/icc/cmyk"));
             byte[] header = new byte[128];
             Encoding.ASCII.GetBytes("CMYKLab ").CopyTo(header, 16);
             Assert.Equal("0\n", web.Get("filesysutil.aspx?act=import&type=cmyk&fileName=" + user + ".icc", Encoding.GetEncoding(28591).GetString(header)));
@@ -178,8 +179,9 @@ namespace Brabetra.Tests.Web
             int page = Convert.ToInt32(Sql("INSERT INTO Resources (Name, Type, JobID, NodeID) VALUES ('p1', 2, @p0, 0); SELECT SCOPE_IDENTITY()", job));
             Sql("INSERT INTO Depends (Source, Destination) VALUES (@p0, @p1)", src, page);
             string skeleton = web.Server("jobs/" + job.ToString("X8") + "/Skeleton.xml");
-            File.WriteAllText(skeleton, "<Skeleton><Node NodeID='1'><JtpRef JtpType='100'/><ResOut><Resource ResID='" + page + "'/></ResOut></Node></Skeleton>");
+            File.WriteAllText(skeleton, "<Skeleton><Node NodeID='1'><JtpRef JtpType='100'/><ResIn><ResRef ResID='Page:Pages\\" + page + "'/></ResIn><ResOut><Resource ResID='" + page + "'/></ResOut></Node></Skeleton>");
 
+            Assert.Equal("0\n0\n", web.Get("CheckResRef.aspx?act=check&nodeID=1&jobID=" + job));
             Assert.Equal("0\n", web.Get("archive2.aspx?act=convertPdfResource41&jobID=" + job));
             string proc = Regex.Match(File.ReadAllText(skeleton), "<Process ProcID=\"(\\d+)\">\\s*<OrigFile FileName=\"orig.pdf\">\\s*<Resource ResID=\"" + page + "\"").Groups[1].Value;
             Assert.NotEqual("", proc);

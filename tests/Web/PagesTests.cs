@@ -213,7 +213,7 @@ namespace Brabetra.Tests.Web
         }
 
         [Fact]
-        public void NameTemplatesAndTrayNamesAreKept()
+        public void NameTemplatesTrayNamesAndPdfToolInputsAreKept()
         {
             string q = "ImposRes.aspx?act=manager&filename=n.xml&type=";
             web.Get(q + "upload", "<Rule/>");
@@ -222,6 +222,12 @@ namespace Brabetra.Tests.Web
             Directory.CreateDirectory(web.Server("SERVER/jtp"));
             File.WriteAllText(web.Server("SERVER/jtp/TrayNameList.xml"), "<List num='2'><Value0 str='A4'/><Value1 str='A3'/></List>");
             Assert.Equal("[PageTypeList]\npageType=A4\fA3", web.Get("jtpparam.aspx?act=loadtraynamelist&param=" + Uri.EscapeDataString("[BasicParam]\noper=get")));
+
+            int job = CreateJob(Name("pdft"));
+            string tool = "PDFToolJTP.aspx?nodeID=3&jobID=" + job + "&act=";
+            web.Get(tool + "addNode");
+            Assert.Equal("0\n", web.Get(tool + "writeRefIn", "21\n"));
+            Assert.Matches(@"^0\nPage:Pages\\21\|21\|.*\\Jobs\\" + job.ToString("X8") + @"\\Pages\|Finish\n$", web.Get(tool + "getInputList"));
         }
 
         [Fact]

@@ -8,6 +8,7 @@ using Beldevo.Brabetra.Process.Impo;
 using System.IO;
 using Beldevo.Brabetra.Impo.Render;
 using Beldevo.Brabetra.Services;
+using Beldevo.Brabetra.Stock;
 using Beldevo.Brabetra.JTP.SimpleJTP.Impose.JDF;
 namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose
 {

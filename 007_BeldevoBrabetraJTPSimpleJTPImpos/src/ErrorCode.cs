@@ -17,6 +17,12 @@ namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose
         Mix_Mark = 8,
         PageNumTooLittle =9,
         MergePdfFail=10,
-        UnKnownError =99
+        Aborted = 11,
+        UnKnownError =99,
+        // The names the booklet imposition gives these codes.
+        TemplateError = ReadTplFail,
+        NotSameAndBlank = TemplateNumError,
+        AnyPDFing = MergePdfFail,
+        Anyways = UnKnownError
     }
 }

@@ -11,6 +11,9 @@ namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose
     /// </summary>
     public class ImpoParam
     {
+        /// <summary>The indexes of x and y in the offsets and creeps (MoveOdd, MoveEven, InnerCreep, OuterCreep).</summary>
+        public const int OFFSET_X = 0;
+        public const int OFFSET_Y = 1;
         public IList<int> PageIDs;
         public string NameFormat;
         public bool DrawFold;

@@ -7,7 +7,6 @@ using System.Linq;
 using Beldevo.Collections;
 using Beldevo.Brabetra;
 using Beldevo.Brabetra.DB;
-using Beldevo.Brabetra.DB.Model;
 using Beldevo.Brabetra.Impo;
 using Beldevo.Brabetra.Impo.Render;
 using Beldevo.Brabetra.JTP;

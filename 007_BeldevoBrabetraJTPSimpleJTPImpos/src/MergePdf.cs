@@ -1,16 +1,12 @@
-using CommonJTP;
-using DocGen;
 using Beldevo.Interop;
 using Beldevo.Brabetra;
 using Beldevo.PDF;
-using Beldevo.Services;
 using Beldevo.Collections;
 using System;
 using System.Linq;
 using System.IO;
 using Beldevo.Brabetra.JTP.SimpleJTP;
 using Beldevo.Brabetra.JTP.SimpleJTP.JDF;
-using Beldevo.BeldevoXML;
 using Beldevo.Brabetra.DB;
 
 namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose

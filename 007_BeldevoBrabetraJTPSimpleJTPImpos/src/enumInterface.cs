@@ -1,6 +1,5 @@
 using Beldevo.Brabetra.Impo;
 using Beldevo.Brabetra.JTP.SimpleJTP.Impose;
-using Beldevo.Interop.COM;
 using System;
 using System.Runtime.InteropServices;
 using Beldevo.Brabetra.Stock;
@@ -20,7 +19,8 @@ namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose
     public enum ImposeType
     {
         Stacking,
-        Booklet
+        Booklet,
+        None = Stacking
     }
     public enum BindingDirection
     {
@@ -35,7 +35,8 @@ namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose
         /// </summary>
         None=0,
         LongSideTurn=1,
-        ShortSideTurn=2
+        ShortSideTurn=2,
+        Simple = None
     }
     public enum BindingMethod
     {
@@ -48,12 +49,20 @@ namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose
         LineSaddleStitch,
         StackStich,
         InflexedStitch,
-        StackAndSaddleStich
+        StackAndSaddleStich,
+        // The names the imposition and the booklet give perfect binding.
+        Perfect = PerfectBound,
+        LeftStitch = PerfectBound
     }
     public enum PageAlignment
     {
         Center,
         AlignToSpine
+    }
+    /// <summary>The page alignments as the booklet template generator names them.</summary>
+    public static class Alignment
+    {
+        public const PageAlignment Center = PageAlignment.Center;
     }
     
 }

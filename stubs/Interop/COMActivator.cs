@@ -94,16 +94,22 @@ namespace Beldevo.Interop
             return exeHost;
         }
 
+        /// <summary>A new host inside this process, for the caller's own objects.</summary>
+        public static IComHost CreateInprocHost()
+        {
+            return new NamedHost();
+        }
+
         /// <summary>Makes an instance of T and hosts it under the name of its class.</summary>
-        public static object HostCOM<T>(IComHost host) where T : new()
+        public static T HostCOM<T>(IComHost host) where T : new()
         {
             return HostCOM<T>(host, typeof(T).FullName);
         }
 
         /// <summary>Makes an instance of T and hosts it under the name.</summary>
-        public static object HostCOM<T>(IComHost host, string name) where T : new()
+        public static T HostCOM<T>(IComHost host, string name) where T : new()
         {
-            object obj = new T();
+            T obj = new T();
             host.Add(name, obj);
             return obj;
         }

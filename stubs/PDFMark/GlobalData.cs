@@ -21,6 +21,9 @@ namespace Beldevo.PDFMark
             DEVCOLORMODE_NONE = 0,
             DEVCOLORMODE_RGB = 1,
             DEVCOLORMODE_CMYK = 2,
+            DEVICECOLORMODE_NONE = DEVCOLORMODE_NONE,
+            DEVICECOLORMODE_RGB = DEVCOLORMODE_RGB,
+            DEVICECOLORMODE_CMYK = DEVCOLORMODE_CMYK,
         }
 
         public enum STANDARDMARK_POS
@@ -32,6 +35,11 @@ namespace Beldevo.PDFMark
             MARK_POS_OTHER = 3,
             /// <summary>In the middle of a book's spread.</summary>
             MARK_POS_MID = 4,
+            STANDARDMARK_POS_Default = MARK_POS_BOTTOM,
+            STANDARDMARK_POS_Top = MARK_POS_UP,
+            STANDARDMARK_POS_middle = MARK_POS_MIDDLE,
+            STANDARDMARK_POS_edge = MARK_POS_OTHER,
+            STANDARDMARK_POS_bookmiddle = MARK_POS_MID,
         }
     }
 

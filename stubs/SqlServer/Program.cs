@@ -1,6 +1,6 @@
 // Stand-in for Microsoft SQL Server: the program. Listens on 127.0.0.1 (port 1433 unless --port
-// says otherwise) and serves one database (--database, "Elecroc" by default) kept in one SQLite
-// file (--db). With --load script.sql it first runs that T-SQL script (batches split at GO lines)
+// says otherwise) and serves one database (--database, "Elecroc" by default; --alias gives it
+// another name it answers to) kept in one SQLite file (--db). With --load script.sql it first runs that T-SQL script (batches split at GO lines)
 // when the file does not exist yet.
 //   dotnet SqlServer.dll --db run/server/Elecroc.db --load 006_BeldevoBrabetra/db/Elecroc.sql
 using System;
@@ -14,6 +14,7 @@ namespace Brabetra.SqlServer
     class Server
     {
         public string Name = Environment.MachineName, Database = "Elecroc", DbPath = "Elecroc.db";
+        public readonly System.Collections.Generic.List<string> Aliases = new System.Collections.Generic.List<string>();
 
         static int Main(string[] args)
         {
@@ -26,6 +27,7 @@ namespace Brabetra.SqlServer
                     case "--port": port = int.Parse(args[i + 1]); break;
                     case "--db": server.DbPath = Path.GetFullPath(args[i + 1]); break;
                     case "--database": server.Database = args[i + 1]; break;
+                    case "--alias": server.Aliases.Add(args[i + 1]); break;
                     case "--load": load = args[i + 1]; break;
                     default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
                 }

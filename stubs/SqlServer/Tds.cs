@@ -445,7 +445,8 @@ namespace Brabetra.SqlServer
             SqlError err = null;
             if (integrated)
                 err = new SqlError(18452, "Login failed. The login is from an untrusted domain and cannot be used with Integrated authentication.", 14);
-            else if (db.Length > 0 && !string.Equals(db, server.Database, StringComparison.OrdinalIgnoreCase))
+            else if (db.Length > 0 && !string.Equals(db, server.Database, StringComparison.OrdinalIgnoreCase)
+                && !server.Aliases.Exists(o => string.Equals(db, o, StringComparison.OrdinalIgnoreCase)))
                 err = new SqlError(4060, "Cannot open database \"" + db + "\" requested by the login. The login failed.", 11);
             if (err != null)
             {

@@ -90,6 +90,15 @@ namespace Beldevo.Workflow.Document
         }
     }
 
+    public static class DefaultDocAdapterAct
+    {
+        /// <summary>A new product document of that name; tags are the properties it starts with (none here).</summary>
+        public static IDocAdapter2 Activate(string name, IProperties tags)
+        {
+            return DefaultDocAdapter.Activate(name);
+        }
+    }
+
     /// <summary>A document item that holds data.</summary>
     [Serializable]
     public class ProductItem : IDocItem

@@ -124,6 +124,13 @@ namespace Beldevo.Workflow.Process
             return doc == null ? default(T) : (T)doc.ItemData;
         }
 
+        /// <summary>The product of a submitted item (IExecItem.Product); null for any other item.</summary>
+        public static IDocAdapter2 Product(this IWorkItem item)
+        {
+            var exec = item as IExecItem;
+            return exec == null ? null : exec.Product();
+        }
+
         public static T IndexOf<T>(this IDividedWorkItem item)
         {
             return (T)item.DivideIndex;

@@ -171,8 +171,8 @@ namespace Beldevo.Workflow.Process
 
         /// <summary>
         /// Runs a submitted item: each input goes through the IWrapInputV chain; an input that a
-        /// divider splits is replaced by its parts, the others are leaves and run. The item
-        /// completes when all its leaves have.
+        /// divider splits is replaced by its parts, the others are leaves and run (the submitted
+        /// item itself when nothing divides it). The item completes when all its leaves have.
         /// </summary>
         public void Run(IWorkItem root)
         {
@@ -190,6 +190,8 @@ namespace Beldevo.Workflow.Process
                     var head = CurrentFilters.Head<IWrapInputV>();
                     bool parted = head != null && head.Wrap(input, enqueue);
                     var work = input as IWorkItem;
+                    if (work == root && !parted)
+                        leaves.Add(root);
                     if (work == null || work == root)
                         continue;
                     (parted ? divided : leaves).Add(work);

@@ -35,6 +35,12 @@ namespace Beldevo.Workflow.Process
         void Complete(ItemStatus status);
     }
 
+    /// <summary>An operation that also tells the ID of its job (the platform's operations implement it).</summary>
+    public interface IOper2 : IOper
+    {
+        void GetJobID(out uint jobID);
+    }
+
     /// <summary>The resources of a job, as the platform keeps them.</summary>
     public interface IJobRes
     {
@@ -67,6 +73,26 @@ namespace Beldevo.Workflow.Process
             JobRes = res;
             Jdf = new XmlDocument { XmlResolver = null };
             Jdf.Load(JDFile);
+            var oper2 = oper as IOper2;
+            if (oper2 != null)
+            {
+                oper2.GetJobID(out id);
+                JobID = id;
+            }
+            // The platform submits a node's ticket with ID="Node{row ID}" on its root and
+            // ID="JTP{jtp ID}_{node number}" on the JDF inside it.
+            Root = Jdf.DocumentElement;
+            NodeRowID = IDAfter(Root.GetAttribute("ID"), "Node");
+            var jdf = Root.SelectSingleNode("JDF") as XmlElement;
+            string jdfID = jdf == null ? string.Empty : jdf.GetAttribute("ID");
+            NodeID = IDAfter(jdfID.Substring(jdfID.IndexOf('_') + 1), string.Empty);
+        }
+
+        static int IDAfter(string text, string prefix)
+        {
+            int id;
+            return text.StartsWith(prefix, StringComparison.Ordinal)
+                && int.TryParse(text.Substring(prefix.Length), out id) ? id : 0;
         }
 
         public IOper Oper { get; private set; }
@@ -82,6 +108,18 @@ namespace Beldevo.Workflow.Process
         public string JobName { get; private set; }
 
         public IJobRes JobRes { get; private set; }
+
+        /// <summary>The job's ID; 0 when the operation does not tell it (IOper2).</summary>
+        public uint JobID { get; private set; }
+
+        /// <summary>The row ID of the node (Node.ID) whose ticket this is.</summary>
+        public int NodeRowID { get; private set; }
+
+        /// <summary>The node's number within its job.</summary>
+        public int NodeID { get; private set; }
+
+        /// <summary>The root element of the job ticket.</summary>
+        public XmlElement Root { get; private set; }
 
         /// <summary>The job ticket, loaded from JDFile.</summary>
         public XmlDocument Jdf { get; private set; }

@@ -215,7 +215,7 @@ namespace Beldevo.Brabetra.Process.Compose.ext
                             {
                                 string Name = item.Key;
                                 float[] value = item.Value;
-                                PdfSpotColor c1 = new PdfSpotColor(Name, new CMYKColor(value[0], value[1], value[2], value[3]));
+                                PdfSpotColor c1 = new PdfSpotColor(Name, 1f, new CmykColor(value[0], value[1], value[2], value[3]));
                                 SpotColor spc1 = new SpotColor(c1, 1f);
                                 cb.SetColorFill(spc1);
                                 Phrase myText1 = new Phrase(Name, FontChinese);
@@ -258,7 +258,7 @@ namespace Beldevo.Brabetra.Process.Compose.ext
                             {
                                 string Name = item.Key;
                                 float[] value = item.Value;
-                                PdfSpotColor c1 = new PdfSpotColor(Name, new CMYKColor(value[0], value[1], value[2], value[3]));
+                                PdfSpotColor c1 = new PdfSpotColor(Name, 1f, new CmykColor(value[0], value[1], value[2], value[3]));
                                 SpotColor spc1 = new SpotColor(c1, 1f);
                                 cb.SetColorFill(spc1);
                                 Phrase myText = new Phrase(Name, FontChinese);

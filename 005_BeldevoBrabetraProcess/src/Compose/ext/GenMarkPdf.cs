@@ -79,7 +79,7 @@ namespace Beldevo.Brabetra.Process.Compose.ext
             Rectangle pagesize = new Rectangle(_fWidth, _fHeight);
             Document doc = new Document(pagesize);
             PdfWriter writer = PdfWriter.GetInstance(doc, new FileStream(strPdfName, FileMode.Create));
-            writer.SetPdfVersion(PdfWriter.PDF_VERSION_1_6);
+            writer.SetPdfVersion(PdfWriter.PdfVersion16);
             doc.Open();
             PdfContentByte cb = writer.DirectContent;
             if (cb == null)
@@ -196,16 +196,16 @@ namespace Beldevo.Brabetra.Process.Compose.ext
                 for (int i = 1, pagenum = reader.NumberOfPages; i <= pagenum; ++i)
                 {
                     PdfDictionary pagedict = reader.GetPageN(i);
-                    PdfIndirectReference f = pagedict.GetAsIndirectObject(PdfName.PARENT);
+                    PdfIndirectReference f = pagedict.GetAsIndirectObject(PdfName.Parent);
                     // The page's parent node in the page tree; its Kids array is stored on every
                     // page.
                     PdfDictionary namedept = (PdfDictionary)reader.GetPdfObject(f.Number); //获取父节点（节点树root）的数组
-                    PdfArray kids = namedept.GetAsArray(PdfName.KIDS); //获取父节点的所有字节点（页）
+                    PdfArray kids = namedept.GetAsArray(PdfName.Kids); //获取父节点的所有字节点（页）
                     PdfDictionary dict = new PdfDictionary();
                     // Page i carries ColorList[i-1], which relies on pages being written in
                     // ColorList order.
                     dict.Put(new PdfName("DeviceColorant"), new PdfString(ColorList[i - 1]));
-                    dict.Put(PdfName.PAGES, kids);
+                    dict.Put(PdfName.Pages, kids);
                     pagedict.Put(new PdfName("SeparationInfo"), dict);
                 }
                 stamper.Close();

@@ -38,13 +38,15 @@ namespace Beldevo.PDF
     {
         Document doc;
         PdfWriter writer;
+        FileStream output;
         readonly Dictionary<string, PdfReader> readers = new Dictionary<string, PdfReader>(StringComparer.OrdinalIgnoreCase);
 
         public void Create(string pathName)
         {
             Close();
             doc = new Document();
-            writer = PdfWriter.GetInstance(doc, new FileStream(pathName, FileMode.Create, FileAccess.Write));
+            output = new FileStream(pathName, FileMode.Create, FileAccess.Write);
+            writer = PdfWriter.GetInstance(doc, output);
         }
 
         public IMergeSheet CreateSheet(float[] bbox)
@@ -67,12 +69,14 @@ namespace Beldevo.PDF
                     doc.Open();
                 writer.PageEmpty = false;
                 doc.Close();
+                output.Dispose();
             }
             foreach (var r in readers.Values)
                 r.Close();
             readers.Clear();
             doc = null;
             writer = null;
+            output = null;
         }
 
         PdfReader Reader(string pathName)

@@ -65,19 +65,28 @@ namespace Beldevo.Workflow.Execute
 
     class Execution : IExecution
     {
+        readonly Workflow workflow;
         readonly List<Step> steps = new List<Step>();
         readonly List<Action<object>> completed = new List<Action<object>>();
         int running;
 
         public Execution(Workflow workflow)
         {
-            foreach (var host in workflow.Hosts)
-                steps.Add(new Step(this, (ProcessHost)host));
+            this.workflow = workflow;
         }
 
+        /// <summary>The step of the workflow's host of that index (steps added after the execution was made count too).</summary>
         public IExecStep this[int step]
         {
-            get { return steps[step]; }
+            get
+            {
+                lock (steps)
+                {
+                    while (steps.Count < workflow.Hosts.Count)
+                        steps.Add(new Step(this, (ProcessHost)workflow.Hosts[steps.Count]));
+                    return steps[step];
+                }
+            }
         }
 
         internal void Started()

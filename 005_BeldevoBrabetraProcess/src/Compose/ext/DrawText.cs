@@ -16,7 +16,7 @@ namespace Beldevo.Brabetra.Process.Compose.ext
         /// The font key is static, so a FontName accepted by one text mark stays in force for every
         /// later mark that gives no known name; unknown names never change it.
         /// </summary>
-        static string _strFont = "SimSun";
+        static string _strFont = "simsun";
         /// <summary>
         /// Keys are lower case because ParseXmlElem lowers FontName before lookup. The ",1" suffix
         /// selects a face inside a TrueType collection file.

@@ -115,11 +115,8 @@ namespace Beldevo.Brabetra.JTP
     [Serializable]
     public class SimpleHost : ChainedFilter<IProcessing>, IProcessing
     {
-        public IProcessHost Host { get; private set; }
-
         public ItemStatus Process(IProcessHost host, IWorkItem item)
         {
-            Host = host;
             var filters = host.Filters();
             var ctx = new ContextDict();
             var init = filters.Head<IInitFilter>();

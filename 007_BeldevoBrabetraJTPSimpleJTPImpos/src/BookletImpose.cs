@@ -613,7 +613,7 @@ namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose
                             {
                                 TotalPages = pageids.Count
                             });
-                            CheckBeforeRun.FeederSetDBT(tpls, ren.Feeder);
+                            CheckBeforeRun.FeederSetDBT(tpls, ren.PartFeeder[item.Key]);
                         }
                         else if (p.Binding == BindingMethod.InflexedStitch)
                         {

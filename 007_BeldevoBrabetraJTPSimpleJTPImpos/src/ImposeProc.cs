@@ -443,7 +443,7 @@ namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose {
                             ((FeederLineSaddleStitch)engine.PartFeeder[item.Key]).SetGroupCount(p.LineGroupNum);
                         } else if (p.Binding == BindingMethod.StackStich) {
                             engine.PartFeeder.Add(item.Key, new FeederOffsetStitch { TotalPages = pages.Count });
-                            CheckBeforeRun.FeederSetDBT(tpls, engine.Feeder);
+                            CheckBeforeRun.FeederSetDBT(tpls, engine.PartFeeder[item.Key]);
                         } else if (p.Binding == BindingMethod.InflexedStitch) {
                             engine.PartFeeder.Add(item.Key, new FeederSaddleInStitch { TotalPages = pages.Count });
                         } else if (p.Binding == BindingMethod.StackAndSaddleStich) {

@@ -8,6 +8,7 @@ using Beldevo.Brabetra.Process.Impo;
 using System.IO;
 using Beldevo.Brabetra.Impo.Render;
 using Beldevo.Brabetra.Services;
+using Beldevo.Brabetra.Stock;
 using Beldevo.Brabetra.JTP.SimpleJTP.Impose.JDF;
 namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose
 {
@@ -612,7 +613,7 @@ namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose
                             {
                                 TotalPages = pageids.Count
                             });
-                            CheckBeforeRun.FeederSetDBT(tpls, ren.Feeder);
+                            CheckBeforeRun.FeederSetDBT(tpls, ren.PartFeeder[item.Key]);
                         }
                         else if (p.Binding == BindingMethod.InflexedStitch)
                         {

@@ -7,7 +7,6 @@ using System.Linq;
 using Beldevo.Collections;
 using Beldevo.Brabetra;
 using Beldevo.Brabetra.DB;
-using Beldevo.Brabetra.DB.Model;
 using Beldevo.Brabetra.Impo;
 using Beldevo.Brabetra.Impo.Render;
 using Beldevo.Brabetra.JTP;
@@ -444,7 +443,7 @@ namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose {
                             ((FeederLineSaddleStitch)engine.PartFeeder[item.Key]).SetGroupCount(p.LineGroupNum);
                         } else if (p.Binding == BindingMethod.StackStich) {
                             engine.PartFeeder.Add(item.Key, new FeederOffsetStitch { TotalPages = pages.Count });
-                            CheckBeforeRun.FeederSetDBT(tpls, engine.Feeder);
+                            CheckBeforeRun.FeederSetDBT(tpls, engine.PartFeeder[item.Key]);
                         } else if (p.Binding == BindingMethod.InflexedStitch) {
                             engine.PartFeeder.Add(item.Key, new FeederSaddleInStitch { TotalPages = pages.Count });
                         } else if (p.Binding == BindingMethod.StackAndSaddleStich) {

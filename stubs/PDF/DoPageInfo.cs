@@ -1,5 +1,5 @@
-// Stand-in for Beldevo.PDF's DoPageInfoClass and CrypterObjClass, which the web service makes
-// itself: plain and standard-encrypted PDFs are read through iTextSharp.LGPLv2.Core. The maker's
+// Stand-in for Beldevo.PDF's DoPageInfoClass and CrypterObjClass, the maker's PDF page-information
+// component: plain and standard-encrypted PDFs are read through iTextSharp.LGPLv2.Core. The maker's
 // own encryption (filter FNRC_ELECROC) is only recognised: its key is not to be had, so
 // MoveElecrocEncrypt refuses.
 using System;
@@ -14,6 +14,9 @@ namespace Beldevo.PDF
 {
     public class DoPageInfoClass : IDoPageInfo
     {
+        static readonly PdfName SeparationInfo = new PdfName("SeparationInfo");
+        static readonly PdfName DeviceColorant = new PdfName("DeviceColorant");
+
         private string _path;
         private PdfReader _reader;
         private string _filter = "";
@@ -62,6 +65,31 @@ namespace Beldevo.PDF
         public string EncryptType()
         {
             return _filter;
+        }
+
+        public void IsSepPDF(int pageNo, ref int isSep)
+        {
+            isSep = Reader.GetPageN(pageNo).GetAsDict(SeparationInfo) != null ? 1 : 0;
+        }
+
+        public string GetSepName(int pageNo)
+        {
+            var info = Reader.GetPageN(pageNo).GetAsDict(SeparationInfo);
+            if (info == null)
+                return string.Empty;
+            var colorant = info.Get(DeviceColorant);
+            if (colorant is PdfName)
+                return PdfName.DecodeName(colorant.ToString());
+            return colorant == null ? string.Empty : ((PdfString)colorant).ToUnicodeString();
+        }
+
+        public void GetCropBox(int pageNo, ref float x0, ref float y0, ref float x1, ref float y1)
+        {
+            var box = Reader.GetCropBox(pageNo);
+            x0 = box.Left;
+            y0 = box.Bottom;
+            x1 = box.Right;
+            y1 = box.Top;
         }
 
         public void SetBleedAndRotate(int page, float[] keepBox, int bleed, int rotate, int fitFlag)

@@ -1,5 +1,5 @@
 // Stand-in for Beldevo.PDF, the COM interop of the maker's PDF component: the page information
-// of an opened PDF (its spot colours, its transparency, its encryption). The JTPs are handed the
+// of an opened PDF (its pages, boxes, separations, spot colours, transparency, encryption). The JTPs are handed the
 // object by the host's IPDFOpen service; the web service makes a DoPageInfoClass (DoPageInfo.cs).
 namespace Beldevo.PDF
 {
@@ -11,6 +11,15 @@ namespace Beldevo.PDF
 
         /// <summary>How many transparent objects the page holds, and of which kind.</summary>
         void IsTransparencyEx(out int transparencyCount, out int transparencyType, int pageNo);
+
+        /// <summary>1 when the page (numbered from 1) is a separation of a pre-separated file, else 0.</summary>
+        void IsSepPDF(int pageNo, ref int isSep);
+
+        /// <summary>The colorant a separation page (numbered from 1) stands for; empty for a composite page.</summary>
+        string GetSepName(int pageNo);
+
+        /// <summary>The crop box of the page (numbered from 1).</summary>
+        void GetCropBox(int pageNo, ref float x0, ref float y0, ref float x1, ref float y1);
 
         void Open(string path);
         void Close();

@@ -16,7 +16,7 @@ namespace Beldevo.Brabetra.Process.Compose.ext
         /// The font key is static, so a FontName accepted by one text mark stays in force for every
         /// later mark that gives no known name; unknown names never change it.
         /// </summary>
-        static string _strFont = "SimSun";
+        static string _strFont = "simsun";
         /// <summary>
         /// Keys are lower case because ParseXmlElem lowers FontName before lookup. The ",1" suffix
         /// selects a face inside a TrueType collection file.
@@ -215,7 +215,7 @@ namespace Beldevo.Brabetra.Process.Compose.ext
                             {
                                 string Name = item.Key;
                                 float[] value = item.Value;
-                                PdfSpotColor c1 = new PdfSpotColor(Name, new CMYKColor(value[0], value[1], value[2], value[3]));
+                                PdfSpotColor c1 = new PdfSpotColor(Name, 1f, new CmykColor(value[0], value[1], value[2], value[3]));
                                 SpotColor spc1 = new SpotColor(c1, 1f);
                                 cb.SetColorFill(spc1);
                                 Phrase myText1 = new Phrase(Name, FontChinese);
@@ -258,7 +258,7 @@ namespace Beldevo.Brabetra.Process.Compose.ext
                             {
                                 string Name = item.Key;
                                 float[] value = item.Value;
-                                PdfSpotColor c1 = new PdfSpotColor(Name, new CMYKColor(value[0], value[1], value[2], value[3]));
+                                PdfSpotColor c1 = new PdfSpotColor(Name, 1f, new CmykColor(value[0], value[1], value[2], value[3]));
                                 SpotColor spc1 = new SpotColor(c1, 1f);
                                 cb.SetColorFill(spc1);
                                 Phrase myText = new Phrase(Name, FontChinese);

@@ -155,10 +155,9 @@ namespace Beldevo.Brabetra.Client
                     xmlDocument.Load(file);
                     //第一个节点 根节点
                     XmlElement rootElement = xmlDocument.DocumentElement;
-                    // The name is cut between the last backslash and the last dot, so this relies
-                    // on Windows separators and the ".crv" extension that GetFiles matched.
-                    // Example: "C:\c\Fine.crv" gives "Fine".
-                    String curveName = file.Substring(file.LastIndexOf("\\") + 1, file.LastIndexOf(".") - file.LastIndexOf("\\") - 1);
+                    // The name is the file name without the ".crv" extension that GetFiles
+                    // matched. Example: "C:\c\Fine.crv" gives "Fine".
+                    String curveName = Path.GetFileNameWithoutExtension(file);
 
                     XmlNode param = rootElement.SelectSingleNode("Parameter");
                     XmlNode resParam = param.SelectSingleNode("ResParam");

@@ -13,14 +13,21 @@ void *CreatePackageInst(const char *tempPath)
     return p;
 }
 
-/* Loads the package file; returns a handle (1) or 0 when it cannot be read. */
+/* Loads the package file (a Windows path's backslashes read as slashes); returns a handle (1)
+ * or 0 when it cannot be read. */
 int OpenPackage(void *inst, const char *packName, int colorMode)
 {
     Package *p = inst;
     FILE *f;
     long n;
+    char path[4096], *c;
     if (!p || !packName) return 0;
-    f = fopen(packName, "rb");
+    strncpy(path, packName, sizeof path - 1);
+    path[sizeof path - 1] = 0;
+    for (c = path; *c; c++)
+        if (*c == '\\')
+            *c = '/';
+    f = fopen(path, "rb");
     if (!f) return 0;
     fseek(f, 0, SEEK_END);
     n = ftell(f);

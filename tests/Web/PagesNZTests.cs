@@ -169,7 +169,7 @@ namespace Brabetra.Tests.Web
             {
                 c.Open();
                 if ((int)new SqlCommand("SELECT COUNT(*) FROM Jobs WHERE JobName LIKE 'gdiprint%'", c).ExecuteScalar() == 0)
-                    new SqlCommand("INSERT INTO Jobs (JobName) VALUES (N'gdiprint')", c).ExecuteNonQuery();
+                    new SqlCommand("INSERT INTO Jobs (JobName, PlanFinishTime) VALUES (N'gdiprint', '2026-01-01')", c).ExecuteNonQuery();
             }
             string pdf = web.Server("Upload/ArtWork_10/a.pdf");
             File.Delete(pdf);
@@ -192,7 +192,8 @@ namespace Brabetra.Tests.Web
         public void WorkflowServerActsEndInAConnectionError()
         {
             foreach (string q in new[] { "PdfClip.aspx?act=addNode&jobID=1", "PDFTool.aspx?act=addNode&jobID=1",
-                "Store.aspx?act=ListStore&jobID=1", "replace.aspx?act=GetReplacedLog&jobID=1", "ResourceInfo.aspx?act=viewpage&jobID=1&resID=2" })
+                "Store.aspx?act=ListStore&jobID=1", "replace.aspx?act=GetReplacedLog&jobID=1", "ResourceInfo.aspx?act=viewpage&jobID=1&resID=2",
+                "PdfRes.aspx?act=load&jobID=1", "ProofManager.aspx?act=getPaperWhite&jtpID=9&ccName=cc", "ImposRes.aspx?act=load&jobID=1" })
             {
                 string reply = web.Get(q);
                 Assert.Matches(@"^(0\n)?-1\n", reply);
@@ -201,6 +202,84 @@ namespace Brabetra.Tests.Web
             Assert.Equal("-1\n", web.Get("pdfmerge.aspx?act=info&jobID=1&resID=1"));
             Assert.StartsWith("0\n-1\nnone input resource", web.Get("PdfClip.aspx?act=writeRefIn&jobID=1&nodeID=2", ""));
             Assert.StartsWith("0\n-1\nInvalid Action Argument", web.Get("PdfClip.aspx?act=nothing"));
+        }
+
+        [Fact]
+        public void ProofCurvesAreSavedListedReplacedAndRemoved()
+        {
+            const string q = "ProofManager.aspx?curveType=PROOF_TONE_CMYK&act=";
+            Assert.Equal("0\n", web.Get(q + "addProofCurve&curveName=webproof", "<Curve Points='0,0 100,100'/>"));
+            Assert.Matches(@"\nwebproof@\d{4}-", web.Get(q + "getProofCurveList"));
+            Assert.Contains("\nwebproof\n", web.Get("ProofManager.aspx?act=getToneCurveList"));
+            Assert.Equal("0\nwebproof\n", web.Get(q + "checkProofCurveExists", "webproof\nnone\n"));
+            Assert.Equal("0\n", web.Get(q + "importProofCurve&fileName=webproof", "<Curve Points='0,0 100,90'/>"));
+            Assert.Equal("<Curve Points=\"0,0 100,90\" />\n", web.Get(q + "getProofToneCurve&curveName=webproof"));
+            Assert.StartsWith("-1\nSystem.ArgumentException: Invalid path", web.Get(q + "addProofCurve&curveName=" + P(@"..\..\x"), "<C/>"));
+            Assert.Equal("0\n", web.Get(q + "removeProofCurve&curveName=webproof"));
+            Assert.DoesNotContain("webproof", web.Get(q + "getProofCurveList"));
+        }
+
+        [Fact]
+        public void ProofSpotTablesAreSavedCheckedReplacedAndDeleted()
+        {
+            const string q = "ProofManager.aspx?act=";
+            Assert.Equal("0\n", web.Get(q + "saveProofSpotTable&tableName=webspots", "<Spots><Spot Name='A'/></Spots>"));
+            Assert.Matches(@"\nwebspots@\d{4}-", web.Get(q + "getProofSpotFileList"));
+            Assert.Equal("0\nwebspots\n", web.Get(q + "checkExists", "webspots\nnone\n"));
+            Assert.Equal("0\n", web.Get(q + "importProofSpotTable&fileName=webspots", "<Spots/>"));
+            Assert.Equal("<Spots />\n", web.Get(q + "exportProofSpotTable&fileName=webspots"));
+            Assert.StartsWith("-1\nSystem.ArgumentException: Invalid path", web.Get(q + "delProofSpotTable&tableName=" + P(@"..\x")));
+            Assert.Equal("0\n", web.Get(q + "delProofSpotTable&tableName=webspots"));
+            Assert.False(File.Exists(web.Server("SERVER/Resources/Spots/webspots.pspt")));
+        }
+
+        [Fact]
+        public void ColorCorrectionsAreImportedListedReadAndRemoved()
+        {
+            const string q = "ProofManager.aspx?jtpID=9&ccName=webcc&act=";
+            string dir = web.Server("SERVER/Resources/Proof2/ColorCorrection/9/");
+            // ColorSet.ini is told whether the colour correction is remote.
+            Assert.Equal("0\n", web.Get(q + "importCC&fileName=ColorSet.ini&Remote=1", "[General_Infor]\r\nName=cc\r\n"));
+            Assert.Equal("[General_Infor]\r\nName=cc\r\nRemote=1\r\n", File.ReadAllText(dir + "webcc/ColorSet.ini"));
+            Assert.Equal("0\n", web.Get(q + "importCC&fileName=a.cmf&Remote=0", "cmf"));
+            Assert.Contains("\nwebcc\n", web.Get(q + "getColorCorrectionlist"));
+            Assert.Equal("0\n39\n", web.Get(q + "getCCSize"));
+            Assert.Equal("0\nwebcc\n", web.Get(q + "checkCCExists", "webcc\nnone\n"));
+            Assert.StartsWith("-1\nSystem.ArgumentException: Invalid path", web.Get(q + "importCC&fileName=..%2F..%2Fx&Remote=0", "x"));
+            // A colour package's device parameters, read through the package library.
+            File.WriteAllText(dir + "webpress.cmf", "[Device]\r\nName=press\r\n");
+            Assert.Matches(@"\nwebpress\.cmf\|\d{4}-", web.Get(q + "getAllCCInfo"));
+            Assert.Contains("Name=press", web.Get("ProofManager.aspx?act=getColorCorrection&jtpID=9&ccName=webpress.cmf&path=" + P(@"Proof2\ColorCorrection\")));
+            Assert.Equal("0\n", web.Get(q + "removeCC"));
+            Assert.False(Directory.Exists(dir + "webcc"));
+            // Resetting the proof node frees its colour correction.
+            Directory.CreateDirectory(web.Server("jobs/0000007D"));
+            File.WriteAllText(web.Server("jobs/0000007D/Node2.xml"), "<JDF><General_Infor CMFIsInUse='1'/></JDF>");
+            Assert.Equal("0\n", web.Get("ProofManager.aspx?act=reset&jobID=125&nodeID=2"));
+            Assert.Contains("CMFIsInUse=\"0\"", File.ReadAllText(web.Server("jobs/0000007D/Node2.xml")));
+        }
+
+        [Fact]
+        public void ColorToolsSettingsAndProofDriversAreKept()
+        {
+            Assert.Equal("0", web.Get("ProofManager.aspx?act=saveColorTools", "[Device]\nName=web\n"));
+            Assert.Contains("Name=web", File.ReadAllText(web.Server("SERVER/Sysdata/params.ini")));
+            Assert.EndsWith(@"\run\server\ColorTools", web.Get("ProofManager.aspx?act=getColorToolsPath"));
+            Directory.CreateDirectory(web.Server("PostProof/Drivers"));
+            File.WriteAllText(web.Server("PostProof/Drivers/webjet.ini"), "[Driver]\nName=webjet\n");
+            Assert.Equal("0\n[Driver]\nName=webjet\n", web.Get("ProofManager.aspx?act=getProofDriver&deviceType=webjet.ini"));
+            Assert.Equal("-1\n", web.Get("ProofManager.aspx?act=getProofDriver&deviceType=none.ini"));
+        }
+
+        [Fact]
+        public void PdfPagesAreRemovedWithTheirLinks()
+        {
+            int res = Convert.ToInt32(PagesTests.Sql("INSERT INTO Resources (Name, Type, JobID, NodeID) VALUES ('p', 2, 127, 0); SELECT SCOPE_IDENTITY()"));
+            PagesTests.Sql("INSERT INTO NodeResIn (NodeID, ResID, Inx) VALUES (1, @p0, 0)", res);
+            Assert.Equal("0\n", web.Get("PdfRes.aspx?act=remove&jobID=127&ResID=" + res));
+            Assert.Equal(0, Convert.ToInt32(PagesTests.Sql("SELECT (SELECT COUNT(*) FROM Resources WHERE ID = @p0) + (SELECT COUNT(*) FROM NodeResIn WHERE ResID = @p0)", res)));
+            Assert.Equal("0\n", web.Get("PdfRes.aspx?act=mask"));
+            Assert.Equal("-1\nInput string was not in a correct format.\n", web.Get("PdfRes.aspx?act=changeColor&color=1", "x\n"));
         }
     }
 }

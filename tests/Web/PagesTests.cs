@@ -3,6 +3,8 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Xml.Linq;
 using Xunit;
 
 namespace Brabetra.Tests.Web
@@ -18,7 +20,7 @@ namespace Brabetra.Tests.Web
             this.web = web;
         }
 
-        static object Sql(string sql, params object[] args)
+        internal static object Sql(string sql, params object[] args)
         {
             using (var c = new SqlConnection("Data Source=127.0.0.1,1433;Initial Catalog=Elecroc;User ID=sa;Password=sa;Encrypt=false;Pooling=false"))
             {
@@ -79,7 +81,6 @@ namespace Brabetra.Tests.Web
         [Fact]
         public void LicenceChecksRefuse()
         {
-            Assert.StartsWith("-4#", web.Get("login.aspx?act=login&user=administrator&pwd="));
             Assert.Equal("-3\n", web.Get("verify.aspx?act=isAuthorized&clientName=pc1"));
             Assert.Equal("0\n0\n", web.Get("StdJDF/Licence.aspx?act=getLicence"));
         }
@@ -219,6 +220,10 @@ namespace Brabetra.Tests.Web
             web.Get(q + "upload", "<Rule/>");
             Assert.Equal("0\n1", web.Get(q + "check"));
             Assert.Equal("<Rule/>\n", web.Get(q + "download"));
+            Assert.Contains("\nn.xml|", web.Get(q + "list"));
+            web.Get(q + "delete");
+            Assert.Equal("0\n0", web.Get(q + "check"));
+            Assert.Equal("-1\nInvalid file name\n", web.Get("ImposRes.aspx?act=manager&type=check&filename=..%2Fn.xml"));
             Directory.CreateDirectory(web.Server("SERVER/jtp"));
             File.WriteAllText(web.Server("SERVER/jtp/TrayNameList.xml"), "<List num='2'><Value0 str='A4'/><Value1 str='A3'/></List>");
             Assert.Equal("[PageTypeList]\npageType=A4\fA3", web.Get("jtpparam.aspx?act=loadtraynamelist&param=" + Uri.EscapeDataString("[BasicParam]\noper=get")));
@@ -242,6 +247,129 @@ namespace Brabetra.Tests.Web
             Assert.StartsWith("-1\nSystem.ArgumentNullException", web.Get("JTPProerty.aspx?act=loadjtpblance"));
             Assert.StartsWith("-1\n", web.Get("ProcessInfo.aspx?act=gang&jobID=1&nodeID=1&userID=1", "5\n"));
             Assert.StartsWith("0\n-1\n", web.Get("Composer.aspx?act=addNode&jobID=1"));
+        }
+
+        [Fact]
+        public void LoginClearsStaleClientsAndStopsAtTheLicenceCount()
+        {
+            string guid = Name("stale");
+            Assert.Equal("0\n", web.Get("ClientManager.aspx?act=save&ip=127.0.0.1&machinename=pc2&guid=" + guid));
+            Assert.StartsWith("-4#", web.Get("login.aspx?act=login&user=administrator&pwd="));
+            // A client that has no session is dropped from the Client table in the background.
+            Func<int> rows = () => Convert.ToInt32(Sql("SELECT COUNT(*) FROM Client WHERE guid = @p0", guid));
+            for (int i = 0; i < 50 && rows() > 0; i++)
+                Thread.Sleep(100);
+            Assert.Equal(0, rows());
+        }
+
+        [Fact]
+        public void ManualNamesOfAnImpositionNodeAreReadAndUpdated()
+        {
+            Directory.CreateDirectory(web.Server("jobs/0000007E"));
+            File.WriteAllText(web.Server("jobs/0000007E/Node4.xml"), "<JDF><ResourcePool><FZ_AutoImpositionParams FZ_ManualName='1'>"
+                + "<FZ_Naming ManualName='old'/></FZ_AutoImpositionParams></ResourcePool></JDF>");
+            const string q = "ImposRes.aspx?jobID=126&nodeID=4&act=";
+            Assert.Equal("1\nold\n", web.Get(q + "checkManualNameParam"));
+            Assert.Equal("0\n", web.Get(q + "updateManualName&manualName=" + Uri.EscapeDataString("job_%d")));
+            Assert.Equal("1\njob_%d\n", web.Get(q + "checkManualNameParam"));
+            Assert.StartsWith("-1\nCould not find file", web.Get("ImposRes.aspx?jobID=126&nodeID=5&act=checkManualNameParam"));
+            Assert.Equal("-1\nInvalid Request Act\n", web.Get("ImposRes.aspx?act=nothing"));
+        }
+
+        [Fact]
+        public void ReferenceResourcesAreUploadedAndConverted()
+        {
+            const string q = "Archive/Archive.aspx?mode=0&act=importRes&refType=";
+            // An old spot table (.spot) becomes a catalogue (.spt); a proof curve gets its points;
+            // a ganging template its creator.
+            Assert.Equal("0\n0\n", web.Get(q + "spottable&path=webold.spot", "<Spots><Spot SpotName='Red' C='0' M='100' Y='90' K='0'/></Spots>"));
+            Assert.Contains("<Spot Name=\"Red\" Value=\"0 100 90 0\" />", File.ReadAllText(web.Server("SERVER/Resources/Spots/webold.spt")));
+            Assert.False(File.Exists(web.Server("SERVER/Resources/Spots/webold.spot")));
+            web.Get(q + "proof_tonecurve&path=ToneCurve/CMYK/webarc.pcrv", "<C><TransferCurve UICtrlPoints='0,0 100,100'/></C>");
+            XElement curve = XDocument.Load(web.Server("SERVER/Resources/Proof2/ToneCurve/CMYK/webarc.pcrv")).Root;
+            Assert.Equal("ProofCurve", curve.Name.LocalName);
+            Assert.Equal(36, ((string)curve.Element("TransferCurve").Attribute("Curve")).Split(' ').Length);
+            web.Get(q + "ganging&path=template/web.gang&creator=tester", "<Template/>");
+            Assert.Contains("Creator=\"tester\"", File.ReadAllText(web.Server("SERVER/ganging/template/web.gang")));
+            // Mode 1 appends; a path outside the folder is refused.
+            web.Get(q + "marks&path=webm.pdf", "ab");
+            web.Get("Archive/Archive.aspx?mode=1&act=importRes&refType=marks&path=webm.pdf", "cd");
+            Assert.Equal("abcd", File.ReadAllText(web.Server("SERVER/marks/webm.pdf")));
+            Assert.StartsWith("-1\nSystem.UnauthorizedAccessException", web.Get(q + "marks&path=../webescape.pdf", "x"));
+            Assert.False(File.Exists(web.Server("SERVER/webescape.pdf")));
+        }
+
+        [Fact]
+        public void ReferenceResourcesAreListedAndCountedForTheirJtps()
+        {
+            int jtp = Convert.ToInt32(Sql("INSERT INTO JTPs (JTPName, JTPType, WorkCLSID, MachineName) VALUES ('proof', 164, @p0, 'pc1'); SELECT SCOPE_IDENTITY()", Guid.NewGuid()));
+            string cc = web.Server("SERVER/Resources/Proof2/ColorCorrection/" + jtp + "/cc/");
+            Directory.CreateDirectory(cc);
+            File.WriteAllText(cc + "ColorSet.ini", "12345");
+            Directory.CreateDirectory(web.Server("SERVER/jt/PreProof"));
+            File.WriteAllText(web.Server("SERVER/jt/PreProof/proof.xml"), "<JDF/>");
+            const string q = "Archive/Archive.aspx?act=";
+            Assert.Contains("\n" + jtp + "|proof|164|pc1\n", web.Get(q + "getRefResJtpInfo&refType=colorcorrection"));
+            Assert.Contains("/ColorCorrection/" + jtp + "/cc/ColorSet.ini\n", web.Get(q + "listResRelativePath&type=colorcorrection"));
+            Assert.Matches(@"\ncolorcorrection:[1-9]\d*:\d+\n(.*\n)*ticket:\d+:\d+\n$", web.Get(q + "getRefResInfo"));
+            // The proof drivers' ticket folders are no tickets.
+            Assert.DoesNotContain("/PreProof/", web.Get(q + "listTicket"));
+        }
+
+        [Fact]
+        public void CalibrationCurvesAreSavedListedCopiedAndRemoved()
+        {
+            const string q = "CurveManager2.aspx?deviceID=5&colorMode=CMYK&act=";
+            Assert.Equal("0\n", web.Get(q + "saveCurve&curveName=webfine", "<Curve DeviceColorMode='CMYK'><Parameter><ResParam IgnoreRes='false' ResX='2400' ResY='2400'/>"
+                + "<ScreenParam IgnoreDotType='false' DisplayName='Round' IgnoreFreq='true' ScreenFreq='150'/></Parameter></Curve>"));
+            Assert.Contains("\nwebfine:2400 * 2400:Round:Any\n", web.Get(q + "getCurveList"));
+            Assert.Equal("0\n", web.Get(q + "saveAs&curveName=webfine&newName=webfine2"));
+            Assert.Equal("0\nwebfine2\n", web.Get(q + "checkExists", "webfine2\nnone\n"));
+            Assert.Contains("DeviceID=\"5\"", web.Get(q + "getCurve&curveName=webfine2"));
+            Assert.StartsWith("-1\nSystem.ArgumentException: Invalid curve name.", web.Get(q + "getCurve&curveName=" + Uri.EscapeDataString(@"..\x")));
+            web.Get(q + "removeCurve&curveName=webfine");
+            web.Get(q + "removeCurve&curveName=webfine2");
+            Assert.DoesNotContain("webfine", web.Get(q + "getCurveList"));
+        }
+
+        [Fact]
+        public void ImportedGrayToneCurvesKeepTheirBlackAsGrayWithItsCurvePoints()
+        {
+            const string q = "CurveManager2.aspx?deviceID=-2&colorMode=Gray&act=";
+            Assert.Equal("0\n", web.Get(q + "importCurve&fileName=webtone", "<Curve><TransferCurveSet><TransferCurve Separation='Cyan' UICtrlPoints='0,0 100,100'/>"
+                + "<TransferCurve Separation='Black' UICtrlPoints='0,0 100,100'/></TransferCurveSet></Curve>"));
+            XElement curve = XDocument.Parse(web.Get(q + "getCurve&curveName=webtone")).Root;
+            Assert.Equal("TONE_CURVE", (string)curve.Attribute("CurveType"));
+            XElement gray = Assert.Single(curve.Descendants("TransferCurve"));
+            Assert.Equal("Gray", (string)gray.Attribute("Separation"));
+            Assert.Equal(256, ((string)gray.Attribute("Curve256")).Split(' ').Length);
+            Assert.Contains("\nwebtone@", web.Get("CurveManager2.aspx?act=getToneCurveList&curveType=-2&colorMode=Gray"));
+            web.Get(q + "removeCurve&curveName=webtone");
+        }
+
+        [Fact]
+        public void DigitalCurvesAreSavedImportedListedAndRemoved()
+        {
+            const string q = "DigiCurveManager.aspx?act=";
+            Assert.Equal("0\n", web.Get(q + "addDigiCurve&curveName=webdigi", "<DigiCurve/>"));
+            Assert.Equal("0", web.Get(q + "importDigiCurve&fileName=webdigi&fileEx=.duv", "duv"));
+            Assert.Matches(@"\nwebdigi\.crv@.*\n(.*\n)*webdigi\.duv@", web.Get(q + "getDigiCurveList"));
+            Assert.Equal("<DigiCurve />\n", web.Get(q + "exportDigiCurve&fileName=webdigi"));
+            Assert.Equal("0\nwebdigi.duv\n", web.Get(q + "checkDigiCurveExistsEx", "webdigi.duv\nnone.crv\n"));
+            Assert.StartsWith("-1\nIllegal Argument Exception", web.Get(q + "getDigiCurve&curveName=..%2F..%2Fx"));
+            web.Get(q + "removeDigiCurve&curveName=webdigi.crv");
+            web.Get(q + "removeDigiCurve&curveName=webdigi.duv");
+            Assert.DoesNotContain("webdigi", web.Get(q + "getDigiCurveList"));
+        }
+
+        [Fact]
+        public void CurveManagerKeepsTheCurveFileButItsTableNeedsAWindowsLogin()
+        {
+            const string q = "CurveManager.aspx?curveType=TONE_CURVE&act=";
+            // The curve table is reached with a Windows login, which the database refuses here.
+            Assert.StartsWith("-1\nSystem.Data.SqlClient.SqlException", web.Get(q + "importCurve&curveName=webcm&deviceName=x", "<TransferCurveSet Name='t'/>\n------\nCurveType=1\n"));
+            Assert.Contains("<TransferCurveSet Name=\"webcm\" />", File.ReadAllText(web.Server("SERVER/Resources/TuneCurve/webcm.xml")));
+            Assert.Equal("0\nwebcm:", web.Get(q + "checkExist", "webcm:none"));
         }
     }
 }

@@ -1030,9 +1030,9 @@ namespace Beldevo.Brabetra.Client.Archive
             var all = Directory.GetDirectories(svrPath + @"\jt");
             List<string> sub = new List<string>();
 
-            // Excluded ticket folders are built as "root\jt\name" and removed by exact,
-            // case-sensitive string comparison with the paths returned by GetDirectories.
-            JT.exclude.ToList().ForEach(o => sub.Add(string.Format(@"{0}\jt\{1}", svrPath, o)));
+            // Excluded ticket folders are built as GetDirectories builds its paths and removed by
+            // exact, case-sensitive string comparison with them.
+            JT.exclude.ToList().ForEach(o => sub.Add(Path.Combine(svrPath + @"\jt", o)));
             var jts = all.Except(sub);
             foreach (string each in jts)
             {
@@ -1046,7 +1046,7 @@ namespace Beldevo.Brabetra.Client.Archive
             string svrPath = ElecrocSvc.Instance.ServerRoot;
             var all = Directory.GetDirectories(svrPath + @"\jt");
             List<string> sub = new List<string>();
-            JT.exclude.ToList().ForEach(o => sub.Add(string.Format(@"{0}\jt\{1}", svrPath, o)));
+            JT.exclude.ToList().ForEach(o => sub.Add(Path.Combine(svrPath + @"\jt", o)));
             var jts = all.Except(sub);
             // The count is the number of ticket folders left after the exclusions.
             decimal count = jts.Count();

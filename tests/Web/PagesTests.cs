@@ -50,7 +50,7 @@ namespace Brabetra.Tests.Web
             string name = Name("job");
             int id = CreateJob(name);
             Assert.True(File.Exists(web.Server("jobs/" + id.ToString("X8") + "/jobinfo.ini")));
-            Assert.Contains("JobID=" + id + "\nJobName=" + name + "\n", web.Get("job.aspx?act=listjob"));
+            Assert.Contains("JobID=" + id + "\nJobName=" + name + "\n", web.Get("job.aspx?act=loadPolicyJobs&user=administrator"));
             Assert.Equal("0\n" + id + "\n", web.Get("archive2.aspx?act=getJobID&jobName=" + name));
             Assert.Matches("<Event ID=\"\\d+\" Type=\"EVT_BUILD_JOB_DIR\" Time=\"[^\"]+\">\\s*<Arg>" + id + "</Arg>\\s*<Arg>" + name + "</Arg>",
                 web.Get("EventEntry.aspx?act=fetch&eventID=0"));

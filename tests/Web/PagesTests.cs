@@ -83,6 +83,7 @@ namespace Brabetra.Tests.Web
         {
             Assert.Equal("-3\n", web.Get("verify.aspx?act=isAuthorized&clientName=pc1"));
             Assert.Equal("0\n0\n", web.Get("StdJDF/Licence.aspx?act=getLicence"));
+            Assert.Equal("-1\n", web.Get("Inx.aspx?act=checklicence&address=pc1"));
         }
 
         [Fact]

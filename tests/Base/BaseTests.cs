@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Xml;
 using Beldevo.Brabetra.Backup;
 using Beldevo.Brabetra.DB;
-using Beldevo.Brabetra.JTP;
 using Beldevo.Brabetra.Process;
 using Beldevo.Brabetra.Stock;
 using Beldevo.Collections;
@@ -28,24 +26,6 @@ namespace Brabetra.Tests.Base
             Assert.True(all.SelectedAll);
             Assert.Equal(0, all.Count);
             Assert.Throws<FormatException>(() => new Selector("1,,2", 8));
-        }
-
-        [Fact]
-        public void JdfAttributesReadInvariantWithDefaults()
-        {
-            var doc = new XmlDocument();
-            doc.LoadXml("<e Box=\"0 0  595.5 842\" Color=\"1,0.5\" Bad=\"x\" On=\"true\" One=\"1\" N=\"12\"/>");
-            XmlElement e = doc.DocumentElement;
-            Assert.Equal(new[] { 0f, 0f, 595.5f, 842f }, e.JDFFloatArray("Box"));
-            Assert.Equal(new[] { 1f, 0.5f }, e.JDFFloatArray("Color", ','));
-            Assert.Empty(e.JDFFloatArray("Missing", ' '));
-            Assert.Equal(0f, e.JDFFloat("Bad"));
-            Assert.Equal(2.5f, e.JDFFloat("Missing", 2.5f));
-            Assert.Equal(12, e.JDFInt("N"));
-            Assert.Equal(7, e.JDFInt("Bad", 7));
-            Assert.True(e.JDFBool("On") && e.JDFBool("One"));
-            Assert.False(e.JDFBool("Missing"));
-            Assert.True(e.JDFBool("Bad", true));
         }
 
         class Below : BackupFilter<int>

@@ -31,7 +31,7 @@ namespace Brabetra.Tests.Data
         {
             using (DBContext db = DBContext.Default())
             {
-                db.Context.ExecuteCommand("CreateJob 1,N'" + name + "',001,N'comment',N'bill',N'contract',N'custom','','1',N'administrator',1,0");
+                db.Context.ExecuteCommand("CreateJob 1,{0},001,N'comment',N'bill',N'contract',N'custom','','1',N'administrator',1,0", name);
                 return db.Jobs().ToList().Single(o => o.JobName == name).JobID;
             }
         }

@@ -37,8 +37,8 @@ namespace Beldevo.Brabetra
 			using (TransactionScope co = new TransactionScope(
 				obj.Scope, obj.Options))
 			{
-				// The context is disposed before Complete, so call must finish all its database
-				// work inside this block.
+				// The context is disposed before Complete (on Mono after the scope, see
+				// DisposedHere), so call must finish all its database work inside this block.
 				DBContext db = DBContext.Default();
 				using (DisposedHere(db, ref kept))
 				{

@@ -64,11 +64,6 @@ namespace Beldevo.Workflow.DigiPress.PlatformService
             lock (running) running.Remove(procID);
         }
 
-        public int RunningCount
-        {
-            get { lock (running) return running.Count; }
-        }
-
         protected abstract void Init();
 
         protected abstract void AddSlave(string host);

@@ -191,11 +191,6 @@ namespace Beldevo.Workflow.Process
             this.dict = dict;
         }
 
-        public IDictionary Dict
-        {
-            get { return dict; }
-        }
-
         public object this[object key]
         {
             get { return dict[key]; }

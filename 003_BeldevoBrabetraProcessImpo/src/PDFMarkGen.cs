@@ -14,7 +14,7 @@ namespace Beldevo.Brabetra.Process.Impo
     /// Opens a PDF sized to the given box on construction and writes marks into it; Dispose closes
     /// the document.
     /// </summary>
-    public class PDFMarkGen : IDisposable
+    public partial class PDFMarkGen : IDisposable
     {
         /// <summary>
         /// Keys are lower-case since SetFont lowers its argument; ",1" selects a face inside a .ttc

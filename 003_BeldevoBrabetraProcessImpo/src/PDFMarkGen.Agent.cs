@@ -4,10 +4,10 @@ using Beldevo.Brabetra.Impo;
 namespace Beldevo.Brabetra.Process.Impo
 {
     /// <summary>
-    /// The members of IGenerateAgent that no mark calls; like DrawMark, the mark PDF makes none of
-    /// them.
+    /// The members of IGenerateAgent that no mark calls, for PDFMarkGenCOM and PDFMarkGenSEP; like
+    /// DrawMark, the mark PDF makes none of them.
     /// </summary>
-    public partial class PDFMarkGenCOM
+    public partial class PDFMarkGen
     {
         public bool FindSpotName(int spotNum, out string name)
         {

@@ -15,29 +15,11 @@ namespace Brabetra.Tests.Impo
     /// and marks are placed on the sheet and drawn, on the front and on the back face.
     /// </summary>
     [Collection("registry")]
-    public class TemplateTests : IDisposable
+    public class TemplateTests : JobPathFixture
     {
-        readonly string jobPath = Path.Combine(Path.GetTempPath(), "impo-" + Guid.NewGuid().ToString("N"));
-        readonly object oldJobPath;
-
         public TemplateTests()
+            : base("impo-")
         {
-            Directory.CreateDirectory(jobPath);
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Beldevo\Elecroc"))
-            {
-                oldJobPath = key.GetValue("JobPath");
-                key.SetValue("JobPath", jobPath);
-            }
-        }
-
-        public void Dispose()
-        {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Beldevo\Elecroc"))
-            {
-                if (oldJobPath != null) key.SetValue("JobPath", oldJobPath);
-                else key.DeleteValue("JobPath", false);
-            }
-            Directory.Delete(jobPath, true);
         }
 
         class Collect : IVisitTpl

@@ -21,29 +21,11 @@ namespace Brabetra.Tests.Layout
     /// SystemRoot must name a folder with the marks' fonts (scripts/windows-fonts.sh).
     /// </summary>
     [Collection("registry")]
-    public class LayoutTests : IDisposable
+    public class LayoutTests : JobPathFixture
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "layout-" + Guid.NewGuid().ToString("N"));
-        readonly object oldJobPath;
-
         public LayoutTests()
+            : base("layout-")
         {
-            Directory.CreateDirectory(dir);
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Beldevo\Elecroc"))
-            {
-                oldJobPath = key.GetValue("JobPath");
-                key.SetValue("JobPath", dir);
-            }
-        }
-
-        public void Dispose()
-        {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Beldevo\Elecroc"))
-            {
-                if (oldJobPath != null) key.SetValue("JobPath", oldJobPath);
-                else key.DeleteValue("JobPath", false);
-            }
-            Directory.Delete(dir, true);
         }
 
         static PageFile Page(string path, int no, float[] bbox, params string[] seps)
@@ -73,11 +55,11 @@ namespace Brabetra.Tests.Layout
             var layout = new Beldevo.Brabetra.Process.Impo.Layout
             {
                 NoPartName = true,
-                Pages = Enumerable.Range(1, 4).Select(i => Page(Path.Combine(dir, "book.pdf"), i, new float[] { 0, 0, 190, 300 }, seps)).ToList(),
+                Pages = Enumerable.Range(1, 4).Select(i => Page(Path.Combine(jobPath, "book.pdf"), i, new float[] { 0, 0, 190, 300 }, seps)).ToList(),
                 GetSurfaceName = () => "S",
                 NewMarkGen = l =>
                 {
-                    string path = Path.Combine(dir, "Mark." + run.Marks.Count + ".pdf");
+                    string path = Path.Combine(jobPath, "Mark." + run.Marks.Count + ".pdf");
                     run.Marks.Add(path);
                     PDFMarkGen gen = l.CurSepColor.Length > 0 ? (PDFMarkGen)new PDFMarkGenSEP(path, sheetBox, l.CurSepColor) : new PDFMarkGenCOM(path, sheetBox);
                     gen.Spots = l.CurSpots;

@@ -15,30 +15,17 @@ using Xunit;
 namespace Brabetra.Tests.RegDongle
 {
     [Collection("registry")]
-    public class Form1Tests : IDisposable
+    public class Form1Tests : JobPathFixture
     {
-        readonly string jobPath = Path.Combine(Path.GetTempPath(), "regdongle-" + Guid.NewGuid().ToString("N"));
-        readonly object oldJobPath;
-
         public Form1Tests()
+            : base("regdongle-")
         {
-            Directory.CreateDirectory(jobPath);
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Beldevo\Elecroc"))
-            {
-                oldJobPath = key.GetValue("JobPath");
-                key.SetValue("JobPath", jobPath);
-            }
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             DongleOpClass.Inserted = null;
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Beldevo\Elecroc"))
-            {
-                if (oldJobPath != null) key.SetValue("JobPath", oldJobPath);
-                else key.DeleteValue("JobPath", false);
-            }
-            Directory.Delete(jobPath, true);
+            base.Dispose();
         }
 
         /// <summary>Runs the action on a UI thread, answering each message box and collecting its text.</summary>

@@ -2,7 +2,8 @@
 # Starts the web service (001): Debian's fastcgi-mono-server4 serving 001_BeldevoBrabetraClient/web
 # behind nginx, both on 127.0.0.1, after writing the registry values the code reads. The server's
 # folders are under run/server (Server_SetupDir; SERVER, jobs, Upload inside); the database is the
-# SQL Server stand-in (scripts/start-sqlserver.sh) on 127.0.0.1,1433. Prints the URL and
+# SQL Server stand-in (scripts/start-sqlserver.sh) on 127.0.0.1,1433; the workflow server's stand-in
+# (stubs/ElecrocServer) is started with it at web.config's endpoint (log run/web/elecroc.log). Prints the URL and
 # keeps it in run/web/url; a second call finds the running service and prints its URL again.
 # "start-web.sh stop" ends the service that this checkout started.
 set -e
@@ -14,11 +15,12 @@ mkdir -p "$state"
 
 running() {
   [ -f "$state/fastcgi.pid" ] && [ -f "$state/nginx.pid" ] &&
-    kill -0 "$(cat "$state/fastcgi.pid")" 2>/dev/null && kill -0 "$(cat "$state/nginx.pid")" 2>/dev/null
+    kill -0 "$(cat "$state/fastcgi.pid")" 2>/dev/null && kill -0 "$(cat "$state/nginx.pid")" 2>/dev/null &&
+    kill -0 "$(cat "$state/elecroc.pid")" 2>/dev/null
 }
 
 if [ "$1" = stop ]; then
-  for p in nginx fastcgi; do
+  for p in nginx fastcgi elecroc; do
     [ -f "$state/$p.pid" ] && kill "$(cat "$state/$p.pid")" 2>/dev/null || true
     rm -f "$state/$p.pid"
   done
@@ -79,6 +81,9 @@ http {
 EOF
 
 export MONO_IOMAP=all
+# The workflow server's stand-in, at the endpoint web.config names for IElecrocClient.
+setsid mono "$root/stubs/ElecrocServer/bin/Debug/ElecrocServer.exe" "$web/web.config" > "$state/elecroc.log" 2>&1 < /dev/null &
+echo $! > "$state/elecroc.pid"
 cd "$web"
 setsid fastcgi-mono-server4 /applications=/:"$web" /socket=tcp:127.0.0.1:$fcgi \
   > "$state/fastcgi.log" 2>&1 < /dev/null &
@@ -96,4 +101,9 @@ for i in $(seq 1 120); do
   sleep 1
 done
 [ "$code" = 200 ] || { echo "the web service does not answer; see $state" >&2; exit 1; }
+for i in $(seq 1 60); do
+  grep -q "^listening" "$state/elecroc.log" && break
+  kill -0 "$(cat "$state/elecroc.pid")" 2>/dev/null || { cat "$state/elecroc.log" >&2; exit 1; }
+  sleep 0.5
+done
 echo "$url"

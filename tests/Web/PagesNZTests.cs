@@ -189,22 +189,6 @@ namespace Brabetra.Tests.Web
         }
 
         [Fact]
-        public void WorkflowServerActsEndInAConnectionError()
-        {
-            foreach (string q in new[] { "PdfClip.aspx?act=addNode&jobID=1", "PDFTool.aspx?act=addNode&jobID=1",
-                "Store.aspx?act=ListStore&jobID=1", "replace.aspx?act=GetReplacedLog&jobID=1", "ResourceInfo.aspx?act=viewpage&jobID=1&resID=2",
-                "PdfRes.aspx?act=load&jobID=1", "ProofManager.aspx?act=getPaperWhite&jtpID=9&ccName=cc", "ImposRes.aspx?act=load&jobID=1" })
-            {
-                string reply = web.Get(q);
-                Assert.Matches(@"^(0\n)?-1\n", reply);
-                Assert.Contains("System error.", reply);
-            }
-            Assert.Equal("-1\n", web.Get("pdfmerge.aspx?act=info&jobID=1&resID=1"));
-            Assert.StartsWith("0\n-1\nnone input resource", web.Get("PdfClip.aspx?act=writeRefIn&jobID=1&nodeID=2", ""));
-            Assert.StartsWith("0\n-1\nInvalid Action Argument", web.Get("PdfClip.aspx?act=nothing"));
-        }
-
-        [Fact]
         public void ProofCurvesAreSavedListedReplacedAndRemoved()
         {
             const string q = "ProofManager.aspx?curveType=PROOF_TONE_CMYK&act=";

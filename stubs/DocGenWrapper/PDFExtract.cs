@@ -1,6 +1,7 @@
 // Stand-in for Beldevo.DocGenWrapper's PDFExtract: runs an Extract_PDF action (see PDFToolBox).
 // A DstFile with preview="1" gets its stringmark text written across each page, turned by its
-// rotate degrees, in its fontname (Helvetica stands for fonts that are not built in).
+// rotate degrees, in its fontname when that is one of the library's built-in text fonts
+// (Helvetica stands for the others).
 using System.IO;
 using System.Xml;
 using iTextSharp.text;
@@ -11,6 +12,10 @@ namespace Beldevo.DocGenWrapper
     public class PDFExtract
     {
         private readonly XmlElement _action;
+
+        private static readonly string[] BuiltIn = { BaseFont.COURIER, BaseFont.COURIER_BOLD, BaseFont.COURIER_OBLIQUE,
+            BaseFont.COURIER_BOLDOBLIQUE, BaseFont.HELVETICA, BaseFont.HELVETICA_BOLD, BaseFont.HELVETICA_OBLIQUE,
+            BaseFont.HELVETICA_BOLDOBLIQUE, BaseFont.TIMES_ROMAN, BaseFont.TIMES_BOLD, BaseFont.TIMES_ITALIC, BaseFont.TIMES_BOLDITALIC };
 
         public PDFExtract(XmlElement action)
         {
@@ -28,7 +33,8 @@ namespace Beldevo.DocGenWrapper
             var reader = new PdfReader(File.ReadAllBytes(path));
             var bytes = new MemoryStream();
             var stamper = new PdfStamper(reader, bytes);
-            BaseFont font = BaseFont.CreateFont(BaseFont.HELVETICA, BaseFont.WINANSI, false);
+            string name = dst.GetAttribute("fontname");
+            BaseFont font = BaseFont.CreateFont(System.Array.IndexOf(BuiltIn, name) >= 0 ? name : BaseFont.HELVETICA, BaseFont.WINANSI, false);
             float angle = dst.HasAttribute("rotate") ? float.Parse(dst.GetAttribute("rotate"), System.Globalization.CultureInfo.InvariantCulture) : 0;
             for (int i = 1; i <= reader.NumberOfPages; i++)
             {

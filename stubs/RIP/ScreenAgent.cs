@@ -73,15 +73,16 @@ namespace ScreenAgent
         }
     }
 
-    /// <summary>The mark generator: makes the mark file of a mark description.</summary>
+    /// <summary>The mark generator, which makes the mark file of a mark description.</summary>
     public class CMarkGen
     {
-        /// <summary>Writes the marks of the description to the file; 0 when done.</summary>
+        /// <summary>
+        /// 0 when the marks are written. The mark renderer cannot be had: it writes no file and
+        /// answers -1.
+        /// </summary>
         public int GenerateMark(string markInfo, string markFile)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(markFile));
-            File.WriteAllText(markFile, markInfo, Encoding.UTF8);
-            return 0;
+            return -1;
         }
     }
 }

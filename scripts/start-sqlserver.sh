@@ -5,6 +5,7 @@
 # run/sqlserver.log, its process id run/sqlserver.pid (stop: kill "$(cat run/sqlserver.pid)").
 # The database also answers to the name Brabetra, the catalog of 007's booklet imposition and of
 # the data context (the same database under the product's later name).
+# The backup database ElecrocBak is the file ElecrocBak.db beside it (the schema makes it).
 set -e
 root=$(cd "$(dirname "$0")/.." && pwd)
 port=${SQL_PORT:-1433}

@@ -34,7 +34,7 @@ fi
 
 # The server's folders, with the data files 001 ships (kept where they exist), and the registry
 # values that name them (as Windows paths: MONO_IOMAP=all reads the backslashes as slashes).
-mkdir -p "$server/SERVER/Resources" "$server/SERVER/Sysdata/config" "$server/jobs" "$server/Upload" \
+mkdir -p "$server/SERVER/Resources" "$server/SERVER/Sysdata/config" "$server/SERVER/TiffTemp" "$server/jobs" "$server/Upload" \
   "$server/JobAlias" "$server/PostProof" "$server/ColorTools"
 cp -rn "$root/001_BeldevoBrabetraClient/server/." "$server/"
 ln -sfn "$server/jobs" "$web/jobs"
@@ -79,6 +79,10 @@ http {
 EOF
 
 export MONO_IOMAP=all
+# The Windows account of the pages that log in to the database with Integrated Security: NTLM
+# through gss-ntlmssp, which reads it from NTLM_USER_FILE (DOMAIN:user:password).
+[ -f "$root/run/ntlm.users" ] || echo "WORKGROUP:elecroc:elecroc" > "$root/run/ntlm.users"
+export NTLM_USER_FILE="$root/run/ntlm.users"
 cd "$web"
 setsid fastcgi-mono-server4 /applications=/:"$web" /socket=tcp:127.0.0.1:$fcgi \
   > "$state/fastcgi.log" 2>&1 < /dev/null &

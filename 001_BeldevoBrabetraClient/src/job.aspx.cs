@@ -653,7 +653,7 @@ namespace Beldevo.Brabetra.Client
 
 			AccessDB db = AccessDB.CreateInstance();
 			DataSet ds = new DataSet();
-			string selectJob = "SELECT jobid,jobname,creator,createtime,jobbillno,comment,customname FROM jobs order by jobid";
+			string selectJob = "SELECT jobid,jobname,creator,createtime,jobbillno,comment,customname,ContractNo,PlanFinishTime FROM jobs order by jobid";
 			if (type != "bak")
 			{
 				db.FillDataSet(ds, "jobs", selectJob); //select job	

@@ -106,8 +106,9 @@ CREATE TABLE Process (
     ParentProcID int NULL
 )
 GO
+-- Oper's ID is its last column, as in the ElecrocBak copy, whose rows ProcessInfo's restore
+-- copies in from Oper's field by field.
 CREATE TABLE Oper (
-    ID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     JobID int NOT NULL,
     ProcessID int NOT NULL,
     OperID int NOT NULL,
@@ -118,7 +119,8 @@ CREATE TABLE Oper (
     Priority tinyint NOT NULL,
     UpdatePrioTime datetime NOT NULL,
     Reserved int NOT NULL DEFAULT 0,
-    OverTime datetime NULL
+    OverTime datetime NULL,
+    ID int IDENTITY(1,1) NOT NULL PRIMARY KEY
 )
 GO
 CREATE TABLE RunInfo (
@@ -451,4 +453,28 @@ BEGIN
     SET @opN = @@ROWCOUNT
     RETURN 0
 END
+GO
+
+-- ---- the backup database ElecrocBak: ProcessInfo's restore makes its history tables (Jobs,
+-- Process, Oper, RunInfo, Account) and copies them in; JTPProerty's listbakjtp reads its JTPs ----
+IF NOT EXISTS (SELECT dbid FROM master..sysdatabases WHERE name = 'ElecrocBak') CREATE DATABASE ElecrocBak
+GO
+IF NOT EXISTS (SELECT id FROM ElecrocBak..sysobjects WHERE name = 'JTPs')
+CREATE TABLE ElecrocBak..JTPs (
+    JTPID int NOT NULL,
+    JTPName nvarchar(256) NOT NULL,
+    JTPType tinyint NOT NULL,
+    JTPVersion nvarchar(64) NULL,
+    MachineName nvarchar(256) NULL,
+    WorkCLSID uniqueidentifier NOT NULL,
+    SetUpCLSID uniqueidentifier NOT NULL,
+    JTPStatus tinyint NOT NULL,
+    ErrDes nvarchar(1024) NULL,
+    XMLName nvarchar(256) NULL,
+    XMLLoc nvarchar(512) NULL,
+    UnitDes nvarchar(1024) NULL,
+    Users nvarchar(1024) NULL,
+    usebalance int NULL,
+    BalanceID int NULL
+)
 GO

@@ -45,14 +45,18 @@ namespace Brabetra.SqlServer
         readonly SqliteConnection conn;
         readonly sqlite3 db;
         readonly TdsWriter w;
+        readonly Server server;
+        readonly string path;
         public int TranCount;
         readonly List<string> savePoints = new List<string>();
         bool noCount;
         long rowCount;
 
-        public Engine(string path, TdsWriter writer)
+        public Engine(Server server, string path, TdsWriter writer)
         {
             w = writer;
+            this.server = server;
+            this.path = path;
             conn = new SqliteConnection("Data Source=" + path + ";Pooling=False");
             conn.Open();
             db = conn.Handle;
@@ -230,6 +234,11 @@ namespace Brabetra.SqlServer
                         i = t.Count;
                         return st;
                     }
+                    if (Is(At(t, i + 1), "DATABASE"))
+                    {
+                        i += 3;
+                        return new Stmt { Kind = "createdb", T = t.GetRange(i - 1, 1) };
+                    }
                     break;
                 case "END":
                 case "ELSE":
@@ -349,6 +358,7 @@ namespace Brabetra.SqlServer
                     throw new SqlError(50000, ToText(msg), cls);
                 }
                 case "createproc": CreateProc(s); return false;
+                case "createdb": CreateDatabase(s.T[0].T); return false;
                 default: RunSql(s.T, f); return false;
             }
         }
@@ -537,6 +547,7 @@ namespace Brabetra.SqlServer
                     : Eval(item, from, end, f);
                 args.Add(a);
             }
+            if (Is(name.Last(), "xp_cmdshell") && args.Count == 1) { XpCmdShell(ToText(args[0].Value)); return; }
             int ret = CallProc(name.Last().T, args, f.Vars);
             if (retVar != null) f.Vars[retVar] = (long)ret;
         }

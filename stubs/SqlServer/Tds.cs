@@ -1,6 +1,7 @@
 // Stand-in for Microsoft SQL Server: the TDS side. One session per client connection of the
-// product's SqlClient (SQL logins, no encryption): PRELOGIN, LOGIN7, SQL batches, RPCs
-// (sp_executesql and stored procedures) and transaction-manager requests. The T-SQL work is
+// product's SqlClient (SQL logins and Windows logins, no encryption): PRELOGIN, LOGIN7 (with the
+// SSPI tokens of a Windows login), SQL batches, RPCs (sp_executesql and stored procedures) and
+// transaction-manager requests. The T-SQL work is
 // handed to Engine (TSql.cs), which keeps the data in SQLite.
 using System;
 using System.Collections.Generic;
@@ -98,6 +99,8 @@ namespace Brabetra.SqlServer
             Byte(0xE3); UShort(3 + newValue.Length + oldValue.Length); Byte(type);
             Byte((byte)newValue.Length); Bytes(newValue); Byte((byte)oldValue.Length); Bytes(oldValue);
         }
+
+        public byte[] Written() => ms.ToArray();
 
         public void Done(byte token, int status, int curCmd, long count)
         {
@@ -339,16 +342,16 @@ namespace Brabetra.SqlServer
     class TdsSession
     {
         readonly NetworkStream s;
-        readonly Engine engine;
+        Engine engine;
         readonly Server server;
         readonly TdsWriter w = new TdsWriter();
         long tranId;
+        string loginDb;
 
         public TdsSession(TcpClient client, Server server)
         {
             s = client.GetStream();
             this.server = server;
-            engine = new Engine(server.DbPath, w);
         }
 
         byte[] ReadMessage(out byte type, out byte status)
@@ -388,32 +391,33 @@ namespace Brabetra.SqlServer
         {
             try
             {
-                using (engine)
-                    while (true)
+                while (true)
+                {
+                    var msg = ReadMessage(out byte type, out byte status);
+                    if (msg == null) return;
+                    // 0x08 resets the pooled connection; 0x10 resets it but keeps its
+                    // transaction (a TransactionScope's, committed after the close).
+                    if ((status & 0x08) != 0) ResetConnection();
+                    switch (type)
                     {
-                        var msg = ReadMessage(out byte type, out byte status);
-                        if (msg == null) return;
-                        // 0x08 resets the pooled connection; 0x10 resets it but keeps its
-                        // transaction (a TransactionScope's, committed after the close).
-                        if ((status & 0x08) != 0) ResetConnection();
-                        switch (type)
-                        {
-                            case 0x12: PreLogin(); break;
-                            case 0x10: if (!Login(msg)) return; break;
-                            case 0x01: Batch(msg); break;
-                            case 0x03: Rpc(msg); break;
-                            case 0x0E: TransactionManager(msg); break;
-                            case 0x06: w.Done(0xFD, 0x20, 0, 0); break; // attention: acknowledged
-                            default:
-                                w.Error(new SqlError(50000, "TDS message type " + type + " is not supported here."), server.Name);
-                                w.Done(0xFD, 2, 0, 0);
-                                break;
-                        }
-                        w.Send(s);
+                        case 0x12: PreLogin(); break;
+                        case 0x10: if (!Login(msg)) return; break;
+                        case 0x11: if (!LoginAck()) return; break; // the client's answer to the challenge
+                        case 0x01: Batch(msg); break;
+                        case 0x03: Rpc(msg); break;
+                        case 0x0E: TransactionManager(msg); break;
+                        case 0x06: w.Done(0xFD, 0x20, 0, 0); break; // attention: acknowledged
+                        default:
+                            w.Error(new SqlError(50000, "TDS message type " + type + " is not supported here."), server.Name);
+                            w.Done(0xFD, 2, 0, 0);
+                            break;
                     }
+                    w.Send(s);
+                }
             }
             catch (IOException) { }
             catch (ObjectDisposedException) { }
+            finally { engine?.Dispose(); }
         }
 
         void ResetConnection()
@@ -441,26 +445,73 @@ namespace Brabetra.SqlServer
             var r = new TdsReader(msg);
             bool integrated = (msg[25] & 0x80) != 0;
             r.Pos = 68; int dbOff = r.UShort(), dbLen = r.UShort();
-            string db = new TdsReader(msg, dbOff).Chars(dbLen);
-            SqlError err = null;
-            if (integrated)
-                err = new SqlError(18452, "Login failed. The login is from an untrusted domain and cannot be used with Integrated authentication.", 14);
-            else if (db.Length > 0 && !string.Equals(db, server.Database, StringComparison.OrdinalIgnoreCase)
-                && !server.Aliases.Exists(o => string.Equals(db, o, StringComparison.OrdinalIgnoreCase)))
-                err = new SqlError(4060, "Cannot open database \"" + db + "\" requested by the login. The login failed.", 11);
-            if (err != null)
+            loginDb = new TdsReader(msg, dbOff).Chars(dbLen);
+            if (!integrated) return LoginAck();
+            // A Windows login: its first SSPI token is answered with a challenge; the answer that
+            // comes back (message 0x11) completes the login. No password is checked.
+            r.Pos = 78; int sspiOff = r.UShort(), sspiLen = r.UShort();
+            byte[] challenge = Challenge(new TdsReader(msg, sspiOff).Bytes(sspiLen));
+            w.Byte(0xED); w.UShort(challenge.Length); w.Bytes(challenge);
+            return true;
+        }
+
+        bool LoginAck()
+        {
+            string path = server.PathOf(loginDb);
+            if (path == null)
             {
-                w.Error(err, server.Name); w.Done(0xFD, 2, 0, 0); w.Send(s);
+                w.Error(new SqlError(4060, "Cannot open database \"" + loginDb + "\" requested by the login. The login failed.", 11), server.Name);
+                w.Done(0xFD, 2, 0, 0); w.Send(s);
                 return false;
             }
+            engine = new Engine(server, path, w);
             w.EnvChangeBytes(7, new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 }, new byte[0]);
-            w.EnvChange(1, server.Database, "master");
+            w.EnvChange(1, loginDb.Length > 0 ? loginDb : server.Database, "master");
             w.EnvChange(4, "4096", "4096");
             // LOGINACK: interface 1, TDS 7.4, server name, version 10.0.0.0
             w.Byte(0xAD); w.UShort(1 + 4 + 1 + server.Name.Length * 2 + 4);
             w.Byte(1); w.Bytes(new byte[] { 0x74, 0, 0, 4 }); w.BVarChar(server.Name); w.Bytes(new byte[] { 10, 0, 0, 0 });
             w.Done(0xFD, 0, 0, 0);
             return true;
+        }
+
+        /// <summary>An NTLM challenge (CHALLENGE_MESSAGE) to the client's NTLM negotiation, in a
+        /// SPNEGO answer (NegTokenResp, accept-incomplete) when the client's token is SPNEGO's.</summary>
+        byte[] Challenge(byte[] token)
+        {
+            int at = token.AsSpan().IndexOf("NTLMSSP\0"u8);
+            uint flags = at >= 0 && token.Length >= at + 16 ? BitConverter.ToUInt32(token, at + 12) : 0xE2088235;
+            flags = flags & ~2u | 0x20000 | 0x800000; // Unicode (no OEM), a server as the target, target info
+            byte[] name = Encoding.Unicode.GetBytes(server.Name);
+            var info = new TdsWriter();
+            foreach (int id in new[] { 2, 1 }) { info.UShort(id); info.UShort(name.Length); info.Bytes(name); } // domain, computer
+            info.Int(0); // end of the list
+            byte[] ti = info.Written();
+            var m = new TdsWriter();
+            m.Bytes("NTLMSSP\0"u8.ToArray()); m.Int(2);
+            m.UShort(name.Length); m.UShort(name.Length); m.Int(56);
+            m.Int((int)flags);
+            m.Bytes(System.Security.Cryptography.RandomNumberGenerator.GetBytes(8)); m.Long(0);
+            m.UShort(ti.Length); m.UShort(ti.Length); m.Int(56 + name.Length);
+            m.Bytes(new byte[] { 6, 1, 0, 0, 0, 0, 0, 15 }); // version 6.1, NTLM revision 15
+            m.Bytes(name); m.Bytes(ti);
+            byte[] ntlm = m.Written();
+            if (token.Length == 0 || token[0] != 0x60) return ntlm;
+            byte[] ntlmOid = { 0x06, 0x0A, 0x2B, 0x06, 0x01, 0x04, 0x01, 0x82, 0x37, 0x02, 0x02, 0x0A };
+            return Der(0xA1, Der(0x30, Der(0xA0, new byte[] { 0x0A, 0x01, 0x01 }), Der(0xA1, ntlmOid), Der(0xA2, Der(0x04, ntlm))));
+        }
+
+        static byte[] Der(byte tag, params byte[][] parts)
+        {
+            var body = new List<byte>();
+            foreach (var p in parts) body.AddRange(p);
+            int n = body.Count;
+            var r = new List<byte> { tag };
+            if (n < 0x80) r.Add((byte)n);
+            else if (n < 0x100) r.AddRange(new byte[] { 0x81, (byte)n });
+            else r.AddRange(new byte[] { 0x82, (byte)(n >> 8), (byte)n });
+            r.AddRange(body);
+            return r.ToArray();
         }
 
         void Batch(byte[] msg)

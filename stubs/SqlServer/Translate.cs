@@ -98,6 +98,12 @@ namespace Brabetra.SqlServer
                 }
                 string u = k.T.ToUpperInvariant();
                 if (u == "DBO" && IsOp(next, ".")) { i++; continue; }
+                if (IsOp(next, ".") && IsOp(At(t, i + 2), ".") && i + 3 < to)   // <db>..<table>
+                {
+                    o.Add(DbObject(k.T, t[i + 3].T));
+                    i += 3;
+                    continue;
+                }
                 if (IsOp(next, "("))
                 {
                     int close = Match(t, i + 1, to);

@@ -158,8 +158,44 @@ namespace Brabetra.Tests.Web
             File.WriteAllText(Path.Combine(dir, "webcyan.xml"), "<TransferCurve Separation=\"Cyan\"/>");
             Assert.Contains("webgray", web.Get("ToneCurve.aspx?act=getGrayCurve").Split('\n', ':'));
             Assert.DoesNotContain("webgray", web.Get("ToneCurve.aspx?act=getCmykCurve").Split('\n', ':'));
-            // The curve table is reached with a Windows login, which the database refuses here.
-            Assert.StartsWith("-1\n", web.Get("ToneCurve.aspx?act=insert&CurveName=web&CurveType=1"));
+        }
+
+        [Fact]
+        public void ColorToneCurvesAreInsertedAndLoaded()
+        {
+            string name = "webtc" + DateTime.Now.Ticks.ToString("x");
+            string id = web.Get("ToneCurve.aspx?act=insert&CurveType=1&DirectValue=1&Creator=tester&CurveName=" + name
+                + "&StandardSeparation=" + P("(Cyan) 123 0 0 255") + "&SpotSeparation=" + P("(Red) 456 0 0 128"));
+            Assert.Matches("^id=[1-9][0-9]*\n$", id);
+            string curve = web.Get("ToneCurve.aspx?act=loadColorToneCurve&ID=" + id.Substring(3).Trim());
+            Assert.Contains("\nCurveName=" + name + "\nCreator=tester\n", curve);
+            Assert.Contains("\nCurveType=1\n", curve);
+            Assert.EndsWith("\nDirectValue=1\nNegative=\nIsToneCurve=False\nStandardSeparation0=(Cyan) 123 0 0 255\n"
+                + "SpotSeparation0=(Red) 456 0 0 128\nStandardNumbers=1\nSpotNumbers=1\n", curve);
+            File.Delete(web.Server("SERVER/Resources/TuneCurve/" + name + ".xml"));
+        }
+
+        [Fact]
+        public void ProcessHistoryIsBackedUpRestoredIntoElecrocBakAndListed()
+        {
+            string des = "web" + DateTime.Now.Ticks.ToString("x");
+            int proc = Convert.ToInt32(PagesTests.Sql("INSERT INTO Process (JobID, SubmitTime, Priority, UpdatePrioTime) VALUES (7, @p0, 1, @p0); SELECT SCOPE_IDENTITY()", DateTime.Now));
+            PagesTests.Sql("INSERT INTO RunInfo (JobID, ProcessID, JTPID, SubModule, ReportTime, Quality, Des) VALUES (7, @p0, 3, 'web', @p1, 0, @p2)",
+                proc, new DateTime(2026, 5, 1, 8, 0, 0), des);
+            Assert.Equal("0\n", web.Get("ProcessInfo.aspx?act=bakDataTable"));
+            Assert.Contains("\t7\t" + proc + "\t3\tweb\t2026-05-01 08:00:00.000\t0\t" + des + "\n", File.ReadAllText(web.Server("SERVER/TiffTemp/RunInfo.txt")));
+            Assert.Equal("0\n0\n", web.Get("ProcessInfo.aspx?act=restoreDataToDB"));
+            string q = "ProcessInfo.aspx?act=getruninfo&type=bak&infoid=0&processid=" + proc;
+            Assert.EndsWith("||3||2026-05-01 08:00:00||0||" + des + "\n", web.Get(q));
+
+            // A client's history file replaces the table's rows.
+            string row = "4242\t7\t" + proc + "\t3\tweb\t2026-05-02 09:00:00.000\t2\tback\n";
+            Assert.Equal("0\n0\n", web.Get("ProcessInfo.aspx?act=restoreDataTable&mode=0&name=RunInfo.txt", row));
+            Assert.Equal("getprocessruninfo Start\n4242||3||2026-05-02 09:00:00||2||back\n", web.Get(q));
+
+            PagesTests.Sql("DELETE ElecrocBak..JTPs WHERE JTPID = 901");
+            PagesTests.Sql("INSERT INTO ElecrocBak..JTPs (JTPID, JTPName, JTPType, MachineName, WorkCLSID, SetUpCLSID, JTPStatus) VALUES (901, N'webbak', 5, N'm', @p0, @p0, 1)", Guid.Empty);
+            Assert.Contains("\nJtpID=901\nName=webbak\n", web.Get("JTPProerty.aspx?act=listbakjtp"));
         }
 
         [Fact]

@@ -51,6 +51,7 @@ namespace Brabetra.Tests.Web
             int id = CreateJob(name);
             Assert.True(File.Exists(web.Server("jobs/" + id.ToString("X8") + "/jobinfo.ini")));
             Assert.Contains("JobID=" + id + "\nJobName=" + name + "\n", web.Get("job.aspx?act=loadPolicyJobs&user=administrator"));
+            Assert.Contains("JobID=" + id + "\nJobName=" + name + "\n", web.Get("job.aspx?act=listjob"));
             Assert.Equal("0\n" + id + "\n", web.Get("archive2.aspx?act=getJobID&jobName=" + name));
             Assert.Matches("<Event ID=\"\\d+\" Type=\"EVT_BUILD_JOB_DIR\" Time=\"[^\"]+\">\\s*<Arg>" + id + "</Arg>\\s*<Arg>" + name + "</Arg>",
                 web.Get("EventEntry.aspx?act=fetch&eventID=0"));
@@ -364,13 +365,27 @@ namespace Brabetra.Tests.Web
         }
 
         [Fact]
-        public void CurveManagerKeepsTheCurveFileButItsTableNeedsAWindowsLogin()
+        public void CurveManagerImportsExportsAndRemovesTheCurveFileWithItsRow()
         {
             const string q = "CurveManager.aspx?curveType=TONE_CURVE&act=";
-            // The curve table is reached with a Windows login, which the database refuses here.
-            Assert.StartsWith("-1\nSystem.Data.SqlClient.SqlException", web.Get(q + "importCurve&curveName=webcm&deviceName=x", "<TransferCurveSet Name='t'/>\n------\nCurveType=1\n"));
+            Assert.Equal("0\n", web.Get(q + "importCurve&curveName=webcm&deviceName=x", "<TransferCurveSet Name='t'/>\n------\nID=9\nCurveName='t'\nDeviceName='d'\nCurveType=1\nResX=2400\n"));
             Assert.Contains("<TransferCurveSet Name=\"webcm\" />", File.ReadAllText(web.Server("SERVER/Resources/TuneCurve/webcm.xml")));
             Assert.Equal("0\nwebcm:", web.Get(q + "checkExist", "webcm:none"));
+            Assert.Matches("<TransferCurveSet Name=\"webcm\" />\n------\nID=\\d+\nCurveName='webcm'\n(.*\n)*DeviceName='x'\n(.*\n)*CurveType=1\nResX=2400\n", web.Get(q + "exportCurve&curveName=webcm"));
+            Assert.Equal("0\n", web.Get(q + "remove", "webcm"));
+            Assert.Equal(0, PagesTests.Sql("SELECT COUNT(*) FROM Curve WHERE CurveName = 'webcm'"));
+        }
+
+        [Fact]
+        public void InkSaveReportsAreSummedOverTheirDays()
+        {
+            foreach (var day in new[] { 1, 2, 5 })
+                Sql("INSERT INTO InkSaveReport (ResID, SrcResID, ResName, FileName, OPTime, Ink_C, Ink_M, Ink_Y, Ink_K, NoInk_C, NoInk_M, NoInk_Y, NoInk_K)"
+                    + " VALUES (1, 1, N'webink', N'a.pdf', @p0, @p1, 1, 1, 1, 2, 2, 2, 2)", new DateTime(2031, 3, day, 10, 0, 0), day * 0.5);
+            string sum = web.Get("InkSaveReport.aspx?act=SumReport&starttime=2031-03-01&endtime=2031-03-02");
+            Assert.StartsWith("0\n2\nink_C=1.5000\nink_M=2.0000\n", sum);
+            Assert.Contains("\nink_Total=7.5000\nnoink_C=4.0000\n", sum);
+            Assert.Contains("\nper_C=-62.50 %\n", sum);
         }
     }
 }

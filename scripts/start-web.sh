@@ -51,10 +51,19 @@ mkdir -p "$server/SERVER/Resources/Spots" "$server/SERVER/Resources/SpotcolorRul
 echo "ServerPath=$(win "$server")" > "$server/e3.cfg"
 # ProofManager writes SERVER\SysData, the other pages Sysdata: one folder, as on Windows.
 ln -sfn Sysdata "$server/SERVER/SysData"
+# The profiles (preflight, action lists, trapping, trapping inks) and the proofer's spot tables.
+mkdir -p "$server/SERVER/Resources/profile/"{preflight,actionlist,trap,ink} "$server/SERVER/Resources/Proof2/SpotTable"
+# Preferences.ashx writes the jobs' preferences under Jobs; the JTPs' XMLLoc (jtp/) is read from the
+# service's folder; getDongleAddress reads the file that DongleServer names.
+ln -sfn jobs "$server/Jobs"
+ln -sfn "$server/SERVER/jtp" "$web/jtp"
+"$root/scripts/set-registry.py" 'SOFTWARE\Beldevo\Elecroc' "DongleServer=$(win "$server/SERVER/DongleServer.ini")"
 
 port() { python3 -c 'import socket; s=socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])'; }
 http=${WEB_PORT:-$(port)}
 fcgi=$(port)
+# assoclearjob asks ArchiveSrv.ini's ServerName (a host: port 80) under /elecroc/: answered when 80 is free.
+port80=$(python3 -c 'import socket; s=socket.socket(); s.bind(("127.0.0.1", 80))' 2>/dev/null && echo "listen 127.0.0.1:80;" || true)
 cat > "$state/nginx.conf" <<EOF
 daemon off;
 pid $state/nginx.run.pid;
@@ -67,6 +76,8 @@ http {
   fastcgi_temp_path $state;
   server {
     listen 127.0.0.1:$http;
+    $port80
+    rewrite ^/elecroc/(\w+\.aspx)\$ /\$1 last;
     location / {
       root $web;
       fastcgi_pass 127.0.0.1:$fcgi;

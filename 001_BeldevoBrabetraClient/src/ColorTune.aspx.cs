@@ -92,17 +92,17 @@ namespace Beldevo.Brabetra.Client
             Response.Output.WriteLine("Exposure=" + table.Rows[0]["Exposure"].ToString());
             Response.Output.WriteLine("IgnoreRes=" + table.Rows[0]["IgnoreRes"].ToString());
             Response.Output.WriteLine("IgnoreFreq=" + table.Rows[0]["IgnoreFreq"].ToString());
-            Response.Output.WriteLine("IgnoreDotType=" + table.Rows[0]["IgnorDotType"].ToString());
+            Response.Output.WriteLine("IgnoreDotType=" + table.Rows[0]["IgnoreDotType"].ToString());
             Response.Output.WriteLine("IgnoreExpos=" + table.Rows[0]["IgnoreExpos"].ToString());
             Response.Output.WriteLine("SameValue=" + table.Rows[0]["SameValue"].ToString());
 
             string path = ElecrocSvc.Instance.ServerRoot;
             if (curveType == "0")
-                path += @"\Resources\CalibrationCurve" + curveName + ".xml";
+                path += @"\Resources\CalibrationCurve\" + curveName + ".xml";
             else if (curveType == "1")
-                path += @"\Resources\TuneCurve" + curveName + ".xml";
+                path += @"\Resources\TuneCurve\" + curveName + ".xml";
             else
-                path += @"\Resources\PressCurve" + curveName + ".xml";
+                path += @"\Resources\PressCurve\" + curveName + ".xml";
             XmlDocument curveDoc = new XmlDocument();
             try
             {
@@ -138,9 +138,10 @@ namespace Beldevo.Brabetra.Client
                 Response.Output.WriteLine("StandardNumbers=" + standardNumbers);
                 Response.Output.WriteLine("SpotNumbers=" + spotNumbers);
             }
-            finally
+            catch
             {
                 Response.ClearContent();
+                throw;
             }
         }
 

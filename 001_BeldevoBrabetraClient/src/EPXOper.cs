@@ -169,10 +169,10 @@ namespace Beldevo.Brabetra.Client
         {
             StringBuilder iniSB = new StringBuilder();
 
-            int pos = m_strInxXml.LastIndexOf("\\");
+            int pos = m_strInxXml.LastIndexOfAny(new[] { '\\', '/' });
             string strInxName = m_strInxXml.Substring(pos + 1);
             string strInxPath = m_strInxXml.Substring(0, pos);
-            pos = strInxPath.LastIndexOf("\\");
+            pos = strInxPath.LastIndexOfAny(new[] { '\\', '/' });
             strInxPath = strInxPath.Substring(pos + 1);
 
             iniSB.Append(string.Format("Name={0}\n", strInxName));

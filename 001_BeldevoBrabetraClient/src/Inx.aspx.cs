@@ -314,7 +314,7 @@ namespace Beldevo.Brabetra.Client
         {
             try
             {
-                string root = Path.GetFullPath(baseDir).TrimEnd('\\', '/') + "\\";
+                string root = Path.GetFullPath(baseDir).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
                 string full = Path.GetFullPath(path);
                 return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
             }
@@ -390,7 +390,7 @@ namespace Beldevo.Brabetra.Client
 
             string inxPath = new JobService(nJobID).PathRoot;
             string folderName = Path.GetDirectoryName(strRelativepath);
-            int nIndex = folderName.LastIndexOf("\\");
+            int nIndex = folderName.LastIndexOfAny(new[] { '\\', '/' });
             string inxFilePath = Path.Combine(folderName.Substring(nIndex + 1), Path.GetFileName(strRelativepath));
             string path = string.Format("{0}\\{1}\\{2}",inxPath,"INX",inxFilePath);
             if (!IsUnderFolder(inxPath + "\\INX", path))

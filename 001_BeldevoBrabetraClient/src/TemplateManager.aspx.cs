@@ -565,14 +565,14 @@ namespace Beldevo.Brabetra.Client
         private void RemoveTPLByRecursive(DirectoryInfo dir)
         {
             string strTemp = dir.FullName;
-            if (!strTemp.EndsWith("\\"))
-                strTemp += "\\";
+            if (!strTemp.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                strTemp += Path.DirectorySeparatorChar;
             FileInfo[] fs = dir.GetFiles();
             AccessDB db = AccessDB.CreateInstance();
 
             foreach (FileInfo fi in fs)
             {
-                string fileName = fi.FullName.Substring(fi.FullName.LastIndexOf("\\") + 1);
+                string fileName = fi.Name;
                 StringBuilder builder = new StringBuilder();
                 builder.Append("DELETE FROM ImpTmpl WHERE ");
                 builder.Append("TemplateFileName=").Append("N'").Append(SqlText(fileName)).Append("' AND ");
@@ -619,15 +619,15 @@ namespace Beldevo.Brabetra.Client
         private void RenameTPLByRecursive(DirectoryInfo dir, string oldPath)
         {
             string strTemp = dir.FullName;
-            if (!strTemp.EndsWith("\\"))
-                strTemp += "\\";
+            if (!strTemp.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                strTemp += Path.DirectorySeparatorChar;
 
             FileInfo[] fs = dir.GetFiles();
             AccessDB db = AccessDB.CreateInstance();
 
             foreach (FileInfo fi in fs)
             {
-                string fileName = fi.FullName.Substring(fi.FullName.LastIndexOf("\\") + 1);
+                string fileName = fi.Name;
                 StringBuilder builder = new StringBuilder();
 
                 builder.Append("update ImpTmpl set TemplateFileLocation=N'" + SqlText(strTemp) + "'");
@@ -641,8 +641,8 @@ namespace Beldevo.Brabetra.Client
             foreach (DirectoryInfo di in dirs)
             {
                 string subOldPath = oldPath + (di.FullName.Substring(strTemp.Length));
-                if (!subOldPath.EndsWith("\\"))
-                    subOldPath += "\\";
+                if (!subOldPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                    subOldPath += Path.DirectorySeparatorChar;
                 RenameTPLByRecursive(di, subOldPath);
             }
         }

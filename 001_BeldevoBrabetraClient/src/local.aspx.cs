@@ -764,7 +764,7 @@ namespace Beldevo.Brabetra.Client
 
 		private static bool IsInsideFolder(string folder, string path)
 		{
-			string root = Path.GetFullPath(folder).TrimEnd('\\', '/') + "\\";
+			string root = Path.GetFullPath(folder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
 			string target = Path.GetFullPath(path);
 			return target.StartsWith(root, StringComparison.OrdinalIgnoreCase);
 		}

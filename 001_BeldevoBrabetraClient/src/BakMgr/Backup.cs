@@ -168,7 +168,7 @@ namespace Beldevo.Brabetra.Client.BakMgr
                     string[] tpls = Directory.GetFiles(tplPath, "*.xml");
                     foreach (string tpl in tpls)
                     {
-                        int index = tpl.IndexOf("Elecroc\\") + "Elecroc\\".Length;
+                        int index = ElecrocSvc.Instance.ServerSetup.Length + 1;
                         string name = tpl.Substring(index);
                         Response.Output.WriteLine(name);
                     }

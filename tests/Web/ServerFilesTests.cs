@@ -1,0 +1,138 @@
+using System;
+using System.IO;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+using Xunit;
+
+namespace Brabetra.Tests.Web
+{
+    /// <summary>The acts that read the server's shipped settings, and those whose paths are mended
+    /// for Mono's separators, asked over HTTP.</summary>
+    [Collection("registry")]
+    public class ServerFilesTests : IClassFixture<WebHost>
+    {
+        readonly WebHost web;
+
+        public ServerFilesTests(WebHost web)
+        {
+            this.web = web;
+        }
+
+        static string Name(string prefix)
+        {
+            return prefix + DateTime.Now.Ticks.ToString("x");
+        }
+
+        [Fact]
+        public void ProfilesScreensAndOutputDevicesAreReadFromTheShippedFiles()
+        {
+            Assert.StartsWith("0\n", web.Get("Archive/Archive.aspx?act=listProofSpotTable"));
+            File.WriteAllText(web.Server("SERVER/Resources/profile/trap/t.tfc"), "trap");
+            Assert.Contains("/Resources/profile/trap/t.tfc\n", web.Get("Archive/Archive.aspx?act=listTrapProfile").Replace('\\', '/'));
+            Assert.Equal("0\nRound|Round|AM\nEllipse|Ellipse|AM\nFM20|FM 20um|FM\n", web.Get("JTPProerty.aspx?act=getCtpScreenFamily"));
+            Assert.Equal("0\n1|FM20|FM 20um\n2|AM150|AM 150lpi\n", web.Get("CurveManager.aspx?act=getEagleFamScreen&jtpID=-3"));
+            Assert.Equal("5.0.0.0\n", web.Get("verify.aspx?act=getServerVersion"));
+
+            string output = web.Get("loadOutputJTP.aspx?jtname=Output.xml");
+            Assert.Contains("Resolution/Default=2400\n", output);
+            Assert.Contains("ColorantOrder=C>M>Y>K\n", output);
+            int jtp = Convert.ToInt32(PagesTests.Sql("INSERT INTO JTPs (JTPName, JTPType, WorkCLSID, XMLLoc, XMLName) VALUES ('out', 16, @p0, 'jtp/', 'Output.xml'); SELECT SCOPE_IDENTITY()", Guid.NewGuid()));
+            string param = Uri.EscapeDataString("[BasicParam]\noper=get\njtpID=" + jtp + "\nattrName=Media\nparamType=2\n");
+            Assert.Equal("[ParamList]\nparam1=Name=Plate|Dimmension=2160 1620\nnumber=1\n", web.Get("jtpparam.aspx?act=operparafilelist&param=" + param));
+            // The backup's template names are relative to the server's setup folder.
+            Directory.CreateDirectory(web.Server("SERVER/Template/" + jtp));
+            File.WriteAllText(web.Server("SERVER/Template/" + jtp + "/t.xml"), "<JDF/>");
+            Assert.Contains("\nSERVER/Template/" + jtp + "/t.xml\n", web.Get("BakMgr/Backup.aspx?act=getTpls").Replace('\\', '/'));
+        }
+
+        [Fact]
+        public void AJobsPartsAreClearedOnTheServerThatArchiveSrvNames()
+        {
+            string root = web.Server("");
+            File.WriteAllText(Path.Combine(root, "Sample_1.ini"), "[Export]\nFIT=1\nPS=1\n");
+            File.WriteAllText(Path.Combine(root, "Sample_2.ini"), "[Export]\nPDF=1\n");
+            Assert.Equal("0\n0\n", web.Get("job.aspx?act=assoclearjob&jobName=Sample"));
+            DateTime t = DateTime.Now;
+            Assert.True(File.Exists(Path.Combine(root, "Export", t.Year + "-" + t.Month + "-" + t.Day, "Sample_2.ini")));
+            Assert.False(File.Exists(Path.Combine(root, "Sample_1.ini")));
+        }
+
+        [Fact]
+        public void AnImportedInxGivesItsPages()
+        {
+            string info = web.Get("job.aspx?act=create", "[JobInfo]\nJobName=" + Name("inx") + "\nCreator=tester\nUserID=1\nPlanFinishTime=2026-01-01\n");
+            int id = int.Parse(info.Split('\n')[2].Substring(6));
+            var pdf = new MemoryStream();
+            var doc = new Document(PageSize.A4);
+            PdfWriter.GetInstance(doc, pdf);
+            doc.Open();
+            for (int i = 1; i <= 3; i++)
+            {
+                doc.NewPage();
+                doc.Add(new Paragraph("page " + i));
+            }
+            doc.Close();
+            const string inx = "<INX><FileAttribute Num='1' TotalPages='3' TimeStamp='2026-01-01 10:00:00'>"
+                + "<Num1><Name>a_1.pdf</Name><PageNum>3</PageNum><PageRange>1 3</PageRange></Num1></FileAttribute></INX>";
+            string q = "Inx.aspx?jobID=" + id + "&act=import&relativePath=" + Uri.EscapeDataString(@"C:\client\paper\");
+            Assert.Equal("0\n0\n", web.Get(q + "a.inx", inx));
+            using (var client = new System.Net.WebClient())
+                client.UploadData(web.Url + q + "a_1.pdf", pdf.ToArray());
+            Assert.Contains("Name=a.inx\nRelativepath=paper\n", web.Get("Inx.aspx?act=getinxlist&jobID=" + id));
+
+            string param = "[Contents]\nJobID=" + id + "\nRelativepath=paper\nInxName=a.inx\nStartpage=2\nEndpage=3\n";
+            Assert.StartsWith("0\n[Content]\nResult=0\nMessage=a_(2-3)_", web.Get("Inx.aspx?act=getinxpage&param=" + Uri.EscapeDataString(param)));
+            string[] pages = Directory.GetFiles(web.Server("jobs/" + id.ToString("X8") + "/InxPreview"), "a_(2-3)_*.pdf");
+            Assert.Equal(2, new PdfReader(pages[0]).NumberOfPages);
+
+            param = "[Contents]\nJobID=" + id + "\nNum=1\nNum0=paper\n";
+            Assert.Equal("0\n[Content]\nResult=0\n\n", web.Get("Inx.aspx?act=deleteinxlist&param=" + Uri.EscapeDataString(param)));
+            Assert.False(Directory.Exists(web.Server("jobs/" + id.ToString("X8") + "/INX/paper")));
+        }
+
+        [Fact]
+        public void ARenamedTemplateFolderTakesItsRowsAlong()
+        {
+            string dir = web.Server("Upload/" + Name("tpldir") + "/");
+            Directory.CreateDirectory(dir + "old/sub");
+            string q = "TemplateManager.aspx?act=upload&user=tplmgr&type=0&userid=1&path=";
+            Assert.Equal("0\n", web.Get(q + Uri.EscapeDataString(dir + "old/") + "&filename=t.tpl", Impo.ImpoFixture.Xml));
+            Assert.Equal("0\n", web.Get(q + Uri.EscapeDataString(dir + "old/sub/") + "&filename=s.tpl", Impo.ImpoFixture.Xml));
+
+            Assert.Equal("0\n", web.Get("TemplateManager.aspx?act=renameTPLDir&path=" + Uri.EscapeDataString(dir + "old/") + "&newPath=" + Uri.EscapeDataString(dir + "new/")));
+            string list = web.Get("TemplateManager.aspx?act=listtpl");
+            Assert.Contains("Name=t.tpl\nPath=" + dir + "new/\n", list);
+            Assert.Contains("Name=s.tpl\nPath=" + dir + "new/sub/\n", list);
+            Assert.DoesNotContain(dir + "old/", list);
+
+            Assert.Equal("0\n", web.Get("TemplateManager.aspx?act=removeTPLDir&path=" + Uri.EscapeDataString(dir + "new/")));
+            Assert.DoesNotContain(dir, web.Get("TemplateManager.aspx?act=listtpl"));
+        }
+
+        [Fact]
+        public void AJobsPreferencesAreFlushedAndLoaded()
+        {
+            Directory.CreateDirectory(web.Server("jobs/0000007B"));
+            const string q = "elecroc/Preferences.ashx?jobID=123&username=&nodepath=/view&act=";
+            Assert.Equal("0\n", web.Get(q + "flushnode", "<Changes><Put Key=\"zoom\" Value=\"75\"/></Changes>"));
+            Assert.Contains("<entry key=\"zoom\">75</entry>", web.Get(q + "loadnode"));
+            Assert.True(File.Exists(web.Server("jobs/0000007B/Preferences.xml")));
+        }
+
+        [Fact]
+        public void ColorTuneLoadsAStoredCalibrationCurve()
+        {
+            string name = Name("tune");
+            int id = Convert.ToInt32(PagesTests.Sql("INSERT INTO Curve (CurveName, CurveType, IgnoreDotType) VALUES (@p0, 0, 1); SELECT SCOPE_IDENTITY()", name));
+            string dir = web.Server("SERVER/Resources/CalibrationCurve");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, name + ".xml"), "<Curve><TransferCurveSet DirectValue='1'>"
+                + "<TransferCurve SpotColor='0' Separation='Cyan' Curve='0 0 1 1'/><TransferCurve SpotColor='1' Separation='Gold' Info='255' Curve='0 0 1 0.5'/>"
+                + "</TransferCurveSet></Curve>");
+            string curve = web.Get("ColorTune.aspx?act=loadcurve&id=" + id);
+            Assert.StartsWith("[Calibration]\nID=" + id + "\nCurveName=" + name + "\n", curve);
+            Assert.Contains("IgnoreDotType=1\n", curve);
+            Assert.EndsWith("DirectValue=1\nStandardSeparation0=(Cyan) 16777215 0 0 0 1 1\nSpotSeparation0=(Gold) 255 0 0 0 1 0.5\nStandardNumbers=1\nSpotNumbers=1\n", curve);
+        }
+    }
+}

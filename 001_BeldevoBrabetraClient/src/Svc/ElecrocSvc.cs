@@ -19,7 +19,7 @@ namespace Beldevo.Brabetra
     /// The workflow server as the web service sees it: its folders, read from the registry key
     /// HKLM\SOFTWARE\Beldevo\Elecroc (Server_SetupDir, JobPath, Server), and the tasks it runs.
     /// </summary>
-    public class ElecrocSvc
+    public class ElecrocSvc : ISystemPath
     {
         private static ElecrocSvc _instance;
         private static readonly object _sync = new object();
@@ -127,6 +127,17 @@ namespace Beldevo.Brabetra
         public static string JobPath(int jobID)
         {
             return Instance.JobRoot + @"\" + jobID.ToString("X8") + @"\";
+        }
+
+        string ISystemPath.JobPath(int jobID)
+        {
+            return JobPath(jobID);
+        }
+
+        /// <summary>A job's layouts (Layout_{node}.xml) are in its folder.</summary>
+        string ISystemPath.JobLayoutPath(int jobID)
+        {
+            return JobPath(jobID);
         }
 
         /// <summary>The shortcut of a job name, without its ".lnk".</summary>

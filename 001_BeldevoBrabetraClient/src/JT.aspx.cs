@@ -300,7 +300,7 @@ namespace Beldevo.Brabetra.Client
 
 			TextWriter w = Response.Output;
 			var except = new List<string>();
-			exclude.ToList().ForEach(o => except.Add(string.Format("{0}\\jt\\{1}", path, o)));
+			exclude.ToList().ForEach(o => except.Add(Path.Combine(path + "\\jt", o)));
 			var tryDirs = dirs.Except(except);
             var result = new List<string>();
 			foreach (var dir in tryDirs)
@@ -310,8 +310,7 @@ namespace Beldevo.Brabetra.Client
                     // 获取JT连接属性，若有异常，将不列入JT列表中
                     IElecrocClient client = ClientSession.Client();
                     client.Request<RetBackInfo>(new GetBackInfo { jtPath = dir });
-                    var index = dir.LastIndexOf("\\");
-                    result.Add(dir.Substring(index+1));
+                    result.Add(Path.GetFileName(dir));
                 }
                 catch (Exception ex)
                 {
@@ -863,7 +862,7 @@ namespace Beldevo.Brabetra.Client
 
 			TextWriter w = Response.Output;
 			var except = new List<string>();
-			exclude.ToList().ForEach(o => except.Add(string.Format("{0}\\jt\\{1}", path, o)));
+			exclude.ToList().ForEach(o => except.Add(Path.Combine(path + "\\jt", o)));
 			var tryDirs = dirs.Except(except);
 			foreach (var dir in tryDirs)
 			{
@@ -871,8 +870,7 @@ namespace Beldevo.Brabetra.Client
                 {
                     IElecrocClient client = ClientSession.Client();
                     var retInfo = client.Request<RetBackInfo>(new GetBackInfo { jtPath = dir });
-                    var index = dir.LastIndexOf("\\");
-                    w.WriteLine(string.Format("{0}|{1}|{2}", dir.Substring(index + 1), retInfo.creator, retInfo.createTime));
+                    w.WriteLine(string.Format("{0}|{1}|{2}", Path.GetFileName(dir), retInfo.creator, retInfo.createTime));
                 }
                 catch (Exception ex)
                 {

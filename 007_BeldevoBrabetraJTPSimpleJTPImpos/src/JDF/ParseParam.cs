@@ -14,8 +14,8 @@ namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose.JDF
     /// number), its FZ_Naming (ManualName, used when FZ_ManualName is true), its FZ_TemplateList
     /// and FZ_CustomMarkList (FileSpec FileName; a custom mark's FZ_PreSep tells whether it is
     /// pre-separated). The pages are the in_Page run list: their ResID, and whether they are
-    /// pre-separated (SeparationSpec children). The booklet's parameters are the attributes of
-    /// ResourcePool/FZ_BookletParams, named as the BookletImpoParam members.
+    /// pre-separated (SeparationSpec children). The booklet's parameters are attributes of the same
+    /// FZ_AutoImpositionParams, FZ_ and the BookletImpoParam member's name.
     /// </summary>
     public static class ParseParam
     {
@@ -92,26 +92,26 @@ namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose.JDF
             var doc = new XmlDocument { XmlResolver = null };
             doc.Load(jdfPath);
             XmlElement root = doc.DocumentElement;
-            XmlElement e = Params(root, "FZ_BookletParams");
+            XmlElement e = Params(root, "FZ_AutoImpositionParams");
             return new BookletImpoParam
             {
-                ImposeType = Enum(e, "ImposeType", ImposeType.Booklet),
-                Alignment = Enum(e, "Alignment", PageAlignment.Center),
-                Direction = Enum(e, "Direction", BindingDirection.Left),
-                PageSpace = e.JDFFloat("PageSpace"),
-                BindArea = e.JDFFloat("BindArea"),
-                PageFit = e.JDFBool("PageFit"),
-                FitToPage = e.JDFBool("FitToPage"),
-                Binding = Enum(e, "Binding", BindingMethod.SaddleStitch),
-                OuterCreep = Floats(e, "OuterCreep", 2),
-                InnerCreep = Floats(e, "InnerCreep", 2),
-                DoubleFace = Enum(e, "DoubleFace", DoubleFace.None),
-                IsCover = e.JDFBool("IsCover"),
-                FrontCover = e.JDFBool("FrontCover"),
-                FrontCover2 = e.JDFBool("FrontCover2"),
-                BackCover = e.JDFBool("BackCover"),
-                BackCover3 = e.JDFBool("BackCover3"),
-                LineGroupNum = e.JDFInt("LineGroupNum", 1),
+                ImposeType = Enum(e, "FZ_ImposeType", ImposeType.Booklet),
+                Alignment = Enum(e, "FZ_Alignment", PageAlignment.Center),
+                Direction = Enum(e, "FZ_Direction", BindingDirection.Left),
+                PageSpace = e.JDFFloat("FZ_PageSpace"),
+                BindArea = e.JDFFloat("FZ_BindArea"),
+                PageFit = e.JDFBool("FZ_PageFit"),
+                FitToPage = e.JDFBool("FZ_FitToPage"),
+                Binding = Enum(e, "FZ_Binding", BindingMethod.SaddleStitch),
+                OuterCreep = Floats(e, "FZ_OuterCreep", 2),
+                InnerCreep = Floats(e, "FZ_InnerCreep", 2),
+                DoubleFace = Enum(e, "FZ_DoubleFace", DoubleFace.None),
+                IsCover = e.JDFBool("FZ_IsCover"),
+                FrontCover = e.JDFBool("FZ_FrontCover"),
+                FrontCover2 = e.JDFBool("FZ_FrontCover2"),
+                BackCover = e.JDFBool("FZ_BackCover"),
+                BackCover3 = e.JDFBool("FZ_BackCover3"),
+                LineGroupNum = e.JDFInt("FZ_LineGroupNum", 1),
                 PageIDs = Pages(root).Select(o => o.JDFInt("ResID")).ToList(),
             };
         }

@@ -16,20 +16,12 @@ namespace Beldevo.Brabetra.ElecrocServer
             var services = ExtPoint.Services;
             services.Register<DBContext>(hub => DBContext.Current != null ? new DBContext(DBContext.Current) : new DBContext(conn));
             services.Register<IIntKeyCache<JTPClass>>(new IntKeyCache<JTPClass>());
-            services.Register<ISystemPath>(new ServerPaths());
+            services.Register<ISystemPath>(ElecrocSvc.Instance);
             services.Register<IResResolverFinder>(new Beldevo.Brabetra.Stock.Resolver.FindResResolver());
             services.Register<IKeyedPackager<int, INodeResolver>>(new NodeResolvers());
             // The base library's own extensions (the node event handler).
             ExtPoint.Load(typeof(DBContext).Assembly);
         }
-    }
-
-    /// <summary>The server's folders, as the registry names them (001's ElecrocSvc reads it).</summary>
-    class ServerPaths : ISystemPath
-    {
-        public string ServerRoot { get { return ElecrocSvc.Instance.ServerRoot; } }
-        public string JobPath(int jobID) { return ElecrocSvc.JobPath(jobID); }
-        public string JobLayoutPath(int jobID) { return ElecrocSvc.JobPath(jobID); }
     }
 
     /// <summary>

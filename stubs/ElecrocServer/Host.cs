@@ -17,7 +17,10 @@ namespace Beldevo.Brabetra.ElecrocServer
             services.Register<DBContext>(hub => DBContext.Current != null ? new DBContext(DBContext.Current) : new DBContext(conn));
             services.Register<IIntKeyCache<JTPClass>>(new IntKeyCache<JTPClass>());
             services.Register<ISystemPath>(new ServerPaths());
-            services.Register<IResResolverFinder>(new Beldevo.Brabetra.Stock.Resolver.FindResResolver());
+            var resolvers = new Beldevo.Brabetra.Stock.Resolver.FindResResolver();
+            // The source files AddSrcFile registers are files named by their path, as the base library's PDFFile.
+            resolvers.AddSingleton(ResTypeID.FilePDL, new Beldevo.Brabetra.Stock.Resolver.PDFFileResolver());
+            services.Register<IResResolverFinder>(resolvers);
             services.Register<IKeyedPackager<int, INodeResolver>>(new NodeResolvers());
             // The base library's own extensions (the node event handler).
             ExtPoint.Load(typeof(DBContext).Assembly);

@@ -731,7 +731,7 @@ namespace Beldevo.Brabetra.Client
         {
             int sessionID = int.Parse(this.Request.Params["sessionID"]);
             bool result = ClientSession.Client().Request<RetInt>(
-                        new PreviewSession.IsSessionChanged
+                        new Elecroc.Client.PreviewSession.IsSessionChanged
                         {
                             SessionID = sessionID
                         }
@@ -747,8 +747,8 @@ namespace Beldevo.Brabetra.Client
             int stripeHeight = int.Parse(this.Request.Params["stripheight"]);
             int sessionID = int.Parse(this.Request.Params["sessionID"]);
 
-            PreviewSession.RetDotProp ret = ClientSession.Client().Request<PreviewSession.RetDotProp>(
-                        new PreviewSession.GetThumbProp
+            Elecroc.Client.PreviewSession.RetDotProp ret = ClientSession.Client().Request<Elecroc.Client.PreviewSession.RetDotProp>(
+                        new Elecroc.Client.PreviewSession.GetThumbProp
                         {
                             SessionID = sessionID,
                             ResXY = resolution,
@@ -767,7 +767,7 @@ namespace Beldevo.Brabetra.Client
 
             int sessionID = int.Parse(this.Request.Params["sessionID"]);
             ClientSession.Client().Request(
-                new PreviewSession.SelectColors
+                new Elecroc.Client.PreviewSession.SelectColors
                 {
                     SessionID = sessionID,
                     Colors = arrayColor
@@ -781,9 +781,9 @@ namespace Beldevo.Brabetra.Client
 		{
             int sessionID = int.Parse(this.Request.Params["sessionID"]);
 
-            PreviewSession.RetDotProp ret = ClientSession.Client().Request<PreviewSession.RetDotProp>
+            Elecroc.Client.PreviewSession.RetDotProp ret = ClientSession.Client().Request<Elecroc.Client.PreviewSession.RetDotProp>
                 (
-                    new PreviewSession.GetDotProp
+                    new Elecroc.Client.PreviewSession.GetDotProp
                     {
                         SessionID = sessionID
                     }
@@ -800,9 +800,9 @@ namespace Beldevo.Brabetra.Client
 		{
             int sessionID = int.Parse(this.Request.Params["sessionID"]);
 
-            PreviewSession.RetDotProp ret = ClientSession.Client().Request<PreviewSession.RetDotProp>
+            Elecroc.Client.PreviewSession.RetDotProp ret = ClientSession.Client().Request<Elecroc.Client.PreviewSession.RetDotProp>
                 (
-                    new PreviewSession.GetDotProp
+                    new Elecroc.Client.PreviewSession.GetDotProp
                     {
                         SessionID = sessionID
                     }
@@ -816,9 +816,9 @@ namespace Beldevo.Brabetra.Client
 		{
             int sessionID =  int.Parse (this.Request.Params["sessionID"]);
 
-            PreviewSession.RetDotProp ret = ClientSession.Client().Request<PreviewSession.RetDotProp>
+            Elecroc.Client.PreviewSession.RetDotProp ret = ClientSession.Client().Request<Elecroc.Client.PreviewSession.RetDotProp>
                 (
-                    new PreviewSession.GetDotProp
+                    new Elecroc.Client.PreviewSession.GetDotProp
                     {
                         SessionID = sessionID
                     }
@@ -880,7 +880,7 @@ namespace Beldevo.Brabetra.Client
             ).ToDictionary(o => o.name, o => o.val);
 
             ClientSession.Client().Request(
-                new PreviewSession.SetSpotCMYK
+                new Elecroc.Client.PreviewSession.SetSpotCMYK
                 {
                     SessionID = sessionID,
                     Colors = spotcolors
@@ -899,7 +899,7 @@ namespace Beldevo.Brabetra.Client
             int sessionID = int.Parse(this.Request.Params["sessionID"]);
 
             string fileName = ClientSession.Client().Request<RetString>(
-                new PreviewSession.CreateDotImage
+                new Elecroc.Client.PreviewSession.CreateDotImage
                 {
                     SessionID = sessionID,
                     Rect = new [] {nLeft, nTop, nWidth, nHeight}
@@ -927,7 +927,7 @@ namespace Beldevo.Brabetra.Client
             int sessionID = int.Parse(this.Request.Params["sessionID"]);
 
             string fileName = ClientSession.Client().Request<RetString>(
-                new PreviewSession.CreateThumbImage
+                new Elecroc.Client.PreviewSession.CreateThumbImage
                 {
                     SessionID = sessionID,
                     ResXY = nResolution,
@@ -963,7 +963,7 @@ namespace Beldevo.Brabetra.Client
                 resolution.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
             int sessionID = ClientSession.Client().Request<RetInt>(
-                     new PreviewSession.NewSession
+                     new Elecroc.Client.PreviewSession.NewSession
                      {
                          TiffName = tiffName, TiffPath = tiffPath
                      }
@@ -1012,7 +1012,7 @@ namespace Beldevo.Brabetra.Client
 
             int retVal = ClientSession.Client().Request<RetInt>
                 (
-                    new PreviewSession.ComposeThumbImg
+                    new Elecroc.Client.PreviewSession.ComposeThumbImg
                     {
                         TiffPathName = srcFileName,
                         DestPath = desPath,

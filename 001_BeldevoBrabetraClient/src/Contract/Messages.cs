@@ -1,8 +1,9 @@
 // The data contract behind IElecrocClient: the requests the web service sends to the workflow
 // server and the returns it reads, with the members the pages use. The bases ClientRequest and
 // ServerReturn are in Beldevo.Brabetra.Client.Contract, the messages in Beldevo.Brabetra.Client
-// (where the pages find them; the TIFF preview session's in its PreviewSession namespace); both
-// bases make all their subclasses in this assembly known to the serializer.
+// (where the pages find them; the TIFF preview session's in Elecroc.Client.PreviewSession, the
+// namespace the TIFF preview page names); both bases make all their subclasses in this assembly
+// known to the serializer.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -637,7 +638,7 @@ namespace Beldevo.Brabetra.Client
     [DataContract] public class RetCreateJTPNode : ServerReturn { [DataMember] public int NodeID; }
 }
 
-namespace Beldevo.Brabetra.Client.PreviewSession
+namespace Elecroc.Client.PreviewSession
 {
     using Beldevo.Brabetra.Client.Contract;
 

@@ -259,8 +259,8 @@ namespace Beldevo.Brabetra.ElecrocServer
         }
 
         /// <summary>
-        /// Moves the files of the hot-folder resources (IDs) into the folder strNewPath; each
-        /// resource takes its new path name. Answers how many were moved.
+        /// Moves the hot-folder files, named by resource ID or by path, into the folder strNewPath;
+        /// a resource of the file takes its new path name. Answers how many were moved.
         /// </summary>
         RetHFFileMove Answer(HFFileMoveRequest r)
         {
@@ -272,13 +272,17 @@ namespace Beldevo.Brabetra.ElecrocServer
                 foreach (string s in r.strID ?? new string[0])
                 {
                     int id;
-                    Resource res = int.TryParse(s.Trim(), out id) ? db.ResourceFromID(id) : null;
-                    if (res == null || !File.Exists(Local(res.Name)))
+                    Resource res = int.TryParse(s.Trim(), out id) ? db.ResourceFromID(id) : db.ResourceFromName(s.Trim());
+                    string from = res != null ? res.Name : s.Trim();
+                    if (!File.Exists(Local(from)))
                         continue;
-                    string to = dest + "\\" + FileName(res.Name);
-                    File.Move(Local(res.Name), Local(to));
-                    res.Name = to;
-                    res.LastUpdate = DateTime.Now;
+                    string to = dest + "\\" + FileName(from);
+                    File.Move(Local(from), Local(to));
+                    if (res != null)
+                    {
+                        res.Name = to;
+                        res.LastUpdate = DateTime.Now;
+                    }
                     moved++;
                 }
                 db.SubmitChanges();

@@ -483,7 +483,7 @@ namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose {
 
                     string fileName = string.Format(comd, oper.NodeID, sigNo, sheetNo, isBack ? "Back":"Front");
                     fileName = Path.Combine(markPath, fileName);
-                    img.Save(fileName, ImageFormat.Png);
+                    img.Save(Path.GetFullPath(fileName), ImageFormat.Png); // GDI+ opens the file by its name itself
                 },
                 GenSurfaceName = argv => {
                     return GenSurfaceName(oper, p, pages, argv.SignatureInx, argv.SheetInx, argv.isBack, argv.style, firstFileName, argv.sheetName);

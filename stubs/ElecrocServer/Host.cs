@@ -21,6 +21,9 @@ namespace Beldevo.Brabetra.ElecrocServer
             services.Register<IKeyedPackager<int, INodeResolver>>(new NodeResolvers());
             // The base library's own extensions (the node event handler).
             ExtPoint.Load(typeof(DBContext).Assembly);
+            // The PDF opener of the imposition; the plug-ins, the JTPs and the submission of their work.
+            services.Register<IPDFOpen>(new Beldevo.Brabetra.JTP.Norm.PDFSecurity());
+            JTPHost.Register(services);
         }
     }
 
@@ -46,7 +49,8 @@ namespace Beldevo.Brabetra.ElecrocServer
             var resolver = new NodeResolver(row => new JTPNode(row));
             resolver.NodeSvcMap<INodeChain, NodeChainDef>();
             resolver.NodeSvcMap<INodeResList, NodeResListDef>();
-            resolver.NodeSvcMap<INodeProcess, NodeProcessDef>();
+            // A JTP node's commit and flow submit its ticket to its JTP.
+            resolver.Services.Register<INodeProcess>(hub => new NodeProcessDef { DoCommit = CommitHelper.CommitJTP, DoCommitEx = CommitHelper.CommitJTPEx });
             resolver.NodeSvcMap<INodeProcess2, NodeProcess2Def>();
             resolver.NodeSvcMap<INodeProcessFlow, NodeProcessFlowDef>();
             return resolver;

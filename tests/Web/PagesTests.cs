@@ -246,8 +246,8 @@ namespace Brabetra.Tests.Web
             Assert.StartsWith("-1\nIllegal Argument Exception", web.Get("TiffPreviewNew.aspx?act=nothing"));
             Assert.StartsWith("-1\nValue cannot be null", web.Get("local.aspx?act=sortinput"));
             Assert.StartsWith("-1\nSystem.ArgumentNullException", web.Get("JTPProerty.aspx?act=loadjtpblance"));
-            Assert.StartsWith("-1\n", web.Get("ProcessInfo.aspx?act=gang&jobID=1&nodeID=1&userID=1", "5\n"));
-            Assert.StartsWith("0\n-1\n", web.Get("Composer.aspx?act=addNode&jobID=1"));
+            Assert.StartsWith("-1\n", web.Get("ProcessInfo.aspx?act=gang&jobID=1&nodeID=0&userID=1", "5\n"));
+            Assert.StartsWith("0\n-1\n", web.Get("Composer.aspx?act=addNode&jobID=0"));
         }
 
         [Fact]

@@ -403,6 +403,9 @@ namespace Beldevo.Brabetra.DB
             this._NodeResIns = new EntitySet<NodeResIn>(new Action<NodeResIn>(this.attach_NodeResIns), new Action<NodeResIn>(this.detach_NodeResIns));
             this._Depend_Parents = new EntitySet<Depend>(new Action<Depend>(this.attach_Depend_Parents), new Action<Depend>(this.detach_Depend_Parents));
             this._Depend_Children = new EntitySet<Depend>(new Action<Depend>(this.attach_Depend_Children), new Action<Depend>(this.detach_Depend_Children));
+            // A new row is stamped when it is made (ResourceExtension.CreateNew sets no stamp, and
+            // the links made to it before it is stored copy it).
+            this.LastUpdate = DateTime.Now;
         }
 
         [Column(AutoSync=AutoSync.OnInsert, DbType="Int NOT NULL IDENTITY", IsPrimaryKey=true, IsDbGenerated=true)]

@@ -183,7 +183,7 @@ namespace Beldevo.Brabetra.Process.Compose.ext
         public void Dispose()
         {
             _g.Dispose();
-            _bmp.Save(_path, ImageFormat.Jpeg);
+            _bmp.Save(Path.GetFullPath(_path), ImageFormat.Jpeg); // GDI+ opens the file by its name itself
             _bmp.Dispose();
         }
     }

@@ -1,0 +1,186 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+using Xunit;
+
+namespace Brabetra.Tests.Web
+{
+    /// <summary>
+    /// The workflow server stand-in running a node's JTP, composing, clipping and the PDF tools,
+    /// asked through the web service's pages. The job, its nodes and their input are made in the
+    /// database as the node pages would make them; the results are read in the database and the
+    /// job's folder.
+    /// </summary>
+    [Collection("registry")]
+    public class ServerRunTests : IClassFixture<WebHost>
+    {
+        readonly WebHost web;
+
+        public ServerRunTests(WebHost web)
+        {
+            this.web = web;
+        }
+
+        static object Sql(string sql, params object[] args)
+        {
+            return PagesTests.Sql(sql, args);
+        }
+
+        int CreateJob(out string dir)
+        {
+            string name = "run" + DateTime.Now.Ticks.ToString("x");
+            string info = web.Get("job.aspx?act=create", "[JobInfo]\nJobName=" + name + "\nCreator=tester\nUserID=1\nPlanFinishTime=2026-01-01\n");
+            int id = int.Parse(info.Split('\n')[2].Substring(6));
+            dir = web.Server("jobs/" + id.ToString("X8"));
+            return id;
+        }
+
+        /// <summary>A PDF of pages 190 x 300, each a filled rectangle.</summary>
+        static string Pdf(string dir, string name, int pages)
+        {
+            string path = Path.Combine(dir, name);
+            using (var fs = new FileStream(path, FileMode.Create))
+            {
+                var doc = new Document(new iTextSharp.text.Rectangle(190, 300));
+                var writer = PdfWriter.GetInstance(doc, fs);
+                doc.Open();
+                for (int i = 0; i < pages; i++)
+                {
+                    doc.NewPage();
+                    writer.DirectContent.Rectangle(10, 10, 170, 280);
+                    writer.DirectContent.Fill();
+                }
+                doc.Close();
+            }
+            return path;
+        }
+
+        /// <summary>A node of the JTP of the type that the stand-in registered, with its parameters.</summary>
+        static int Node(int job, string dir, int number, int jtpType, string param)
+        {
+            int jtp = Convert.ToInt32(Sql("SELECT JTPID FROM JTPs WHERE JTPType = @p0", jtpType));
+            File.WriteAllText(Path.Combine(dir, "Node" + number + ".xml"), param);
+            return Convert.ToInt32(Sql("INSERT INTO Nodes (NodeID, JobID, JtpID, NodeType) VALUES (@p0, @p1, @p2, @p3); SELECT SCOPE_IDENTITY()",
+                number, job, jtp, jtpType));
+        }
+
+        /// <summary>A resource of the job (ProcessInfo's submit reads ID 1 as its temporary file: that one is skipped).</summary>
+        static int Res(int job, string name, int type)
+        {
+            const string insert = "INSERT INTO Resources (Name, Type, JobID, NodeID, LastUpdate) VALUES (@p0, @p1, @p2, 0, GETDATE()); SELECT SCOPE_IDENTITY()";
+            int id = Convert.ToInt32(Sql(insert, name, type, job));
+            return id != 1 ? id : Convert.ToInt32(Sql(insert, name, type, job));
+        }
+
+        /// <summary>Commits the node through ProcessInfo's submit and waits for its process to end.</summary>
+        int Commit(int job, int node, params int[] res)
+        {
+            string answer = web.Get("ProcessInfo.aspx?act=submit&jobID=" + job + "&nodeID=" + node + "&userID=1", string.Join("\n", res));
+            Assert.Matches(@"^0\n\[Process\]\nProcID=\d+\n$", answer);
+            int proc = int.Parse(Regex.Match(answer, @"ProcID=(\d+)").Groups[1].Value);
+            for (int i = 0; i < 240 && Convert.ToInt32(Sql("SELECT FinishTag FROM Process WHERE ProcessID = @p0", proc)) == 0; i++)
+                Thread.Sleep(500);
+            return proc;
+        }
+
+        [Fact]
+        public void ImpositionCommitPutsTheInputPagesOnTheTemplatesSurfaces()
+        {
+            string dir;
+            int job = CreateJob(out dir);
+            string tpl = Path.Combine(dir, "imposetpl", "t.tpl");
+            File.WriteAllText(tpl, Impo.ImpoFixture.Xml);
+            int node = Node(job, dir, 10, 69, "<JDF><ResourcePool><FZ_AutoImpositionParams><FZ_TemplateList><FileSpec FileName=\"" + tpl
+                + "\"/></FZ_TemplateList></FZ_AutoImpositionParams></ResourcePool><JDF><ResourceLinkPool/></JDF></JDF>");
+            int proc = Commit(job, node, Res(job, Pdf(dir, "a.pdf", 2), 4), Res(job, Pdf(dir, "b.pdf", 2), 4));
+
+            Assert.Equal(0, Convert.ToInt32(Sql("SELECT ErrorTag FROM Process WHERE ProcessID = @p0", proc)));
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT COUNT(*) FROM Resources WHERE NodeID = @p0 AND Type = 8", node)));
+            var reader = new PdfReader(Path.Combine(dir, "10_Surface.pdf"));
+            Assert.Equal(2, reader.NumberOfPages);
+            Assert.Equal(600, reader.GetPageSize(1).Width);
+            // each face: its two pages and its marks
+            Assert.True(Regex.Matches(System.Text.Encoding.ASCII.GetString(reader.GetPageContent(2)), @"\sDo\b").Count >= 3);
+            reader.Close();
+            string ticket = File.ReadAllText(Path.Combine(dir, "Proc" + proc + "_Node10.jdf"));
+            Assert.Contains("10_Surface.pdf", ticket);
+            Assert.Contains("Type=\"FZ_AutoImposition\"", ticket);
+        }
+
+        [Fact]
+        public void ScreeningCommitEndsFailedOnTheLicence()
+        {
+            string dir;
+            int job = CreateJob(out dir);
+            int node = Node(job, dir, 11, 162, "<JDF><ResourcePool/><JDF><ResourceLinkPool/></JDF></JDF>");
+            int proc = Commit(job, node, Res(job, Pdf(dir, "s.pdf", 1), 4));
+
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT ErrorTag FROM Process WHERE ProcessID = @p0", proc)));
+            Assert.Equal(4, Convert.ToInt32(Sql("SELECT Status FROM Oper WHERE ProcessID = @p0", proc)));
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT COUNT(*) FROM RunInfo WHERE ProcessID = @p0 AND Quality = 2 AND Des LIKE '%COM%'", proc)));
+            int jtp = Convert.ToInt32(Sql("SELECT JtpID FROM Nodes WHERE ID = @p0", node));
+            Assert.Equal("-1\n", web.Get("JTPCtrl.aspx?act=run&processorID=" + jtp));
+        }
+
+        [Fact]
+        public void ComposeLaysTheSurfaceXmlOutAsTheNodesSurface()
+        {
+            string dir;
+            int job = CreateJob(out dir);
+            string added = web.Get("Composer.aspx?act=addNode&jobID=" + job);
+            int node = int.Parse(added.Split('\n')[1]);
+            string xml = Path.Combine(dir, "cover.xml");
+            File.WriteAllText(xml, "<Surface Name=\"Cover\" SigNo=\"1\" SheetNo=\"1\" Side=\"Front\" EnableProofLine=\"false\" Width=\"400\" Height=\"300\""
+                + " PreviewImageResolution=\"36\" PreSep=\"false\" TplName=\"cover.tpl\" Type=\"Traditional\">"
+                + "<Element id=\"m1\" Type=\"Comment\" Enabled=\"true\" Transform=\"1 0 0 1 10 20\"><GraphicsOperations>"
+                + "<SetBrushColor Color=\"0,0,0,1\"/><DrawText Text=\"($JOB)\" X=\"0\" Y=\"0\" Width=\"200\" Height=\"20\" Unit=\"10\"/>"
+                + "</GraphicsOperations></Element></Surface>");
+            string answer = web.Get("Composer.aspx?act=doCompose&nodeID=" + node + "&xmlPathName=" + Uri.EscapeDataString(xml));
+            Match m = Regex.Match(answer, @"^0\n1\n\[ComposeInfo\]\nID=(\d+)\nPreviewFullName=(.+)\n$");
+            Assert.True(m.Success, answer);
+            Assert.True(File.Exists(m.Groups[2].Value.Replace('\\', '/')), answer);
+            Assert.Equal(8, Convert.ToInt32(Sql("SELECT Type FROM Resources WHERE ID = @p0", int.Parse(m.Groups[1].Value))));
+        }
+
+        [Fact]
+        public void ClipWritesThePagesRectangleAsTheNodesOutput()
+        {
+            string dir;
+            int job = CreateJob(out dir);
+            int page = Res(job, Pdf(dir, "c.pdf", 2) + "|2", 3);
+            string clip = "clip" + DateTime.Now.Ticks.ToString("x"), q = "PdfClip.aspx?act=";
+            int node = int.Parse(web.Get(q + "addNode&jobID=" + job).Split('\n')[1]);
+            Assert.Equal("0\n", web.Get(q + "writeRefIn&nodeID=" + node, page.ToString()));
+            Assert.Equal("0\n0\n", web.Get(q + "isexisting&nodeID=" + node + "&resID=" + page + "&name=" + clip));
+            Assert.Equal("0\nResult=0\n", web.Get(q + "doClip&nodeID=" + node + "&resID=" + page + "&newName=" + clip + "&x=10&y=20&width=100&height=50"));
+            Assert.Equal("0\n1\n", web.Get(q + "isexisting&nodeID=" + node + "&resID=" + page + "&name=" + clip));
+            var reader = new PdfReader(Path.Combine(dir, clip + ".pdf"));
+            Assert.Equal(new[] { 10f, 20f, 110f, 70f }, new[] { reader.GetPageSize(1).Left, reader.GetPageSize(1).Bottom, reader.GetPageSize(1).Right, reader.GetPageSize(1).Top });
+            reader.Close();
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT COUNT(*) FROM Resources WHERE NodeID = @p0 AND Name LIKE @p1", node, "%" + clip + ".pdf")));
+            Assert.Equal(page, Convert.ToInt32(Sql("SELECT ResID FROM NodeResIn WHERE NodeID = @p0", node)));
+        }
+
+        [Fact]
+        public void PdfToolTurnsAndScalesAPageIntoANewFile()
+        {
+            string dir;
+            int job = CreateJob(out dir);
+            int page = Res(job, Pdf(dir, "t.pdf", 3) + "|2", 3);
+            int node = int.Parse(web.Get("PDFTool.aspx?act=addNode&jobID=" + job).Split('\n')[1]);
+            string turned = "turned" + DateTime.Now.Ticks.ToString("x");
+            Assert.Equal("0\nResult=0\n", web.Get("PDFTool.aspx?act=rotatezoompage&jobID=" + job + "&nodeID=" + node + "&resID=" + page
+                + "&imposFlag=0&PdfName=t&DstPdfName=" + turned + "&PageNo=2&HorSize=95&VerSize=150&Password=&Rotate=90&PDFFileName="));
+            var reader = new PdfReader(Path.Combine(dir, turned + ".pdf"));
+            Assert.Equal(1, reader.NumberOfPages);
+            Assert.Equal(150f, reader.GetPageSize(1).Width);
+            Assert.Equal(95f, reader.GetPageSize(1).Height);
+            reader.Close();
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT COUNT(*) FROM Resources WHERE NodeID = @p0 AND Name LIKE @p1", node, "%" + turned + ".pdf")));
+        }
+    }
+}

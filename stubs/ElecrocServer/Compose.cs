@@ -60,9 +60,18 @@ namespace Beldevo.Brabetra.ElecrocServer
 
         #region compose
 
-        /// <summary>The content pages of the surface XML that the surface name gives (005's ParseSurfaceXml); 1 when there is none.</summary>
+        /// <summary>
+        /// The content pages of the surface resource, or of the surface XML that the surface name
+        /// gives (005's ParseSurfaceXml); 1 when there is neither.
+        /// </summary>
         RetAnalyseSurface Answer(AnalyseSurface r)
         {
+            using (DBContext db = DBContext.Default())
+            {
+                var surface = db.TryLoad(r.ResID) as Stock.Surface;
+                if (surface != null)
+                    return new RetAnalyseSurface { PageIDList = surface.CopyInfo().Objs.Where(o => !o.isMark).Select(o => o.ResID).ToArray() };
+            }
             if (string.IsNullOrEmpty(r.SurfaceName) || !File.Exists(r.SurfaceName))
                 return new RetAnalyseSurface { Result = 1, PageIDList = new int[0] };
             return new RetAnalyseSurface { PageIDList = new ParseSurfaceXml(r.SurfaceName).GetPageIDList().ToArray() };

@@ -106,7 +106,7 @@ namespace Beldevo.Brabetra.ElecrocServer
                 {
                     Console.WriteLine("JTP " + jtpID + ": " + e);
                     jtp = null;
-                    error = e.Message;
+                    error = e.GetType().Name + ": " + e.Message;
                     wrapper.PostStartJTP(jtpID, 1);
                     return -1;
                 }
@@ -118,6 +118,11 @@ namespace Beldevo.Brabetra.ElecrocServer
 
         public static int Stop(int jtpID)
         {
+            // WrapperJTP updates the JTP's cache entry: load it first.
+            string name, ver, machine, error, units; byte type, status; int balance, balanceID;
+            var wrapper = new WrapperJTP();
+            if (wrapper.GetJTPInfoEx(jtpID, out name, out type, out ver, out machine, out status, out error, out units, out balance, out balanceID) != 0)
+                return 1;
             IPlatformJTP jtp;
             lock (running)
             {
@@ -127,7 +132,7 @@ namespace Beldevo.Brabetra.ElecrocServer
                     jtp.Stop();
                 }
             }
-            return new WrapperJTP().PostStopJTP(jtpID);
+            return wrapper.PostStopJTP(jtpID);
         }
 
         /// <summary>Runs the next waiting operation of the JTP, if there is one.</summary>

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Xunit;
@@ -103,12 +104,15 @@ namespace Brabetra.Tests.Web
             var reader = new PdfReader(Path.Combine(dir, "10_Surface.pdf"));
             Assert.Equal(2, reader.NumberOfPages);
             Assert.Equal(600, reader.GetPageSize(1).Width);
-            // each face: its two pages and its marks
-            Assert.True(Regex.Matches(System.Text.Encoding.ASCII.GetString(reader.GetPageContent(2)), @"\sDo\b").Count >= 3);
             reader.Close();
-            string ticket = File.ReadAllText(Path.Combine(dir, "Proc" + proc + "_Node10.jdf"));
-            Assert.Contains("10_Surface.pdf", ticket);
-            Assert.Contains("Type=\"FZ_AutoImposition\"", ticket);
+            // the rewritten ticket: the input pages (a.pdf's, then b.pdf's) on the sheet's slots 1/4 and 2/3
+            var ticket = new XmlDocument();
+            ticket.Load(Path.Combine(dir, "Proc" + proc + "_Node10.jdf"));
+            Assert.Equal(new[] { "a.pdf", "a.pdf", "b.pdf", "b.pdf" }, ticket.SelectNodes("//RunList[@ID='in_Page']//FileSpec").Cast<XmlElement>()
+                .Select(o => Path.GetFileName(o.GetAttribute("FileName"))));
+            Assert.Equal(new[] { "Front:0 1", "Back:3 2" }, ticket.SelectNodes("//Layout[@ID='out_Layout']//Surface").Cast<XmlElement>()
+                .Select(f => f.GetAttribute("Side") + ":" + string.Join(" ", f.SelectNodes("ContentObject").Cast<XmlElement>().Select(o => o.GetAttribute("Ord")))));
+            Assert.EndsWith("10_Surface.pdf", ((XmlElement)ticket.SelectSingleNode("//RunList[@ID='out_Mark']//FileSpec")).GetAttribute("FileName"));
         }
 
         [Fact]
@@ -121,7 +125,7 @@ namespace Brabetra.Tests.Web
 
             Assert.Equal(1, Convert.ToInt32(Sql("SELECT ErrorTag FROM Process WHERE ProcessID = @p0", proc)));
             Assert.Equal(4, Convert.ToInt32(Sql("SELECT Status FROM Oper WHERE ProcessID = @p0", proc)));
-            Assert.Equal(1, Convert.ToInt32(Sql("SELECT COUNT(*) FROM RunInfo WHERE ProcessID = @p0 AND Quality = 2 AND Des LIKE '%COM%'", proc)));
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT COUNT(*) FROM RunInfo WHERE ProcessID = @p0 AND Quality = 2 AND Des LIKE 'COMException%'", proc)));
             int jtp = Convert.ToInt32(Sql("SELECT JtpID FROM Nodes WHERE ID = @p0", node));
             Assert.Equal("-1\n", web.Get("JTPCtrl.aspx?act=run&processorID=" + jtp));
         }

@@ -3,7 +3,8 @@
 it makes (four pages each) and a template in the job's folder, an imposition node whose
 parameters name the template, the PDFs added to its input, the commit, the process's state until
 it ends, the node's output. Prints where the imposed PDF is. Starts the database and the web
-service (with the workflow server's stand-in) when they do not run."""
+service (with the workflow server's stand-in) when they do not run, and leaves them running
+(scripts/start-web.sh stop, kill $(cat run/sqlserver.pid))."""
 import glob
 import os
 import subprocess
@@ -33,7 +34,7 @@ def ask(page, body=None):
     data = None if body is None else body.encode("utf-8")
     with urllib.request.urlopen(url + page, data) as r:
         answer = r.read().decode("utf-8").replace("\r\n", "\n")
-    if answer.startswith("-1\n"):
+    if "-1" in answer.split("\n")[:2]:  # the pages answer an error as "-1" and the message (some after a first "0")
         sys.exit(page + ": " + answer)
     return answer
 
@@ -73,10 +74,12 @@ def page(x, front, back):
     content = lambda face, slot: ('<%s PageNo="%d" ElementAnchorPoint="BOTTOM_LEFT" Rotation="R0">%s%s</%s>'
                                   % (face, slot, fixed("XOffset", "0"), fixed("YOffset", "0"), face))
     return ("<Page>" + fixed("Width", "200") + fixed("Height", "300") + fixed("XOffset", x) + fixed("YOffset", "10")
+            + "".join(fixed(b + "Bleed", "3") for b in ("Left", "Top", "Right", "Bottom"))
             + content("FrontPageContent", front) + content("BackPageContent", back) + "</Page>")
 
 
-# A template: one sheetwise sheet 600 x 400, two pages a side (slots 1/4 and 2/3), a crop mark.
+# A template: one sheetwise sheet 600 x 400, two pages a side (slots 1/4 and 2/3), a crop mark and a
+# register mark.
 TEMPLATE = ('<Template><Sheets><Sheet Name="S1" WorkStyle="SHEETWISE"><RootElement><Paper><Stock Width="600" Height="400"/>'
             + fixed("XOffset", "0") + fixed("YOffset", "0") + "<ChildElements>"
             + '<Impose Rotation="R0" ElementAnchorPoint="BOTTOM_LEFT" ParentAnchorPoint="BOTTOM_LEFT">'
@@ -85,7 +88,9 @@ TEMPLATE = ('<Template><Sheets><Sheet Name="S1" WorkStyle="SHEETWISE"><RootEleme
             + '<ColumnGutter LeftMargin="0" RightMargin="10" XOffset="0" YOffset="0"/><ColumnGutter LeftMargin="5" RightMargin="5" XOffset="210" YOffset="0"/>'
             + '<ColumnGutter LeftMargin="10" RightMargin="0" XOffset="420" YOffset="0"/>'
             + page("10", 1, 4).replace("<Page>", '<Page><CropMark XOffset="-20" YOffset="-20" Visible="true" MarkLength="10" AmendValue="0" AmenReference="0"/>')
-            + page("220", 2, 3) + "</GroupElements></Impose></ChildElements></Paper></RootElement></Sheet></Sheets></Template>")
+            + page("220", 2, 3) + "</GroupElements><ChildElements>"
+            + '<RegMark XOffset="205" YOffset="-30" pnMarkColorBlack="true" pnRectWidth="20" pnRectHeight="6"/>'
+            + "</ChildElements></Impose></ChildElements></Paper></RootElement></Sheet></Sheets></Template>")
 
 name = "impose%d" % time.time()
 job = int(ask("job.aspx?act=create", "[JobInfo]\nJobName=%s\nCreator=example\nUserID=1\nPlanFinishTime=2026-01-01\n" % name)

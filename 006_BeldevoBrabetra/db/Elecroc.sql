@@ -269,6 +269,10 @@ INSERT INTO Role (RoleName, RolePermission) VALUES (N'users', N'2,1')
 GO
 INSERT INTO LackFontSetup (MaxNum) VALUES (100)
 GO
+-- Resource 1: the temporary feed-paper file, which ProcessInfo's submit sends as the ID 1 and
+-- then asks by its name (ResNameExists).
+INSERT INTO Resources (Name, Type, JobID, NodeID) VALUES (N'FeedPaper.tif.mcf', 0, 0, 0)
+GO
 
 -- ---- stored procedures ----
 

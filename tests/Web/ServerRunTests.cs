@@ -69,12 +69,10 @@ namespace Brabetra.Tests.Web
                 number, job, jtp, jtpType));
         }
 
-        /// <summary>A resource of the job (ProcessInfo's submit reads ID 1 as its temporary file: that one is skipped).</summary>
         static int Res(int job, string name, int type)
         {
-            const string insert = "INSERT INTO Resources (Name, Type, JobID, NodeID, LastUpdate) VALUES (@p0, @p1, @p2, 0, GETDATE()); SELECT SCOPE_IDENTITY()";
-            int id = Convert.ToInt32(Sql(insert, name, type, job));
-            return id != 1 ? id : Convert.ToInt32(Sql(insert, name, type, job));
+            return Convert.ToInt32(Sql("INSERT INTO Resources (Name, Type, JobID, NodeID, LastUpdate) VALUES (@p0, @p1, @p2, 0, GETDATE()); SELECT SCOPE_IDENTITY()",
+                name, type, job));
         }
 
         /// <summary>Commits the node through ProcessInfo's submit and waits for its process to end.</summary>

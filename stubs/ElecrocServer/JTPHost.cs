@@ -56,17 +56,29 @@ namespace Beldevo.Brabetra.ElecrocServer
             }
         }
 
-        /// <summary>Registers the JTP class as a JTPs row (once), stopped.</summary>
+        /// <summary>Registers the JTP class as a JTPs row (once), stopped; without the database it is registered on the next start.</summary>
         static void Install(Type t)
         {
             classes[t.GUID] = t;
+            try
+            {
+                Install(t, Types[t.Name]);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("JTP " + t.Name + " not registered: " + e.Message);
+            }
+        }
+
+        static void Install(Type t, byte jtpType)
+        {
             int jtpID;
             using (DBContext db = DBContext.Default())
                 jtpID = db.Context.JTPs.Where(o => o.WorkCLSID == t.GUID).Select(o => o.JTPID).FirstOrDefault();
             var wrapper = new WrapperJTP();
             string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Params") + Path.DirectorySeparatorChar;
             if (jtpID == 0)
-                wrapper.AddJTP(t.Name, Types[t.Name], "1.0", Environment.MachineName, t.GUID, 128, t.Name + ".xml", dir, string.Empty, string.Empty, out jtpID);
+                wrapper.AddJTP(t.Name, jtpType, "1.0", Environment.MachineName, t.GUID, 128, t.Name + ".xml", dir, string.Empty, string.Empty, out jtpID);
             else
             {
                 string name; byte type, status; string ver, machine, error, units; int balance, balanceID;

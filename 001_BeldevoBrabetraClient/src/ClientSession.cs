@@ -177,6 +177,7 @@ namespace Beldevo.Brabetra.Client
 			public string getClientList()
 			{
 				string retStr = "";
+				lock (_map)
 				foreach (string guid in _ipMap.Keys)
 				{
 					retStr += _ipMap[guid] + "@";
@@ -186,7 +187,8 @@ namespace Beldevo.Brabetra.Client
 
 			public List<string> getLoginedClients()
 			{
-				List<string> lists = new List<string>(_ipMap.Keys);
+				List<string> lists;
+				lock (_map) lists = new List<string>(_ipMap.Keys);
 
 				return lists;
 			}

@@ -2,7 +2,7 @@
 // operation the verify page polls), the node backups of archive2 and their restore (the base
 // library's restore actions, written by BackupManager), the issue zips of feedback (with
 // clientZipStatus.xml), and the files the pages name: INX and GDI-print registration, file facts,
-// hot-folder moves, previews, page colours and separations.
+// hot-folder moves, previews, page colours, separations and their merging.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -379,6 +379,47 @@ namespace Beldevo.Brabetra.ElecrocServer
             finally
             {
                 pdf.Close();
+            }
+        }
+
+        /// <summary>
+        /// Merges the separations of a separated PDF page by page: pages Head to Tail of the PDL file
+        /// hold Group separations of each page, Step pages apart; a page's separations that SepList
+        /// names ('|' between the names, as GetSepInfo gives them; all when empty) go into one PDF,
+        /// DstFile with PlaceHolder (or its end) standing for the page's number.
+        /// </summary>
+        void Answer(MergeSepPDF r)
+        {
+            string src = Local(r.PdlFile);
+            string[] keep = (r.SepList ?? "").Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+            var info = new Beldevo.PDF.DoPageInfoClass();
+            info.Open(src);
+            var reader = new iTextSharp.text.pdf.PdfReader(src);
+            try
+            {
+                for (int k = 0; k < (r.Tail - r.Head + 1) / r.Group; k++)
+                {
+                    string number = (k + 1).ToString();
+                    string dst = !string.IsNullOrEmpty(r.PlaceHolder) && r.DstFile.Contains(r.PlaceHolder)
+                        ? r.DstFile.Replace(r.PlaceHolder, number) : r.DstFile + number;
+                    if (Path.GetExtension(dst) == "")
+                        dst += ".pdf";
+                    var doc = new iTextSharp.text.Document();
+                    var copy = new iTextSharp.text.pdf.PdfCopy(doc, new FileStream(Local(dst), FileMode.Create));
+                    doc.Open();
+                    for (int j = 0; j < r.Group; j++)
+                    {
+                        int page = r.Head + k % r.Step + k / r.Step * r.Step * r.Group + j * r.Step;
+                        if (keep.Length == 0 || keep.Contains(info.GetSepName(page)))
+                            copy.AddPage(copy.GetImportedPage(reader, page));
+                    }
+                    doc.Close();
+                }
+            }
+            finally
+            {
+                reader.Close();
+                info.Close();
             }
         }
 

@@ -1,9 +1,7 @@
 using System;
 using System.IO;
-using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
 using System.Threading;
-using Beldevo.Brabetra.Backup.Template;
 using Xunit;
 
 namespace Brabetra.Tests.Web
@@ -83,20 +81,6 @@ namespace Brabetra.Tests.Web
             Assert.Equal("0\n\n", web.Get(local + "lookup"));
             web.Get(local + "putentry&value=" + Uri.EscapeDataString(@"D:\out"));
             Assert.Equal("0\n" + @"D:\out" + "\n", web.Get(local + "lookup"));
-        }
-
-        [Fact]
-        public void TicketTemplatesAreListedWithTheirCreatorAndTime()
-        {
-            string saved = Name("jt"), empty = Name("jt");
-            Directory.CreateDirectory(web.Server("SERVER/jt/" + saved));
-            Directory.CreateDirectory(web.Server("SERVER/jt/" + empty));
-            using (Stream file = File.Create(web.Server("SERVER/jt/" + saved + "/TicketTemplate.xml")))
-                new DataContractSerializer(typeof(TicketTemplate)).WriteObject(file, new TicketTemplate { Creator = "tester", CreateTime = "2026-01-02" });
-            string list = web.Get("JT.aspx?act=listtemplate");
-            Assert.Contains(saved + "|tester|2026-01-02\n", list);
-            Assert.DoesNotContain(empty, list);
-            Assert.Contains(saved + "\"", web.Get("JT.aspx?act=getJTList"));
         }
 
         [Fact]

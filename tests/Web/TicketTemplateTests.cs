@@ -54,6 +54,13 @@ namespace Brabetra.Tests.Web
             string name = SaveTemplate(16, "100 50 0 0", 16, "300 80 0 0");
             TicketTemplate saved = TicketBackup.Load(web.Server("SERVER/jt/" + name));
             Assert.Equal(new[] { "tester", "2026-12-14" }, new[] { saved.Creator, saved.CreateTime });
+            // Listed with its creator and time (the workflow server's GetBackInfo); a folder without a template is not.
+            string empty = name + "x";
+            Directory.CreateDirectory(web.Server("SERVER/jt/" + empty));
+            string list = web.Get("JT.aspx?act=listtemplate");
+            Assert.Contains(name + "|tester|2026-12-14\n", list);
+            Assert.DoesNotContain(empty, list);
+            Assert.Contains(name + "\"", web.Get("JT.aspx?act=getJTList"));
 
             int job = Job(name + "b");
             Assert.Equal("0\n", web.Get("JT.aspx?act=loadtemplate&jobID=" + job + "&name=" + name + "&XOffset=500&YOffset=400"));

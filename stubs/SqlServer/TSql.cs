@@ -1,8 +1,8 @@
 // Stand-in for Microsoft SQL Server: the T-SQL side. Runs batches, sp_executesql and stored
 // procedures (kept as their T-SQL text in the table __procedures) over one SQLite connection per
 // session. Statements are translated rule by rule (only the T-SQL forms the product sends); the
-// control statements (DECLARE, SET, SELECT @v =, IF/ELSE, WHILE, BEGIN/END, RETURN, EXEC,
-// transactions) are run here.
+// control statements (DECLARE, SET, SELECT @v =, IF/ELSE, WHILE, BEGIN/END, RETURN, EXEC) are
+// run here.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -15,7 +15,7 @@ namespace Brabetra.SqlServer
 {
     class Tok
     {
-        public char K;      // w word, q quoted name, s string, n number, x binary, v variable, o operator
+        public char K;      // w word, q quoted name, s string, n number, v variable, o operator
         public string T;
         public int Pos;
         public override string ToString() => T;
@@ -48,8 +48,6 @@ namespace Brabetra.SqlServer
         readonly Server server;
         readonly string path;
         public int TranCount;
-        readonly List<string> savePoints = new List<string>();
-        bool noCount;
         long rowCount;
 
         public Engine(Server server, string path, TdsWriter writer)
@@ -97,12 +95,6 @@ namespace Brabetra.SqlServer
                     r.Add(new Tok { K = c == '\'' ? 's' : 'q', T = sb.ToString(), Pos = start });
                     continue;
                 }
-                if (c == '0' && (d == 'x' || d == 'X'))
-                {
-                    for (i += 2; i < n && Uri.IsHexDigit(s[i]); i++) { }
-                    r.Add(new Tok { K = 'x', T = s.Substring(start + 2, i - start - 2), Pos = start });
-                    continue;
-                }
                 if (char.IsDigit(c) || c == '.' && char.IsDigit(d))
                 {
                     while (i < n && (char.IsDigit(s[i]) || s[i] == '.')) i++;
@@ -118,7 +110,7 @@ namespace Brabetra.SqlServer
                     continue;
                 }
                 string two = i + 1 < n ? s.Substring(i, 2) : "";
-                if (two == "<=" || two == ">=" || two == "<>" || two == "!=" || two == "||" || two == "+=" || two == "-=")
+                if (two == "<=" || two == ">=" || two == "<>")
                 { r.Add(new Tok { K = 'o', T = two, Pos = start }); i += 2; continue; }
                 r.Add(new Tok { K = 'o', T = c.ToString(), Pos = start });
                 i++;
@@ -135,7 +127,7 @@ namespace Brabetra.SqlServer
         static readonly HashSet<string> Starts = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
             "SELECT", "INSERT", "UPDATE", "DELETE", "DECLARE", "SET", "IF", "ELSE", "BEGIN", "END", "RETURN", "EXEC",
-            "EXECUTE", "WHILE", "PRINT", "COMMIT", "ROLLBACK", "CREATE", "DROP", "ALTER", "TRUNCATE", "RAISERROR", "SAVE",
+            "WHILE", "CREATE",
         };
 
         /// <summary>Moves i (just past a statement's first keyword) to the start of the next
@@ -199,12 +191,6 @@ namespace Brabetra.SqlServer
             switch (u)
             {
                 case "BEGIN":
-                    if (Is(At(t, i + 1), "TRAN") || Is(At(t, i + 1), "TRANSACTION"))
-                    {
-                        i += 2;
-                        if (i < t.Count && (t[i].K == 'v' || t[i].K == 'w' && !Starts.Contains(t[i].T))) i++;
-                        return new Stmt { Kind = "begintran" };
-                    }
                     i++;
                     var body = new List<Stmt>();
                     while (i < t.Count && !Is(t[i], "END"))
@@ -228,7 +214,7 @@ namespace Brabetra.SqlServer
                     return st;
                 }
                 case "CREATE":
-                    if (Is(At(t, i + 1), "PROC") || Is(At(t, i + 1), "PROCEDURE"))
+                    if (Is(At(t, i + 1), "PROCEDURE"))
                     {
                         var st = new Stmt { Kind = "createproc", T = t.GetRange(i, t.Count - i), Src = src.Substring(k.Pos) };
                         i = t.Count;
@@ -252,15 +238,10 @@ namespace Brabetra.SqlServer
                 case "SET": kind = toks.Count > 1 && toks[1].K == 'v' ? "set" : "option"; break;
                 case "SELECT": kind = toks.Count > 2 && toks[1].K == 'v' && IsOp(toks[2], "=") ? "selectset" : "sql"; break;
                 case "RETURN": kind = "return"; break;
-                case "EXEC": case "EXECUTE": kind = "exec"; toks.RemoveAt(0); break;
-                case "COMMIT": kind = "commit"; break;
-                case "ROLLBACK": kind = "rollback"; break;
-                case "SAVE": kind = "save"; break;
-                case "PRINT": kind = "nop"; break;
-                case "RAISERROR": kind = "raiserror"; break;
+                case "EXEC": kind = "exec"; toks.RemoveAt(0); break;
                 default:
                     // A procedure named as the batch's first word runs it: "CreateJob 1,N'x',...".
-                    kind = firstInBatch && k.K != 'o' && !Starts.Contains(k.T) && !Is(k, "WITH") ? "exec" : "sql";
+                    kind = firstInBatch && k.K != 'o' && !Starts.Contains(k.T) ? "exec" : "sql";
                     break;
             }
             return new Stmt { Kind = kind, T = toks };
@@ -316,8 +297,7 @@ namespace Brabetra.SqlServer
                         if (item.Count == 0 || item[0].K != 'v') throw new SqlError(102, "Incorrect syntax near 'DECLARE'.", 15);
                         string key = VarKey(item[0].T);
                         int eq = item.FindIndex(o => IsOp(o, "="));
-                        int from = Is(At(item, 1), "AS") ? 2 : 1;
-                        string type = string.Join(" ", item.Skip(from).Take((eq < 0 ? item.Count : eq) - from).Select(o => o.T));
+                        string type = string.Join(" ", item.Skip(1).Take((eq < 0 ? item.Count : eq) - 1).Select(o => o.T));
                         f.Types[key] = type;
                         f.Vars[key] = eq < 0 ? null : Coerce(Eval(item, eq + 1, item.Count, f), type);
                     }
@@ -331,32 +311,12 @@ namespace Brabetra.SqlServer
                     f.Vars[key] = Coerce(Eval(s.T, 3, s.T.Count, f), type);
                     return false;
                 }
-                case "option":
-                    if (Is(At(s.T, 1), "NOCOUNT")) noCount = Is(At(s.T, 2), "ON");
-                    return false;
+                case "option": return false;
                 case "selectset": SelectSet(s.T, f); return false;
                 case "return":
                     f.Return = s.T.Count > 1 ? ToLong(Eval(s.T, 1, s.T.Count, f) ?? 0L) : 0;
                     return true;
                 case "exec": Exec(s.T, f); return false;
-                case "begintran": Begin(); return false;
-                case "commit": Commit(); return false;
-                case "rollback":
-                {
-                    var name = s.T.Skip(1).FirstOrDefault(o => !Is(o, "TRAN") && !Is(o, "TRANSACTION") && !Is(o, "WORK"));
-                    if (name != null && savePoints.Contains(name.T, StringComparer.OrdinalIgnoreCase)) RollbackTo(name.T);
-                    else Rollback();
-                    return false;
-                }
-                case "save": Save(s.T.Last().T); return false;
-                case "nop": return false;
-                case "raiserror":
-                {
-                    var args = Split(s.T, 2, s.T.Count - 1, ",");
-                    object msg = args.Count > 0 ? Eval(args[0], 0, args[0].Count, f) : "";
-                    byte cls = (byte)(args.Count > 1 ? ToLong(Eval(args[1], 0, args[1].Count, f)) : 16);
-                    throw new SqlError(50000, ToText(msg), cls);
-                }
                 case "createproc": CreateProc(s); return false;
                 case "createdb": CreateDatabase(s.T[0].T); return false;
                 default: RunSql(s.T, f); return false;
@@ -422,19 +382,19 @@ namespace Brabetra.SqlServer
                 w.ColMetaData(cols);
                 foreach (var r in rows) w.Row(cols, r);
                 rowCount = rows.Count;
-                w.Done(done, noCount ? 0x01 : 0x11, 0xC1, rows.Count);
+                w.Done(done, 0x11, 0xC1, rows.Count);
             }
             else
             {
                 int cmd = first == "INSERT" ? 0xC3 : first == "DELETE" ? 0xC4 : first == "UPDATE" ? 0xC5 : 0;
                 rowCount = cmd == 0 ? 0 : raw.sqlite3_changes(db);
-                w.Done(done, noCount || cmd == 0 ? 0x01 : 0x11, cmd, rowCount);
+                w.Done(done, cmd == 0 ? 0x01 : 0x11, cmd, rowCount);
             }
         }
 
         // ---- procedures ----
 
-        class ProcParam { public string Key, Type; public List<Tok> Default; public bool Output; }
+        class ProcParam { public string Key, Type; public bool Output; }
 
         static List<Tok> ProcName(List<Tok> t, ref int i)
         {
@@ -471,22 +431,14 @@ namespace Brabetra.SqlServer
                 if (IsOp(t[asAt], "(")) depth++; else if (IsOp(t[asAt], ")")) depth--;
                 else if (depth == 0 && Is(t[asAt], "AS")) break;
             }
-            int pFrom = i, pTo = asAt;
-            if (IsOp(At(t, pFrom), "(") && IsOp(At(t, pTo - 1), ")")) { pFrom++; pTo--; }
-            int withAt = t.FindIndex(pFrom, Math.Max(0, pTo - pFrom), o => Is(o, "WITH"));
-            if (withAt >= 0) pTo = withAt;
             var ps = new List<ProcParam>();
-            foreach (var item in Split(t, pFrom, pTo, ","))
+            foreach (var item in Split(t, i, asAt, ","))
             {
                 if (item.Count == 0) continue;
                 var p = new ProcParam { Key = VarKey(item[0].T) };
                 int end = item.Count;
-                while (end > 1 && (Is(item[end - 1], "OUTPUT") || Is(item[end - 1], "OUT") || Is(item[end - 1], "READONLY")))
-                    p.Output |= !Is(item[--end], "READONLY");
-                int eq = item.FindIndex(o => IsOp(o, "="));
-                if (eq >= 0 && eq < end) { p.Default = item.GetRange(eq + 1, end - eq - 1); end = eq; }
-                int from = Is(At(item, 1), "AS") ? 2 : 1;
-                p.Type = string.Join(" ", item.Skip(from).Take(end - from).Select(o => o.T));
+                if (Is(item[end - 1], "OUTPUT")) { p.Output = true; end--; }
+                p.Type = string.Join(" ", item.Skip(1).Take(end - 1).Select(o => o.T));
                 ps.Add(p);
             }
             var bodyToks = t.GetRange(asAt + 1, t.Count - asAt - 1);
@@ -507,12 +459,9 @@ namespace Brabetra.SqlServer
             {
                 var p = ps[j];
                 var a = j < positional.Count ? positional[j] : args.FirstOrDefault(o => o.Name == p.Key);
-                object v;
-                if (a != null && !(a.Value is DefaultMarker)) v = a.Value;
-                else if (p.Default != null) v = Eval(p.Default, 0, p.Default.Count, f);
-                else throw new SqlError(201, "Procedure or function '" + name + "' expects parameter '@" + p.Key + "', which was not supplied.");
+                if (a == null) throw new SqlError(201, "Procedure or function '" + name + "' expects parameter '@" + p.Key + "', which was not supplied.");
                 f.Types[p.Key] = p.Type;
-                f.Vars[p.Key] = Coerce(v, p.Type);
+                f.Vars[p.Key] = Coerce(a.Value, p.Type);
             }
             Run(body, f);
             for (int j = 0; j < ps.Count; j++)
@@ -522,8 +471,6 @@ namespace Brabetra.SqlServer
             }
             return (int)(f.Return ?? 0);
         }
-
-        class DefaultMarker { }
 
         void Exec(List<Tok> t, Frame f)
         {
@@ -539,12 +486,10 @@ namespace Brabetra.SqlServer
                 var a = new Arg();
                 int from = 0, end = item.Count;
                 if (item[0].K == 'v' && IsOp(At(item, 1), "=")) { a.Name = VarKey(item[0].T); from = 2; }
-                bool output = Is(item[end - 1], "OUTPUT") || Is(item[end - 1], "OUT");
+                bool output = Is(item[end - 1], "OUTPUT");
                 if (output) end--;
                 if (output && end - from == 1 && item[from].K == 'v') a.OutVar = VarKey(item[from].T);
-                a.Value = end - from == 1 && Is(item[from], "DEFAULT") ? new DefaultMarker()
-                    : end - from == 1 && item[from].K == 'w' ? item[from].T   // an unquoted word is a string
-                    : Eval(item, from, end, f);
+                a.Value = Eval(item, from, end, f);
                 args.Add(a);
             }
             if (Is(name.Last(), "xp_cmdshell") && args.Count == 1) { XpCmdShell(ToText(args[0].Value)); return; }
@@ -563,25 +508,15 @@ namespace Brabetra.SqlServer
         public void Commit()
         {
             if (TranCount == 0) throw new SqlError(3902, "The COMMIT TRANSACTION request has no corresponding BEGIN TRANSACTION.");
-            if (--TranCount == 0) { Query("COMMIT", null, out _); savePoints.Clear(); }
+            if (--TranCount == 0) Query("COMMIT", null, out _);
         }
 
         public void Rollback()
         {
             if (TranCount == 0) throw new SqlError(3903, "The ROLLBACK TRANSACTION request has no corresponding BEGIN TRANSACTION.");
             TranCount = 0;
-            savePoints.Clear();
             if (raw.sqlite3_get_autocommit(db) == 0) Query("ROLLBACK", null, out _);
         }
-
-        public void Save(string name)
-        {
-            if (TranCount == 0) throw new SqlError(628, "Cannot issue SAVE TRANSACTION when there is no active transaction.");
-            Query("SAVEPOINT \"" + name + "\"", null, out _);
-            savePoints.Add(name);
-        }
-
-        public void RollbackTo(string name) => Query("ROLLBACK TO \"" + name + "\"", null, out _);
 
         // ---- SQLite ----
 
@@ -634,7 +569,7 @@ namespace Brabetra.SqlServer
                 }
             }
             finally { raw.sqlite3_finalize(st); }
-            if (TranCount > 0 && raw.sqlite3_get_autocommit(db) != 0) { TranCount = 0; savePoints.Clear(); }
+            if (TranCount > 0 && raw.sqlite3_get_autocommit(db) != 0) TranCount = 0;
             return rows;
         }
 
@@ -642,7 +577,7 @@ namespace Brabetra.SqlServer
         {
             int code = raw.sqlite3_extended_errcode(db) & 0xFF;
             string msg = raw.sqlite3_errmsg(db).utf8_to_string();
-            if (TranCount > 0 && raw.sqlite3_get_autocommit(db) != 0) { TranCount = 0; savePoints.Clear(); }
+            if (TranCount > 0 && raw.sqlite3_get_autocommit(db) != 0) TranCount = 0;
             int number = code == raw.SQLITE_BUSY || code == raw.SQLITE_LOCKED ? 1205
                 : msg.StartsWith("UNIQUE") ? 2627 : msg.StartsWith("NOT NULL") ? 515 : msg.StartsWith("FOREIGN KEY") ? 547
                 : msg.StartsWith("no such table") ? 208 : msg.StartsWith("no such column") ? 207
@@ -650,8 +585,8 @@ namespace Brabetra.SqlServer
             return new SqlError(number, msg + " (in: " + sql + ")");
         }
 
-        /// <summary>The types that CONVERT(type, x) / CAST(x AS type) give the items of a
-        /// SELECT list (SQLite keeps no type for an expression).</summary>
+        /// <summary>The types that CONVERT(type, x) gives the items of a SELECT list (SQLite
+        /// keeps no type for an expression).</summary>
         static List<Col> CastHints(List<Tok> t)
         {
             if (!Is(t[0], "SELECT")) return null;
@@ -666,16 +601,12 @@ namespace Brabetra.SqlServer
             var hints = new List<Col>();
             foreach (var item in Split(t, i, end, ","))
             {
-                Col hint = Is(At(item, 0), "COUNT_BIG") ? Col.Int(8) : null;
-                if (item.Count > 1 && (Is(item[0], "CONVERT") || Is(item[0], "CAST")) && IsOp(item[1], "("))
+                Col hint = null;
+                if (item.Count > 1 && Is(item[0], "CONVERT") && IsOp(item[1], "("))
                 {
                     int close = Match(item, 1, item.Count);
                     if (close == item.Count - 1 || close == item.Count - 2 || Is(At(item, close + 1), "AS"))
-                    {
-                        int asAt = item.FindLastIndex(close, close - 1, o => Is(o, "AS"));
-                        var type = Is(item[0], "CONVERT") ? Split(item, 2, close, ",")[0] : item.GetRange(asAt + 1, close - asAt - 1);
-                        hint = Col.FromDecl(string.Join("", type.Select(o => o.T)));
-                    }
+                        hint = Col.FromDecl(string.Join("", Split(item, 2, close, ",")[0].Select(o => o.T)));
                 }
                 hints.Add(hint);
             }

@@ -17,11 +17,9 @@ namespace Brabetra.SqlServer
         public string Name = "";
         public byte Type = 0x26;   // INTN
         public int Len = 4;        // byte length; 0xFFFF for (max) (PLP)
-        public byte Prec, Scale;
 
         public static Col Int(int len) => new Col { Type = 0x26, Len = len };
         public static Col NVarChar(int len) => new Col { Type = 0xE7, Len = len };
-        public static readonly Col Bit = new Col { Type = 0x68, Len = 1 };
 
         /// <summary>The TDS type of a declared SQL type (a table column's or a variable's).</summary>
         public static Col FromDecl(string decl)
@@ -63,7 +61,7 @@ namespace Brabetra.SqlServer
             }
         }
 
-        public Col Named(string name) => new Col { Name = name, Type = Type, Len = Len, Prec = Prec, Scale = Scale };
+        public Col Named(string name) => new Col { Name = name, Type = Type, Len = Len };
     }
 
     class SqlError : Exception
@@ -231,7 +229,7 @@ namespace Brabetra.SqlServer
             return ms.ToArray();
         }
 
-        static readonly DateTime Base1900 = new DateTime(1900, 1, 1), Base0001 = new DateTime(1, 1, 1);
+        static readonly DateTime Base1900 = new DateTime(1900, 1, 1);
 
         /// <summary>Reads an RPC parameter's TYPE_INFO and value; returns the value as a .NET
         /// object (null for NULL) and, in <paramref name="col"/>, the type to answer it in.</summary>
@@ -241,71 +239,27 @@ namespace Brabetra.SqlServer
             col = new Col { Type = t };
             switch (t)
             {
-                case 0x1F: col = Col.Int(4); return null;
-                case 0x30: col = Col.Int(1); return (long)Byte();
-                case 0x34: col = Col.Int(2); return (long)(short)UShort();
-                case 0x38: col = Col.Int(4); return (long)Int();
-                case 0x7F: col = Col.Int(8); return Long();
-                case 0x32: col = Col.Bit; return Byte() != 0;
-                case 0x3E: col = new Col { Type = 0x6D, Len = 8 }; Pos += 8; return BitConverter.ToDouble(b, Pos - 8);
-                case 0x3D: col = new Col { Type = 0x6F, Len = 8 }; return Date8();
-                case 0x26: case 0x68: case 0x6D: case 0x6F: case 0x24: case 0x6E:
+                case 0x26: case 0x6D: case 0x6F: case 0x24:
                 {
                     col.Len = Byte();
                     int n = Byte();
                     if (n == 0) return null;
                     if (t == 0x26) { col = Col.Int(col.Len); return n == 1 ? Byte() : n == 2 ? (short)UShort() : n == 4 ? Int() : Long(); }
-                    if (t == 0x68) return Byte() != 0;
-                    if (t == 0x6D) { col.Len = 8; return n == 4 ? (double)BitConverter.ToSingle(Bytes(4), 0) : BitConverter.ToDouble(Bytes(8), 0); }
+                    if (t == 0x6D) return BitConverter.ToDouble(Bytes(8), 0);
                     if (t == 0x24) return new Guid(Bytes(16));
-                    if (t == 0x6E) { col = new Col { Type = 0x6D, Len = 8 }; return n == 4 ? Int() / 10000m : ((long)(uint)Int() << 32 | (uint)Int()) / 10000m; }
-                    col.Len = 8;
-                    if (n == 4) { int days = UShort(), mins = UShort(); return Base1900.AddDays(days).AddMinutes(mins); }
-                    return Date8();
+                    int days = Int(); uint ticks = (uint)Int();
+                    return Base1900.AddDays(days).AddMilliseconds(Math.Round(ticks / 0.3));
                 }
-                case 0x6A: case 0x6C:
-                {
-                    col.Len = Byte(); col.Prec = Byte(); col.Scale = Byte();
-                    int n = Byte();
-                    if (n == 0) { col = new Col { Type = 0x6D, Len = 8 }; return null; }
-                    bool pos = Byte() == 1;
-                    var mag = new System.Numerics.BigInteger(Bytes(n - 1), isUnsigned: true);
-                    decimal d = (decimal)mag;
-                    for (int i = 0; i < col.Scale; i++) d /= 10;
-                    col = new Col { Type = 0x6D, Len = 8 };
-                    return pos ? d : -d;
-                }
-                case 0x28: case 0x29: case 0x2A: case 0x2B:
-                {
-                    int scale = t == 0x28 ? 0 : Byte();
-                    int n = Byte();
-                    col = new Col { Type = 0x6F, Len = 8 };
-                    if (n == 0) return null;
-                    long time = 0;
-                    if (t != 0x28)
-                    {
-                        int tl = scale <= 2 ? 3 : scale <= 4 ? 4 : 5;
-                        for (int i = 0; i < tl; i++) time |= (long)Byte() << (8 * i);
-                        for (int i = scale; i < 7; i++) time *= 10;
-                    }
-                    DateTime d = Base0001;
-                    if (t != 0x29) d = d.AddDays(Byte() | Byte() << 8 | Byte() << 16);
-                    if (t == 0x2B) Pos += 2;
-                    return d.AddTicks(time);
-                }
-                case 0xE7: case 0xEF: case 0xA7: case 0xAF: case 0xA5: case 0xAD:
+                case 0xE7: case 0xEF: case 0xAF:
                 {
                     col.Len = UShort();
-                    bool text = t != 0xA5 && t != 0xAD;
-                    if (text) Pos += 5;
-                    bool unicode = t == 0xE7 || t == 0xEF;
+                    Pos += 5;
+                    bool unicode = t != 0xAF;
                     byte[] data;
                     if (col.Len == 0xFFFF) data = Plp();
                     else { int n = UShort(); data = n == 0xFFFF ? null : Bytes(n); }
-                    col = text ? Col.NVarChar(unicode ? col.Len : col.Len == 0xFFFF ? 0xFFFF : Math.Min(col.Len * 2, 8000))
-                               : new Col { Type = 0xA5, Len = col.Len };
+                    col = Col.NVarChar(unicode ? col.Len : Math.Min(col.Len * 2, 8000));
                     if (data == null) return null;
-                    if (!text) return data;
                     return unicode ? Encoding.Unicode.GetString(data) : Encoding.Latin1.GetString(data);
                 }
                 case 0xF1:
@@ -317,24 +271,8 @@ namespace Brabetra.SqlServer
                     int skip = data.Length >= 2 && data[0] == 0xFF && data[1] == 0xFE ? 2 : 0;
                     return Encoding.Unicode.GetString(data, skip, data.Length - skip);
                 }
-                case 0x23: case 0x63: case 0x22:
-                {
-                    Int();
-                    if (t != 0x22) Pos += 5;
-                    int n = Int();
-                    col = t == 0x22 ? new Col { Type = 0xA5, Len = 0xFFFF } : Col.NVarChar(0xFFFF);
-                    if (n == -1) return null;
-                    byte[] data = Bytes(n);
-                    return t == 0x22 ? data : t == 0x63 ? Encoding.Unicode.GetString(data) : (object)Encoding.Latin1.GetString(data);
-                }
                 default: throw new SqlError(8016, "The parameter type 0x" + t.ToString("X2") + " is not supported here.");
             }
-        }
-
-        DateTime Date8()
-        {
-            int days = Int(); uint ticks = (uint)Int();
-            return Base1900.AddDays(days).AddMilliseconds(Math.Round(ticks / 0.3));
         }
     }
 
@@ -600,13 +538,9 @@ namespace Brabetra.SqlServer
                         engine.Commit();
                         w.EnvChangeBytes(9, none, BitConverter.GetBytes(tranId));
                         break;
-                    case 8: // rollback (to a save point when named)
-                        string name = r.More ? r.BVarChar() : "";
-                        if (name.Length > 0) engine.RollbackTo(name);
-                        else { engine.Rollback(); w.EnvChangeBytes(10, none, BitConverter.GetBytes(tranId)); }
-                        break;
-                    case 9: // save
-                        engine.Save(r.BVarChar());
+                    case 8: // rollback
+                        engine.Rollback();
+                        w.EnvChangeBytes(10, none, BitConverter.GetBytes(tranId));
                         break;
                     default:
                         throw new SqlError(8509, "Distributed transactions (request " + req + ") are not supported here.");

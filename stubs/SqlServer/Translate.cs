@@ -22,7 +22,7 @@ namespace Brabetra.SqlServer
             throw new SqlError(102, "Incorrect syntax: '(' has no ')'.", 15);
         }
 
-        /// <summary>The SQLite type a CONVERT/CAST target type becomes.</summary>
+        /// <summary>The SQLite type a CONVERT target type becomes.</summary>
         static string CastType(List<Tok> type)
         {
             switch (type.FirstOrDefault()?.T.ToLowerInvariant())
@@ -37,8 +37,8 @@ namespace Brabetra.SqlServer
         /// <summary>The clock as a datetime: rounded to the server's 1/300 second, so that the
         /// value a client reads back and sends again (LINQ to SQL's update checks) still equals
         /// the stored one.</summary>
-        static string Now(bool local) =>
-            "strftime('%Y-%m-%d %H:%M:%f', round(julianday('now'" + (local ? ", 'localtime'" : "") + ") * 25920000) / 25920000)";
+        static string Now() =>
+            "strftime('%Y-%m-%d %H:%M:%f', round(julianday('now', 'localtime') * 25920000) / 25920000)";
 
         static string DateUnit(string part)
         {
@@ -71,10 +71,9 @@ namespace Brabetra.SqlServer
                     limits.RemoveAt(j);
                 }
             }
-            // DELETE t WHERE / INSERT t (...) without FROM / INTO; TRUNCATE TABLE.
+            // DELETE t WHERE / INSERT t (...) without FROM / INTO.
             if (statement && Is(t[i], "DELETE") && !Is(At(t, i + 1), "FROM")) { o.Add("DELETE FROM"); i++; }
             else if (statement && Is(t[i], "INSERT") && !Is(At(t, i + 1), "INTO")) { o.Add("INSERT INTO"); i++; }
-            else if (statement && Is(t[i], "TRUNCATE") && Is(At(t, i + 1), "TABLE")) { o.Add("DELETE FROM"); i += 2; }
             for (; i < to; i++)
             {
                 var k = t[i];
@@ -89,7 +88,6 @@ namespace Brabetra.SqlServer
                         continue;
                     case 's': o.Add("'" + k.T.Replace("'", "''") + "'"); continue;
                     case 'n': o.Add(k.T); continue;
-                    case 'x': o.Add("X'" + (k.T.Length % 2 == 1 ? "0" : "") + k.T + "'"); continue;
                     case 'v': o.Add(Var(k.T, f, binds)); continue;
                     case 'q':
                         if (k.T.Equals("dbo", StringComparison.OrdinalIgnoreCase) && IsOp(next, ".")) { i++; continue; }
@@ -116,20 +114,7 @@ namespace Brabetra.SqlServer
                             i = close;
                             continue;
                         }
-                        case "CAST":
-                        {
-                            int asAt = close - 1;
-                            while (asAt > i && !Is(t[asAt], "AS")) asAt--;
-                            o.Add("CAST(" + Translate(t, i + 2, asAt, f, binds, false) + " AS " + CastType(t.GetRange(asAt + 1, close - asAt - 1)) + ")");
-                            i = close;
-                            continue;
-                        }
-                        case "GETDATE": case "SYSDATETIME": o.Add(Now(true)); i = close; continue;
-                        case "GETUTCDATE": o.Add(Now(false)); i = close; continue;
-                        case "NEWID":
-                            o.Add("(SELECT substr(h,1,8)||'-'||substr(h,9,4)||'-'||substr(h,13,4)||'-'||substr(h,17,4)||'-'||substr(h,21) FROM (SELECT hex(randomblob(16)) AS h))");
-                            i = close;
-                            continue;
+                        case "GETDATE": o.Add(Now()); i = close; continue;
                         case "DATEADD":   // DATEADD(part, n, d) -> strftime(..., d, n || ' days')
                         {
                             var parts = Split(t, i + 2, close, ",");
@@ -152,7 +137,6 @@ namespace Brabetra.SqlServer
                             continue;
                         }
                         case "SUBSTRING": o.Add("substr"); continue;
-                        case "COUNT_BIG": o.Add("COUNT"); continue;
                         case "ISNULL": o.Add("IFNULL"); continue;
                         case "LEN": o.Add("LENGTH"); continue;
                         case "SCOPE_IDENTITY": o.Add("last_insert_rowid"); continue;
@@ -168,18 +152,15 @@ namespace Brabetra.SqlServer
                             i += 2;
                             string limit;
                             if (IsOp(t[i], "(")) { int close = Match(t, i, to); limit = "(" + Translate(t, i + 1, close, f, binds, false) + ")"; i = close; }
-                            else limit = t[i].K == 'v' ? Var(t[i].T, f, binds) : t[i].T;
-                            if (Is(At(t, i + 1), "PERCENT")) i++;
-                            if (Is(At(t, i + 1), "WITH") && Is(At(t, i + 2), "TIES")) i += 2;
+                            else limit = t[i].T;
                             limits.Add((depth, limit));
                         }
                         continue;
                     case "COLLATE":   // COLLATE Chinese_PRC_CS_AS / _CI_AS -> BINARY / NOCASE
                         string c = next?.T.ToUpperInvariant() ?? "";
-                        o.Add("COLLATE " + (c == "BINARY" || c == "RTRIM" ? c : c.Contains("_CS") || c.Contains("_BIN") ? "BINARY" : "NOCASE"));
+                        o.Add("COLLATE " + (c.Contains("_CS") ? "BINARY" : "NOCASE"));
                         i++;
                         continue;
-                    case "CLUSTERED": case "NONCLUSTERED": continue;
                     case "DEFAULT" when createTable && next?.K == 'w' && IsOp(At(t, i + 2), "("):   // DEFAULT f() -> DEFAULT (f())
                     {
                         int close = Match(t, i + 2, to);
@@ -209,19 +190,8 @@ namespace Brabetra.SqlServer
 
         string Var(string name, Frame f, Dictionary<string, object> binds)
         {
-            object v;
-            switch (name.ToUpperInvariant())
-            {
-                case "@@IDENTITY": return "last_insert_rowid()";
-                case "@@ERROR": return "0";
-                case "@@TRANCOUNT": return TranCount.ToString();
-                case "@@SPID": return "51";
-                case "@@VERSION": return "'Microsoft SQL Server 10.0 stand-in on SQLite'";
-                case "@@ROWCOUNT": v = rowCount; break;
-                default:
-                    if (!f.Vars.TryGetValue(VarKey(name), out v)) throw Undeclared(name);
-                    break;
-            }
+            object v = rowCount;
+            if (!name.Equals("@@ROWCOUNT", StringComparison.OrdinalIgnoreCase) && !f.Vars.TryGetValue(VarKey(name), out v)) throw Undeclared(name);
             string p = "@b" + binds.Count;
             binds[p] = v;
             return p;

@@ -45,11 +45,12 @@ win() { echo "$1" | tr / '\\'; }
   "JobPath=$(win "$server/jobs")" "PostProof_SetupDir=$(win "$server/PostProof")" Server=127.0.0.1
 "$root/scripts/set-registry.py" 'SOFTWARE\Beldevo\ColorTools' "InstallDir=$(win "$server/ColorTools")"
 # The folders of the spot catalogues, spot rules, tone and digital curves, ICC profiles, ticket
-# templates, ganging and proof resources; e3.cfg names the server's folder (ServerPath), where
+# templates, ganging and proof resources, the PDF tool's templates; e3.cfg names the server's folder (ServerPath), where
 # reportjobover reads the job status it writes there.
 mkdir -p "$server/SERVER/Resources/Spots" "$server/SERVER/Resources/SpotcolorRules" "$server/SERVER/Resources/TuneCurve" \
   "$server/SERVER/Resources/Proof2/ToneCurve/CMYK" "$server/SERVER/Resources/Proof2/ToneCurve/Spot" "$server/SERVER/Resources/Proof2/ColorCorrection" \
-  "$server/SERVER/Resources/DigiCurve" "$server/SERVER/Resources/DigiCalib" "$server/SERVER/Resources/profile/icc" "$server/SERVER/jt" "$server/SERVER/ganging"
+  "$server/SERVER/Resources/DigiCurve" "$server/SERVER/Resources/DigiCalib" "$server/SERVER/Resources/profile/icc" "$server/SERVER/jt" "$server/SERVER/ganging" \
+  "$server/SERVER/PDFToolTemplate"
 echo "ServerPath=$(win "$server")" > "$server/e3.cfg"
 # ProofManager writes SERVER\SysData, the other pages Sysdata: one folder, as on Windows.
 ln -sfn Sysdata "$server/SERVER/SysData"

@@ -41,7 +41,7 @@ namespace Brabetra.Tests.Web
         }
 
         /// <summary>A PDF of pages 190 x 300, each a filled rectangle.</summary>
-        static string Pdf(string dir, string name, int pages)
+        internal static string Pdf(string dir, string name, int pages)
         {
             string path = Path.Combine(dir, name);
             using (var fs = new FileStream(path, FileMode.Create))
@@ -69,7 +69,7 @@ namespace Brabetra.Tests.Web
                 number, job, jtp, jtpType));
         }
 
-        static int Res(int job, string name, int type)
+        internal static int Res(int job, string name, int type)
         {
             return Convert.ToInt32(Sql("INSERT INTO Resources (Name, Type, JobID, NodeID, LastUpdate) VALUES (@p0, @p1, @p2, 0, GETDATE()); SELECT SCOPE_IDENTITY()",
                 name, type, job));

@@ -3,6 +3,7 @@
 //   Extract_PDF     <DstFile path/> <SrcFile [rangetype] [password]><FileName path [pagerange]/>...</SrcFile>
 //   Concat_PDF      <DstFile path/> <SrcFile><FileName path [rotate]/>...</SrcFile>
 //   ReplacePage_PDF <FileName path dstpath/> <SrcFile path pagepair="page,srcPage"/> (page -1: the last)
+// The number: 1 when the XML or a value in it is wrong, 2 when a file cannot be read or written.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,7 +17,6 @@ namespace Beldevo.DocGenWrapper
     /// <summary>Counter-clockwise turns of a page, as Concat_PDF's rotate attribute gives them.</summary>
     public enum Rotate
     {
-        Rotate0 = 0,
         Rotate90 = 90,
         Rotate180 = 180,
         Rotate270 = 270,
@@ -25,8 +25,6 @@ namespace Beldevo.DocGenWrapper
     public static class PDFToolBox
     {
         public const int OK = 0;
-        public const int ERR_PARAM = 1;
-        public const int ERR_FILE = 2;
 
         /// <summary>Writes the chosen pages of the source files into one file.</summary>
         public static int PDF_Extract(string xml)
@@ -102,7 +100,7 @@ namespace Beldevo.DocGenWrapper
             }
             catch (XmlException)
             {
-                return ERR_PARAM;
+                return 1;
             }
             try
             {
@@ -111,11 +109,11 @@ namespace Beldevo.DocGenWrapper
             }
             catch (IOException)
             {
-                return ERR_FILE;
+                return 2;
             }
             catch (Exception)
             {
-                return ERR_PARAM;
+                return 1;
             }
         }
 

@@ -1,11 +1,10 @@
 // Stand-in for Beldevo.Ghost and Beldevo.PUP, the maker's persistence library: an object of a
 // [Persist] class is wrapped in generated "cloaks" that save it whenever it changes, and can be
-// brought back from what was saved. Saving here serialises the object with the formatter into the
-// stream its persistence is given (PersistSink.Target), or keeps the bytes in memory.
+// brought back from what was saved. Here the persistence is given no store, and nothing brings a
+// saved object back: saving keeps nothing.
 using System;
 using System.IO;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 
 namespace Beldevo.Ghost
@@ -43,40 +42,11 @@ namespace Beldevo.Ghost
         }
     }
 
-    /// <summary>Saves an object: into Target with Formatter, or into Saved when there is no target.</summary>
+    /// <summary>Saves an object: it has no store here, so it keeps nothing.</summary>
     public class PersistSink
     {
-        internal Func<object> Current;
-
-        public IFormatter Formatter { get; set; }
-
-        public Stream Target { get; set; }
-
-        public byte[] Saved { get; private set; }
-
         public void Update()
         {
-            var obj = Current == null ? null : Current();
-            if (obj == null)
-                return;
-            var formatter = Formatter ?? new BinaryFormatter();
-            lock (this)
-            {
-                if (Target != null)
-                {
-                    Target.SetLength(0);
-                    formatter.Serialize(Target, obj);
-                    Target.Flush();
-                }
-                else
-                {
-                    using (var mem = new MemoryStream())
-                    {
-                        formatter.Serialize(mem, obj);
-                        Saved = mem.ToArray();
-                    }
-                }
-            }
         }
     }
 }
@@ -123,11 +93,6 @@ namespace Beldevo.Ghost.Persist
         [NonSerialized]
         PersistSink persist = new PersistSink();
 
-        protected PersistCloak()
-        {
-            persist.Current = () => Saving == null ? null : (object)Unwrap(_inner);
-        }
-
         public PersistSink Persist
         {
             get { return persist; }
@@ -155,12 +120,6 @@ namespace Beldevo.Ghost.Persist
         {
             persist.Update();
         }
-
-        static object Unwrap(object obj)
-        {
-            var cloak = obj as Cloak<T>;
-            return cloak == null ? obj : Unwrap(cloak.Inner);
-        }
     }
 
     /// <summary>The layer that loads the object from a stream.</summary>
@@ -174,7 +133,6 @@ namespace Beldevo.Ghost.Persist
         protected LoadingCloak(PersistCloak<T> outer, Stream s, IFormatter f)
         {
             _inner = (T)f.Deserialize(s);
-            outer.Persist.Formatter = f;
         }
     }
 

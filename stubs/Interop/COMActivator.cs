@@ -23,7 +23,7 @@ namespace Beldevo.Interop
     /// <summary>The CLR inside a COM host: named services that the host program offers.</summary>
     public interface IClrHost
     {
-        /// <summary>Calls the service registered under the name (COMActivator.RegisterHostSvc).</summary>
+        /// <summary>Calls the host program's service of that name; the host here offers none.</summary>
         object HostSvc(string name, params object[] args);
     }
 
@@ -39,21 +39,14 @@ namespace Beldevo.Interop
         {
             readonly Dictionary<string, object> objects = new Dictionary<string, object>();
 
-            public int ExitCode { get; private set; }
-
             public void ForceExit(int exitCode)
             {
-                ExitCode = exitCode;
                 lock (objects) objects.Clear();
             }
 
             public object HostSvc(string name, params object[] args)
             {
-                Func<object[], object> svc;
-                lock (services)
-                    if (!services.TryGetValue(name, out svc))
-                        throw new NotSupportedException("No host service " + name);
-                return svc(args);
+                throw new NotSupportedException("No host service " + name);
             }
 
             public int Exist(string name)
@@ -74,13 +67,6 @@ namespace Beldevo.Interop
         }
 
         static readonly IComHost exeHost = new NamedHost();
-        static readonly Dictionary<string, Func<object[], object>> services = new Dictionary<string, Func<object[], object>>();
-
-        /// <summary>The host program offers a service to the CLR hosts under a name.</summary>
-        public static void RegisterHostSvc(string name, Func<object[], object> svc)
-        {
-            lock (services) services[name] = svc;
-        }
 
         /// <summary>The CLR inside the host.</summary>
         public static IClrHost CLRHost(IComHost host)

@@ -1,7 +1,7 @@
 // Stand-in for Beldevo.PDF's DoPageInfoClass and CrypterObjClass, the maker's PDF page-information
 // component: plain and standard-encrypted PDFs are read through iTextSharp.LGPLv2.Core. The maker's
 // own encryption (filter FNRC_ELECROC) is only recognised: its key is not to be had, so
-// MoveElecrocEncrypt refuses.
+// MoveElecrocEncrypt refuses, and its decrypter is never registered.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,9 +20,6 @@ namespace Beldevo.PDF
         private string _path;
         private PdfReader _reader;
         private string _filter = "";
-
-        internal bool ElecrocDecrypter;
-        internal bool StdDecrypter;
 
         public void Open(string path)
         {
@@ -100,11 +97,10 @@ namespace Beldevo.PDF
                 throw new COMException("No page " + page + " in " + _path);
         }
 
+        /// <summary>Its callers ask it only of an FNRC_ELECROC document.</summary>
         public void MoveElecrocEncrypt(string dst, float[] bleed, int previewResolution, int previewType)
         {
-            if (_filter == "FNRC_ELECROC")
-                throw new COMException("The FNRC_ELECROC encryption of " + _path + " cannot be removed here");
-            File.Copy(_path, dst, true);
+            throw new COMException("The FNRC_ELECROC encryption of " + _path + " cannot be removed here");
         }
 
         /// <summary>
@@ -268,24 +264,22 @@ namespace Beldevo.PDF
         void RegStdDecrypter(IDoPageInfo doc, string userPassword, string ownerPassword);
     }
 
-    /// <summary>Registers decrypters with an open document.</summary>
+    /// <summary>
+    /// Registers decrypters with an open document. Here it registers none: the maker's decrypter
+    /// cannot be had, and iTextSharp.LGPLv2.Core reads standard encryption by itself.
+    /// </summary>
     public class CrypterObjClass : ICrypterObj
     {
         public void UnRegPlugIn(IDoPageInfo doc)
         {
-            var d = (DoPageInfoClass)doc;
-            d.ElecrocDecrypter = false;
-            d.StdDecrypter = false;
         }
 
         public void RegElecroc_RC4(IDoPageInfo doc)
         {
-            ((DoPageInfoClass)doc).ElecrocDecrypter = true;
         }
 
         public void RegStdDecrypter(IDoPageInfo doc, string userPassword, string ownerPassword)
         {
-            ((DoPageInfoClass)doc).StdDecrypter = true;
         }
     }
 }

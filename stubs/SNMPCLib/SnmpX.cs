@@ -3,14 +3,7 @@
 // parameters.
 namespace SNMPCLib
 {
-    public interface ISnmpX
-    {
-        string GetAddress(int jtpID);
-        string GetAllParams(string address);
-        string GetUpdateParam(string address);
-    }
-
-    public class SnmpXClass : ISnmpX
+    public class SnmpXClass
     {
         /// <summary>The device address of the JTP: none.</summary>
         public string GetAddress(int jtpID)

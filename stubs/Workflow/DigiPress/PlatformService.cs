@@ -2,7 +2,6 @@
 // platform creates a JTP, initialises it, adds its slaves (RIP machines), connects it, and hands
 // it operations to run. The platform cannot be had: IPlatformJTP is the entry a host program calls.
 using System;
-using System.Collections.Generic;
 using Beldevo.Workflow.Execute;
 using Beldevo.Workflow.Process;
 using Beldevo.Workflow.Resource.License;
@@ -35,7 +34,6 @@ namespace Beldevo.Workflow.DigiPress.PlatformService
 
     public abstract class PlatformedJTP : IPlatformJTP
     {
-        readonly Dictionary<uint, IExecution> running = new Dictionary<uint, IExecution>();
         uint jtpID;
 
         public string MachineName { get; set; }
@@ -46,22 +44,18 @@ namespace Beldevo.Workflow.DigiPress.PlatformService
             get { return LicenseService.DongleID(); }
         }
 
-        public object Platform { get; private set; }
-
         public uint JtpID()
         {
             return jtpID;
         }
 
-        /// <summary>Keeps the execution of a process while it runs.</summary>
+        /// <summary>The platform's map of the running processes' executions: nothing here looks one up, so it keeps none.</summary>
         public void Map(uint procID, IExecution exec)
         {
-            lock (running) running[procID] = exec;
         }
 
         public void RemoveMap(uint procID)
         {
-            lock (running) running.Remove(procID);
         }
 
         protected abstract void Init();
@@ -70,7 +64,6 @@ namespace Beldevo.Workflow.DigiPress.PlatformService
 
         protected virtual void Connect(object pIUnk, uint dwJTPID)
         {
-            Platform = pIUnk;
         }
 
         protected abstract void StopJTP();

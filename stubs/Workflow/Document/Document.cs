@@ -54,39 +54,29 @@ namespace Beldevo.Workflow.Document
         void Complete();
     }
 
+    /// <summary>Keeps which slots are ready; nothing here reads the items or the finished product back.</summary>
     [Serializable]
     public class DefaultDocAdapter : IDocAdapter2
     {
-        readonly SortedDictionary<int, IDocItem> slots = new SortedDictionary<int, IDocItem>();
-
-        public string Name { get; private set; }
-
-        public bool Completed { get; private set; }
+        readonly HashSet<int> slots = new HashSet<int>();
 
         public static IDocAdapter2 Activate(string name)
         {
-            return new DefaultDocAdapter { Name = name };
+            return new DefaultDocAdapter();
         }
 
         public bool IsReady(int slot)
         {
-            lock (slots) return slots.ContainsKey(slot);
+            lock (slots) return slots.Contains(slot);
         }
 
         public void Ready(int slot, IDocItem item)
         {
-            lock (slots) slots[slot] = item;
+            lock (slots) slots.Add(slot);
         }
 
         public void Complete()
         {
-            Completed = true;
-        }
-
-        /// <summary>The items of the ready slots, in slot order.</summary>
-        public IDocItem[] Items
-        {
-            get { lock (slots) return slots.Values.ToArray(); }
         }
     }
 
@@ -183,15 +173,6 @@ namespace Beldevo.Workflow.Document
     /// <summary>A rasterised page: one plate (bitmap file) for each colour.</summary>
     public interface ITiffPage
     {
-        string SourceFile { get; }
-
-        int PageNo { get; }
-
-        ImageProperty Property { get; }
-
-        string[] Colors { get; }
-
-        PlateFile[] Plates { get; }
     }
 
     [Serializable]
@@ -210,14 +191,9 @@ namespace Beldevo.Workflow.Document
             lock (plates) plates.Add(plate);
         }
 
-        public PlateFile[] Plates
-        {
-            get { lock (plates) return plates.ToArray(); }
-        }
-
         public string[] Colors
         {
-            get { return Plates.Select(o => o.Color).ToArray(); }
+            get { lock (plates) return plates.Select(o => o.Color).ToArray(); }
         }
     }
 }

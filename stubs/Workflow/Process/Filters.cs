@@ -117,10 +117,9 @@ namespace Beldevo.Workflow.Process
         }
     }
 
-    /// <summary>Takes the parts of a divided input.</summary>
+    /// <summary>Takes the parts of a divided input (dividing is not rebuilt: see WrapDivideV).</summary>
     public interface IEnqueue
     {
-        void Enqueue(object input);
     }
 
     public interface IWrapInput : IFilter
@@ -154,7 +153,10 @@ namespace Beldevo.Workflow.Process
         }
     }
 
-    /// <summary>A wrapper that divides an input into parts; the parts are enqueued in its place.</summary>
+    /// <summary>
+    /// A wrapper that divides an input into parts, to be run in its place. Only the screening
+    /// divides, and its items never run here (no RIP loads): dividing an item throws.
+    /// </summary>
     [Serializable]
     public abstract class WrapDivideV : ChainedFilter<IWrapInputV>, IWrapInputV
     {
@@ -168,12 +170,9 @@ namespace Beldevo.Workflow.Process
         public bool Wrap(object input, IEnqueue call)
         {
             var item = input as IWorkItem;
-            IDividedInput divided = item == null ? null : Divide(item);
-            if (divided == null)
+            if (item == null || Divide(item) == null)
                 return Next != null && Next.Wrap(input, call);
-            foreach (var part in divided.Parts)
-                call.Enqueue(part);
-            return true;
+            throw new NotSupportedException("Dividing a work item is not rebuilt");
         }
     }
 }

@@ -5,7 +5,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Beldevo.Workflow.Process
 {
@@ -93,7 +92,7 @@ namespace Beldevo.Workflow.Process
         /// <summary>The filters of the current start.</summary>
         public FilterSet CurrentFilters { get; private set; }
 
-        /// <summary>Runs a leaf work item (one that no filter divides); Ripping sets it. Without it a leaf just succeeds.</summary>
+        /// <summary>Runs a submitted item that no filter divides; ProcessingEntry sets it. Without it the item just succeeds.</summary>
         public Func<ProcessHost, IWorkItem, ItemStatus> LeafRunner { get; set; }
 
         public ProcessHost()
@@ -170,63 +169,23 @@ namespace Beldevo.Workflow.Process
         }
 
         /// <summary>
-        /// Runs a submitted item: each input goes through the IWrapInputV chain; an input that a
-        /// divider splits is replaced by its parts, the others are leaves and run (the submitted
-        /// item itself when nothing divides it). The item completes when all its leaves have.
+        /// Runs a submitted item: it goes through the IWrapInputV chain, then runs. Dividing it
+        /// into parts is not rebuilt (WrapDivideV): an item that a filter divides fails.
         /// </summary>
         public void Run(IWorkItem root)
         {
-            var queue = new Queue<object>();
-            var enqueue = new Enqueue(queue);
-            queue.Enqueue(root);
-            var leaves = new List<IWorkItem>();
-            var divided = new List<IWorkItem>();
-            var status = ItemStatus.StatusSucceed;
+            var status = ItemStatus.StatusFailed;
             try
             {
-                while (queue.Count > 0)
-                {
-                    var input = queue.Dequeue();
-                    var head = CurrentFilters.Head<IWrapInputV>();
-                    bool parted = head != null && head.Wrap(input, enqueue);
-                    var work = input as IWorkItem;
-                    if (work == root && !parted)
-                        leaves.Add(root);
-                    if (work == null || work == root)
-                        continue;
-                    (parted ? divided : leaves).Add(work);
-                }
-                foreach (var leaf in leaves)
-                {
-                    if (WorkItem.IsAbort(root.Status))
-                        leaf.Complete(ItemStatus.StatusFailed);
-                    else
-                        leaf.Complete(LeafRunner == null ? ItemStatus.StatusSucceed : LeafRunner(this, leaf));
-                }
-                // A divided item completes after its parts: failed when one of them failed.
-                for (int i = divided.Count - 1; i >= 0; --i)
-                {
-                    var parts = leaves.Concat(divided).Where(o => o.Parent == divided[i]);
-                    divided[i].Complete(parts.All(o => o.Status == ItemStatus.StatusSucceed)
-                        ? ItemStatus.StatusSucceed : ItemStatus.StatusFailed);
-                }
-                if (leaves.Concat(divided).Any(o => o.Status != ItemStatus.StatusSucceed))
-                    status = ItemStatus.StatusFailed;
+                var head = CurrentFilters.Head<IWrapInputV>();
+                if ((head == null || !head.Wrap(root, null)) && !WorkItem.IsAbort(root.Status))
+                    status = LeafRunner == null ? ItemStatus.StatusSucceed : LeafRunner(this, root);
             }
             catch
             {
                 status = ItemStatus.StatusFailed;
             }
             root.Complete(status);
-        }
-
-        class Enqueue : IEnqueue
-        {
-            readonly Queue<object> queue;
-
-            public Enqueue(Queue<object> queue) { this.queue = queue; }
-
-            void IEnqueue.Enqueue(object input) { queue.Enqueue(input); }
         }
     }
 

@@ -1,16 +1,11 @@
 // Stand-in for the workflow engine's RIP processing (Beldevo.Workflow.Process.RIP): for each
 // part to be rasterised the RIP filters build a chain of participants, which set up the context,
 // the RIP parameters and the page events, and hear how the RIP ended. The RIP itself (PDFRIP) and
-// the engine cannot be had: Ripping runs the chain around the RIP instance of the host's cluster.
+// the engine cannot be had: the engine's RIP plug-ins only register (no RIP loads here).
 using System;
-using System.Collections;
-using System.Linq;
 using Beldevo.Interop;
 using Beldevo.RIP;
-using Beldevo.RIP.Local;
-using Beldevo.Workflow.Document;
-using Beldevo.Workflow.Process.RIP.Ticket;
-using Beldevo.Workflow.Resource;
+using Beldevo.Workflow.Process.ProcessSkeleton;
 using Beldevo.Workflow.Resource.RIP;
 
 namespace Beldevo.Workflow.Process.RIP
@@ -244,251 +239,34 @@ namespace Beldevo.Workflow.Process.RIP
     }
 
     /// <summary>
-    /// Runs the parts on the RIPs of the host's cluster: the chain of RIP filters gives the
-    /// participants, which build the context and the RIP parameters; the RIP runs; the
-    /// participants hear its result, or the exception that broke the run.
+    /// The engine's RIP plug-ins: Ripping runs the parts on the RIPs of the host's cluster through
+    /// the participants of the RIP filters; the others put the first sink of the page events into
+    /// each run, fire PaneReadyArgs, write the finished TIFF pages, and write the RIP parameters
+    /// out as the ticket. No RIP loads here (the licence refuses, and ScreenJTP.AddSlave throws),
+    /// so no part is ever run: each registers with the host, and that is all.
     /// </summary>
     [Serializable]
-    public class Ripping : IPlugin, IPluginInit
+    public class Ripping : PlainPlugin
     {
-        public void Install(IPlugSite site)
-        {
-            site.RegisterActSink(this);
-        }
-
-        public void Uninstall(IPlugSite site)
-        {
-        }
-
-        public void Initiate(IProcessHost host)
-        {
-            ((ProcessHost)host).LeafRunner = Run;
-        }
-
-        public void Shutdown(IProcessHost host)
-        {
-        }
-
-        static ItemStatus Run(ProcessHost host, IWorkItem item)
-        {
-            var cluster = PluginHelper.Request<IResCluster>(host);
-            var rip = cluster == null ? null : cluster.Items.OfType<RipInstIA>().FirstOrDefault();
-            if (rip == null)
-                return ItemStatus.StatusFailed;
-            var hold = new RipHold { Rip = rip, COMHost = rip.Inner.COMHost };
-            var context = new ContextDict();
-            context[typeof(RipHold)] = hold;
-            IRipParticipant chain = null;
-            int result = -1;
-            try
-            {
-                var head = host.CurrentFilters.Head<IRipFilter>();
-                chain = head == null ? null : head.Init(hold, item, context);
-                if (chain != null)
-                    chain.BuildContext(context);
-                var ripItem = new RipItem();
-                if (chain != null)
-                    chain.RipParam(context, ref ripItem);
-                if (!WorkItem.IsAbort(item.Status) && !WorkItem.IsCompleted(item.Status))
-                    result = rip.Rip(ripItem.ticket, ripItem.callBack, context.Find<IPageDotEvents>(), context.Find<IPageDotPolicy>());
-                if (chain != null)
-                    chain.PostRip(context, result);
-            }
-            catch (Exception e)
-            {
-                if (chain != null)
-                    chain.Broken(context, e);
-                return ItemStatus.StatusFailed;
-            }
-            return result == 0 ? ItemStatus.StatusSucceed : ItemStatus.StatusFailed;
-        }
     }
 
-    /// <summary>Puts the first sink of the page events into each run's context.</summary>
     [Serializable]
-    public class DefaultPageDotPlugin : IPlugin, IPluginInit
+    public class DefaultPageDotPlugin : PlainPlugin
     {
-        public void Install(IPlugSite site)
-        {
-            site.RegisterActSink(this);
-        }
-
-        public void Uninstall(IPlugSite site)
-        {
-        }
-
-        public void Initiate(IProcessHost host)
-        {
-            host.Starting += (o, a) => host.Filters().Chain(new Filter());
-        }
-
-        public void Shutdown(IProcessHost host)
-        {
-        }
-
-        class Filter : RipFilter
-        {
-            public override int Ordinal
-            {
-                get { return -256; }
-            }
-
-            public override IRipParticipant Init(RipHold rip, IWorkItem item, ContextDict context)
-            {
-                context[typeof(IPageDotEvents)] = new PageDotEventsWrap(null);
-                return base.Init(rip, item, context);
-            }
-        }
     }
 
-    /// <summary>Fires PaneReadyArgs in the run's context when the RIP has written the dots of a colour.</summary>
     [Serializable]
-    public class PaneReadyEventPlugin : IPlugin, IPluginInit
+    public class PaneReadyEventPlugin : PlainPlugin
     {
-        public void Install(IPlugSite site)
-        {
-            site.RegisterActSink(this);
-        }
-
-        public void Uninstall(IPlugSite site)
-        {
-        }
-
-        public void Initiate(IProcessHost host)
-        {
-            host.Starting += (o, a) => host.Filters().Chain(new Filter());
-        }
-
-        public void Shutdown(IProcessHost host)
-        {
-        }
-
-        class Events : PageDotEventsWrap
-        {
-            readonly ContextDict context;
-            int page;
-            string[] colors = new string[0];
-
-            public Events(IPageDotEvents next, ContextDict context)
-                : base(next)
-            {
-                this.context = context;
-            }
-
-            public override int InitPage(ref PageBmpInfo2 info, string[] colors, object data)
-            {
-                page = (int)info.LogicPage;
-                this.colors = colors;
-                return base.InitPage(ref info, colors, data);
-            }
-
-            public override int PaneReady(string name, object data)
-            {
-                context.Fire(new PaneReadyArgs { PageNo = page, ColorNo = Array.IndexOf(colors, name), Color = name });
-                return base.PaneReady(name, data);
-            }
-        }
-
-        class Participant : RipParticipant
-        {
-            public override int Ordinal
-            {
-                get { return -256; }
-            }
-
-            public override void BuildContext(ContextDict context)
-            {
-                context[typeof(IPageDotEvents)] = new Events(context.Find<IPageDotEvents>(), context);
-                base.BuildContext(context);
-            }
-        }
-
-        class Filter : RipFilter
-        {
-            public override IRipParticipant Init(RipHold rip, IWorkItem item, ContextDict context)
-            {
-                return base.Init(rip, item, context).Chain<IRipParticipant>(new Participant());
-            }
-        }
     }
 
-    /// <summary>The engine's writer of finished TIFF pages; the RIP of this stand-in writes no dots, so there is nothing to write.</summary>
     [Serializable]
-    public class SaveTIFPlugin : IPlugin
+    public class SaveTIFPlugin : PlainPlugin
     {
-        public void Install(IPlugSite site)
-        {
-            site.RegisterActSink(this);
-        }
-
-        public void Uninstall(IPlugSite site)
-        {
-        }
     }
 
-    /// <summary>
-    /// Turns the RIP parameters of a run into the ticket: the page overrides of the face go to
-    /// the prepress section, the final scale is the prepress page scale, and the ticket is the
-    /// text of the whole dictionary (DictString.Format).
-    /// </summary>
     [Serializable]
-    public class Dict2TicketPlugin : IPlugin, IPluginInit
+    public class Dict2TicketPlugin : PlainPlugin
     {
-        public void Install(IPlugSite site)
-        {
-            site.RegisterActSink(this);
-        }
-
-        public void Uninstall(IPlugSite site)
-        {
-        }
-
-        public void Initiate(IProcessHost host)
-        {
-            host.Starting += (o, a) => host.Filters().Chain(new Filter());
-        }
-
-        public void Shutdown(IProcessHost host)
-        {
-        }
-
-        class Participant : RipParticipant
-        {
-            public override int Ordinal
-            {
-                get { return 127; }
-            }
-
-            public override void RipParam(ContextDict context, ref RipItem item)
-            {
-                var dict = context.RipDict();
-                var prepress = (IDictionary)dict[RipDictKey.PrePress];
-                var design = (IDictionary)dict[RipDictKey.Design];
-                var scales = prepress[RipDictKey.PageScales] as float[];
-                if (scales != null)
-                    design[RipDictKey.FinalScale] = scales;
-                item.ticket = DictString.Format(dict.RawDict);
-                base.RipParam(context, ref item);
-            }
-        }
-
-        class Filter : RipFilter
-        {
-            public override int Ordinal
-            {
-                get { return -31; }
-            }
-
-            public override IRipParticipant Init(RipHold rip, IWorkItem item, ContextDict context)
-            {
-                var dict = context.RipDict();
-                var overrides = dict[RipDictKey.OverrideParameters] as IDictionary;
-                var prepress = (IDictionary)dict[RipDictKey.PrePress];
-                if (overrides != null)
-                    foreach (DictionaryEntry e in overrides)
-                        prepress[e.Key] = e.Value;
-                return base.Init(rip, item, context).Chain<IRipParticipant>(new Participant());
-            }
-        }
     }
 }

@@ -1,13 +1,11 @@
 // Stand-in for the workflow engine's RIP ticket (Beldevo.Workflow.Process.RIP.Ticket): the RIP
 // parameters are a dictionary of sections (device, prepress, design, compression, printer) keyed
-// by RipDictKey, which the engine writes out as the ticket text (DictString); and the screening
-// read from a JDF ScreenSelector.
+// by RipDictKey, which the engine would write out as the ticket text; and the screening read from
+// a JDF ScreenSelector.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
-using System.Text;
 using System.Xml;
 
 namespace Beldevo.Workflow.Process.RIP.Ticket
@@ -245,9 +243,7 @@ namespace Beldevo.Workflow.Process.RIP.Ticket
 
 namespace Beldevo.Workflow.Process.RIP
 {
-    using Beldevo.Workflow.Process.RIP.Ticket;
-
-    /// <summary>Copies the RIP parameters and writes them out as ticket text.</summary>
+    /// <summary>Copies the RIP parameters.</summary>
     public static class DictString
     {
         /// <summary>A deep copy: dictionaries, lists and arrays are copied, other values shared.</summary>
@@ -280,49 +276,6 @@ namespace Beldevo.Workflow.Process.RIP
                 return copy;
             }
             return value;
-        }
-
-        /// <summary>The text of a dictionary: "&lt;&lt; /Key value ... &gt;&gt;", keys in name order.</summary>
-        public static string Format(IDictionary dict)
-        {
-            var text = new StringBuilder();
-            Write(text, dict);
-            return text.ToString();
-        }
-
-        static void Write(StringBuilder text, object value)
-        {
-            var dict = value as IDictionary;
-            if (dict != null)
-            {
-                text.Append("<<");
-                foreach (var key in dict.Keys.Cast<object>().OrderBy(k => k.ToString(), StringComparer.Ordinal))
-                {
-                    text.Append(" /").Append(key.ToString().Replace(" ", "#20")).Append(' ');
-                    Write(text, dict[key]);
-                }
-                text.Append(" >>");
-            }
-            else if (value is string)
-                text.Append('(').Append(((string)value).Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)")).Append(')');
-            else if (value is bool)
-                text.Append((bool)value ? "true" : "false");
-            else if (value is Enum)
-                text.Append('/').Append(value);
-            else if (value is IEnumerable)
-            {
-                text.Append('[');
-                foreach (var item in (IEnumerable)value)
-                {
-                    text.Append(' ');
-                    Write(text, item);
-                }
-                text.Append(" ]");
-            }
-            else if (value == null)
-                text.Append("null");
-            else
-                text.Append(Convert.ToString(value, CultureInfo.InvariantCulture));
         }
     }
 

@@ -9,10 +9,9 @@ using Beldevo.Workflow.Document;
 
 namespace Beldevo.Workflow.Process
 {
+    /// <summary>The status of an item; a new item has none of these (0).</summary>
     public enum ItemStatus
     {
-        StatusWaiting = 0,
-        StatusRunning = 1,
         /// <summary>Abort was asked for; the item completes later.</summary>
         StatusAborted = 2,
         /// <summary>Raised just before the item completes.</summary>

@@ -2,11 +2,8 @@
 // of a host's cluster, over the RIP's COM object (Beldevo.RIP.Interop.RipInst). Loading it needs
 // the licence, which the licence stand-in never gives.
 using System;
-using System.Collections.Generic;
 using Beldevo.Interop;
 using Beldevo.RIP.Interop;
-using Beldevo.RIP.Local;
-using Beldevo.Workflow.Process.RIP;
 using Beldevo.Workflow.Resource.License;
 
 namespace Beldevo.Workflow.Resource.RIP
@@ -14,8 +11,6 @@ namespace Beldevo.Workflow.Resource.RIP
     [Serializable]
     public class RipInstIA : IResInst, IResource, IDisposable
     {
-        readonly List<IAcquire> acquirers = new List<IAcquire>();
-
         public RipInstIA()
         {
             IdleTime = TimeSpan.FromMinutes(10);
@@ -41,9 +36,9 @@ namespace Beldevo.Workflow.Resource.RIP
             get { return this; }
         }
 
+        /// <summary>An acquirer hears when the RIP is taken for work; it never is here, so none is kept.</summary>
         public void Register(IAcquire acquire)
         {
-            lock (acquirers) acquirers.Add(acquire);
         }
 
         /// <summary>Loads the RIP; false when the licence or the RIP refuses.</summary>
@@ -71,22 +66,6 @@ namespace Beldevo.Workflow.Resource.RIP
         {
             Kill();
             Load();
-        }
-
-        /// <summary>Rasterises the ticket; 0 when it succeeded.</summary>
-        public int Rip(string ticket, IRipCallback callBack, IPageDotEvents events, IPageDotPolicy policy)
-        {
-            IAcquire[] calls;
-            lock (acquirers) calls = acquirers.ToArray();
-            foreach (var a in calls) a.Acquired(this);
-            try
-            {
-                return Inner == null ? -1 : Inner.Run(ticket);
-            }
-            finally
-            {
-                foreach (var a in calls) a.Released(this);
-            }
         }
 
         public void Dispose()

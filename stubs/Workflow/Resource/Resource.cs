@@ -1,18 +1,14 @@
 // Stand-in for the workflow engine's resources (Beldevo.Workflow.Resource): a host runs on a
-// cluster of resource instances (the RIPs), each of which tells acquirers when it is taken and
-// given back.
+// cluster of resource instances (the RIPs), with which acquirers register.
 using System;
 using System.Collections.Generic;
 using Beldevo.Workflow.DigiPress.PlatformService;
 
 namespace Beldevo.Workflow.Resource
 {
-    /// <summary>Hears when a resource is taken for work and given back.</summary>
+    /// <summary>Hears when a resource is taken for work and given back (no RIP loads here, so none is taken).</summary>
     public interface IAcquire
     {
-        void Acquired(IResInst inst);
-
-        void Released(IResInst inst);
     }
 
     public interface IResource
@@ -63,32 +59,12 @@ namespace Beldevo.Workflow.Resource
         }
     }
 
-    /// <summary>Tells the platform how busy the JTP's resources are: the number taken now.</summary>
+    /// <summary>Tells the platform how busy the JTP's resources are.</summary>
     [Serializable]
     public class IdleMonitor : IAcquire
     {
-        int busy;
-
         public IdleMonitor(PlatformedJTP jtp)
         {
-            JTP = jtp;
-        }
-
-        public PlatformedJTP JTP { get; private set; }
-
-        public int Busy
-        {
-            get { return busy; }
-        }
-
-        public void Acquired(IResInst inst)
-        {
-            System.Threading.Interlocked.Increment(ref busy);
-        }
-
-        public void Released(IResInst inst)
-        {
-            System.Threading.Interlocked.Decrement(ref busy);
         }
     }
 }

@@ -27,18 +27,12 @@ namespace Beldevo.Ghost
     {
     }
 
-    /// <summary>The base of persistent objects: Update saves the object through the cloak that wraps it.</summary>
+    /// <summary>The base of persistent objects: Update saves the object through the cloak that wraps it (nothing here).</summary>
     [Serializable]
     public abstract class Platformed
     {
-        [NonSerialized]
-        internal PersistSink sink;
-
         protected void Update()
         {
-            var s = sink;
-            if (s != null)
-                s.Update();
         }
     }
 
@@ -54,7 +48,6 @@ namespace Beldevo.Ghost
 namespace Beldevo.Ghost.Persist
 {
     using Beldevo.Ghost;
-    using Beldevo.PUP;
 
     /// <summary>A layer over the object of type T; the calls go to _inner.</summary>
     [Serializable]
@@ -81,14 +74,9 @@ namespace Beldevo.Ghost.Persist
         }
     }
 
-    public interface IPersistCloak
-    {
-        PersistSink Persist { get; }
-    }
-
     /// <summary>The outer layer: it saves the object (Persist) and knows the class that activates it again.</summary>
     [Serializable]
-    public abstract class PersistCloak<T> : Cloak<T>, IPersistCloak where T : class
+    public abstract class PersistCloak<T> : Cloak<T> where T : class
     {
         [NonSerialized]
         PersistSink persist = new PersistSink();
@@ -109,11 +97,10 @@ namespace Beldevo.Ghost.Persist
             _inner = next;
         }
 
-        /// <summary>Takes the loaded object from the loading layer and joins it.</summary>
+        /// <summary>Takes the loaded object from the loading layer.</summary>
         protected void InitLoad(LoadingCloak<T> load)
         {
             _inner = load.Inner;
-            ProxyInit.Join(_inner, persist);
         }
 
         protected void Update()
@@ -163,19 +150,9 @@ namespace Beldevo.PUP
 
     public static class ProxyInit
     {
-        /// <summary>Joins an object (null when it is being loaded) to the cloak that wraps it.</summary>
+        /// <summary>Joins an object (null when it is being loaded) to the cloak that wraps it, so that its own changes are saved; nothing is saved here.</summary>
         public static void Init(object ghost, object proxy)
         {
-            var cloak = proxy as Beldevo.Ghost.Persist.IPersistCloak;
-            if (ghost != null && cloak != null)
-                Join(ghost, cloak.Persist);
-        }
-
-        internal static void Join(object ghost, Beldevo.Ghost.PersistSink sink)
-        {
-            var platformed = ghost as Beldevo.Ghost.Platformed;
-            if (platformed != null)
-                platformed.sink = sink;
         }
     }
 }

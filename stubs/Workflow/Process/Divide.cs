@@ -51,30 +51,16 @@ namespace Beldevo.Workflow.Process
         }
     }
 
-    /// <summary>The parts an item was divided into.</summary>
+    /// <summary>The parts an item was divided into (their running is not rebuilt: see WrapDivideV).</summary>
     public interface IDividedInput
     {
-        IWorkItem Item { get; }
-
-        IEnumerable<IWorkItem> Parts { get; }
     }
 
     [Serializable]
     public class DividedInputListV : IDividedInput
     {
-        readonly IWorkItem[] parts;
-
         public DividedInputListV(IWorkItem item, IEnumerable<IWorkItem> parts)
         {
-            Item = item;
-            this.parts = parts.ToArray();
-        }
-
-        public IWorkItem Item { get; private set; }
-
-        public IEnumerable<IWorkItem> Parts
-        {
-            get { return parts; }
         }
     }
 

@@ -196,11 +196,6 @@ namespace Beldevo.Workflow.Process
             set { dict[key] = value; }
         }
 
-        public bool Contains(object key)
-        {
-            return dict.Contains(key);
-        }
-
         /// <summary>The value kept under typeof(T), default(T) when there is none.</summary>
         public T Find<T>()
         {
@@ -225,11 +220,6 @@ namespace Beldevo.Workflow.Process
         public void Connect<T>(Action<object, T> handler)
         {
             Signal.Connect(handler);
-        }
-
-        public void Disconnect<T>(Action<object, T> handler)
-        {
-            Signal.Disconnect(handler);
         }
 
         public void Fire<T>(T args)

@@ -1,11 +1,10 @@
 // Stand-in for Beldevo.Ghost and Beldevo.PUP, the maker's persistence library: an object of a
 // [Persist] class is wrapped in generated "cloaks" that save it whenever it changes, and can be
-// brought back from what was saved. Saving here serialises the object with the formatter into the
-// stream its persistence is given (PersistSink.Target), or keeps the bytes in memory.
+// brought back from what was saved. Here the persistence is given no store, and nothing brings a
+// saved object back: saving keeps nothing.
 using System;
 using System.IO;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 
 namespace Beldevo.Ghost
@@ -28,55 +27,20 @@ namespace Beldevo.Ghost
     {
     }
 
-    /// <summary>The base of persistent objects: Update saves the object through the cloak that wraps it.</summary>
+    /// <summary>The base of persistent objects: Update saves the object through the cloak that wraps it (nothing here).</summary>
     [Serializable]
     public abstract class Platformed
     {
-        [NonSerialized]
-        internal PersistSink sink;
-
         protected void Update()
         {
-            var s = sink;
-            if (s != null)
-                s.Update();
         }
     }
 
-    /// <summary>Saves an object: into Target with Formatter, or into Saved when there is no target.</summary>
+    /// <summary>Saves an object: it has no store here, so it keeps nothing.</summary>
     public class PersistSink
     {
-        internal Func<object> Current;
-
-        public IFormatter Formatter { get; set; }
-
-        public Stream Target { get; set; }
-
-        public byte[] Saved { get; private set; }
-
         public void Update()
         {
-            var obj = Current == null ? null : Current();
-            if (obj == null)
-                return;
-            var formatter = Formatter ?? new BinaryFormatter();
-            lock (this)
-            {
-                if (Target != null)
-                {
-                    Target.SetLength(0);
-                    formatter.Serialize(Target, obj);
-                    Target.Flush();
-                }
-                else
-                {
-                    using (var mem = new MemoryStream())
-                    {
-                        formatter.Serialize(mem, obj);
-                        Saved = mem.ToArray();
-                    }
-                }
-            }
         }
     }
 }
@@ -84,7 +48,6 @@ namespace Beldevo.Ghost
 namespace Beldevo.Ghost.Persist
 {
     using Beldevo.Ghost;
-    using Beldevo.PUP;
 
     /// <summary>A layer over the object of type T; the calls go to _inner.</summary>
     [Serializable]
@@ -111,22 +74,12 @@ namespace Beldevo.Ghost.Persist
         }
     }
 
-    public interface IPersistCloak
-    {
-        PersistSink Persist { get; }
-    }
-
     /// <summary>The outer layer: it saves the object (Persist) and knows the class that activates it again.</summary>
     [Serializable]
-    public abstract class PersistCloak<T> : Cloak<T>, IPersistCloak where T : class
+    public abstract class PersistCloak<T> : Cloak<T> where T : class
     {
         [NonSerialized]
         PersistSink persist = new PersistSink();
-
-        protected PersistCloak()
-        {
-            persist.Current = () => Saving == null ? null : (object)Unwrap(_inner);
-        }
 
         public PersistSink Persist
         {
@@ -144,22 +97,15 @@ namespace Beldevo.Ghost.Persist
             _inner = next;
         }
 
-        /// <summary>Takes the loaded object from the loading layer and joins it.</summary>
+        /// <summary>Takes the loaded object from the loading layer.</summary>
         protected void InitLoad(LoadingCloak<T> load)
         {
             _inner = load.Inner;
-            ProxyInit.Join(_inner, persist);
         }
 
         protected void Update()
         {
             persist.Update();
-        }
-
-        static object Unwrap(object obj)
-        {
-            var cloak = obj as Cloak<T>;
-            return cloak == null ? obj : Unwrap(cloak.Inner);
         }
     }
 
@@ -174,7 +120,6 @@ namespace Beldevo.Ghost.Persist
         protected LoadingCloak(PersistCloak<T> outer, Stream s, IFormatter f)
         {
             _inner = (T)f.Deserialize(s);
-            outer.Persist.Formatter = f;
         }
     }
 
@@ -205,19 +150,9 @@ namespace Beldevo.PUP
 
     public static class ProxyInit
     {
-        /// <summary>Joins an object (null when it is being loaded) to the cloak that wraps it.</summary>
+        /// <summary>Joins an object (null when it is being loaded) to the cloak that wraps it, so that its own changes are saved; nothing is saved here.</summary>
         public static void Init(object ghost, object proxy)
         {
-            var cloak = proxy as Beldevo.Ghost.Persist.IPersistCloak;
-            if (ghost != null && cloak != null)
-                Join(ghost, cloak.Persist);
-        }
-
-        internal static void Join(object ghost, Beldevo.Ghost.PersistSink sink)
-        {
-            var platformed = ghost as Beldevo.Ghost.Platformed;
-            if (platformed != null)
-                platformed.sink = sink;
         }
     }
 }

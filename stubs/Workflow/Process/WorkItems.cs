@@ -9,10 +9,9 @@ using Beldevo.Workflow.Document;
 
 namespace Beldevo.Workflow.Process
 {
+    /// <summary>The status of an item; a new item has none of these (0).</summary>
     public enum ItemStatus
     {
-        StatusWaiting = 0,
-        StatusRunning = 1,
         /// <summary>Abort was asked for; the item completes later.</summary>
         StatusAborted = 2,
         /// <summary>Raised just before the item completes.</summary>
@@ -197,11 +196,6 @@ namespace Beldevo.Workflow.Process
             set { dict[key] = value; }
         }
 
-        public bool Contains(object key)
-        {
-            return dict.Contains(key);
-        }
-
         /// <summary>The value kept under typeof(T), default(T) when there is none.</summary>
         public T Find<T>()
         {
@@ -226,11 +220,6 @@ namespace Beldevo.Workflow.Process
         public void Connect<T>(Action<object, T> handler)
         {
             Signal.Connect(handler);
-        }
-
-        public void Disconnect<T>(Action<object, T> handler)
-        {
-            Signal.Disconnect(handler);
         }
 
         public void Fire<T>(T args)

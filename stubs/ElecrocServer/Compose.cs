@@ -1,8 +1,8 @@
 // Stand-in for the Elecroc workflow server (see Program.cs): the Compose node (005's
 // ComposeNodeProcess on the composer's surface XML), the clip node and the PDF tool's nodes and
 // page operations. The clip and the page operations write a new PDF into the job's folder with
-// iTextSharp.LGPLv2.Core (extract and concatenation through DocGenWrapper's PDFToolBox) and record
-// it as a PDF file made by the node; their Result is 0 when done.
+// iTextSharp.LGPLv2.Core (rotate and zoom extract their pages through DocGenWrapper's PDFToolBox)
+// and record it as a PDF file made by the node; their Result is 0 when done.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -24,37 +24,25 @@ namespace Beldevo.Brabetra.ElecrocServer
     {
         #region nodes and their input
 
-        /// <summary>A new node of the job: its number the next after the job's highest, 10 in an empty job.</summary>
+        /// <summary>A new node of the job (Nodes.cs: its number the next after the job's highest).</summary>
         static int CreateNode(int jobID, int nodeType)
         {
-            using (DBContext db = DBContext.Default())
+            return Db(db =>
             {
                 if (db.LoadJob(jobID) == null)
                     throw new WrapperDBError(WrapperDBError.JobNotExist);
-                var numbers = db.Context.Nodes.Where(o => o.JobID == jobID).Select(o => o.NodeID).ToList();
-                INode node = db.CreateNode(nodeType, string.Empty);
-                node.DBRow.JobID = jobID;
-                node.DBRow.NodeID = numbers.Count > 0 ? numbers.Max() + 1 : 10;
+                INode node = NewNode(db, nodeType, string.Empty, jobID);
                 db.SubmitChanges();
-                return node.DBRow.ID;
-            }
-        }
-
-        static void SetInput(int nodeID, int[] resID)
-        {
-            using (DBContext db = DBContext.Default())
-            {
-                db.LoadNode(nodeID).Service<INodeProcess>().Input = db.Load(resID).ToList();
-                db.SubmitChanges();
-            }
+                return node.ID;
+            });
         }
 
         RetCreateComposeNode Answer(CreateComposeNode r) { return new RetCreateComposeNode { NodeID = CreateNode(r.JobID, NodeTypeID.Composer) }; }
         RetCreateClipNode Answer(CreateClipNode r) { return new RetCreateClipNode { NodeID = CreateNode(r.JobID, NodeTypeID.Clipper) }; }
         RetCreatePDFToolNode Answer(CreatePDFToolNode r) { return new RetCreatePDFToolNode { NodeID = CreateNode(r.JobID, JTPTypeID.PDFTools) }; }
-        void Answer(WriteComposeRefIn r) { SetInput(r.NodeID, r.ResID); }
-        void Answer(WriteRefIn r) { SetInput(r.NodeID, r.ResID); }
-        void Answer(PDFToolWriteRefIn r) { SetInput(r.NodeID, r.ResID); }
+        void Answer(WriteComposeRefIn r) { ResView.SetInput(r.NodeID, r.ResID, null, null); }
+        void Answer(WriteRefIn r) { ResView.SetInput(r.NodeID, r.ResID, null, null); }
+        void Answer(PDFToolWriteRefIn r) { ResView.SetInput(r.NodeID, r.ResID, null, null); }
 
         #endregion
 

@@ -102,7 +102,7 @@ namespace Beldevo.Brabetra.ElecrocServer
             return new RestoreRet { Successed = manager.TryRestore(ctx, file) };
         }
 
-        /// <summary>Makes the nodes and links of a 4.x job from its Skeleton.xml (Node: NodeID, Parent, Alias, JtpRef JtpID and JtpType).</summary>
+        /// <summary>Makes the nodes and links of a 4.x job from its Skeleton.xml (Node: NodeID, Parent, Alias, JtpRef JtpID and JtpType); each node gets the box a new node gets.</summary>
         RestoreRet Answer(Restore46Job r)
         {
             var doc = XDocument.Load(Local(r.SkeletonFile));
@@ -114,7 +114,7 @@ namespace Beldevo.Brabetra.ElecrocServer
                 if (jtp == null)
                     continue;
                 int id = (int)node.Attribute("NodeID");
-                nodes.Add(new NodeBK { ID = id, NodeID = id, JobID = r.JobID, Alias = (string)node.Attribute("Alias"), JtpID = (int?)jtp.Attribute("JtpID"), NodeType = (int?)jtp.Attribute("JtpType") ?? 0 });
+                nodes.Add(new NodeBK { ID = id, NodeID = id, JobID = r.JobID, Alias = (string)node.Attribute("Alias"), JtpID = (int?)jtp.Attribute("JtpID"), NodeType = (int?)jtp.Attribute("JtpType") ?? 0, BBox = "0 0 0 0" });
                 int parent;
                 if (int.TryParse((string)node.Attribute("Parent"), out parent) && parent > 0)
                     chains.Add(new NodeChainBK { Parent = parent, Child = id });

@@ -57,8 +57,9 @@ namespace Beldevo.Brabetra.ElecrocServer
             using (DBContext db = DBContext.Default())
             {
                 var surface = db.TryLoad(r.ResID) as Stock.Surface;
+                PlaceObj[] objs = surface == null || surface.TagXML == null ? null : surface.CopyInfo().Objs;
                 if (surface != null)
-                    return new RetAnalyseSurface { PageIDList = surface.CopyInfo().Objs.Where(o => !o.isMark).Select(o => o.ResID).ToArray() };
+                    return new RetAnalyseSurface { PageIDList = (objs ?? new PlaceObj[0]).Where(o => !o.isMark).Select(o => o.ResID).ToArray() };
             }
             if (string.IsNullOrEmpty(r.SurfaceName) || !File.Exists(r.SurfaceName))
                 return new RetAnalyseSurface { Result = 1, PageIDList = new int[0] };

@@ -189,7 +189,7 @@ namespace Beldevo.Brabetra.ElecrocServer
             }
         }
 
-        /// <summary>A screened TIFF: its file's facts; its box is its size in pixels, "width height".</summary>
+        /// <summary>A screened TIFF: its file's facts; its box is its size in pixels, "width height". A missing file is a fault.</summary>
         RetDotFileInfo Answer(GetDotFileInfo r)
         {
             using (DBContext db = DBContext.Default())
@@ -200,19 +200,15 @@ namespace Beldevo.Brabetra.ElecrocServer
                     PathName = row.Name,
                     LastUpdate = row.LastUpdate ?? DateTime.MinValue,
                     SeparationName = row.DisplayInfo ?? string.Empty,
-                    BBox = "0 0",
+                    FileSize = new FileInfo(row.Name).Length,
                 };
-                if (File.Exists(row.Name))
+                // through a stream: GDI+ is given no path, which it would not read with backslashes
+                using (FileStream fs = File.OpenRead(row.Name))
+                using (Image tiff = Image.FromStream(fs))
                 {
-                    ret.FileSize = new FileInfo(row.Name).Length;
-                    // through a stream: GDI+ is given no path, which it would not read with backslashes
-                    using (FileStream fs = File.OpenRead(row.Name))
-                    using (Image tiff = Image.FromStream(fs))
-                    {
-                        ret.BBox = tiff.Width.ToString(CultureInfo.InvariantCulture) + " " + tiff.Height.ToString(CultureInfo.InvariantCulture);
-                        ret.ResolutionX = (int)tiff.HorizontalResolution;
-                        ret.ResolutionY = (int)tiff.VerticalResolution;
-                    }
+                    ret.BBox = tiff.Width.ToString(CultureInfo.InvariantCulture) + " " + tiff.Height.ToString(CultureInfo.InvariantCulture);
+                    ret.ResolutionX = (int)tiff.HorizontalResolution;
+                    ret.ResolutionY = (int)tiff.VerticalResolution;
                 }
                 return ret;
             }

@@ -1,7 +1,7 @@
 // Stand-in for the Elecroc workflow server (see Program.cs): what the server knows of a job's
 // resources and has no column for in the database, kept in the job's folder as ResFacts.xml:
 //   <Input Node="node row" Res="resource" Prefix="..." RefID="..."/>     a node input's prefix and reference
-//   <Page Res="resource" TypeCode="" TypePageNo="" Creep="" Preflight=""/> a page's type, numbering, creep, preflight state
+//   <Page Res="resource" TypeCode="" TypePageNo="" Creep=""/>            a page's type, numbering, creep
 //   <Substitute Old="page" New="page" User="" Time="" Detail="log line"/> a page replaced by another
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 // Stand-in for the Elecroc workflow server (see Program.cs): PDF pages, surfaces and screened
 // TIFFs. A page's box, part and colour mode are its PagePDFInfo in the database; its type and
-// numbering, creep and preflight state, and the log of replaced pages, are in the job's ResFacts.xml
+// numbering and creep, and the log of replaced pages, are in the job's ResFacts.xml
 // (JobFacts). Copied pages go to the destination job's Pages folder.
 using System;
 using System.Collections.Generic;
@@ -101,19 +101,11 @@ namespace Beldevo.Brabetra.ElecrocServer
                 });
         }
 
-        /// <summary>The preflight state of each page, in the order asked (0 while none is recorded).</summary>
+        /// <summary>The state of each page, in the order asked: its Status (the schema's one column for a page's state).</summary>
         RetPagePreflyStatus Answer(GetPagePreflyStatus r)
         {
-            int[] ids = r.ResID ?? new int[0];
-            var status = new int[ids.Length];
-            foreach (var job in PageView.ByJob(ids))
-            {
-                XElement facts = JobFacts.Read(job.Key);
-                for (int i = 0; i < ids.Length; i++)
-                    if (job.Contains(ids[i]))
-                        status[i] = (int)JobFacts.PageValue(facts, ids[i], "Preflight");
-            }
-            return new RetPagePreflyStatus { Status = status };
+            using (DBContext db = DBContext.Default())
+                return new RetPagePreflyStatus { Status = (r.ResID ?? new int[0]).Select(id => ResView.Row(db, id).Status).ToArray() };
         }
 
         /// <summary>The files that copying the pages into the node would overwrite, by name.</summary>

@@ -78,7 +78,7 @@ namespace Beldevo.Brabetra.ElecrocServer
             var wrapper = new WrapperJTP();
             string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Params") + Path.DirectorySeparatorChar;
             if (jtpID == 0)
-                wrapper.AddJTP(t.Name, jtpType, "1.0", Environment.MachineName, t.GUID, 128, t.Name + ".xml", dir, string.Empty, string.Empty, out jtpID);
+                wrapper.AddJTP(t.Name, jtpType, t.Assembly.GetName().Version.ToString(), Environment.MachineName, t.GUID, 128, t.Name + ".xml", dir, string.Empty, string.Empty, out jtpID);
             else
             {
                 string name; byte type, status; string ver, machine, error, units; int balance, balanceID;

@@ -19,7 +19,6 @@ namespace Beldevo.Brabetra.ElecrocServer
         RetCheckEncrypt Answer(CheckEncryptRequest r) { return new RetCheckEncrypt { ID = 0 }; }
         RetDongleID Answer(DongleIDMsg r) { return new RetDongleID { dongleID = 0 }; }
         RetDongleLimit Answer(DongleLimitMsg r) { return new RetDongleLimit { strDate = "0|NoDongle" }; }
-        RetDongleVerify Answer(DongleVerifyMsg r) { return new RetDongleVerify { strDate = "0|NoDongle" }; }
         RetComposeDongleCheck Answer(ComposeDongleCheck r) { return new RetComposeDongleCheck { Result = 0 }; }
     }
 }

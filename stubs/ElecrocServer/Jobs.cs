@@ -34,7 +34,7 @@ namespace Beldevo.Brabetra.ElecrocServer
             op.Start(o =>
             {
                 int ret = new WrapperJob().DelJob(r.JobID);
-                string dir = Local(ElecrocSvc.JobPath(r.JobID));
+                string dir = ElecrocSvc.JobPath(r.JobID);
                 if (ret == 0 && Directory.Exists(dir))
                     Directory.Delete(dir, true);
                 o.SetProgress(100);
@@ -73,15 +73,15 @@ namespace Beldevo.Brabetra.ElecrocServer
             var ctx = new KeyedPackager<Type, object>();
             ctx.Register<BackupJobs>(new BackupJobs { JobID = new HashSet<int> { r.JobID } });
             ctx.Register<RestoreActList>(new RestoreActList { Actions = acts });
-            new BackupManager().Backup(ctx, Local(r.saveDir) + "/" + name);
+            new BackupManager().Backup(ctx, Path.Combine(r.saveDir, name));
             return new BackupRet { Sucessed = true, FileName = name.ToCharArray() };
         }
 
         /// <summary>Deletes a node backup file of the job's folder.</summary>
         BackupRet Answer(NodeResInfo r)
         {
-            string file = Local(r.ResFilePath);
-            if (!Local(Path.GetFullPath(Local(file))).StartsWith(Local(ElecrocSvc.JobPath(r.JobID)), StringComparison.Ordinal) || !File.Exists(file))
+            string file = r.ResFilePath;
+            if (!Path.GetFullPath(file).StartsWith(Path.GetFullPath(ElecrocSvc.JobPath(r.JobID)), StringComparison.Ordinal) || !File.Exists(file))
                 return new BackupRet { Sucessed = false, FileName = new char[0] };
             File.Delete(file);
             return new BackupRet { Sucessed = true, FileName = Path.GetFileName(file).ToCharArray() };
@@ -93,7 +93,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// </summary>
         RestoreRet Answer(RestoringJob r)
         {
-            string file = Local(r.ResFilePath);
+            string file = r.ResFilePath;
             var manager = new BackupManager();
             var ctx = RestoreContext(r.NodeJTPMap);
             Dictionary<int, int> jobs = ctx.RestoreJobMap();
@@ -105,7 +105,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// <summary>Makes the nodes and links of a 4.x job from its Skeleton.xml (Node: NodeID, Parent, Alias, JtpRef JtpID and JtpType); each node gets the box a new node gets.</summary>
         RestoreRet Answer(Restore46Job r)
         {
-            var doc = XDocument.Load(Local(r.SkeletonFile));
+            var doc = XDocument.Load(r.SkeletonFile);
             var nodes = new List<NodeBK>();
             var chains = new List<NodeChainBK>();
             foreach (XElement node in doc.Descendants("Node"))
@@ -142,8 +142,8 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// </summary>
         void Answer(DelRestoreRes r)
         {
-            string cache = Local(ElecrocSvc.Instance.ServerRoot) + "/Restore";
-            string dir = r.JobID > 0 ? cache + "/" + r.JobID.ToString("X8") : cache;
+            string cache = ElecrocSvc.Instance.ServerRoot + @"\Restore";
+            string dir = r.JobID > 0 ? cache + @"\" + r.JobID.ToString("X8") : cache;
             if (Directory.Exists(dir))
                 Directory.Delete(dir, true);
         }
@@ -156,7 +156,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         {
             ZipStatus(r.ProcID, false, false);
             bool ok = false;
-            string issue = Local(ElecrocSvc.Instance.JobRoot) + "/Issues/" + r.ProcID;
+            string issue = ElecrocSvc.Instance.JobRoot + @"\Issues\" + r.ProcID;
             try
             {
                 var dirs = new List<string> { issue };
@@ -168,12 +168,12 @@ namespace Beldevo.Brabetra.ElecrocServer
                         throw new ExceptionBase(-1, "No process " + r.ProcID);
                     new XElement("Process", Row(proc),
                         db.Context.Opers.Where(o => o.ProcessID == r.ProcID).ToList().Select(Row))
-                        .Save(issue + "/Process.xml");
-                    string job = Local(ElecrocSvc.JobPath(proc.JobID));
+                        .Save(issue + @"\Process.xml");
+                    string job = ElecrocSvc.JobPath(proc.JobID);
                     if (Directory.Exists(job))
                         dirs.Add(job);
                 }
-                new global::Archive.CPackClass().PackJobs(dirs.ToArray(), Local(r.PathName), null);
+                new global::Archive.CPackClass().PackJobs(dirs.ToArray(), r.PathName, null);
                 ok = true;
             }
             finally
@@ -188,7 +188,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// <summary>The process's entry in clientZipStatus.xml (attributes id, result, complete, in that order).</summary>
         static void ZipStatus(int procID, bool result, bool complete)
         {
-            string path = Local(ElecrocSvc.Instance.JobRoot) + "/clientZipStatus.xml";
+            string path = ElecrocSvc.Instance.JobRoot + @"\clientZipStatus.xml";
             lock (typeof(ElecrocClientService))
             {
                 XDocument doc = File.Exists(path) ? XDocument.Load(path) : new XDocument(new XElement("Clients"));
@@ -210,7 +210,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         RetInt Answer(AddInxFile r)
         {
             string file = (r.path ?? "").TrimEnd('\\', '/') + "\\" + r.name;
-            if (!File.Exists(Local(file)))
+            if (!File.Exists(file))
                 throw new ExceptionBase(-1, "No INX file " + file);
             using (var db = DBContext.Default())
             {
@@ -226,7 +226,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// <summary>Registers a PDF to print as a PDF file resource of the job, its print parameter in Tag; answers its ID.</summary>
         RetAddGDIFile Answer(AddGDIFile r)
         {
-            if (!File.Exists(Local(r.FileName)))
+            if (!File.Exists(r.FileName))
                 throw new ExceptionBase(-1, "No file " + r.FileName);
             using (var db = DBContext.Default())
             {
@@ -253,7 +253,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         {
             return new RetListFileItems
             {
-                FileInfos = (r.PathName ?? new string[0]).Select(p => new FileInfo(Local(p))).Where(f => f.Exists)
+                FileInfos = (r.PathName ?? new string[0]).Select(p => new FileInfo(p)).Where(f => f.Exists)
                     .Select(f => new FileItemInfo { FileName = f.Name, Size = f.Length, DateModified = f.LastWriteTime }).ToArray(),
             };
         }
@@ -266,7 +266,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         {
             int moved = 0;
             string dest = (r.strNewPath ?? "").TrimEnd('\\', '/');
-            Directory.CreateDirectory(Local(dest));
+            Directory.CreateDirectory(dest);
             using (var db = DBContext.Default())
             {
                 foreach (string s in r.strID ?? new string[0])
@@ -274,10 +274,10 @@ namespace Beldevo.Brabetra.ElecrocServer
                     int id;
                     Resource res = int.TryParse(s.Trim(), out id) ? db.ResourceFromID(id) : db.ResourceFromName(s.Trim());
                     string from = res != null ? res.Name : s.Trim();
-                    if (!File.Exists(Local(from)))
+                    if (!File.Exists(from))
                         continue;
                     string to = dest + "\\" + FileName(from);
-                    File.Move(Local(from), Local(to));
+                    File.Move(from, to);
                     if (res != null)
                     {
                         res.Name = to;
@@ -305,7 +305,7 @@ namespace Beldevo.Brabetra.ElecrocServer
             {
                 var pages = Enumerable.Range(1, r.PageNumber).Select(i => i == r.PageNumber ? "page.jpg" : "skip" + i + ".jpg").ToList();
                 var gen = new Elecroc.AdobeGenPreview.GenPreview();
-                if (r.PageNumber < 1 || !gen.ConvertPdf2Image(Local(pdf), tmp, pages, 1))
+                if (r.PageNumber < 1 || !gen.ConvertPdf2Image(pdf, tmp, pages, 1))
                     return new GeneratePreviewResponse { IsSucceed = false, PreviewFileName = "", ThumbnailFileName = "" };
                 using (var page = System.Drawing.Image.FromFile(tmp + "/page.jpg"))
                 {
@@ -325,7 +325,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         RetStrList Answer(GetPageColors r)
         {
             var pdf = new Beldevo.PDF.DoPageInfoClass();
-            pdf.Open(Local(r.PathName));
+            pdf.Open(r.PathName);
             try
             {
                 int sep = 0;
@@ -363,7 +363,7 @@ namespace Beldevo.Brabetra.ElecrocServer
                 path = PageOf(res) != null ? new PageFile(res).PathName : res.Name;
             }
             var pdf = new Beldevo.PDF.DoPageInfoClass();
-            pdf.Open(Local(path));
+            pdf.Open(path);
             try
             {
                 int pages = pdf.GetTotalPages();
@@ -390,7 +390,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// </summary>
         void Answer(MergeSepPDF r)
         {
-            string src = Local(r.PdlFile);
+            string src = r.PdlFile;
             string[] keep = (r.SepList ?? "").Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
             var info = new Beldevo.PDF.DoPageInfoClass();
             info.Open(src);
@@ -405,7 +405,7 @@ namespace Beldevo.Brabetra.ElecrocServer
                     if (Path.GetExtension(dst) == "")
                         dst += ".pdf";
                     var doc = new iTextSharp.text.Document();
-                    var copy = new iTextSharp.text.pdf.PdfCopy(doc, new FileStream(Local(dst), FileMode.Create));
+                    var copy = new iTextSharp.text.pdf.PdfCopy(doc, new FileStream(dst, FileMode.Create));
                     doc.Open();
                     for (int j = 0; j < r.Group; j++)
                     {
@@ -423,7 +423,11 @@ namespace Beldevo.Brabetra.ElecrocServer
             }
         }
 
-        /// <summary>A Windows path of the web service as this program opens it.</summary>
+        /// <summary>
+        /// A Windows path of the web service as GDI+ (images) opens or writes it: MONO_IOMAP=all
+        /// (scripts/start-web.sh) maps backslashes in the managed file, path and XML calls, which
+        /// take the paths as they are, but not in the native image library.
+        /// </summary>
         static string Local(string path)
         {
             return (path ?? "").Replace('\\', '/');

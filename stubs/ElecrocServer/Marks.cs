@@ -39,9 +39,9 @@ namespace Beldevo.Brabetra.ElecrocServer
                 if (name.Length == 0)
                     throw new ExceptionBase(-1, "No name for the new mark");
                 string path = srcPath.Substring(0, srcPath.Length - FileName(srcPath).Length) + name;
-                if (db.ResourceFromName(PageFile.BuildName(path, 1)) != null || File.Exists(Local(path)))
+                if (db.ResourceFromName(PageFile.BuildName(path, 1)) != null || File.Exists(path))
                     throw new ExceptionBase(-1, "A mark " + name + " exists");
-                File.Copy(Local(srcPath), Local(path));
+                File.Copy(srcPath, path);
                 var row = new Resource
                 {
                     Type = src.Type, Name = PageFile.BuildName(path, 1), JobID = src.JobID, Status = src.Status,
@@ -67,8 +67,8 @@ namespace Beldevo.Brabetra.ElecrocServer
                 db.DeleteNodeResIn(mark.ID);
                 db.DeleteResource(mark.ID);
                 db.SubmitChanges();
-                if (File.Exists(Local(path)))
-                    File.Delete(Local(path));
+                if (File.Exists(path))
+                    File.Delete(path);
             }
         }
 
@@ -91,7 +91,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// <summary>Registers the PDF files under the folder (or the one file) as global marks; answers how many were new.</summary>
         RetInt Answer(BackupMarks r)
         {
-            string dir = Local(r.path);
+            string dir = r.path;
             string[] files = Directory.Exists(dir) ? Directory.GetFiles(dir, "*.pdf", SearchOption.AllDirectories)
                 : File.Exists(dir) ? new[] { dir } : new string[0];
             int added = 0;

@@ -50,7 +50,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         {
             if (!Path.HasExtension(name))
                 name += ".pdf";
-            return Path.IsPathRooted(Local(name)) ? name : TplFolder + @"\" + name;
+            return Path.IsPathRooted(name) ? name : TplFolder + @"\" + name;
         }
 
         PDFToolResponse Answer(GetTplPathRequest r) { return new PDFToolResponse { Message = TplFolder }; }
@@ -58,7 +58,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// <summary>The templates' names, one a line.</summary>
         PDFToolResponse Answer(GetTplListRequest r)
         {
-            return new PDFToolResponse { Message = string.Join("\n", Directory.GetFiles(Local(TplFolder), "*.pdf").Select(Path.GetFileNameWithoutExtension).OrderBy(o => o)) };
+            return new PDFToolResponse { Message = string.Join("\n", Directory.GetFiles(TplFolder, "*.pdf").Select(Path.GetFileNameWithoutExtension).OrderBy(o => o)) };
         }
 
         /// <summary>Deletes the template: "0" when done, "1" when there is none.</summary>

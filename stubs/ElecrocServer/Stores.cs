@@ -188,7 +188,7 @@ namespace Beldevo.Brabetra.ElecrocServer
                 return info;
             string path = PathOf(res);
             int slash = path.LastIndexOfAny(new[] { '\\', '/' });
-            FileInfo file = path.Length > 0 ? new FileInfo(Local(path)) : null;
+            FileInfo file = path.Length > 0 ? new FileInfo(path) : null;
             info.FileName = path.Substring(slash + 1);
             info.FilePath = slash < 0 ? "" : path.Substring(0, slash);
             info.SimplifiedName = Path.GetFileNameWithoutExtension(info.FileName);
@@ -233,7 +233,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         static bool FileThere(Resource res)
         {
             string path = PathOf(res);
-            return path.Length == 0 || File.Exists(Local(path));
+            return path.Length == 0 || File.Exists(path);
         }
 
         /// <summary>The resource this one was made from (Depends.Source), or 0.</summary>

@@ -27,7 +27,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// <summary>A new node of the job (Nodes.cs: its number the next after the job's highest).</summary>
         static int CreateNode(int jobID, int nodeType)
         {
-            return Db(db =>
+            return DBTrans.Snapshot().AutoSubmit(db =>
             {
                 if (db.LoadJob(jobID) == null)
                     throw new WrapperDBError(WrapperDBError.JobNotExist);

@@ -21,9 +21,9 @@ namespace Beldevo.Brabetra.ElecrocServer
         RetJTPParam Answer(GetJTPParam r)
         {
             if (r.NodeID != 0)
-                return new RetJTPParam { Content = Lines(Db(db => ((IJTPNode)db.LoadNode(r.NodeID)).Parameter)) };
+                return new RetJTPParam { Content = Lines(DBTrans.Snapshot().AutoSubmit(db => ((IJTPNode)db.LoadNode(r.NodeID)).Parameter)) };
             string tpl = TplFile(r.JTPID, "default");
-            return new RetJTPParam { Content = File.ReadAllLines(File.Exists(tpl) ? tpl : Db(db => db.LoadJTP(r.JTPID).XmlPathName)) };
+            return new RetJTPParam { Content = File.ReadAllLines(File.Exists(tpl) ? tpl : DBTrans.Snapshot().AutoSubmit(db => db.LoadJTP(r.JTPID).XmlPathName)) };
         }
 
         static string[] Lines(XmlElement xml)
@@ -38,12 +38,12 @@ namespace Beldevo.Brabetra.ElecrocServer
         {
             var doc = new XmlDocument { XmlResolver = null };
             doc.LoadXml(string.Join("\n", r.Content));
-            Db(db => ((IJTPNode)db.LoadNode(r.NodeID)).Parameter = doc.DocumentElement);
+            DBTrans.Snapshot().AutoSubmit(db => ((IJTPNode)db.LoadNode(r.NodeID)).Parameter = doc.DocumentElement);
         }
 
         void Answer(SetJTPParamTemp r)
         {
-            var row = Db(db => db.LoadNode(r.NodeID).DBRow);
+            var row = DBTrans.Snapshot().AutoSubmit(db => db.LoadNode(r.NodeID).DBRow);
             File.WriteAllLines(ElecrocSvc.JobPath(row.JobID) + string.Format("Node{0}_temp.xml", row.NodeID), r.Content);
         }
 
@@ -93,7 +93,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// </summary>
         RetJTPProps Answer(LoadJTPProps r)
         {
-            string path = Db(db => db.LoadJTP(r.JTPID).XmlPathName);
+            string path = DBTrans.Snapshot().AutoSubmit(db => db.LoadJTP(r.JTPID).XmlPathName);
             path = path.Insert(path.LastIndexOf('.'), "_para");
             if (!File.Exists(path))
                 return new RetJTPProps { Props = "" };
@@ -118,7 +118,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// <summary>The processes the process started (ProcessInfo's subprocess), with their operation's JTP, node and state.</summary>
         RetChildrenProcesses Answer(GetChildrenProcesses r)
         {
-            return Db(db => new RetChildrenProcesses
+            return DBTrans.Snapshot().AutoSubmit(db => new RetChildrenProcesses
             {
                 ProcInfos = db.ProcessesFromParent(r.ParentProcID).OrderBy(p => p.ProcessID).ToList().Select(p => new ProcInfo
                 {
@@ -140,7 +140,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// <summary>The tags of a process of the Elecroc catalog (Type 0) or of the ElecrocBak catalog (Type 1).</summary>
         RetProcessState Answer(GetProcessState r)
         {
-            DB.Process p = Db(db => r.Type == 1
+            DB.Process p = DBTrans.Snapshot().AutoSubmit(db => r.Type == 1
                 ? db.Context.ExecuteQuery<DB.Process>("SELECT * FROM ElecrocBak..Process WHERE ProcessID = {0} AND JobID = {1}", r.ProcessID, r.JobID).FirstOrDefault()
                 : db.ProcessFromID(r.ProcessID));
             if (p == null)

@@ -22,25 +22,9 @@ namespace Beldevo.Brabetra.ElecrocServer
 {
     public partial class ElecrocClientService
     {
-        /// <summary>Runs the call on a data context of its own and submits what it changed.</summary>
-        static T Db<T>(Func<DBContext, T> call)
-        {
-            using (DBContext db = DBContext.Default())
-            {
-                T ret = call(db);
-                db.SubmitChanges();
-                return ret;
-            }
-        }
-
-        static void Db(Action<DBContext> call)
-        {
-            Db(db => { call(db); return 0; });
-        }
-
         RetNodeList Answer(GetNodeList r)
         {
-            return Db(db => new RetNodeList { NodeIDs = db.NodeIDsFromJob(r.JobID).OrderBy(o => o).ToArray() });
+            return DBTrans.Snapshot().AutoSubmit(db => new RetNodeList { NodeIDs = db.NodeIDsFromJob(r.JobID).OrderBy(o => o).ToArray() });
         }
 
         /// <summary>
@@ -50,7 +34,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// </summary>
         RetNodeInfo Answer(GetNodeInfo r)
         {
-            return Db(db =>
+            return DBTrans.Snapshot().AutoSubmit(db =>
             {
                 INode node = db.LoadNode(r.NodeID);
                 var row = node.DBRow;
@@ -85,7 +69,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// </summary>
         RetCreateJTPNode Answer(CreateJTPNode r)
         {
-            return new RetCreateJTPNode { NodeID = Db(db =>
+            return new RetCreateJTPNode { NodeID = DBTrans.Snapshot().AutoSubmit(db =>
             {
                 JTPClass jtp = r.JTPID < 0 ? null : db.LoadJTP(r.JTPID);
                 INode node = db.CreateNode(jtp == null ? r.JTPID : jtp.JTPType, jtp == null ? "" : jtp.JTPName);
@@ -111,38 +95,38 @@ namespace Beldevo.Brabetra.ElecrocServer
 
         void Answer(NodeChain r)
         {
-            Db(db => db.LoadNode(r.ParentID).ChainNext(db.LoadNode(r.ChildID)));
+            DBTrans.Snapshot().AutoSubmit(db => db.LoadNode(r.ParentID).ChainNext(db.LoadNode(r.ChildID)));
         }
 
         void Answer(NodeChainBreak r)
         {
-            Db(db => db.LoadNode(r.ParentID).BreakNext(db.LoadNode(r.ChildID)));
+            DBTrans.Snapshot().AutoSubmit(db => db.LoadNode(r.ParentID).BreakNext(db.LoadNode(r.ChildID)));
         }
 
         void Answer(NodeHold r)
         {
-            Db(db => db.LoadNode(r.NodeID).Service<INodeProcess>().Hold = r.Hold);
+            DBTrans.Snapshot().AutoSubmit(db => db.LoadNode(r.NodeID).Service<INodeProcess>().Hold = r.Hold);
         }
 
         void Answer(PositionNode r)
         {
-            Db(db => db.LoadNode(r.NodeID).BoundBox = r.BBox);
+            DBTrans.Snapshot().AutoSubmit(db => db.LoadNode(r.NodeID).BoundBox = r.BBox);
         }
 
         void Answer(RenameNode r)
         {
-            Db(db => db.LoadNode(r.NodeID).Alias = r.Alias ?? "");
+            DBTrans.Snapshot().AutoSubmit(db => db.LoadNode(r.NodeID).Alias = r.Alias ?? "");
         }
 
         void Answer(SetNodeJTP r)
         {
-            Db(db => db.LoadNode(r.NodeID).DBRow.JTP = db.LoadJTP(r.JTPID).DBRow);
+            DBTrans.Snapshot().AutoSubmit(db => db.LoadNode(r.NodeID).DBRow.JTP = db.LoadJTP(r.JTPID).DBRow);
         }
 
         /// <summary>The job's node of the JTP; -1 when the job has none.</summary>
         RetInt Answer(GetNodeID r)
         {
-            return Db(db => new RetInt
+            return DBTrans.Snapshot().AutoSubmit(db => new RetInt
             {
                 Value = db.NodesFromJob(r.JobID).Where(o => o.JtpID == r.JTPID).OrderBy(o => o.ID).Select(o => (int?)o.ID).FirstOrDefault() ?? -1
             });
@@ -167,7 +151,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// <summary>The resources the node made from the resource (its Depends), in the node's order.</summary>
         RetPMPNormalizerOut Answer(GetPMPNormalizerOut r)
         {
-            return Db(db =>
+            return DBTrans.Snapshot().AutoSubmit(db =>
             {
                 var outs = db.ResourceDesFiles(r.ResID).Join(db.OutputResourcesFromNode(r.NodeID), d => d, o => o.ID, (d, o) => o)
                     .Where(o => o.JobID == r.JobID).OrderBy(o => o.Inx).ToList();
@@ -178,7 +162,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// <summary>The node's properties file in its job's folder, and its properties there.</summary>
         static XElement Props(int nodeID, out string file)
         {
-            var row = Db(db => db.LoadNode(nodeID).DBRow);
+            var row = DBTrans.Snapshot().AutoSubmit(db => db.LoadNode(nodeID).DBRow);
             file = ElecrocSvc.JobPath(row.JobID) + string.Format("Node{0}_prop.xml", row.NodeID);
             return File.Exists(file) ? XElement.Load(file) : new XElement("Properties");
         }
@@ -202,7 +186,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// <summary>A portal of the node: a portal node of its job, chained under it. Answers the portal's ID.</summary>
         RetInt Answer(AddPortal r)
         {
-            return new RetInt { Value = Db(db =>
+            return new RetInt { Value = DBTrans.Snapshot().AutoSubmit(db =>
             {
                 INode real = db.LoadNode(r.NodeID);
                 INode portal = NewNode(db, NodeTypeID.Combine(NodeTypeID.FlagPortal, NodeTypeID.TypePart(real.NodeType)), real.Alias, real.JobID);
@@ -224,7 +208,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// <summary>Deletes the portal, given as itself or as the node it stands for.</summary>
         void Answer(DelPortal r)
         {
-            Db(db =>
+            DBTrans.Snapshot().AutoSubmit(db =>
             {
                 INode node = db.LoadNode(r.NodeID);
                 var portals = NodeTypeID.FlagPart(node.NodeType) == NodeTypeID.FlagPortal ? new[] { node.DBRow }
@@ -236,7 +220,7 @@ namespace Beldevo.Brabetra.ElecrocServer
 
         RetListPortal Answer(ListPortal r)
         {
-            return Db(db =>
+            return DBTrans.Snapshot().AutoSubmit(db =>
             {
                 var portals = db.Context.Nodes.Where(o => (o.NodeType & NodeTypeID.FlagMask) == NodeTypeID.FlagPortal).OrderBy(o => o.ID).ToList()
                     .Select(o => new { o.ID, Real = db.ParentNodeIDs(o.ID).FirstOrDefault() }).Where(o => o.Real != 0).ToList();
@@ -247,7 +231,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// <summary>Takes the portal into the job: a connect node there, chained under the portal. Answers its ID.</summary>
         RetInt Answer(ConnectPortal r)
         {
-            return new RetInt { Value = Db(db =>
+            return new RetInt { Value = DBTrans.Snapshot().AutoSubmit(db =>
             {
                 INode portal = db.LoadNode(r.PortalID);
                 INode connect = NewNode(db, NodeTypeID.Combine(NodeTypeID.FlagPortalConnect, NodeTypeID.TypePart(portal.NodeType)), portal.Alias, r.JobID);
@@ -260,7 +244,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         /// <summary>The portal a connect node takes in; -1 when it is none.</summary>
         RetInt Answer(GetConnectPortalID r)
         {
-            return Db(db => new RetInt
+            return DBTrans.Snapshot().AutoSubmit(db => new RetInt
             {
                 Value = db.ParentNodes(r.ConnectNodeID).AsEnumerable()
                     .Where(o => NodeTypeID.FlagPart(o.NodeType) == NodeTypeID.FlagPortal).Select(o => (int?)o.ID).FirstOrDefault() ?? -1

@@ -130,7 +130,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         {
             using (DBContext db = DBContext.Default())
             {
-                IResource res = db.TryLoadByName(path) ?? db.CreateNew((byte)ResTypeID.FilePDF, path, jobID, nodeID, 0, 0);
+                IResource res = db.LoadOrCreate((byte)ResTypeID.FilePDF, path, jobID, nodeID, 0, 0);
                 res.DBRow.LastUpdate = DateTime.Now;
                 db.SubmitChanges();
             }

@@ -214,11 +214,9 @@ namespace Beldevo.Brabetra.ElecrocServer
                 throw new ExceptionBase(-1, "No INX file " + file);
             using (var db = DBContext.Default())
             {
-                if (db.ResourceFromName(file) == null)
-                {
-                    db.CreateNew((byte)ResTypeID.INX, file, r.jobID, r.nodeID, 0, 0).DBRow.LastUpdate = DateTime.Now;
-                    db.SubmitChanges();
-                }
+                Resource row = db.LoadOrCreate((byte)ResTypeID.INX, file, r.jobID, r.nodeID, 0, 0).DBRow;
+                row.LastUpdate = row.LastUpdate ?? DateTime.Now;
+                db.SubmitChanges();
             }
             return new RetInt { Value = 0 };
         }
@@ -230,12 +228,8 @@ namespace Beldevo.Brabetra.ElecrocServer
                 throw new ExceptionBase(-1, "No file " + r.FileName);
             using (var db = DBContext.Default())
             {
-                Resource row = db.ResourceFromName(r.FileName);
-                if (row == null)
-                {
-                    row = db.CreateNew((byte)ResTypeID.FilePDF, r.FileName, r.jobID, 0, 0, 0).DBRow;
-                    row.LastUpdate = DateTime.Now;
-                }
+                Resource row = db.LoadOrCreate((byte)ResTypeID.FilePDF, r.FileName, r.jobID, 0, 0, 0).DBRow;
+                row.LastUpdate = row.LastUpdate ?? DateTime.Now;
                 row.Tag = new XElement("GDIPrint", new XAttribute("Parameter", r.parameter ?? ""));
                 db.SubmitChanges();
                 return new RetAddGDIFile { ID = row.ID };

@@ -147,7 +147,7 @@ namespace Beldevo.Brabetra.ElecrocServer
                     string name = PageFile.BuildName(dest, page.PageNo);
                     IResource copy;
                     if (!copies.TryGetValue(name, out copy))
-                        copies[name] = copy = db.TryLoadByName(name) ?? db.CreateNew(src.Type, name, node.JobID, 0, src.Inx, src.Status);
+                        copies[name] = copy = db.LoadOrCreate(src.Type, name, node.JobID, 0, src.Inx, src.Status);
                     if (copy.DBRow != src)
                     {
                         copy.DBRow.DisplayInfo = src.DisplayInfo;

@@ -97,12 +97,9 @@ namespace Beldevo.Brabetra.ElecrocServer
                 foreach (string path in (r.PathName ?? new string[0]).Where(o => o.Trim().Length > 0))
                 {
                     IResource res = files.FirstOrDefault(o => string.Equals(o.Name, path, StringComparison.OrdinalIgnoreCase))
-                        ?? db.TryLoadByName(path);
-                    if (res == null)
-                    {
-                        res = db.CreateNew((byte)ResTypeID.FilePDL, path, node.JobID, 0, 0, 0);
+                        ?? db.LoadOrCreate((byte)ResTypeID.FilePDL, path, node.JobID, 0, 0, 0);
+                    if (res.DBRow.LastUpdate == null)
                         res.Version = File.Exists(path) ? File.GetLastWriteTime(path) : DateTime.Now;
-                    }
                     if (!files.Contains(res))
                         files.Add(res);
                 }

@@ -20,6 +20,8 @@ namespace Beldevo.Brabetra.ElecrocServer
             var resolvers = new Beldevo.Brabetra.Stock.Resolver.FindResResolver();
             // The source files AddSrcFile registers are files named by their path, as the base library's PDFFile.
             resolvers.AddSingleton(ResTypeID.FilePDL, new Beldevo.Brabetra.Stock.Resolver.PDFFileResolver());
+            // The custom marks (Marks.cs) are PDF pages.
+            resolvers.AddSingleton(ResTypeID.CustomMarkPDF, new Beldevo.Brabetra.Stock.Resolver.PageResolver());
             services.Register<IResResolverFinder>(resolvers);
             services.Register<IKeyedPackager<int, INodeResolver>>(new NodeResolvers());
             // The base library's own extensions (the node event handler).

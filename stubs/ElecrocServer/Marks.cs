@@ -42,12 +42,10 @@ namespace Beldevo.Brabetra.ElecrocServer
                 if (db.ResourceFromName(PageFile.BuildName(path, 1)) != null || File.Exists(path))
                     throw new ExceptionBase(-1, "A mark " + name + " exists");
                 File.Copy(srcPath, path);
-                var row = new Resource
-                {
-                    Type = src.Type, Name = PageFile.BuildName(path, 1), JobID = src.JobID, Status = src.Status,
-                    LastUpdate = DateTime.Now, DisplayInfo = src.DisplayInfo, Tag = src.Tag,
-                };
-                db.AddResource(row);
+                Resource row = db.CreateNew(src.Type, PageFile.BuildName(path, 1), src.JobID, 0, 0, src.Status).DBRow;
+                row.LastUpdate = DateTime.Now;
+                row.DisplayInfo = src.DisplayInfo;
+                row.Tag = src.Tag;
                 db.SubmitChanges();
                 db.AddDepend(src.ID, row.ID, src.LastUpdate);
                 db.SubmitChanges();
@@ -62,10 +60,7 @@ namespace Beldevo.Brabetra.ElecrocServer
             {
                 Resource mark = MarkFromID(db, r.MarkResID);
                 string path = new PageFile(mark).PathName;
-                db.DeleteDependsFromSrc(mark.ID);
-                db.DeleteDependsFromDes(mark.ID);
-                db.DeleteNodeResIn(mark.ID);
-                db.DeleteResource(mark.ID);
+                mark.DeleteRow();
                 db.SubmitChanges();
                 if (File.Exists(path))
                     File.Delete(path);
@@ -102,9 +97,16 @@ namespace Beldevo.Brabetra.ElecrocServer
                     string path = file.Replace('/', '\\');
                     if (db.ResourceFromName(PageFile.BuildName(path, 1)) != null)
                         continue;
-                    var row = new Resource { Type = ResTypeID.CustomMarkPDF, Name = PageFile.BuildName(path, 1), LastUpdate = File.GetLastWriteTime(file) };
-                    db.AddResource(row);
-                    new PageFile(row).SetInfo(PdfPageInfo(file));
+                    var info = new PageInfoClass(new Beldevo.PDF.DoPageInfoClass());
+                    info.OpenPDF(file);
+                    try
+                    {
+                        PageFileExtension.WritePDFPage(db, ResTypeID.CustomMarkPDF, path, 1, info).Version = File.GetLastWriteTime(file);
+                    }
+                    finally
+                    {
+                        info.ClosePDF();
+                    }
                     db.SubmitChanges();
                     added++;
                 }
@@ -129,23 +131,6 @@ namespace Beldevo.Brabetra.ElecrocServer
         static string FileName(string path)
         {
             return path.Substring(path.LastIndexOfAny(new[] { '\\', '/' }) + 1);
-        }
-
-        /// <summary>The size of a PDF file and the crop box of its first page.</summary>
-        static PagePDFInfo PdfPageInfo(string file)
-        {
-            var pdf = new Beldevo.PDF.DoPageInfoClass();
-            pdf.Open(file);
-            try
-            {
-                float x0 = 0, y0 = 0, x1 = 0, y1 = 0;
-                pdf.GetCropBox(1, ref x0, ref y0, ref x1, ref y1);
-                return new PagePDFInfo { FileSize = (int)new FileInfo(file).Length, BBox = new[] { x0, y0, x1, y1 } };
-            }
-            finally
-            {
-                pdf.Close();
-            }
         }
     }
 }

@@ -315,7 +315,7 @@ namespace Beldevo.Brabetra.ElecrocServer
             }
         }
 
-        /// <summary>The colours of a PDF page: its separation when the page is one, else the process colours and its spot colours.</summary>
+        /// <summary>The colours of a PDF page: its separation when the page is one, else the process colours and its spot colours (007's colorant order).</summary>
         RetStrList Answer(GetPageColors r)
         {
             var pdf = new Beldevo.PDF.DoPageInfoClass();
@@ -326,18 +326,9 @@ namespace Beldevo.Brabetra.ElecrocServer
                 pdf.IsSepPDF(r.PageNo, ref sep);
                 if (sep != 0)
                     return new RetStrList { Value = new[] { pdf.GetSepName(r.PageNo) } };
-                var colors = new List<string> { "Cyan", "Magenta", "Yellow", "Black" };
-                var info = pdf.GetPageInfo(r.PageNo);
-                int count = 0;
-                info.GetSpotsCount(ref count);
-                for (int i = 0; i < count; i++)
-                {
-                    string name = null;
-                    info.GetSpotNameTable(i, ref name);
-                    if (!colors.Contains(name))
-                        colors.Add(name);
-                }
-                return new RetStrList { Value = colors.ToArray() };
+                var info = new PageInfoClass(pdf);
+                info.SetCurPage(r.PageNo);
+                return new RetStrList { Value = info.GetPageColorantOrder().Split('|') };
             }
             finally
             {

@@ -77,7 +77,8 @@ namespace Beldevo.Brabetra.ElecrocServer
                 if (ret.Result == 1)
                 {
                     string name = new ParseSurfaceXml(r.strXmlPathName).GetSurfaceAttr(r.NodeID).strSurfaceName;
-                    ret.ComposeID = db.Context.Resources.Where(o => o.Name == name).Select(o => o.ID).FirstOrDefault();
+                    var surface = db.ResourceFromName(name);
+                    ret.ComposeID = surface == null ? 0 : surface.ID;
                 }
                 return ret;
             }

@@ -226,8 +226,7 @@ namespace Beldevo.Brabetra.ElecrocServer
                         input.Resource = replacement;
                     foreach (Depend dep in db.Context.Depends.Where(o => o.Source == oldID).ToList())
                     {
-                        if (!db.Context.Depends.Any(o => o.Source == newID && o.Destination == dep.Destination))
-                            db.AddDepend(newID, dep.Destination, replacement.LastUpdate);
+                        db.addOrUpdateDepend(newID, dep.Destination, replacement.LastUpdate);
                         db.Context.Depends.DeleteOnSubmit(dep);
                     }
                     string newName = PageView.PageName(new PageFile(replacement));

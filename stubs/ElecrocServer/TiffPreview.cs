@@ -103,7 +103,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         {
             if (rect == null || rect.Length < 4 || rect[2] <= 0 || rect[3] <= 0)
                 return null;
-            string name = ElecrocSvc.Instance.ServerSetup + @"\Preview\Sessions\" + id + "_" + kind + ".png";
+            string name = Beldevo.Brabetra.Preview.PreviewConfig.DEFAULT_LocalDir + @"\Sessions\" + id + "_" + kind + ".png";
             Directory.CreateDirectory(Path.GetDirectoryName(name));
             using (Bitmap bmp = Session(id).Compose(scale, new Rectangle(rect[0], rect[1], rect[2], rect[3])))
                 bmp.Save(Local(name), ImageFormat.Png);

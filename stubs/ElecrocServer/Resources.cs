@@ -206,11 +206,17 @@ namespace Beldevo.Brabetra.ElecrocServer
                 ResID = r.ID,
                 Type = r.Type,
                 Version = r.LastUpdate ?? DateTime.MinValue,
-                ParentID = r.Depend_Parents.Select(d => d.Source).FirstOrDefault(),
+                ParentID = ParentOf(r),
                 Status = r.Status,
                 Prefix = input == null ? string.Empty : (string)input.Attribute("Prefix"),
                 RefID = refID,
             };
+        }
+
+        /// <summary>The resource this one was made from (Depends.Source), or 0.</summary>
+        public static int ParentOf(Resource res)
+        {
+            return res.Depend_Parents.Select(d => d.Source).FirstOrDefault();
         }
 
         public static IEnumerable<Resource> Sorted(List<Resource> res, ResSortType sort, bool descent)

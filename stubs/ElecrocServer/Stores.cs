@@ -162,7 +162,7 @@ namespace Beldevo.Brabetra.ElecrocServer
                 Resource res = db.ResourceFromID(r.ResID);
                 if (res == null || res.JobID != r.JobID)
                     return null;
-                return new RetFindJobResByID { Type = res.Type, Version = res.LastUpdate ?? default(DateTime), ParentID = ParentOf(res), Status = res.Status };
+                return new RetFindJobResByID { Type = res.Type, Version = res.LastUpdate ?? default(DateTime), ParentID = ResView.ParentOf(res), Status = res.Status };
             }
         }
 
@@ -197,7 +197,7 @@ namespace Beldevo.Brabetra.ElecrocServer
             info.Type = res.Type;
             info.Status = res.Status;
             info.Version = res.LastUpdate ?? default(DateTime);
-            info.ParentID = ParentOf(res);
+            info.ParentID = ResView.ParentOf(res);
             PageFile page = PageOf(res);
             if (page != null)
             {
@@ -234,13 +234,6 @@ namespace Beldevo.Brabetra.ElecrocServer
         {
             string path = PathOf(res);
             return path.Length == 0 || File.Exists(path);
-        }
-
-        /// <summary>The resource this one was made from (Depends.Source), or 0.</summary>
-        static int ParentOf(Resource res)
-        {
-            Depend dep = res.Depend_Parents.FirstOrDefault();
-            return dep == null ? 0 : dep.Source;
         }
     }
 }

@@ -128,7 +128,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         }
 
         /// <summary>The name of a file, after the last backslash or slash.</summary>
-        static string FileName(string path)
+        internal static string FileName(string path)
         {
             return path.Substring(path.LastIndexOfAny(new[] { '\\', '/' }) + 1);
         }

@@ -309,7 +309,7 @@ namespace Beldevo.Brabetra.ElecrocServer
             return new ContentInfo
             {
                 IsBlank = path.Length == 0,
-                FileName = path.Substring(path.LastIndexOfAny(new[] { '\\', '/' }) + 1),
+                FileName = ElecrocClientService.FileName(path),
                 Width = box[2] - box[0],
                 Height = box[3] - box[1],
                 FileSize = o.PDFInfo == null ? 0 : o.PDFInfo.FileSize,

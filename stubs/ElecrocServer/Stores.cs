@@ -187,10 +187,9 @@ namespace Beldevo.Brabetra.ElecrocServer
             if (res == null)
                 return info;
             string path = PathOf(res);
-            int slash = path.LastIndexOfAny(new[] { '\\', '/' });
             FileInfo file = path.Length > 0 ? new FileInfo(path) : null;
-            info.FileName = path.Substring(slash + 1);
-            info.FilePath = slash < 0 ? "" : path.Substring(0, slash);
+            info.FileName = FileName(path);
+            info.FilePath = path.Substring(0, Math.Max(0, path.Length - info.FileName.Length - 1));
             info.SimplifiedName = Path.GetFileNameWithoutExtension(info.FileName);
             info.FileSize = file != null && file.Exists ? file.Length : 0;
             info.ModifiedTime = file != null && file.Exists ? file.LastWriteTime : res.LastUpdate ?? default(DateTime);

@@ -99,30 +99,20 @@ namespace Beldevo.Brabetra.ElecrocServer
         static int NodeJob(int nodeID)
         {
             using (DBContext db = DBContext.Default())
-                return db.NodeFromID(nodeID).JobID;
+                return ResView.NodeOf(db, nodeID).JobID;
         }
 
-        /// <summary>The PDF and page a resource stands for: a page of a file, a surface's PDF, a file's first page.</summary>
+        /// <summary>The PDF and page a resource stands for (Stores.cs PathOf): a page of a file, a surface's PDF, a file's first page.</summary>
         static string Source(int resID, string file, ref int pageNo)
         {
             if (resID <= 0)
                 return file;
             using (DBContext db = DBContext.Default())
             {
-                IResource res = db.Load(resID);
-                var page = res as PageFile;
-                if (page != null)
-                {
-                    pageNo = page.PageNo;
-                    return page.PathName;
-                }
-                var surface = res as Stock.Surface;
-                if (surface != null)
-                {
-                    pageNo = 1;
-                    return ExtPoint.Services.Find<ISystemPath>().JobLayoutPath(res.DBRow.JobID) + surface.PdfName();
-                }
-                return res.DBRow.Name;
+                var res = ResView.Row(db, resID);
+                PageFile page = PageOf(res);
+                pageNo = page != null ? page.PageNo : res.Type == ResTypeID.LayoutSurface ? 1 : pageNo;
+                return PathOf(res);
             }
         }
 

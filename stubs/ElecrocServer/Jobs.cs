@@ -345,7 +345,7 @@ namespace Beldevo.Brabetra.ElecrocServer
                 Resource res = db.ResourceFromID(r.PageResID);
                 if (res == null)
                     throw new EResourceMissing(r.PageResID);
-                path = PageOf(res) != null ? new PageFile(res).PathName : res.Name;
+                path = PathOf(res);
             }
             var pdf = new Beldevo.PDF.DoPageInfoClass();
             pdf.Open(path);

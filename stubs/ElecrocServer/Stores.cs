@@ -215,11 +215,11 @@ namespace Beldevo.Brabetra.ElecrocServer
             return info;
         }
 
-        /// <summary>The file a resource names: a page's PDF file, or the resource's name itself.</summary>
+        /// <summary>The file a resource names: a page's PDF file, a surface's PDF, or the resource's name itself.</summary>
         static string PathOf(Resource res)
         {
             PageFile page = PageOf(res);
-            return page != null ? page.PathName : res.Name ?? "";
+            return page != null ? page.PathName : res.Type == ResTypeID.LayoutSurface ? ResView.SurfacePath(new Surface(res)) : res.Name ?? "";
         }
 
         /// <summary>The resource as a PDF page, when it is one (pages and custom marks), else null.</summary>

@@ -44,7 +44,13 @@ namespace Beldevo.Brabetra.ElecrocServer
         void Answer(SetJTPParamTemp r)
         {
             var row = DBTrans.Snapshot().AutoSubmit(db => db.LoadNode(r.NodeID).DBRow);
-            File.WriteAllLines(ElecrocSvc.JobPath(row.JobID) + string.Format("Node{0}_temp.xml", row.NodeID), r.Content);
+            File.WriteAllLines(TempParamFile(row.JobID, row.NodeID), r.Content);
+        }
+
+        /// <summary>The node's parameters for one run, by its job and its number in the job.</summary>
+        static string TempParamFile(int jobID, int jobNodeID)
+        {
+            return ElecrocSvc.JobPath(jobID) + string.Format("Node{0}_temp.xml", jobNodeID);
         }
 
         static string TplDir(int jtpID)

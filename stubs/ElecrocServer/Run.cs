@@ -28,7 +28,7 @@ namespace Beldevo.Brabetra.ElecrocServer
                 using (DBContext db = DBContext.Default())
                 {
                     var node = (IJTPNode)db.LoadNode(r.NodeID);
-                    XmlElement xml = JTPExtension.LoadParamFile(ElecrocSvc.JobPath(node.JobID) + string.Format("Node{0}_temp.xml", node.JobNodeID));
+                    XmlElement xml = JTPExtension.LoadParamFile(TempParamFile(node.JobID, node.JobNodeID));
                     ExtPoint.Services.Find<IKeyedPackager<int, JdfWrapper>>().Make(node.JtpType).PrepareCommit(xml, ResourceExtension.Load(db, r.ResID));
                     return new RetNodeCommit { ProcID = ExtPoint.Services.Find<IOperService>().Submit(node, xml, 60, string.Empty) };
                 }

@@ -85,6 +85,10 @@ namespace Brabetra.Tests.Web
             Assert.Equal("-3\n", web.Get("verify.aspx?act=isAuthorized&clientName=pc1"));
             Assert.Equal("0\n0\n", web.Get("StdJDF/Licence.aspx?act=getLicence"));
             Assert.Equal("-1\n", web.Get("Inx.aspx?act=checklicence&address=pc1"));
+            // The workflow server's licence answers: no dongle, no extended licence, no Compose licence.
+            Assert.Equal("-1\n0\nNoDongle\n", web.Get("verify.aspx?act=getTimeDongleInfo"));
+            Assert.Equal("0\n0\n", web.Get("StdJDF/Licence.aspx?act=getExtLicence"));
+            Assert.Equal("0\n0\n", web.Get("Composer.aspx?act=getComposeLicense&jobID=1"));
         }
 
         [Fact]

@@ -37,18 +37,11 @@ namespace Brabetra.Tests.Web
             return prefix + DateTime.Now.Ticks.ToString("x");
         }
 
-        int CreateJob(string name)
-        {
-            string info = web.Get("job.aspx?act=create", "[JobInfo]\nJobName=" + name + "\nCreator=tester\nUserID=1\nPlanFinishTime=2026-01-01\n");
-            Assert.StartsWith("0\n[JobInfo]\nJobID=", info);
-            return int.Parse(info.Split('\n')[2].Substring(6));
-        }
-
         [Fact]
         public void JobsAreCreatedListedAnnouncedAndTheirTemplatesCounted()
         {
             string name = Name("job");
-            int id = CreateJob(name);
+            int id = web.CreateJob(name);
             Assert.True(File.Exists(web.Server("jobs/" + id.ToString("X8") + "/jobinfo.ini")));
             Assert.Contains("JobID=" + id + "\nJobName=" + name + "\n", web.Get("job.aspx?act=loadPolicyJobs&user=administrator"));
             Assert.Contains("JobID=" + id + "\nJobName=" + name + "\n", web.Get("job.aspx?act=listjob"));
@@ -104,7 +97,7 @@ namespace Brabetra.Tests.Web
         [Fact]
         public void NodeResourcesAreOrderedSortedByTimeAndDeleted()
         {
-            int job = CreateJob(Name("res"));
+            int job = web.CreateJob(Name("res"));
             int node = Convert.ToInt32(Sql("INSERT INTO Nodes (NodeID, JobID) VALUES (1, @p0); SELECT SCOPE_IDENTITY()", job));
             var res = new int[3];
             for (int i = 0; i < 3; i++)
@@ -181,7 +174,7 @@ namespace Brabetra.Tests.Web
         [Fact]
         public void ArchivedPdfResourcesAreGroupedUnderTheirProcessAndOriginalFile()
         {
-            int job = CreateJob(Name("arc"));
+            int job = web.CreateJob(Name("arc"));
             int src = Convert.ToInt32(Sql("INSERT INTO Resources (Name, Type, JobID, NodeID) VALUES ('orig.pdf', 1, @p0, 0); SELECT SCOPE_IDENTITY()", job));
             int page = Convert.ToInt32(Sql("INSERT INTO Resources (Name, Type, JobID, NodeID) VALUES ('p1', 2, @p0, 0); SELECT SCOPE_IDENTITY()", job));
             Sql("INSERT INTO Depends (Source, Destination) VALUES (@p0, @p1)", src, page);
@@ -234,7 +227,7 @@ namespace Brabetra.Tests.Web
             File.WriteAllText(web.Server("SERVER/jtp/TrayNameList.xml"), "<List num='2'><Value0 str='A4'/><Value1 str='A3'/></List>");
             Assert.Equal("[PageTypeList]\npageType=A4\fA3", web.Get("jtpparam.aspx?act=loadtraynamelist&param=" + Uri.EscapeDataString("[BasicParam]\noper=get")));
 
-            int job = CreateJob(Name("pdft"));
+            int job = web.CreateJob(Name("pdft"));
             string tool = "PDFToolJTP.aspx?nodeID=3&jobID=" + job + "&act=";
             web.Get(tool + "addNode");
             Assert.Equal("0\n", web.Get(tool + "writeRefIn", "21\n"));

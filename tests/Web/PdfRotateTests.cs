@@ -13,12 +13,9 @@ namespace Brabetra.Tests.Web
     /// <summary>PDFRotate's rotation of a plain PDF, run by the page class itself.</summary>
     public class PdfRotateTests
     {
-        [Fact]
-        public void ThePageOfAFileIsTurnedWithItsPreviews()
+        /// <summary>A two-page A4 PDF with the preview and thumbnail of its page 2 beside it.</summary>
+        internal static void TwoPagesWithPreviews(string pdf)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "pdfrotate-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            string pdf = Path.Combine(dir, "doc.pdf");
             using (var fs = File.Create(pdf))
             {
                 var doc = new Document(PageSize.A4);
@@ -31,7 +28,16 @@ namespace Brabetra.Tests.Web
             }
             foreach (string kind in new[] { "Pre", "Tmb" })
                 using (var bmp = new Bitmap(20, 10))
-                    bmp.Save(Path.Combine(dir, "doc_p0002_" + kind + ".jpg"));
+                    bmp.Save(Path.Combine(Path.GetDirectoryName(pdf), Path.GetFileNameWithoutExtension(pdf) + "_p0002_" + kind + ".jpg"));
+        }
+
+        [Fact]
+        public void ThePageOfAFileIsTurnedWithItsPreviews()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "pdfrotate-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string pdf = Path.Combine(dir, "doc.pdf");
+            TwoPagesWithPreviews(pdf);
 
             // The page runs in its own application domain: System.Web's response objects turn a
             // domain's configuration into System.Web's, which would hide the tests' App.config.

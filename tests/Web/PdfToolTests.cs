@@ -20,8 +20,7 @@ namespace Brabetra.Tests.Web
         [Fact]
         public void ATemplateIsListedPlacedOnAPageAndDeleted()
         {
-            string info = web.Get("job.aspx?act=create", "[JobInfo]\nJobName=tpl" + DateTime.Now.Ticks.ToString("x") + "\nCreator=tester\nUserID=1\nPlanFinishTime=2026-01-01\n");
-            int job = int.Parse(info.Split('\n')[2].Substring(6));
+            int job = web.CreateJob("tpl" + DateTime.Now.Ticks.ToString("x"));
             string dir = web.Server("jobs/" + job.ToString("X8"));
             int page = ServerRunTests.Res(job, ServerRunTests.Pdf(dir, "p.pdf", 2) + "|2", 3);
             int node = int.Parse(web.Get("PDFTool.aspx?act=addNode&jobID=" + job).Split('\n')[1]);

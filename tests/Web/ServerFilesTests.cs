@@ -60,8 +60,7 @@ namespace Brabetra.Tests.Web
         [Fact]
         public void AnImportedInxGivesItsPages()
         {
-            string info = web.Get("job.aspx?act=create", "[JobInfo]\nJobName=" + Name("inx") + "\nCreator=tester\nUserID=1\nPlanFinishTime=2026-01-01\n");
-            int id = int.Parse(info.Split('\n')[2].Substring(6));
+            int id = web.CreateJob(Name("inx"));
             var pdf = new MemoryStream();
             var doc = new Document(PageSize.A4);
             PdfWriter.GetInstance(doc, pdf);

@@ -27,8 +27,7 @@ namespace Brabetra.Tests.Web
 
         int CreateJob()
         {
-            string info = web.Get("job.aspx?act=create", "[JobInfo]\nJobName=" + Name("n") + "\nCreator=tester\nUserID=1\n");
-            return int.Parse(info.Split('\n')[2].Substring(6));
+            return web.CreateJob(Name("n"));
         }
 
         /// <summary>A JTP whose parameter file (and parameter list, with its device) are in a folder of the server.</summary>

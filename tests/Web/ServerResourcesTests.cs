@@ -25,8 +25,7 @@ namespace Brabetra.Tests.Web
 
         int CreateJob()
         {
-            string info = web.Get("job.aspx?act=create", "[JobInfo]\nJobName=res" + DateTime.Now.Ticks.ToString("x") + "\nCreator=tester\nUserID=1\nPlanFinishTime=2026-01-01\n");
-            int id = int.Parse(info.Split('\n')[2].Substring(6));
+            int id = web.CreateJob("res" + DateTime.Now.Ticks.ToString("x"));
             // left from an earlier run on another database
             string dir = web.Server("jobs/" + id.ToString("X8"));
             File.Delete(Path.Combine(dir, "ResFacts.xml"));
@@ -65,19 +64,7 @@ namespace Brabetra.Tests.Web
         {
             int job = CreateJob();
             string hex = job.ToString("X8"), pdf = web.Server("jobs/" + hex + "/doc.pdf");
-            using (var fs = File.Create(pdf))
-            {
-                var doc = new Document(PageSize.A4);
-                PdfWriter.GetInstance(doc, fs);
-                doc.Open();
-                doc.Add(new Paragraph("one"));
-                doc.NewPage();
-                doc.Add(new Paragraph("two"));
-                doc.Close();
-            }
-            foreach (string kind in new[] { "Pre", "Tmb" })
-                using (var bmp = new System.Drawing.Bitmap(20, 10))
-                    bmp.Save(web.Server("jobs/" + hex + "/doc_p0002_" + kind + ".jpg"));
+            PdfRotateTests.TwoPagesWithPreviews(pdf);
             var tag = new StringWriter();
             using (var w = XmlWriter.Create(tag, new XmlWriterSettings { OmitXmlDeclaration = true }))
                 new DataContractSerializer(typeof(PagePDFInfo)).WriteObject(w, new PagePDFInfo { BBox = new float[] { 0, 0, 595, 842 } });

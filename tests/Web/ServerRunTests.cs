@@ -33,9 +33,7 @@ namespace Brabetra.Tests.Web
 
         int CreateJob(out string dir)
         {
-            string name = "run" + DateTime.Now.Ticks.ToString("x");
-            string info = web.Get("job.aspx?act=create", "[JobInfo]\nJobName=" + name + "\nCreator=tester\nUserID=1\nPlanFinishTime=2026-01-01\n");
-            int id = int.Parse(info.Split('\n')[2].Substring(6));
+            int id = web.CreateJob("run" + DateTime.Now.Ticks.ToString("x"));
             dir = web.Server("jobs/" + id.ToString("X8"));
             return id;
         }

@@ -44,6 +44,15 @@ namespace Brabetra.Tests.Web
             }
         }
 
+        /// <summary>A job of that name made by job.aspx's create act; answers its ID.</summary>
+        public int CreateJob(string name)
+        {
+            string info = Get("job.aspx?act=create", "[JobInfo]\nJobName=" + name + "\nCreator=tester\nUserID=1\nPlanFinishTime=2026-01-01\n");
+            if (!info.StartsWith("0\n[JobInfo]\nJobID="))
+                throw new InvalidOperationException(info);
+            return int.Parse(info.Split('\n')[2].Substring(6));
+        }
+
         int Run(params string[] args)
         {
             var psi = new ProcessStartInfo("bash", string.Join(" ", Array.ConvertAll(args, a => "'" + a.Replace("'", "'\\''") + "'")))

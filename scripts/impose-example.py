@@ -26,7 +26,6 @@ def running(pidfile):
 
 if not running("run/sqlserver.pid"):
     subprocess.run(["scripts/start-sqlserver.sh"], check=True)
-os.environ.setdefault("SystemRoot", subprocess.run(["scripts/windows-fonts.sh"], check=True, capture_output=True, text=True).stdout.strip())
 url = subprocess.run(["scripts/start-web.sh"], check=True, capture_output=True, text=True).stdout.split()[-1]
 
 

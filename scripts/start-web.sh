@@ -54,8 +54,8 @@ mkdir -p "$server/SERVER/Resources/Spots" "$server/SERVER/Resources/SpotcolorRul
 echo "ServerPath=$(win "$server")" > "$server/e3.cfg"
 # ProofManager writes SERVER\SysData, the other pages Sysdata: one folder, as on Windows.
 ln -sfn Sysdata "$server/SERVER/SysData"
-# The profiles (preflight, action lists, trapping, trapping inks) and the proofer's spot tables.
-mkdir -p "$server/SERVER/Resources/profile/"{preflight,actionlist,trap,ink} "$server/SERVER/Resources/Proof2/SpotTable"
+# The profiles (preflight, action lists, trapping, trapping inks), the proofer's spot tables and the CMF files.
+mkdir -p "$server/SERVER/Resources/profile/"{preflight,actionlist,trap,ink} "$server/SERVER/Resources/Proof2/SpotTable" "$server/SERVER/Resources/CMF"
 # Preferences.ashx writes the jobs' preferences under Jobs; the JTPs' XMLLoc (jtp/) is read from the
 # service's folder; getDongleAddress reads the file that DongleServer names.
 ln -sfn jobs "$server/Jobs"
@@ -93,6 +93,8 @@ http {
 EOF
 
 export MONO_IOMAP=all
+# The fonts of %SystemRoot%\fonts that the mark PDFs read (003 PDFMarkGen, 005's text), when not set.
+export SystemRoot="${SystemRoot:-$("$root/scripts/windows-fonts.sh")}"
 # The Windows account of the pages that log in to the database with Integrated Security: NTLM
 # through gss-ntlmssp, which reads it from NTLM_USER_FILE (DOMAIN:user:password).
 [ -f "$root/run/ntlm.users" ] || echo "WORKGROUP:elecroc:elecroc" > "$root/run/ntlm.users"

@@ -564,9 +564,9 @@ namespace Beldevo.Brabetra.Client
 
         private void RemoveTPLByRecursive(DirectoryInfo dir)
         {
-            string strTemp = dir.FullName;
-            if (!strTemp.EndsWith(Path.DirectorySeparatorChar.ToString()))
-                strTemp += Path.DirectorySeparatorChar;
+            string strTemp = dir.FullName.Replace('/', '\\');
+            if (!strTemp.EndsWith("\\"))
+                strTemp += "\\";
             FileInfo[] fs = dir.GetFiles();
             AccessDB db = AccessDB.CreateInstance();
 
@@ -618,9 +618,9 @@ namespace Beldevo.Brabetra.Client
 
         private void RenameTPLByRecursive(DirectoryInfo dir, string oldPath)
         {
-            string strTemp = dir.FullName;
-            if (!strTemp.EndsWith(Path.DirectorySeparatorChar.ToString()))
-                strTemp += Path.DirectorySeparatorChar;
+            string strTemp = dir.FullName.Replace('/', '\\');
+            if (!strTemp.EndsWith("\\"))
+                strTemp += "\\";
 
             FileInfo[] fs = dir.GetFiles();
             AccessDB db = AccessDB.CreateInstance();
@@ -641,8 +641,8 @@ namespace Beldevo.Brabetra.Client
             foreach (DirectoryInfo di in dirs)
             {
                 string subOldPath = oldPath + (di.FullName.Substring(strTemp.Length));
-                if (!subOldPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
-                    subOldPath += Path.DirectorySeparatorChar;
+                if (!subOldPath.EndsWith("\\"))
+                    subOldPath += "\\";
                 RenameTPLByRecursive(di, subOldPath);
             }
         }

@@ -92,19 +92,21 @@ namespace Brabetra.Tests.Web
         [Fact]
         public void ARenamedTemplateFolderTakesItsRowsAlong()
         {
-            string dir = web.Server("Upload/" + Name("tpldir") + "/");
-            Directory.CreateDirectory(dir + "old/sub");
+            // The client names the folders as Windows paths.
+            string name = Name("tpldir");
+            Directory.CreateDirectory(web.Server("Upload/" + name + "/old/sub"));
+            string dir = web.Server("Upload/" + name + "/").Replace('/', '\\');
             string q = "TemplateManager.aspx?act=upload&user=tplmgr&type=0&userid=1&path=";
-            Assert.Equal("0\n", web.Get(q + Uri.EscapeDataString(dir + "old/") + "&filename=t.tpl", Impo.ImpoFixture.Xml));
-            Assert.Equal("0\n", web.Get(q + Uri.EscapeDataString(dir + "old/sub/") + "&filename=s.tpl", Impo.ImpoFixture.Xml));
+            Assert.Equal("0\n", web.Get(q + Uri.EscapeDataString(dir + "old\\") + "&filename=t.tpl", Impo.ImpoFixture.Xml));
+            Assert.Equal("0\n", web.Get(q + Uri.EscapeDataString(dir + "old\\sub\\") + "&filename=s.tpl", Impo.ImpoFixture.Xml));
 
-            Assert.Equal("0\n", web.Get("TemplateManager.aspx?act=renameTPLDir&path=" + Uri.EscapeDataString(dir + "old/") + "&newPath=" + Uri.EscapeDataString(dir + "new/")));
+            Assert.Equal("0\n", web.Get("TemplateManager.aspx?act=renameTPLDir&path=" + Uri.EscapeDataString(dir + "old\\") + "&newPath=" + Uri.EscapeDataString(dir + "new\\")));
             string list = web.Get("TemplateManager.aspx?act=listtpl");
-            Assert.Contains("Name=t.tpl\nPath=" + dir + "new/\n", list);
-            Assert.Contains("Name=s.tpl\nPath=" + dir + "new/sub/\n", list);
-            Assert.DoesNotContain(dir + "old/", list);
+            Assert.Contains("Name=t.tpl\nPath=" + dir + "new\\\n", list);
+            Assert.Contains("Name=s.tpl\nPath=" + dir + "new\\sub\\\n", list);
+            Assert.DoesNotContain(dir + "old\\", list);
 
-            Assert.Equal("0\n", web.Get("TemplateManager.aspx?act=removeTPLDir&path=" + Uri.EscapeDataString(dir + "new/")));
+            Assert.Equal("0\n", web.Get("TemplateManager.aspx?act=removeTPLDir&path=" + Uri.EscapeDataString(dir + "new\\")));
             Assert.DoesNotContain(dir, web.Get("TemplateManager.aspx?act=listtpl"));
         }
 

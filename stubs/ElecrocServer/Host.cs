@@ -18,8 +18,9 @@ namespace Beldevo.Brabetra.ElecrocServer
             services.Register<IIntKeyCache<JTPClass>>(new IntKeyCache<JTPClass>());
             services.Register<ISystemPath>(ElecrocSvc.Instance);
             var resolvers = new Beldevo.Brabetra.Stock.Resolver.FindResResolver();
-            // The source files AddSrcFile registers are files named by their path, as the base library's PDFFile.
+            // The source files AddSrcFile registers and the INX files AddInxFile registers are files named by their path, as the base library's PDFFile.
             resolvers.AddSingleton(ResTypeID.FilePDL, new Beldevo.Brabetra.Stock.Resolver.PDFFileResolver());
+            resolvers.AddSingleton(ResTypeID.INX, new Beldevo.Brabetra.Stock.Resolver.PDFFileResolver());
             // The custom marks (Marks.cs) are PDF pages.
             resolvers.AddSingleton(ResTypeID.CustomMarkPDF, new Beldevo.Brabetra.Stock.Resolver.PageResolver());
             services.Register<IResResolverFinder>(resolvers);

@@ -84,6 +84,11 @@ namespace Brabetra.Tests.Web
             string[] pages = Directory.GetFiles(web.Server("jobs/" + id.ToString("X8") + "/InxPreview"), "a_(2-3)_*.pdf");
             Assert.Equal(2, new PdfReader(pages[0]).NumberOfPages);
 
+            // Committing it registers the INX file as the job's resource made by the node.
+            string inxDir = web.Server("jobs/" + id.ToString("X8") + "/INX/paper").Replace('/', '\\');
+            Assert.Equal("0\n0\n", web.Get("Inx.aspx?act=presubmit&jobID=" + id + "&nodeID=5&name=a.inx&path=" + Uri.EscapeDataString(inxDir)));
+            Assert.Equal(5, Convert.ToInt32(PagesTests.Sql("SELECT NodeID FROM Resources WHERE Type = 7 AND JobID = @p0", id)));
+
             param = "[Contents]\nJobID=" + id + "\nNum=1\nNum0=paper\n";
             Assert.Equal("0\n[Content]\nResult=0\n\n", web.Get("Inx.aspx?act=deleteinxlist&param=" + Uri.EscapeDataString(param)));
             Assert.False(Directory.Exists(web.Server("jobs/" + id.ToString("X8") + "/INX/paper")));

@@ -127,6 +127,19 @@ namespace Brabetra.Tests.Web
         }
 
         [Fact]
+        public void UpdatingAnFMScreeningNodeTakesTheJTPsDefaultScreens()
+        {
+            string dir;
+            int job = CreateJob(out dir);
+            File.WriteAllText(Path.Combine(dir, "Skeleton.xml"), "<Skeleton><Node NodeID='12' Alias='fm'><JtpRef JtpType='162'/></Node></Skeleton>");
+            File.WriteAllText(Path.Combine(dir, "Node12.xml"), "<JDF><ResourcePool><ScreeningParams><ScreenSelector Separation='Cyan' ScreeningFamily='Beldevo_FM'/></ScreeningParams></ResourcePool></JDF>");
+            Assert.Equal("0\n162|fm|ScreenShapeParameter|Beldevo_FM|defalut\n", web.Get("archive2.aspx?act=updateNodes&jobID=" + job + "&versionNum=4.6&arcType=EN&versionType=4.6"));
+            var param = new XmlDocument();
+            param.Load(Path.Combine(dir, "Node12.xml"));
+            Assert.Equal(new[] { "Round", "Round", "Round", "Round" }, param.SelectNodes("/JDF/ResourcePool/ScreeningParams/ScreenSelector").Cast<XmlElement>().Select(o => o.GetAttribute("ScreeningFamily")));
+        }
+
+        [Fact]
         public void ComposeLaysTheSurfaceXmlOutAsTheNodesSurface()
         {
             string dir;

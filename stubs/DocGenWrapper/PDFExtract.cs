@@ -1,7 +1,6 @@
 // Stand-in for Beldevo.DocGenWrapper's PDFExtract: runs an Extract_PDF action (see PDFToolBox).
 // A DstFile with preview="1" gets its stringmark text written across each page, turned by its
-// rotate degrees, in its fontname when that is one of the library's built-in text fonts
-// (Helvetica stands for the others).
+// rotate degrees, in Helvetica (the one caller names Arial, for which it stands).
 using System.IO;
 using System.Xml;
 using iTextSharp.text;
@@ -12,10 +11,6 @@ namespace Beldevo.DocGenWrapper
     public class PDFExtract
     {
         private readonly XmlElement _action;
-
-        private static readonly string[] BuiltIn = { BaseFont.COURIER, BaseFont.COURIER_BOLD, BaseFont.COURIER_OBLIQUE,
-            BaseFont.COURIER_BOLDOBLIQUE, BaseFont.HELVETICA, BaseFont.HELVETICA_BOLD, BaseFont.HELVETICA_OBLIQUE,
-            BaseFont.HELVETICA_BOLDOBLIQUE, BaseFont.TIMES_ROMAN, BaseFont.TIMES_BOLD, BaseFont.TIMES_ITALIC, BaseFont.TIMES_BOLDITALIC };
 
         public PDFExtract(XmlElement action)
         {
@@ -33,8 +28,7 @@ namespace Beldevo.DocGenWrapper
             var reader = new PdfReader(File.ReadAllBytes(path));
             var bytes = new MemoryStream();
             var stamper = new PdfStamper(reader, bytes);
-            string name = dst.GetAttribute("fontname");
-            BaseFont font = BaseFont.CreateFont(System.Array.IndexOf(BuiltIn, name) >= 0 ? name : BaseFont.HELVETICA, BaseFont.WINANSI, false);
+            BaseFont font = BaseFont.CreateFont(BaseFont.HELVETICA, BaseFont.WINANSI, false);
             float angle = dst.HasAttribute("rotate") ? float.Parse(dst.GetAttribute("rotate"), System.Globalization.CultureInfo.InvariantCulture) : 0;
             for (int i = 1; i <= reader.NumberOfPages; i++)
             {

@@ -23,8 +23,8 @@ namespace Beldevo.Brabetra.ElecrocServer
         public ServerReturn Request(ClientRequest req)
         {
             MethodInfo answer;
-            if (req == null || !_answers.TryGetValue(req.GetType(), out answer))
-                throw Fault(-1, "The workflow server stand-in does not serve " + (req == null ? "an empty request" : req.GetType().Name));
+            if (!_answers.TryGetValue(req.GetType(), out answer))
+                throw Fault(-1, "The workflow server stand-in does not serve " + req.GetType().Name);
             try
             {
                 return (ServerReturn)answer.Invoke(this, new object[] { req }) ?? (answer.ReturnType == typeof(void) ? new ServerNoReturn() : null);
@@ -33,8 +33,6 @@ namespace Beldevo.Brabetra.ElecrocServer
             {
                 Exception inner = e.InnerException;
                 Console.WriteLine(req.GetType().Name + ": " + inner);
-                if (inner is FaultException)
-                    throw inner;
                 ExceptionBase eb = inner as ExceptionBase;
                 throw Fault(eb != null ? eb.ErrorCode : -1, req.GetType().Name + ": " + inner.Message);
             }

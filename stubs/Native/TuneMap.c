@@ -4,12 +4,11 @@
  * proofer's file format cannot be had, so no file can be read: DoMap, which returns nothing,
  * raises an IOException in the Mono runtime that calls it (the caller's error path). */
 typedef struct _MonoException MonoException;
-extern MonoException *mono_get_exception_io(const char *msg) __attribute__((weak));
-extern void mono_raise_exception(MonoException *ex) __attribute__((weak));
+extern MonoException *mono_get_exception_io(const char *msg);
+extern void mono_raise_exception(MonoException *ex);
 
 void DoMap(const char *path, int i, int j, int curveType, float *values, int *ctrlPoints)
 {
     (void)i; (void)j; (void)curveType; (void)values; (void)ctrlPoints;
-    if (mono_raise_exception && mono_get_exception_io)
-        mono_raise_exception(mono_get_exception_io("TuneMap cannot read the proof tone curve file (its format cannot be had)"));
+    mono_raise_exception(mono_get_exception_io("TuneMap cannot read the proof tone curve file (its format cannot be had)"));
 }

@@ -1,10 +1,8 @@
 // Stand-in for ScreenAgent, the RIP's agent for marks and reports: the INI sections of a mark
 // description, the spot and screening records it lists, and CMarkGen, its mark generator. The
-// mark renderer cannot be had: CMarkGen keeps the description as the mark file it is given.
+// mark renderer cannot be had: CMarkGen writes no mark file and answers -1.
 using System;
 using System.Globalization;
-using System.IO;
-using System.Text;
 
 namespace ScreenAgent
 {

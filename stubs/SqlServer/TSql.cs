@@ -49,6 +49,7 @@ namespace Brabetra.SqlServer
         readonly string path;
         public int TranCount;
         long rowCount;
+        bool fmtOnly, browse;   // SET FMTONLY: columns without rows; SET NO_BROWSETABLE: with base tables and keys
 
         public Engine(Server server, string path, TdsWriter writer)
         {
@@ -311,7 +312,10 @@ namespace Brabetra.SqlServer
                     f.Vars[key] = Coerce(Eval(s.T, 3, s.T.Count, f), type);
                     return false;
                 }
-                case "option": return false;
+                case "option":   // SqlClient's SchemaOnly / KeyInfo queries; other options change nothing here
+                    if (Is(At(s.T, 1), "FMTONLY")) fmtOnly = Is(At(s.T, 2), "ON");
+                    else if (Is(At(s.T, 1), "NO_BROWSETABLE")) browse = Is(At(s.T, 2), "ON");
+                    return false;
                 case "selectset": SelectSet(s.T, f); return false;
                 case "return":
                     f.Return = s.T.Count > 1 ? ToLong(Eval(s.T, 1, s.T.Count, f) ?? 0L) : 0;
@@ -379,7 +383,8 @@ namespace Brabetra.SqlServer
             string first = t[0].T.ToUpperInvariant();
             if (cols.Count > 0)
             {
-                w.ColMetaData(cols);
+                if (fmtOnly) rows.Clear();
+                w.ColMetaData(cols, browse);
                 foreach (var r in rows) w.Row(cols, r);
                 rowCount = rows.Count;
                 w.Done(done, 0x11, 0xC1, rows.Count);
@@ -565,6 +570,16 @@ namespace Brabetra.SqlServer
                     Col col = decl != null ? Col.FromDecl(decl) : hints != null && c < hints.Count && hints[c] != null ? hints[c] : Col.FromValue(rows.Select(r => r[c]).FirstOrDefault(v => v != null));
                     if (col.Type == 0xE7 && col.Len != 0xFFFF && rows.Any(r => r[c] != null && ToText(r[c]).Length * 2 > col.Len)) col.Len = 0xFFFF;
                     col.Name = name.All(ch => char.IsLetterOrDigit(ch) || ch == '_' || ch == '#') ? name : "";
+                    col.Table = browse ? raw.sqlite3_column_table_name(st, c).utf8_to_string() : null;
+                    if (col.Table != null)
+                    {
+                        // a table column: its declared nullability, primary key and identity (AUTOINCREMENT, read-only)
+                        col.Base = raw.sqlite3_column_origin_name(st, c).utf8_to_string();
+                        raw.sqlite3_table_column_metadata(db, raw.sqlite3_column_database_name(st, c).utf8_to_string(), col.Table, col.Base,
+                            out _, out _, out int notNull, out int pk, out int autoInc);
+                        col.Key = pk != 0;
+                        col.Flags = (notNull != 0 ? 0 : 0x01) | (autoInc != 0 ? 0x10 : 0x08);
+                    }
                     cols.Add(col);
                 }
             }

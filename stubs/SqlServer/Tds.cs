@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 
@@ -17,6 +18,9 @@ namespace Brabetra.SqlServer
         public string Name = "";
         public byte Type = 0x26;   // INTN
         public int Len = 4;        // byte length; 0xFFFF for (max) (PLP)
+        public string Table, Base; // a table column's table and name (browse mode)
+        public bool Key;
+        public int Flags = 0x0009; // nullable, updatable unknown; a table column's own in browse mode
 
         public static Col Int(int len) => new Col { Type = 0x26, Len = len };
         public static Col NVarChar(int len) => new Col { Type = 0xE7, Len = len };
@@ -122,10 +126,27 @@ namespace Brabetra.SqlServer
             TypeInfo(c); Value(c, value);
         }
 
-        public void ColMetaData(List<Col> cols)
+        /// <summary>The columns of a result set; in browse mode (SET NO_BROWSETABLE ON) with
+        /// their flags, then their base tables (TABNAME) and each column's table, key and base
+        /// name (COLINFO).</summary>
+        public void ColMetaData(List<Col> cols, bool browse = false)
         {
             Byte(0x81); UShort(cols.Count);
-            foreach (var c in cols) { Int(0); UShort(0x0009); TypeInfo(c); BVarChar(c.Name); }
+            foreach (var c in cols) { Int(0); UShort(browse ? c.Flags : 0x0009); TypeInfo(c); BVarChar(c.Name); }
+            if (!browse) return;
+            var tables = cols.Where(c => c.Table != null).Select(c => c.Table).Distinct().ToList();
+            var names = new TdsWriter();
+            foreach (var t in tables) { names.Byte(1); names.UsVarChar(t); }
+            var info = new TdsWriter();
+            for (int i = 0; i < cols.Count; i++)
+            {
+                var c = cols[i];
+                bool renamed = c.Table != null && c.Name != c.Base;
+                info.Byte((byte)(i + 1)); info.Byte((byte)(tables.IndexOf(c.Table) + 1));
+                info.Byte((byte)((c.Table == null ? 0x04 : 0) | (c.Key ? 0x08 : 0) | (renamed ? 0x20 : 0)));
+                if (renamed) info.BVarChar(c.Base);
+            }
+            foreach (var (token, b) in new[] { ((byte)0xA4, names.Written()), ((byte)0xA5, info.Written()) }) { Byte(token); UShort(b.Length); Bytes(b); }
         }
 
         public void Row(List<Col> cols, object[] row)

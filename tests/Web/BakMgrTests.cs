@@ -1,0 +1,30 @@
+using System;
+using Xunit;
+
+namespace Brabetra.Tests.Web
+{
+    /// <summary>BakMgr's backup and restore of a table, asked over HTTP as the client asks them.</summary>
+    [Collection("registry")]
+    public class BakMgrTests : IClassFixture<WebHost>
+    {
+        readonly WebHost web;
+
+        public BakMgrTests(WebHost web)
+        {
+            this.web = web;
+        }
+
+        [Fact]
+        public void ATableBackedUpIsRestored()
+        {
+            string name = "role" + DateTime.Now.Ticks.ToString("x");
+            PagesTests.Sql("INSERT INTO Role (RoleName, RolePermission) VALUES (@p0, N'2,5')", name);
+            string backup = web.Get("BakMgr/Backup.aspx?act=backupDB&tableName=Role");
+            Assert.StartsWith("0\n<", backup);
+            PagesTests.Sql("DELETE FROM Role WHERE RoleName = @p0", name);
+
+            Assert.Equal("0\n", web.Get("BakMgr/Restore.aspx?act=restoreDb&tableName=Role", backup.Substring(2)));
+            Assert.Equal("2,5", PagesTests.Sql("SELECT RolePermission FROM Role WHERE RoleName = @p0", name));
+        }
+    }
+}

@@ -2,7 +2,8 @@
 // ComposeNodeProcess on the composer's surface XML), the clip node and the PDF tool's nodes and
 // page operations. The clip and the page operations write a new PDF into the job's folder with
 // iTextSharp.LGPLv2.Core (rotate and zoom extract their pages through DocGenWrapper's PDFToolBox)
-// and record it as a PDF file made by the node; their Result is 0 when done.
+// and record it as a PDF file made by the node; their Result is 0 when done. A surface's page is
+// its page of the merged PDF that its imposition node wrote.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -102,7 +103,10 @@ namespace Beldevo.Brabetra.ElecrocServer
                 return ResView.NodeOf(db, nodeID).JobID;
         }
 
-        /// <summary>The PDF and page a resource stands for (Stores.cs PathOf): a page of a file, a surface's PDF, a file's first page.</summary>
+        /// <summary>
+        /// The PDF and page a resource stands for (Stores.cs PathOf): a page of a file, a surface's
+        /// page of the merged PDF of its node (else the surface's PDF), a file's first page.
+        /// </summary>
         static string Source(int resID, string file, ref int pageNo)
         {
             if (resID <= 0)
@@ -110,10 +114,20 @@ namespace Beldevo.Brabetra.ElecrocServer
             using (DBContext db = DBContext.Default())
             {
                 var res = ResView.Row(db, resID);
-                PageFile page = PageOf(res);
+                PageFile page = res.Type == ResTypeID.LayoutSurface ? MergedPage(db, res) : PageOf(res);
                 pageNo = page != null ? page.PageNo : res.Type == ResTypeID.LayoutSurface ? 1 : pageNo;
-                return PathOf(res);
+                return page != null ? page.PathName : PathOf(res);
             }
+        }
+
+        /// <summary>
+        /// The surface's page of the merged PDF that its node wrote (007's RunAfterImpose: a page
+        /// of a PDF file of the node, its Inx the surface's ID), or null when there is none.
+        /// </summary>
+        static PageFile MergedPage(DBContext db, DB.Resource surface)
+        {
+            return db.OutputResourcesFromNode(surface.NodeID).Where(o => o.Type == ResTypeID.FilePDF).ToList()
+                .SelectMany(o => o.ResDependBy()).Where(o => o.Inx == surface.ID).Select(o => new PageFile(o)).FirstOrDefault();
         }
 
         /// <summary>Records the new file as a PDF file made by the node.</summary>
@@ -170,13 +184,13 @@ namespace Beldevo.Brabetra.ElecrocServer
             return new RetCheckExist { FileExist = File.Exists(Dest(NodeJob(r.NodeID), r.DesFileName)) ? 1 : 0 };
         }
 
-        /// <summary>The page range of the source into a new file (PDFToolBox's extract), each page turned by Rotate and scaled to HorSize x VerSize.</summary>
+        /// <summary>The page range of the source (a surface's page) into a new file (PDFToolBox's extract), each page turned by Rotate and scaled to HorSize x VerSize.</summary>
         PDFToolResponse Answer(RotateZoomPageRequest r)
         {
             int pageNo = r.PageNo;
             string src = Source(r.ResID, r.PDFFileName, ref pageNo);
             string dst = Dest(r.JobID, r.PdfDstPath);
-            string range = string.IsNullOrEmpty(r.PageRange) ? pageNo.ToString() : r.PageRange;
+            string range = string.IsNullOrEmpty(r.PageRange) || r.IsSurface ? pageNo.ToString() : r.PageRange;
             string extract = dst + ".part.pdf";
             int rc = PDFToolBox.PDF_Extract(string.Format("<Extract_PDF><DstFile path=\"{0}\"/><SrcFile password=\"{1}\"><FileName path=\"{2}\" pagerange=\"{3}\"/></SrcFile></Extract_PDF>",
                 Esc(extract), Esc(r.Pwd), Esc(src), Esc(range)));

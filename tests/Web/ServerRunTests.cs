@@ -84,16 +84,22 @@ namespace Brabetra.Tests.Web
             return proc;
         }
 
+        /// <summary>Commits an imposition node (10) of the job on ImpoFixture's template, two PDFs of two pages its input.</summary>
+        int Impose(int job, string dir, out int node)
+        {
+            string tpl = Path.Combine(dir, "imposetpl", "t.tpl");
+            File.WriteAllText(tpl, Impo.ImpoFixture.Xml);
+            node = Node(job, dir, 10, 69, "<JDF><ResourcePool><FZ_AutoImpositionParams><FZ_TemplateList><FileSpec FileName=\"" + tpl
+                + "\"/></FZ_TemplateList></FZ_AutoImpositionParams></ResourcePool><JDF><ResourceLinkPool/></JDF></JDF>");
+            return Commit(job, node, Res(job, Pdf(dir, "a.pdf", 2), 4), Res(job, Pdf(dir, "b.pdf", 2), 4));
+        }
+
         [Fact]
         public void ImpositionCommitPutsTheInputPagesOnTheTemplatesSurfaces()
         {
             string dir;
-            int job = CreateJob(out dir);
-            string tpl = Path.Combine(dir, "imposetpl", "t.tpl");
-            File.WriteAllText(tpl, Impo.ImpoFixture.Xml);
-            int node = Node(job, dir, 10, 69, "<JDF><ResourcePool><FZ_AutoImpositionParams><FZ_TemplateList><FileSpec FileName=\"" + tpl
-                + "\"/></FZ_TemplateList></FZ_AutoImpositionParams></ResourcePool><JDF><ResourceLinkPool/></JDF></JDF>");
-            int proc = Commit(job, node, Res(job, Pdf(dir, "a.pdf", 2), 4), Res(job, Pdf(dir, "b.pdf", 2), 4));
+            int job = CreateJob(out dir), node;
+            int proc = Impose(job, dir, out node);
 
             Assert.Equal(0, Convert.ToInt32(Sql("SELECT ErrorTag FROM Process WHERE ProcessID = @p0", proc)));
             Assert.Equal(2, Convert.ToInt32(Sql("SELECT COUNT(*) FROM Resources WHERE NodeID = @p0 AND Type = 8", node)));
@@ -109,6 +115,25 @@ namespace Brabetra.Tests.Web
             Assert.Equal(new[] { "Front:0 1", "Back:3 2" }, ticket.SelectNodes("//Layout[@ID='out_Layout']//Surface").Cast<XmlElement>()
                 .Select(f => f.GetAttribute("Side") + ":" + string.Join(" ", f.SelectNodes("ContentObject").Cast<XmlElement>().Select(o => o.GetAttribute("Ord")))));
             Assert.EndsWith("10_Surface.pdf", ((XmlElement)ticket.SelectSingleNode("//RunList[@ID='out_Mark']//FileSpec")).GetAttribute("FileName"));
+        }
+
+        [Fact]
+        public void PdfToolMovesAnImposedSurfaceAsItsPageOfTheMergedPdf()
+        {
+            string dir;
+            int job = CreateJob(out dir), node;
+            Impose(job, dir, out node);
+            int back = Convert.ToInt32(Sql("SELECT ID FROM Resources WHERE NodeID = @p0 AND Type = 8 AND Name LIKE '%.Back'", node));
+            int tool = int.Parse(web.Get("PDFTool.aspx?act=addNode&jobID=" + job).Split('\n')[1]);
+            Assert.Equal("0\nResult=0\n", web.Get("PDFTool.aspx?act=translatepage&jobID=" + job + "&nodeID=" + tool + "&resID=" + back + "&imposFlag=1"
+                + "&srcPDFFileName=&dstName=moved&srcPageSizeX=600&srcPageSizeY=400&dstPageSizeX=640&dstPageSizeY=440&src2dstX=20&src2dstY=20"));
+            // the back is the merged PDF's second page
+            var merged = new PdfReader(Path.Combine(dir, "10_Surface.pdf"));
+            var moved = new PdfReader(Path.Combine(dir, "moved.pdf"));
+            PdfDictionary forms = moved.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Xobject);
+            Assert.Equal(merged.GetPageContent(2), PdfReader.GetStreamBytes((PrStream)forms.GetAsStream(forms.Keys.Single())));
+            merged.Close();
+            moved.Close();
         }
 
         [Fact]

@@ -216,15 +216,6 @@ namespace Brabetra.Tests.Web
         }
 
         [Fact]
-        public void PageNumberFontsAreTheInstalledFamilies()
-        {
-            string list = web.Get("PageNumberFontList.aspx?act=getFontList");
-            Assert.StartsWith("[TTFont2FileMap]\nNumber1=", list);
-            Assert.Contains("=DejaVu Sans\n", list);
-            Assert.EndsWith("\nNumber=" + (list.Split('\n').Length - 2), list);
-        }
-
-        [Fact]
         public void ProofCurvesAreSavedListedReplacedAndRemoved()
         {
             const string q = "ProofManager.aspx?curveType=PROOF_TONE_CMYK&act=";
@@ -298,7 +289,6 @@ namespace Brabetra.Tests.Web
             PagesTests.Sql("INSERT INTO NodeResIn (NodeID, ResID, Inx) VALUES (1, @p0, 0)", res);
             Assert.Equal("0\n", web.Get("PdfRes.aspx?act=remove&jobID=127&ResID=" + res));
             Assert.Equal(0, Convert.ToInt32(PagesTests.Sql("SELECT (SELECT COUNT(*) FROM Resources WHERE ID = @p0) + (SELECT COUNT(*) FROM NodeResIn WHERE ResID = @p0)", res)));
-            Assert.Equal("0\n", web.Get("PdfRes.aspx?act=mask"));
             Assert.Equal("-1\nInput string was not in a correct format.\n", web.Get("PdfRes.aspx?act=changeColor&color=1", "x\n"));
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Xml;
@@ -34,6 +35,24 @@ namespace Brabetra.Tests.Web
             return id;
         }
 
+        /// <summary>A two-page A4 PDF with the preview and thumbnail of its page 2 beside it.</summary>
+        static void TwoPagesWithPreviews(string pdf)
+        {
+            using (var fs = File.Create(pdf))
+            {
+                var doc = new Document(PageSize.A4);
+                PdfWriter.GetInstance(doc, fs);
+                doc.Open();
+                doc.Add(new Paragraph("one"));
+                doc.NewPage();
+                doc.Add(new Paragraph("two"));
+                doc.Close();
+            }
+            foreach (string kind in new[] { "Pre", "Tmb" })
+                using (var bmp = new Bitmap(20, 10))
+                    bmp.Save(Path.Combine(Path.GetDirectoryName(pdf), Path.GetFileNameWithoutExtension(pdf) + "_p0002_" + kind + ".jpg"));
+        }
+
         static int CreateNode(int jobID)
         {
             return Convert.ToInt32(PagesTests.Sql("INSERT INTO Nodes (NodeID, JobID, NodeType, BBox) VALUES (10, @p0, 0, '0 0 0 0'); SELECT SCOPE_IDENTITY()", jobID));
@@ -64,7 +83,7 @@ namespace Brabetra.Tests.Web
         {
             int job = CreateJob();
             string hex = job.ToString("X8"), pdf = web.Server("jobs/" + hex + "/doc.pdf");
-            PdfRotateTests.TwoPagesWithPreviews(pdf);
+            TwoPagesWithPreviews(pdf);
             var tag = new StringWriter();
             using (var w = XmlWriter.Create(tag, new XmlWriterSettings { OmitXmlDeclaration = true }))
                 new DataContractSerializer(typeof(PagePDFInfo)).WriteObject(w, new PagePDFInfo { BBox = new float[] { 0, 0, 595, 842 } });
@@ -76,8 +95,15 @@ namespace Brabetra.Tests.Web
             Assert.Contains(@"\jobs\" + hex + "\\doc.pdf\nPageNumber=2\n", info);
             Assert.Contains("PDFVersion=1.", info);
             Assert.Contains("X1=595\nY1=842\n", info);
-            Assert.Contains("Modify BBox in DataBase successfully",
+            Assert.Equal("0\nModify BBox in DataBase successfully\nRotate Success\n",
                 web.Get("pdfrotate.aspx?act=rotate&jobID=" + job, "[Resource_Count]\nCount=1\n[Rotate]\nRotate=90\n[Res]\nResID0=" + page + "\n"));
+            // The file's page 2 and its previews are turned; the steps' files are gone.
+            var reader = new PdfReader(pdf);
+            Assert.Equal(new[] { 2, 0, 270 }, new[] { reader.NumberOfPages, reader.GetPageRotation(1), reader.GetPageRotation(2) });
+            reader.Close();
+            using (var pre = new Bitmap(web.Server("jobs/" + hex + "/doc_p0002_Pre.jpg")))
+                Assert.Equal(new Size(10, 20), pre.Size);
+            Assert.Equal(3, Directory.GetFiles(web.Server("jobs/" + hex), "doc*").Length);
             Assert.Contains("X1=842\nY1=595\n", web.Get(view + page));
             Assert.Equal("0\n0\n", web.Get("local.aspx?act=customPart&partName=cover&jobID=" + job, page + "\n"));
 

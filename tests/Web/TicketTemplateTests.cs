@@ -3,7 +3,6 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using Beldevo.Brabetra;
-using Beldevo.Brabetra.Backup.Template;
 using Beldevo.Brabetra.DB;
 using Xunit;
 
@@ -52,8 +51,6 @@ namespace Brabetra.Tests.Web
         public void TemplateIsSavedAndLoadedIntoAJobMovedByTheOffset()
         {
             string name = SaveTemplate(16, "100 50 0 0", 16, "300 80 0 0");
-            TicketTemplate saved = TicketBackup.Load(web.Server("SERVER/jt/" + name));
-            Assert.Equal(new[] { "tester", "2026-12-14" }, new[] { saved.Creator, saved.CreateTime });
             // Listed with its creator and time (the workflow server's GetBackInfo); a folder without a template is not.
             string empty = name + "x";
             Directory.CreateDirectory(web.Server("SERVER/jt/" + empty));

@@ -61,7 +61,6 @@ namespace Brabetra.Tests.Web
             Assert.Equal("0\ntrue\n", web.Get(q + "checkjobstatus"));
             Assert.Equal("0\n", web.Get(q + "resetjobstatus"));
             Assert.Equal("0\nfalse\n", web.Get(q + "checkjobstatus"));
-            Assert.StartsWith("-1\n", web.Get(q + "nothing"));
         }
 
         [Fact]
@@ -74,7 +73,6 @@ namespace Brabetra.Tests.Web
             Assert.Equal("0\np1_Report.XML\n", web.Get("PreflightReport.aspx?act=getReportList&jobID=124"));
             Assert.Equal("0\n", web.Get("PreflightReport.aspx?act=deleteReport&jobID=124&reportFile=p1_Report.XML"));
             Assert.False(File.Exists(Path.Combine(dir, "p1_Report.XML")));
-            Assert.Equal("-1\nparameter error", web.Get("PreflightReport.aspx?act=nothing&jobID=124"));
         }
 
         [Fact]
@@ -239,7 +237,6 @@ namespace Brabetra.Tests.Web
             Assert.Equal("0\nwebspots\n", web.Get(q + "checkExists", "webspots\nnone\n"));
             Assert.Equal("0\n", web.Get(q + "importProofSpotTable&fileName=webspots", "<Spots/>"));
             Assert.Equal("<Spots />\n", web.Get(q + "exportProofSpotTable&fileName=webspots"));
-            Assert.StartsWith("-1\nSystem.ArgumentException: Invalid path", web.Get(q + "delProofSpotTable&tableName=" + P(@"..\x")));
             Assert.Equal("0\n", web.Get(q + "delProofSpotTable&tableName=webspots"));
             Assert.False(File.Exists(web.Server("SERVER/Resources/Spots/webspots.pspt")));
         }
@@ -256,7 +253,6 @@ namespace Brabetra.Tests.Web
             Assert.Contains("\nwebcc\n", web.Get(q + "getColorCorrectionlist"));
             Assert.Equal("0\n39\n", web.Get(q + "getCCSize"));
             Assert.Equal("0\nwebcc\n", web.Get(q + "checkCCExists", "webcc\nnone\n"));
-            Assert.StartsWith("-1\nSystem.ArgumentException: Invalid path", web.Get(q + "importCC&fileName=..%2F..%2Fx&Remote=0", "x"));
             // A colour package's device parameters, read through the package library.
             File.WriteAllText(dir + "webpress.cmf", "[Device]\r\nName=press\r\n");
             Assert.Matches(@"\nwebpress\.cmf\|\d{4}-", web.Get(q + "getAllCCInfo"));

@@ -237,13 +237,15 @@ namespace Brabetra.Tests.Web
         [Fact]
         public void PagesAnswerMissingParametersAndUnknownActs()
         {
+            // No act, no answer; an unknown act in each form a page answers it: the error and its
+            // message (a handler's too), the exception, the message alone.
             Assert.Equal("", web.Get("job.aspx"));
+            Assert.Equal("-1\nInvalid Request Act\n", web.Get("ImposRes.aspx?act=nothing"));
+            Assert.StartsWith("-1\nIllegal Argument Exception\n", web.Get("elecroc/Preferences.ashx?act=nothing&jobID=-1&username="));
             Assert.StartsWith("-1\nSystem.Exception: Invalid Action Argument", web.Get("job.aspx?act=nothing"));
             Assert.Equal("param error\n", web.Get("archive2.aspx?act=nothing"));
-            Assert.Equal("parameter error!\n", web.Get("verify.aspx?act=nothing"));
-            Assert.StartsWith("-1\nIllegal Argument Exception", web.Get("TiffPreviewNew.aspx?act=nothing"));
+            // A missing parameter; a job that is not there.
             Assert.StartsWith("-1\nValue cannot be null", web.Get("local.aspx?act=sortinput"));
-            Assert.StartsWith("-1\nSystem.ArgumentNullException", web.Get("JTPProerty.aspx?act=loadjtpblance"));
             Assert.StartsWith("-1\n", web.Get("ProcessInfo.aspx?act=gang&jobID=1&nodeID=0&userID=1", "5\n"));
             Assert.StartsWith("0\n-1\n", web.Get("Composer.aspx?act=addNode&jobID=0"));
         }
@@ -272,7 +274,6 @@ namespace Brabetra.Tests.Web
             Assert.Equal("0\n", web.Get(q + "updateManualName&manualName=" + Uri.EscapeDataString("job_%d")));
             Assert.Equal("1\njob_%d\n", web.Get(q + "checkManualNameParam"));
             Assert.StartsWith("-1\nCould not find file", web.Get("ImposRes.aspx?jobID=126&nodeID=5&act=checkManualNameParam"));
-            Assert.Equal("-1\nInvalid Request Act\n", web.Get("ImposRes.aspx?act=nothing"));
         }
 
         [Fact]

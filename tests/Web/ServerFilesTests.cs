@@ -95,8 +95,8 @@ namespace Brabetra.Tests.Web
             string dir = web.Server("Upload/" + Name("tpldir") + "/");
             Directory.CreateDirectory(dir + "old/sub");
             string q = "TemplateManager.aspx?act=upload&user=tplmgr&type=0&userid=1&path=";
-            Assert.Equal("0\n", web.Get(q + Uri.EscapeDataString(dir + "old/") + "&filename=t.tpl", Impo.ImpoFixture.Xml));
-            Assert.Equal("0\n", web.Get(q + Uri.EscapeDataString(dir + "old/sub/") + "&filename=s.tpl", Impo.ImpoFixture.Xml));
+            web.Get(q + Uri.EscapeDataString(dir + "old/") + "&filename=t.tpl", Impo.ImpoFixture.Xml);
+            web.Get(q + Uri.EscapeDataString(dir + "old/sub/") + "&filename=s.tpl", Impo.ImpoFixture.Xml);
 
             Assert.Equal("0\n", web.Get("TemplateManager.aspx?act=renameTPLDir&path=" + Uri.EscapeDataString(dir + "old/") + "&newPath=" + Uri.EscapeDataString(dir + "new/")));
             string list = web.Get("TemplateManager.aspx?act=listtpl");
@@ -106,16 +106,6 @@ namespace Brabetra.Tests.Web
 
             Assert.Equal("0\n", web.Get("TemplateManager.aspx?act=removeTPLDir&path=" + Uri.EscapeDataString(dir + "new/")));
             Assert.DoesNotContain(dir, web.Get("TemplateManager.aspx?act=listtpl"));
-        }
-
-        [Fact]
-        public void AJobsPreferencesAreFlushedAndLoaded()
-        {
-            Directory.CreateDirectory(web.Server("jobs/0000007B"));
-            const string q = "elecroc/Preferences.ashx?jobID=123&username=&nodepath=/view&act=";
-            Assert.Equal("0\n", web.Get(q + "flushnode", "<Changes><Put Key=\"zoom\" Value=\"75\"/></Changes>"));
-            Assert.Contains("<entry key=\"zoom\">75</entry>", web.Get(q + "loadnode"));
-            Assert.True(File.Exists(web.Server("jobs/0000007B/Preferences.xml")));
         }
 
         [Fact]

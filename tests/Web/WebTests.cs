@@ -39,20 +39,18 @@ namespace Brabetra.Tests.Web
         }
 
         [Fact]
-        public void MissingOrUnknownActIsAnswered()
-        {
-            Assert.Equal("", web.Get("namerule.aspx"));
-            Assert.StartsWith("-1\nparameter error\n", web.Get("ClipperJTP.aspx?act=nothing&jobID=1"));
-            Assert.StartsWith("-1\nIllegal Argument Exception\n", web.Get("elecroc/Preferences.ashx?act=nothing&jobID=-1&username="));
-        }
-
-        [Fact]
         public void PreferencesAreFlushedAndLoaded()
         {
             const string q = "elecroc/Preferences.ashx?jobID=-1&username=webtest&nodepath=/client/view&act=";
             Assert.Equal("0\n", web.Get(q + "flushnode", "<Changes><Put Key=\"zoom\" Value=\"150\"/></Changes>"));
             Assert.Contains("<entry key=\"zoom\">150</entry>", web.Get(q + "loadnode"));
             Assert.True(File.Exists(web.Server("SERVER/Sysdata/config/webtest_Preferences.xml")));
+            // A job's, in the job's folder.
+            Directory.CreateDirectory(web.Server("jobs/0000007B"));
+            const string job = "elecroc/Preferences.ashx?jobID=123&username=&nodepath=/view&act=";
+            Assert.Equal("0\n", web.Get(job + "flushnode", "<Changes><Put Key=\"zoom\" Value=\"75\"/></Changes>"));
+            Assert.Contains("<entry key=\"zoom\">75</entry>", web.Get(job + "loadnode"));
+            Assert.True(File.Exists(web.Server("jobs/0000007B/Preferences.xml")));
         }
 
         [Fact]

@@ -244,9 +244,9 @@ namespace Brabetra.Tests.Web
             Assert.StartsWith("-1\nIllegal Argument Exception\n", web.Get("elecroc/Preferences.ashx?act=nothing&jobID=-1&username="));
             Assert.StartsWith("-1\nSystem.Exception: Invalid Action Argument", web.Get("job.aspx?act=nothing"));
             Assert.Equal("param error\n", web.Get("archive2.aspx?act=nothing"));
-            // A missing parameter; a job that is not there.
+            // A missing parameter; a node or job that is not there.
             Assert.StartsWith("-1\nValue cannot be null", web.Get("local.aspx?act=sortinput"));
-            Assert.StartsWith("-1\n", web.Get("ProcessInfo.aspx?act=gang&jobID=1&nodeID=0&userID=1", "5\n"));
+            Assert.StartsWith("-1\nNodeCommit: Exception of type 'Beldevo.Brabetra.Process.ENodeMissing'", web.Get("ProcessInfo.aspx?act=gang&jobID=1&nodeID=0&userID=1", "5\n"));
             Assert.StartsWith("0\n-1\n", web.Get("Composer.aspx?act=addNode&jobID=0"));
         }
 

@@ -26,7 +26,8 @@ namespace Brabetra.Tests.Web
         [Fact]
         public void ProfilesScreensAndOutputDevicesAreReadFromTheShippedFiles()
         {
-            Assert.StartsWith("0\n", web.Get("Archive/Archive.aspx?act=listProofSpotTable"));
+            File.WriteAllText(web.Server("SERVER/Resources/Proof2/SpotTable/t.pspt"), "<Spots/>");
+            Assert.Contains("/Resources/Proof2/SpotTable/t.pspt\n", web.Get("Archive/Archive.aspx?act=listProofSpotTable").Replace('\\', '/'));
             File.WriteAllText(web.Server("SERVER/Resources/profile/trap/t.tfc"), "trap");
             Assert.Contains("/Resources/profile/trap/t.tfc\n", web.Get("Archive/Archive.aspx?act=listTrapProfile").Replace('\\', '/'));
             Assert.Equal("0\nRound|Round|AM\nEllipse|Ellipse|AM\nFM20|FM 20um|FM\n", web.Get("JTPProerty.aspx?act=getCtpScreenFamily"));

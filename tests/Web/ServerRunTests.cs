@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
@@ -144,6 +145,21 @@ namespace Brabetra.Tests.Web
             Assert.True(m.Success, answer);
             Assert.True(File.Exists(m.Groups[2].Value.Replace('\\', '/')), answer);
             Assert.Equal(8, Convert.ToInt32(Sql("SELECT Type FROM Resources WHERE ID = @p0", int.Parse(m.Groups[1].Value))));
+            // The surface PDF draws the comment with ($JOB) as the job's name: its glyphs read through the font's ToUnicode map.
+            var reader = new PdfReader(Path.Combine(dir, "Cover_Front.pdf"));
+            string text = null, cmap = null;
+            for (int i = 1; i < reader.XrefSize; i++)
+            {
+                var stream = reader.GetPdfObject(i) as PrStream;
+                string body = stream == null ? "" : Encoding.GetEncoding(28591).GetString(PdfReader.GetStreamBytes(stream));
+                if (body.Contains("beginbfrange"))
+                    cmap = body;
+                else if (body.Contains(" Tf\n"))
+                    text = Regex.Replace(Regex.Match(body, @"\((.*)\)Tj").Groups[1].Value, @"\\(.)", "$1");
+            }
+            reader.Close();
+            var map = Regex.Matches(cmap, "<(....)><\\1><(....)>").Cast<Match>().ToDictionary(o => Convert.ToInt32(o.Groups[1].Value, 16), o => (char)Convert.ToInt32(o.Groups[2].Value, 16));
+            Assert.Equal(Sql("SELECT JobName FROM Jobs WHERE JobID = @p0", job), string.Concat(Enumerable.Range(0, text.Length / 2).Select(i => map[text[2 * i] << 8 | text[2 * i + 1]])));
         }
 
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Brabetra.Tests.Web
 {
-    /// <summary>The acts that read the server's shipped settings, and those whose paths are mended
+    /// <summary>The acts that read the server's settings files, and those whose paths are mended
     /// for Mono's separators, asked over HTTP.</summary>
     [Collection("registry")]
     public class ServerFilesTests : IClassFixture<WebHost>
@@ -23,23 +23,58 @@ namespace Brabetra.Tests.Web
             return prefix + DateTime.Now.Ticks.ToString("x");
         }
 
+        /// <summary>Gives the pages the server's files (path, text, ...) for the act, then puts back what was there.</summary>
+        void WithFiles(Action act, params string[] files)
+        {
+            var kept = new string[files.Length];
+            for (int i = 0; i < files.Length; i += 2)
+            {
+                kept[i] = File.ReadAllText(web.Server(files[i]));
+                File.WriteAllText(web.Server(files[i]), files[i + 1]);
+            }
+            try
+            {
+                act();
+            }
+            finally
+            {
+                for (int i = 0; i < files.Length; i += 2)
+                    File.WriteAllText(web.Server(files[i]), kept[i]);
+            }
+        }
+
         [Fact]
-        public void ProfilesScreensAndOutputDevicesAreReadFromTheShippedFiles()
+        public void ProfilesScreensAndOutputDevicesAreReadFromTheServersFiles()
         {
             File.WriteAllText(web.Server("SERVER/Resources/Proof2/SpotTable/t.pspt"), "<Spots/>");
             Assert.Contains("/Resources/Proof2/SpotTable/t.pspt\n", web.Get("Archive/Archive.aspx?act=listProofSpotTable").Replace('\\', '/'));
             File.WriteAllText(web.Server("SERVER/Resources/profile/trap/t.tfc"), "trap");
             Assert.Contains("/Resources/profile/trap/t.tfc\n", web.Get("Archive/Archive.aspx?act=listTrapProfile").Replace('\\', '/'));
-            Assert.Equal("0\nRound|Round|AM\nEllipse|Ellipse|AM\nFM20|FM 20um|FM\n", web.Get("JTPProerty.aspx?act=getCtpScreenFamily"));
-            Assert.Equal("0\n1|FM20|FM 20um\n2|AM150|AM 150lpi\n", web.Get("CurveManager.aspx?act=getEagleFamScreen&jtpID=-3"));
-            Assert.Equal("5.0.0.0\n", web.Get("verify.aspx?act=getServerVersion"));
+            // Every screening family of the file, a missing attribute empty.
+            WithFiles(() => Assert.Equal("0\nRound||AM\nFM20|FM 20um|FM\n", web.Get("JTPProerty.aspx?act=getCtpScreenFamily")),
+                "SERVER/Sysdata/screen/dlctp/ScreenFamily.xml", "<L><G><ScreeningFamily Name='Round' Type='AM'/></G><ScreeningFamily Name='FM20' DisplayName='FM 20um' Type='FM'/></L>");
+            // The proofer's families: those granted and of the FM/AM screening.
+            WithFiles(() => Assert.Equal("0\n1|FM20|FM 20um\n", web.Get("CurveManager.aspx?act=getEagleFamScreen&jtpID=-3")),
+                "SERVER/Sysdata/EagleFam2/grant.ini", "pc1:1,2\n",
+                "SERVER/Sysdata/EagleFam2/Screen.xml", "<L><ScreeningFamily ID='1' Name='FM20' DisplayName='FM 20um' EagleFAM2='true'/>"
+                + "<ScreeningFamily ID='2' Name='AM150' EagleFAM2='false'/><ScreeningFamily ID='3' Name='AM175' EagleFAM2='true'/></L>");
+            WithFiles(() => Assert.Equal("6.1.0.2\n", web.Get("verify.aspx?act=getServerVersion")), "SERVER/serverVersion.ini", "[version]\nVersion=6.1.0.2\n");
 
-            string output = web.Get("loadOutputJTP.aspx?jtname=Output.xml");
-            Assert.Contains("Resolution/Default=2400\n", output);
-            Assert.Contains("ColorantOrder=C>M>Y>K\n", output);
-            int jtp = Convert.ToInt32(PagesTests.Sql("INSERT INTO JTPs (JTPName, JTPType, WorkCLSID, XMLLoc, XMLName) VALUES ('out', 16, @p0, 'jtp/', 'Output.xml'); SELECT SCOPE_IDENTITY()", Guid.NewGuid()));
+            // An output JTP of its own: its device's choices (jtpparam names them _para.xml) and its separations' order.
+            const string device = "<OutputDevice><ProcessColorModelList/><ResolutionList Default='1200'><Resolution Value='1200'/></ResolutionList>"
+                + "<MediaList><Media Name='Film' Dimmension='800 600'/></MediaList><ScreeningFamilyList/></OutputDevice>";
+            File.WriteAllText(web.Server("SERVER/jtp/webout_Para.xml"), device);
+            File.WriteAllText(web.Server("SERVER/jtp/webout_para.xml"), device);
+            File.WriteAllText(web.Server("SERVER/jtp/webout.xml"), "<JDF><ResourcePool><RenderingParams><RenderingResolution/></RenderingParams><Media/>"
+                + "<ColorantControl ProcessColorModel='DeviceCMYK'><ColorantOrder><SeparationSpec SeparationName='Black'/><SeparationSpec SeparationName='Cyan'/></ColorantOrder></ColorantControl>"
+                + "<SeparationControlParams/><TransferCurvePool><TransferCurveSet/><TuneCurveSet/><IntendedCurveSet/><DotGainCurveSet/></TransferCurvePool>"
+                + "<ScreeningParams/><ImageSetterParams/><InkZoneCalculationParams/><FZ_MarkParams/></ResourcePool></JDF>");
+            string output = web.Get("loadOutputJTP.aspx?jtname=webout.xml");
+            Assert.Contains("Resolution/Name=1200\nResolution/Default=1200\n", output);
+            Assert.Contains("ColorantOrder=K>C\n", output);
+            int jtp = Convert.ToInt32(PagesTests.Sql("INSERT INTO JTPs (JTPName, JTPType, WorkCLSID, XMLLoc, XMLName) VALUES ('out', 16, @p0, 'jtp/', 'webout.xml'); SELECT SCOPE_IDENTITY()", Guid.NewGuid()));
             string param = Uri.EscapeDataString("[BasicParam]\noper=get\njtpID=" + jtp + "\nattrName=Media\nparamType=2\n");
-            Assert.Equal("[ParamList]\nparam1=Name=Plate|Dimmension=2160 1620\nnumber=1\n", web.Get("jtpparam.aspx?act=operparafilelist&param=" + param));
+            Assert.Equal("[ParamList]\nparam1=Name=Film|Dimmension=800 600\nnumber=1\n", web.Get("jtpparam.aspx?act=operparafilelist&param=" + param));
             // The backup's template names are relative to the server's setup folder.
             Directory.CreateDirectory(web.Server("SERVER/Template/" + jtp));
             File.WriteAllText(web.Server("SERVER/Template/" + jtp + "/t.xml"), "<JDF/>");
@@ -49,13 +84,15 @@ namespace Brabetra.Tests.Web
         [Fact]
         public void AJobsPartsAreClearedOnTheServerThatArchiveSrvNames()
         {
-            string root = web.Server("");
-            File.WriteAllText(Path.Combine(root, "Sample_1.ini"), "[Export]\nFIT=1\nPS=1\n");
-            File.WriteAllText(Path.Combine(root, "Sample_2.ini"), "[Export]\nPDF=1\n");
-            Assert.Equal("0\n0\n", web.Get("job.aspx?act=assoclearjob&jobName=Sample"));
+            string root = web.Server(""), name = Name("clr");
+            File.WriteAllText(Path.Combine(root, name + "_1.ini"), "[Export]\nFIT=1\nPS=1\n");
+            File.WriteAllText(Path.Combine(root, name + "_2.ini"), "[Export]\nPDF=1\n");
+            // The job's own section names this machine as its server.
+            WithFiles(() => Assert.Equal("0\n0\n", web.Get("job.aspx?act=assoclearjob&jobName=" + name)),
+                "ArchiveSrv.ini", File.ReadAllText(web.Server("ArchiveSrv.ini")) + "\n[" + name + "]\nServerName=127.0.0.1\n");
             DateTime t = DateTime.Now;
-            Assert.True(File.Exists(Path.Combine(root, "Export", t.Year + "-" + t.Month + "-" + t.Day, "Sample_2.ini")));
-            Assert.False(File.Exists(Path.Combine(root, "Sample_1.ini")));
+            Assert.True(File.Exists(Path.Combine(root, "Export", t.Year + "-" + t.Month + "-" + t.Day, name + "_2.ini")));
+            Assert.False(File.Exists(Path.Combine(root, name + "_1.ini")));
         }
 
         [Fact]

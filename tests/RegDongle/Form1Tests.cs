@@ -133,11 +133,12 @@ namespace Brabetra.Tests.RegDongle
         public void PrintPreviewPrintsTheGrid()
         {
             DongleOpClass.Inserted = new DongleData { ID = 7, NextVerifyDaysLeft = 100, JTP = Enumerable.Repeat((short)1, 87).ToArray() };
-            int pages = 0;
+            int pages = 0, rows = 0;
             Bitmap first = null;
             RunAnsweringMessages(() =>
             {
                 Form1 form = new Form1();
+                rows = Field<DataGridView>(form, "dataGridView1").Rows.Count;
                 PrintDocument document = Field<PrintDocument>(form, "printDocument");
                 // The handler the preview runs sets the document up from the grid; the dialog is
                 // closed at once, then the document is printed into pictures.
@@ -156,11 +157,20 @@ namespace Brabetra.Tests.RegDongle
             });
 
             Assert.Equal(1, pages);
-            bool inked = false;
-            for (int y = 0; y < first.Height && !inked; y += 2)
-                for (int x = 0; x < first.Width && !inked; x += 2)
-                    inked = first.GetPixel(x, y).GetBrightness() < 0.5f;
-            Assert.True(inked);
+            // The table: a rule across it above the grey header and under the header and each row
+            // of the grid, text between the column lines of each; above it the title, in blue, centred.
+            Func<int, int, bool> dark = (x, y) => first.GetPixel(x, y).GetBrightness() < 0.5f;
+            var lines = Enumerable.Range(0, first.Height).Where(y => Enumerable.Range(0, first.Width).Count(x => dark(x, y)) > first.Width / 2).ToList();
+            var rules = lines.Where((y, i) => i == 0 || lines[i - 1] != y - 1).ToList();
+            Assert.Equal(rows + 2, rules.Count);
+            Assert.Contains(Enumerable.Range(0, first.Width).Select(x => first.GetPixel(x, (rules[0] + rules[1]) / 2)), c => c.ToArgb() == Color.LightGray.ToArgb());
+            var columnLines = Enumerable.Range(0, first.Width).Where(x => Enumerable.Range(rules[0], rules.Last() - rules[0]).All(y => dark(x, y))).ToList();
+            for (int i = 1; i < rules.Count; i++)
+                Assert.True(Enumerable.Range(rules[i - 1] + 2, rules[i] - rules[i - 1] - 3).Any(y => Enumerable.Range(0, first.Width).Any(x => !columnLines.Contains(x) && dark(x, y))), "row " + i + " holds no text");
+            var title = (from y in Enumerable.Range(0, rules[0]) from x in Enumerable.Range(0, first.Width)
+                         let c = first.GetPixel(x, y) where c.B > 150 && c.R < 100 && c.G < 100 select x).ToList();
+            Assert.NotEmpty(title);
+            Assert.InRange(title.Average(), first.Width / 2 - 10, first.Width / 2 + 10);
         }
     }
 }

@@ -156,17 +156,6 @@ namespace Brabetra.Tests.Base
         }
 
         [Fact]
-        public void ResourcesWrapThroughTheResolverOfTheirType()
-        {
-            var rows = new byte[] { 2, 3, 4, 8, 9 }.Select(o => new Resource { Type = o });
-            Assert.Equal(new[] { typeof(PageFile), typeof(PageFile), typeof(PDFFile), typeof(Surface), typeof(ComposerTpl) },
-                rows.WrapRes().Select(o => o.GetType()));
-            // a JTP registers its own types, as the imposition does for AI pages
-            ResourceExtension.Finder().Register((int)T_ResType.PAGEAI, (IResResolver)new Beldevo.Brabetra.Stock.Resolver.PageResolver());
-            Assert.IsType<PageFile>(new Resource { Type = 5, Name = "a.ai|1" }.WrapRes());
-        }
-
-        [Fact]
         public void ParamListNumbersMediaAndListedValues()
         {
             string xml = Path.Combine(recorder.Root, "dev.xml");

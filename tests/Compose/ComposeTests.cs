@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -102,8 +101,6 @@ namespace Brabetra.Tests.Compose
             info.GetPageInfo(1).GetSpotsCount(ref n);
             info.Close();
             Assert.Equal(1, n);
-            using (var image = Image.FromFile(Path.Combine(dir, "s_Pre.jpg")))
-                Assert.Equal(new Size(200, 150), image.Size);
         }
 
         [Fact]

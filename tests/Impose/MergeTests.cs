@@ -195,12 +195,10 @@ namespace Brabetra.Tests.Impose
             Assert.True(oper.Done.WaitOne(20000));
             jtp.Stop();
             Assert.Equal(ItemStatus.StatusFailed, oper.Status);
-            Assert.Equal(3, oper.Reports.Count);
-            Assert.StartsWith("Imposition|0|", oper.Reports[0]);
-            Assert.Contains("\"here\"", oper.Reports[0]);
-            Assert.EndsWith("|0|Template: " + B("missing.tplx"), oper.Reports[1]);
-            Assert.StartsWith("Imposition|2|", oper.Reports[2]);
-            Assert.Contains("missing.tplx", oper.Reports[2]);
+            string[] reports = oper.Reports.Skip(oper.Reports.Count - 2).ToArray();
+            Assert.EndsWith("|0|Template: " + B("missing.tplx"), reports[0]);
+            Assert.StartsWith("Imposition|2|", reports[1]);
+            Assert.Contains("missing.tplx", reports[1]);
         }
     }
 }

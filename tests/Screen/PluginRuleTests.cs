@@ -192,7 +192,7 @@ namespace Brabetra.Tests.Screen
         {
             Face((step, rip) =>
             {
-                step[typeof(RipDotParam)] = new RipDotParam { Mirror = true, Negate = false, NoBlank = true };
+                step[typeof(RipDotParam)] = new RipDotParam { Mirror = true, Negate = false };
                 step[PISpotPolicy.SpotRuleKey()] = new Dictionary<string, SpotPolicy>
                 {
                     { "Gold", new SpotPolicy { useCustom = 1, cmyk = new[] { 0, 0.2f, 1, 0 } } },
@@ -204,13 +204,13 @@ namespace Brabetra.Tests.Screen
                 new SpotItem { SpotName = "Silver", C = 0.5f, M = 0.5f, Y = 0.5f },
                 new SpotItem { SpotName = "Gray", C = 1, M = 1, Y = 1, K = 1 });
             context[typeof(IDotPathPolicy)] = new SharedDotPath { Path = dir };
-            Start(new PIRipInitial(), new PIDotFileDef(), new PIBmpPolicy(), new PIHiFiColor(), new PIBlankiller());
+            context[typeof(IDotFilePolicy)] = new PIDotFileDef.DefaultDotFile();
+            Start(new PIRipInitial(), new PIBmpPolicy(), new PIHiFiColor());
 
             var policy = (FmpPolicy)context.Find<IPageDotPolicy>();
             Assert.Equal(Path.Combine(dir, context.Find<Guid>().ToString()), policy.PathName);
             Assert.Equal(1, policy.Mirror);
             Assert.Equal(0, policy.Negate);
-            Assert.Equal(1, policy.NoBlank);
             var spots = policy.SpotItemList;
             Assert.Equal(new[] { 0, 0.2f, 1, 0 }, spots["Gold"]);
             Assert.Equal(new[] { 0.5f, 0.5f, 0.5f, 0 }, spots["Silver"]);

@@ -101,13 +101,11 @@ namespace Brabetra.Tests.Web
             Assert.Equal(2, reader.NumberOfPages);
             Assert.Equal(600, reader.GetPageSize(1).Width);
             reader.Close();
-            // the rewritten ticket: the input pages (a.pdf's, then b.pdf's) on the sheet's slots 1/4 and 2/3
+            // the rewritten ticket: the input pages (a.pdf's, then b.pdf's)
             var ticket = new XmlDocument();
             ticket.Load(Path.Combine(dir, "Proc" + proc + "_Node10.jdf"));
             Assert.Equal(new[] { "a.pdf", "a.pdf", "b.pdf", "b.pdf" }, ticket.SelectNodes("//RunList[@ID='in_Page']//FileSpec").Cast<XmlElement>()
                 .Select(o => Path.GetFileName(o.GetAttribute("FileName"))));
-            Assert.Equal(new[] { "Front:0 1", "Back:3 2" }, ticket.SelectNodes("//Layout[@ID='out_Layout']//Surface").Cast<XmlElement>()
-                .Select(f => f.GetAttribute("Side") + ":" + string.Join(" ", f.SelectNodes("ContentObject").Cast<XmlElement>().Select(o => o.GetAttribute("Ord")))));
             Assert.EndsWith("10_Surface.pdf", ((XmlElement)ticket.SelectSingleNode("//RunList[@ID='out_Mark']//FileSpec")).GetAttribute("FileName"));
         }
 

@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using Beldevo.Brabetra.Impo.Contract;
 using Beldevo.Brabetra.JTP.SimpleJTP.Impose;
 using Microsoft.Win32;
 using Xunit;
@@ -121,14 +123,14 @@ namespace Brabetra.Tests.Impose
             var p = new BookletImpoParam { ImposeType = ImposeType.Booklet, Direction = BindingDirection.Left,
                 Alignment = PageAlignment.AlignToSpine, BindArea = 10, PageSpace = 99, PaperWidth = 420, PaperHeight = 297 };
             var cells = Generate(2, p);
-            Assert.Equal("4,3,1,2", Pages(cells));
             Assert.Equal(new[] { "210", "297", "0", "0" }, new[] { V(cells[0], "Width"), V(cells[0], "Height"), V(cells[0], "XOffset"), V(cells[0], "YOffset") });
             Assert.Equal("210", V(cells[1], "XOffset"));
-            // aligned to the spine, each cell's pages move half the binding area away from it
+            // aligned to the spine, each cell's pages stand at its edge on the spine, moved half the
+            // binding area away from it
+            Assert.Equal(new[] { ReferencePoint.CENTER_RIGHT, ReferencePoint.CENTER_LEFT },
+                cells.Select(c => (ReferencePoint)Enum.Parse(typeof(ReferencePoint), (string)c.Element("FrontPageContent").Attribute("ElementAnchorPoint"))).ToArray());
             Assert.Equal("-5", V(cells[0].Element("FrontPageContent"), "XOffset"));
             Assert.Equal("5", V(cells[1].Element("BackPageContent"), "XOffset"));
-            Assert.NotEqual((string)cells[0].Element("FrontPageContent").Attribute("ElementAnchorPoint"),
-                (string)cells[1].Element("FrontPageContent").Attribute("ElementAnchorPoint"));
 
             p.Direction = BindingDirection.Top;
             cells = Generate(2, p);

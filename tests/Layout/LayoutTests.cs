@@ -40,6 +40,7 @@ namespace Brabetra.Tests.Layout
             public readonly List<PlaceObj[]> Surfaces = new List<PlaceObj[]>();
             public readonly List<string> Marks = new List<string>(), SizeReports = new List<string>();
             public readonly List<Bitmap> Previews = new List<Bitmap>();
+            public readonly List<PDFMarkGen> Gens = new List<PDFMarkGen>();
         }
 
         /// <summary>
@@ -63,6 +64,7 @@ namespace Brabetra.Tests.Layout
                     run.Marks.Add(path);
                     PDFMarkGen gen = l.CurSepColor.Length > 0 ? (PDFMarkGen)new PDFMarkGenSEP(path, sheetBox, l.CurSepColor) : new PDFMarkGenCOM(path, sheetBox);
                     gen.Spots = l.CurSpots;
+                    run.Gens.Add(gen);
                     return (IGenerateAgent)gen;
                 },
                 CreateMark = (l, g) => new ContentObj { Page = Page(((PDFMarkGen)g).PathName, 1, sheetBox.Rect2BBox()), isMark = true },
@@ -122,10 +124,11 @@ namespace Brabetra.Tests.Layout
             Assert.Equal(1, r.NumberOfPages);
             Assert.Equal(new[] { 0f, 0f, 600f, 400f }, new[] { r.GetPageSize(1).Left, r.GetPageSize(1).Bottom, r.GetPageSize(1).Right, r.GetPageSize(1).Top });
             PdfDictionary res = r.GetPageN(1).GetAsDict(PdfName.Resources);
-            // The comment's text is set in the font SystemRoot's simsun.ttc stands for, the barcode
-            // is its bitmap.
+            // The comment's text is set in the font its mark names, simsun: SystemRoot's simsun.ttc,
+            // its second face (here WenQuanYi Zen Hei Mono, embedded as a subset); the barcode is its bitmap.
+            Assert.EndsWith(@"fonts\simsun.ttc,1", run.Gens[1]._font);
             PdfDictionary font = res.GetAsDict(PdfName.Font);
-            Assert.Contains("WenQuanYi", font.Keys.Cast<PdfName>().Select(k => font.GetAsDict(k).GetAsName(PdfName.Basefont).ToString()).Single());
+            Assert.EndsWith("+WenQuanYiZenHeiMono", font.Keys.Cast<PdfName>().Select(k => font.GetAsDict(k).GetAsName(PdfName.Basefont).ToString()).Single());
             PdfDictionary xobj = res.GetAsDict(PdfName.Xobject);
             Assert.Equal(PdfName.Image, ((PdfDictionary)PdfReader.GetPdfObject(xobj.Get(xobj.Keys.Cast<PdfName>().Single()))).GetAsName(PdfName.Subtype));
             Assert.Contains(")Tj", Content(r, 1));

@@ -84,8 +84,10 @@ namespace Brabetra.Tests.Base
     }
 
     /// <summary>
-    /// ExtPoint.Services is one per process: every test that registers in it is here.
+    /// ExtPoint.Services is one per process: every test that registers in it is here,
+    /// but MergeTests, which registers the system paths and runs beside none of these.
     /// </summary>
+    [Collection("services")]
     public class ExtPointTests : IDisposable
     {
         static readonly Recorder recorder = new Recorder { Root = Path.Combine(Path.GetTempPath(), "extpoint-" + Guid.NewGuid().ToString("N")) };

@@ -25,6 +25,7 @@ namespace Brabetra.Tests.Impose
     /// up to a template that does not load. Paths are written with backslashes, as the product
     /// writes them (MONO_IOMAP=all).
     /// </summary>
+    [Collection("services")]
     public class MergeTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "impose-" + Guid.NewGuid().ToString("N"));

@@ -50,6 +50,8 @@ namespace Brabetra.Tests.Web
             Assert.Contains("/Resources/Proof2/SpotTable/t.pspt\n", web.Get("Archive/Archive.aspx?act=listProofSpotTable").Replace('\\', '/'));
             File.WriteAllText(web.Server("SERVER/Resources/profile/trap/t.tfc"), "trap");
             Assert.Contains("/Resources/profile/trap/t.tfc\n", web.Get("Archive/Archive.aspx?act=listTrapProfile").Replace('\\', '/'));
+            // The RIP's CMF folder is there, with no JTP's files yet.
+            Assert.Equal("0\n", web.Get("Archive/Archive.aspx?act=getRefResJtpInfo&refType=digital_cmf"));
             // Every screening family of the file, a missing attribute empty.
             WithFiles(() => Assert.Equal("0\nRound||AM\nFM20|FM 20um|FM\n", web.Get("JTPProerty.aspx?act=getCtpScreenFamily")),
                 "SERVER/Sysdata/screen/dlctp/ScreenFamily.xml", "<L><G><ScreeningFamily Name='Round' Type='AM'/></G><ScreeningFamily Name='FM20' DisplayName='FM 20um' Type='FM'/></L>");

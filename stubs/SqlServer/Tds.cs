@@ -20,7 +20,7 @@ namespace Brabetra.SqlServer
         public int Len = 4;        // byte length; 0xFFFF for (max) (PLP)
         public string Table, Base; // a table column's table and name (browse mode)
         public bool Key;
-        public int Flags = 0x0009; // nullable, updatable unknown; a table column's own in browse mode
+        public int Flags = 0x0009; // nullable, updatable unknown; a table column's own in browse mode (Engine)
 
         public static Col Int(int len) => new Col { Type = 0x26, Len = len };
         public static Col NVarChar(int len) => new Col { Type = 0xE7, Len = len };
@@ -132,7 +132,7 @@ namespace Brabetra.SqlServer
         public void ColMetaData(List<Col> cols, bool browse = false)
         {
             Byte(0x81); UShort(cols.Count);
-            foreach (var c in cols) { Int(0); UShort(browse ? c.Flags : 0x0009); TypeInfo(c); BVarChar(c.Name); }
+            foreach (var c in cols) { Int(0); UShort(c.Flags); TypeInfo(c); BVarChar(c.Name); }
             if (!browse) return;
             var tables = cols.Where(c => c.Table != null).Select(c => c.Table).Distinct().ToList();
             var names = new TdsWriter();

@@ -18,15 +18,10 @@ namespace Brabetra.Tests.Web
             this.web = web;
         }
 
-        static string Name(string prefix)
-        {
-            return prefix + DateTime.Now.Ticks.ToString("x");
-        }
-
         [Fact]
         public void TheTiffsOfAJobAreCopiedToTheServer()
         {
-            string name = Name("tif"), dir = web.Server("PrinterJTP/Output_FrameBmp/" + name);
+            string name = PagesTests.Name("tif"), dir = web.Server("PrinterJTP/Output_FrameBmp/" + name);
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "f_Cyan.tif"), "dots");
             Assert.Equal("0\n", web.Get("Archive/TiffArchive.aspx?act=copyTiffToServer&tiffPath=" + Uri.EscapeDataString(dir)));
@@ -36,8 +31,8 @@ namespace Brabetra.Tests.Web
         [Fact]
         public void AJobIsExportedAndImportedIntoAnother()
         {
-            int from = web.CreateJob(Name("exp")), to = web.CreateJob(Name("imp"));
-            string user = Name("u"), arc = web.Server("Upload/" + user + "/a.zip"), file = "/in/" + user;
+            int from = web.CreateJob(PagesTests.Name("exp")), to = web.CreateJob(PagesTests.Name("imp"));
+            string user = PagesTests.Name("u"), arc = web.Server("Upload/" + user + "/a.zip"), file = "/in/" + user;
             Directory.CreateDirectory(Path.GetDirectoryName(arc));
             Directory.CreateDirectory(web.Server("jobs/" + from.ToString("X8") + "/in"));
             File.WriteAllText(web.Server("jobs/" + from.ToString("X8") + file), "page");
@@ -59,7 +54,7 @@ namespace Brabetra.Tests.Web
         [Fact]
         public void ADigitalCalibrationCurveIsSavedAndListed()
         {
-            string name = Name("calib");
+            string name = PagesTests.Name("calib");
             Assert.Equal("0\n", web.Get("DigitCalibManager.aspx?act=addDigiCalib&curveName=" + name, "<DigiCalib><Point In=\"50\" Out=\"42\"/></DigiCalib>"));
             Assert.Contains("<Point In=\"50\" Out=\"42\" />", File.ReadAllText(web.Server("SERVER/Resources/DigiCalib/" + name + ".luv")));
             Assert.Contains("\n" + name + "@", web.Get("DigitCalibManager.aspx?act=getDigiCalibList"));
@@ -68,7 +63,7 @@ namespace Brabetra.Tests.Web
         [Fact]
         public void TheResourcesOfAJobAreListed()
         {
-            int job = web.CreateJob(Name("src"));
+            int job = web.CreateJob(PagesTests.Name("src"));
             int file = ServerRunTests.Res(job, "a.pdf", 1), page = ServerRunTests.Res(job, "a.pdf|1", 3);
             Assert.Matches("^0\n" + file + @"\|1\|[^\n]+\n" + page + @"\|3\|[^\n]+\n$", web.Get("SourceRes.aspx?act=load&jobID=" + job));
         }
@@ -76,7 +71,7 @@ namespace Brabetra.Tests.Web
         [Fact]
         public void MissingFontsAreListedAndDeleted()
         {
-            string a = Name("fa"), b = Name("fb");
+            string a = PagesTests.Name("fa"), b = PagesTests.Name("fb");
             PagesTests.Sql("INSERT INTO LackFonts (LackFontName) VALUES (@p0); INSERT INTO LackFonts (LackFontName) VALUES (@p1)", a, b);
             string[] fonts = web.Get("font.aspx?act=getfonts").TrimEnd('\n').Split('|');
             Assert.Contains(a, fonts);
@@ -89,8 +84,8 @@ namespace Brabetra.Tests.Web
         [Fact]
         public void TheSeparationsOfEachPageAreMergedIntoOnePdf()
         {
-            int job = web.CreateJob(Name("sep"));
-            string dir = web.Server("jobs/" + job.ToString("X8")), pdl = Path.Combine(dir, "sep.pdf"), merged = Name("m");
+            int job = web.CreateJob(PagesTests.Name("sep"));
+            string dir = web.Server("jobs/" + job.ToString("X8")), pdl = Path.Combine(dir, "sep.pdf"), merged = PagesTests.Name("m");
             // Two pages, each separated into Cyan and Black: pages 1 and 3 are the first page's.
             var reader = new PdfReader(ServerRunTests.Pdf(dir, "plain.pdf", 4));
             for (int i = 1; i <= 4; i++)

@@ -32,7 +32,7 @@ namespace Brabetra.Tests.Web
             }
         }
 
-        static string Name(string prefix)
+        internal static string Name(string prefix)
         {
             return prefix + DateTime.Now.Ticks.ToString("x");
         }

@@ -65,8 +65,7 @@ ln -sfn "$server/SERVER/jtp" "$web/jtp"
 port() { python3 -c 'import socket; s=socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])'; }
 http=${WEB_PORT:-$(port)}
 fcgi=$(port)
-# assoclearjob asks ArchiveSrv.ini's ServerName (a host: port 80) under /elecroc/: answered when 80 is free.
-port80=$(python3 -c 'import socket; s=socket.socket(); s.bind(("127.0.0.1", 80))' 2>/dev/null && echo "listen 127.0.0.1:80;" || true)
+# assoclearjob asks ArchiveSrv.ini's ServerName (host:port) under /elecroc/.
 cat > "$state/nginx.conf" <<EOF
 daemon off;
 pid $state/nginx.run.pid;
@@ -79,7 +78,6 @@ http {
   fastcgi_temp_path $state;
   server {
     listen 127.0.0.1:$http;
-    $port80
     rewrite ^/elecroc/(\w+\.aspx)\$ /\$1 last;
     location / {
       root $web;

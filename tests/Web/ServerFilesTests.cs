@@ -89,9 +89,9 @@ namespace Brabetra.Tests.Web
             string root = web.Server(""), name = Name("clr");
             File.WriteAllText(Path.Combine(root, name + "_1.ini"), "[Export]\nFIT=1\nPS=1\n");
             File.WriteAllText(Path.Combine(root, name + "_2.ini"), "[Export]\nPDF=1\n");
-            // The job's own section names this machine as its server.
+            // The job's own section names this web service as its server (a line with a ':' is key:value).
             WithFiles(() => Assert.Equal("0\n0\n", web.Get("job.aspx?act=assoclearjob&jobName=" + name)),
-                "ArchiveSrv.ini", File.ReadAllText(web.Server("ArchiveSrv.ini")) + "\n[" + name + "]\nServerName=127.0.0.1\n");
+                "ArchiveSrv.ini", File.ReadAllText(web.Server("ArchiveSrv.ini")) + "\n[" + name + "]\nServerName:" + new Uri(web.Url).Authority + "\n");
             DateTime t = DateTime.Now;
             Assert.True(File.Exists(Path.Combine(root, "Export", t.Year + "-" + t.Month + "-" + t.Day, name + "_2.ini")));
             Assert.False(File.Exists(Path.Combine(root, name + "_1.ini")));

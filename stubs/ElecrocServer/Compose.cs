@@ -3,7 +3,7 @@
 // page operations. The clip and the page operations write a new PDF into the job's folder with
 // iTextSharp.LGPLv2.Core (rotate and zoom extract their pages through DocGenWrapper's PDFToolBox)
 // and record it as a PDF file made by the node; their Result is 0 when done. A surface's page is
-// its page of the merged PDF that its imposition node wrote.
+// its page of the merged PDF that its imposition node wrote (ResView.MergedPage).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -114,20 +114,10 @@ namespace Beldevo.Brabetra.ElecrocServer
             using (DBContext db = DBContext.Default())
             {
                 var res = ResView.Row(db, resID);
-                PageFile page = res.Type == ResTypeID.LayoutSurface ? MergedPage(db, res) : PageOf(res);
+                PageFile page = res.Type == ResTypeID.LayoutSurface ? ResView.MergedPage(res) : PageOf(res);
                 pageNo = page != null ? page.PageNo : res.Type == ResTypeID.LayoutSurface ? 1 : pageNo;
                 return page != null ? page.PathName : PathOf(res);
             }
-        }
-
-        /// <summary>
-        /// The surface's page of the merged PDF that its node wrote (007's RunAfterImpose: a page
-        /// of a PDF file of the node, its Inx the surface's ID), or null when there is none.
-        /// </summary>
-        static PageFile MergedPage(DBContext db, DB.Resource surface)
-        {
-            return db.OutputResourcesFromNode(surface.NodeID).Where(o => o.Type == ResTypeID.FilePDF).ToList()
-                .SelectMany(o => o.ResDependBy()).Where(o => o.Inx == surface.ID).Select(o => new PageFile(o)).FirstOrDefault();
         }
 
         /// <summary>Records the new file as a PDF file made by the node.</summary>

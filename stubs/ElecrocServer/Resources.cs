@@ -258,6 +258,7 @@ namespace Beldevo.Brabetra.ElecrocServer
                     break;
                 case ResTypeID.LayoutSurface:
                     var surface = new Surface(row);
+                    PageFile merged = MergedPage(row);
                     SurfaceInfo info = row.Tag == null ? new SurfaceInfo() : surface.CopyInfo();
                     detail = new SurfaceDetail
                     {
@@ -267,7 +268,7 @@ namespace Beldevo.Brabetra.ElecrocServer
                         PathName = SurfacePath(surface),
                         DisplayName = info.DisplayName ?? surface.Label ?? string.Empty,
                         ReplacedByName = ReplacedBy(row.ID, facts),
-                        PdfResID = row.ResDependBy().Where(o => o.Type == ResTypeID.PagePDF || o.Type == ResTypeID.PagePDFInFile).Select(o => o.ID).FirstOrDefault(),
+                        PdfResID = merged != null ? merged.ID : row.ResDependBy().Where(o => o.Type == ResTypeID.PagePDF || o.Type == ResTypeID.PagePDFInFile).Select(o => o.ID).FirstOrDefault(),
                         JtpType = JtpType(row),
                     };
                     break;
@@ -329,10 +330,21 @@ namespace Beldevo.Brabetra.ElecrocServer
             return row.Node != null && row.Node.JTP != null ? row.Node.JTP.JTPType : 0;
         }
 
-        /// <summary>The surface's PDF, in the job's layout folder.</summary>
+        /// <summary>The surface's PDF: the merged PDF its node wrote (MergedPage), else its own PDF in the job's layout folder.</summary>
         public static string SurfacePath(Surface surface)
         {
-            return ExtPoint.Services.Find<ISystemPath>().JobLayoutPath(surface.JobID()) + surface.PdfName();
+            PageFile page = MergedPage(surface.DBRow);
+            return page != null ? page.PathName : ExtPoint.Services.Find<ISystemPath>().JobLayoutPath(surface.JobID()) + surface.PdfName();
+        }
+
+        /// <summary>
+        /// The surface's page of the merged PDF that its node wrote (007's RunAfterImpose: a page
+        /// of a PDF file of the node, its Inx the surface's ID), or null when there is none.
+        /// </summary>
+        public static PageFile MergedPage(Resource surface)
+        {
+            return surface.Node == null ? null : surface.Node.Resources.Where(o => o.Type == ResTypeID.FilePDF)
+                .SelectMany(o => o.ResDependBy()).Where(o => o.Inx == surface.ID).Select(o => new PageFile(o)).FirstOrDefault();
         }
     }
 }

@@ -25,6 +25,12 @@ namespace Brabetra.Tests.Web
 
             Assert.Equal("0\n", web.Get("BakMgr/Restore.aspx?act=restoreDb&tableName=Role", backup.Substring(2)));
             Assert.Equal("2,5", PagesTests.Sql("SELECT RolePermission FROM Role WHERE RoleName = @p0", name));
+            // any other table is cleared before its backup's rows are written
+            PagesTests.Sql("INSERT INTO Curve (CurveName) VALUES (@p0)", name);
+            int curves = Convert.ToInt32(PagesTests.Sql("SELECT COUNT(*) FROM Curve"));
+            backup = web.Get("BakMgr/Backup.aspx?act=backupDB&tableName=Curve");
+            Assert.Equal("0\n", web.Get("BakMgr/Restore.aspx?act=restoreDb&tableName=Curve", backup.Substring(2)));
+            Assert.Equal(curves, Convert.ToInt32(PagesTests.Sql("SELECT COUNT(*) FROM Curve")));
         }
     }
 }

@@ -114,6 +114,11 @@ namespace Brabetra.Tests.Web
             Assert.Equal(new[] { "a.pdf", "a.pdf", "b.pdf", "b.pdf" }, ticket.SelectNodes("//RunList[@ID='in_Page']//FileSpec").Cast<XmlElement>()
                 .Select(o => Path.GetFileName(o.GetAttribute("FileName"))));
             Assert.EndsWith("10_Surface.pdf", ((XmlElement)ticket.SelectSingleNode("//RunList[@ID='out_Mark']//FileSpec")).GetAttribute("FileName"));
+            // the first surface is the merged PDF's first page: its view and its detail's page
+            int front = Convert.ToInt32(Sql("SELECT MIN(ID) FROM Resources WHERE NodeID = @p0 AND Type = 8 AND Name LIKE '%.Front'", node));
+            Assert.Matches(@"\nSurfacePath=[^\n]*10_Surface\.pdf\n", web.Get("ResourceInfo.aspx?act=viewsurface&jobID=" + job + "&resID=" + front));
+            string page = Regex.Match(web.Get("local.aspx?act=resDetail&jobID=" + job, front + "\n"), @"\nPdfResID=(\d+)\n").Groups[1].Value;
+            Assert.Matches(@"\nPathName=[^\n]*10_Surface\.pdf\nPageNo=1\n", web.Get("local.aspx?act=resDetail&jobID=" + job, page + "\n"));
         }
 
         [Fact]

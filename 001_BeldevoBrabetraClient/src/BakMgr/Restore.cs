@@ -110,6 +110,8 @@ namespace Beldevo.Brabetra.Client.BakMgr
                     SqlCommand delCmd = new SqlCommand();
                     delCmd.Connection = conn;
                     delCmd.CommandText = "delete from " + quotedTable;
+                    if (!tableName.Equals("Account") && !tableName.Equals("Role"))
+                        delCmd.ExecuteNonQuery();
                     if (tableName.Equals("Account"))
                     {
                         XDocument xdoc = XDocument.Load(reader);

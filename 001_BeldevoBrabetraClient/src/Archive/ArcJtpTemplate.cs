@@ -121,7 +121,10 @@ namespace Beldevo.Brabetra.Client.Archive
 
             string xmlDocTypeFileName = ElecrocSvc.Instance.ServerRoot + @"\sysdata\JDF.DTD";
             var dt = doc.CreateDocumentType("JDF", null, xmlDocTypeFileName, null);//改为本地服务器的安装路径
-            doc.ReplaceChild(dt, doc.DocumentType);
+            if (doc.DocumentType != null)
+                doc.ReplaceChild(dt, doc.DocumentType);
+            else
+                doc.InsertBefore(dt, doc.DocumentElement);
 
             DirectoryInfo di = new DirectoryInfo(j.TPLDirPathName);
             if (!di.Exists)

@@ -1004,10 +1004,15 @@ namespace Beldevo.Brabetra.Client.Archive
         {
             string svrPath = ElecrocSvc.Instance.ServerRoot;
             var di = new DirectoryInfo(svrPath + @"\Resources\profile\icc");
-            decimal size = IOUtils.DirSize(di);
-            // Both .icc and .icm profiles in all subfolders are counted.
-            decimal count = di.GetFiles("*.icc", SearchOption.AllDirectories).Length;
-            count += di.GetFiles("*.icm", SearchOption.AllDirectories).Length;
+            decimal size = 0;
+            decimal count = 0;
+            if (di.Exists)
+            {
+                size = IOUtils.DirSize(di);
+                // Both .icc and .icm profiles in all subfolders are counted.
+                count = di.GetFiles("*.icc", SearchOption.AllDirectories).Length;
+                count += di.GetFiles("*.icm", SearchOption.AllDirectories).Length;
+            }
             Response.Output.WriteLine("icc:" + size + ":" + count);
         }
 
@@ -1142,7 +1147,7 @@ namespace Beldevo.Brabetra.Client.Archive
             int slash = relpath.LastIndexOf('/');
             // The file part keeps its leading "/". If there is no slash, the whole relative path
             // is used.
-            string file = relpath.Substring(slash);
+            string file = slash < 0 ? relpath : relpath.Substring(slash);
             int dot = file.IndexOf('.');
             string mode = Request.Params.Get("mode");
             FileInfo fileInfo = new FileInfo(path);

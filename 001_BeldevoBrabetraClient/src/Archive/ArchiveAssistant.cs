@@ -173,12 +173,11 @@ namespace Beldevo.Brabetra.Client.Archive
             string strSql = "insert into dbo.Process (JobID, SubmitTime,EndTime,Priority,UpdatePrioTime, OpsCount,CancelTag,ErrorTag,FinishTag, Reserved, FromWhich)"
                 +"values(-1,'2008-01-01 20:10:10','2008-01-01 20:10:10', 99,'1976-12-26 00:00:00.000',0,0,0,1,0, 1) ";
             AccessDB DB = AccessDB.CreateInstance();
-            DB.Execute(strSql);
-            string strGetPROCID = "select ProcessID from Process where JobID=-1 and Priority=99";
+            string strGetPROCID = "; select cast(SCOPE_IDENTITY() as int)";
             System.Data.DataSet ds = new System.Data.DataSet();
-            DB.FillDataSet(ds, "ProcessID", strGetPROCID);
+            DB.FillDataSet(ds, "ProcessID", "set nocount on; " + strSql + strGetPROCID);
             int newPROCID = (int)ds.Tables[0].Rows[0][0];
-            string sqlDelete = "delete Process where JobID=-1 and Priority=99";
+            string sqlDelete = "delete Process where ProcessID=" + newPROCID;
             DB.Execute(sqlDelete);
             return newPROCID;
         }

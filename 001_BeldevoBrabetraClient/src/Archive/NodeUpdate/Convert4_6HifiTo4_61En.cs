@@ -33,6 +33,8 @@ namespace Beldevo.Brabetra.Client.Archive.NodeUpdate
             // The comparison ignores case, so "True" and "TRUE" also select Separation.
             var isSPC = isEnableSpotColor.Value.ToLower().Equals("true") ? true : false;
             var spotColorRole = oldDoc.SelectSingleNode("/JDF/ResourcePool/SpotColorRule");
+            if (spotColorRole == null)
+                return;
 
             var defaultSpotOperation = "DefaultSpotOperation";
             var newspo = oldDoc.CreateAttribute(defaultSpotOperation);
@@ -44,7 +46,9 @@ namespace Beldevo.Brabetra.Client.Archive.NodeUpdate
             {
                 // For any model other than DeviceGray or DeviceCMYK the new attribute keeps an
                 // empty value.
-                var type = oldDoc.SelectSingleNode("/JDF/ResourcePool/ColorantControl").Attributes["ProcessColorModel"].Value;
+                var colorantControl = oldDoc.SelectSingleNode("/JDF/ResourcePool/ColorantControl");
+                var modelAttr = colorantControl == null ? null : colorantControl.Attributes["ProcessColorModel"];
+                var type = modelAttr == null ? string.Empty : modelAttr.Value;
                 if (type.Equals("DeviceGray"))
                 {
                     newspo.Value = "Gray";

@@ -515,7 +515,7 @@ namespace Beldevo.Brabetra.Client.Archive.NodeUpdate
             CopyFromOldNode(oldColorantControl, ColorantControl);
 
             // Any model other than DeviceCMYK is treated as Gray when locating curve files.
-            string colorMode = oldColorantControl.GetAttribute("ProcessColorModel") == "DeviceCMYK" ? "CMYK" : "Gray";
+            string colorMode = oldColorantControl != null && oldColorantControl.GetAttribute("ProcessColorModel") == "DeviceCMYK" ? "CMYK" : "Gray";
 
             XmlElement oldTransferCurveSet = (XmlElement)oldDoc.SelectSingleNode("/JDF/ResourcePool/TransferCurvePool/TransferCurveSet");
             XmlElement TransferCurveSet = (XmlElement)newDoc.SelectSingleNode("/JDF/ResourcePool/TransferCurvePool/TransferCurveSet");
@@ -595,6 +595,7 @@ namespace Beldevo.Brabetra.Client.Archive.NodeUpdate
         {
             // A curve is re-pointed only when "<curvePath><Name>.crv" exists here; otherwise the
             // default curve name and path stay. The path and name are concatenated directly.
+            if (oldCurveEle == null || curveEle == null) return;
             string curveName = oldCurveEle.GetAttribute("Name");
             string curvePath = CurveConst.GetCurvePath(jtpID, colorMode);
             if (File.Exists(curvePath + curveName + ".crv"))

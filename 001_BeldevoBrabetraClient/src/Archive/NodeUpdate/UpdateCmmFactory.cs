@@ -30,7 +30,10 @@ namespace Beldevo.Brabetra.Client.Archive.NodeUpdate
                
             }
 
-            if (oldEditon == ArcFileEdition.Arc_46EN||
+            if (oldEditon == ArcFileEdition.NA ||
+                oldEditon == ArcFileEdition.Arc_41EN ||
+                oldEditon == ArcFileEdition.Arc_45COM ||
+                oldEditon == ArcFileEdition.Arc_46EN||
                 oldEditon == ArcFileEdition.Arc_46COM ||
                 oldEditon == ArcFileEdition.Arc_46HIFI)
             {

@@ -177,11 +177,17 @@ namespace Beldevo.Brabetra.Client
                 }
                 SetProgress(1);
             }
-            catch(System.Runtime.InteropServices.COMException Ex)
+            catch(Exception Ex)
             {
-                if (File.Exists(ArPath))
+                try
                 {
-                    File.Delete(ArPath);
+                    if (File.Exists(ArPath))
+                    {
+                        File.Delete(ArPath);
+                    }
+                }
+                catch (Exception)
+                {
                 }
                 Ex.ToString();
                 SetProgress(-6.25F);

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 namespace Brabetra.Tests.Web
@@ -31,6 +32,16 @@ namespace Brabetra.Tests.Web
             backup = web.Get("BakMgr/Backup.aspx?act=backupDB&tableName=Curve");
             Assert.Equal("0\n", web.Get("BakMgr/Restore.aspx?act=restoreDb&tableName=Curve", backup.Substring(2)));
             Assert.Equal(curves, Convert.ToInt32(PagesTests.Sql("SELECT COUNT(*) FROM Curve")));
+        }
+
+        [Fact]
+        public void ATemplateThatFailsToRestoreLeavesTheOldOne()
+        {
+            int jtp = Convert.ToInt32(PagesTests.Sql("INSERT INTO JTPs (JTPName, JTPType, WorkCLSID, XMLLoc, XMLName) VALUES ('bak', 16, @p0, 'jtp/', 'bak.xml'); SELECT SCOPE_IDENTITY()", Guid.NewGuid()));
+            Directory.CreateDirectory(web.Server("SERVER/Template/" + jtp));
+            File.WriteAllText(web.Server("SERVER/Template/" + jtp + "/t.xml"), "<JDF/>");
+            Assert.StartsWith("-1\n", web.Get("BakMgr/Restore.aspx?act=restoreTpl&tplName=t.xml&JTPID=" + jtp, "<JDF/>"));
+            Assert.Equal("<JDF/>", File.ReadAllText(web.Server("SERVER/Template/" + jtp + "/t.xml")));
         }
     }
 }

@@ -48,7 +48,6 @@ namespace Beldevo.Brabetra.Client.BakMgr
             {
                 throw new ArgumentException("Invalid template name");
             }
-            Stream fs = File.Create(tplPath);
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.Load(Request.InputStream);
@@ -79,6 +78,7 @@ namespace Beldevo.Brabetra.Client.BakMgr
 
             XmlDocumentType docType = doc.CreateDocumentType(qName, null, sPath_new, internalSubset);
             doc.ReplaceChild(docType, doc.DocumentType);
+            Stream fs = File.Create(tplPath);
             doc.Save(fs);
             Request.InputStream.Close();
             fs.Close();

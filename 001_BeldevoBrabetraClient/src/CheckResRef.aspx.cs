@@ -97,8 +97,6 @@ namespace Beldevo.Brabetra.Client
 				Response.Output.WriteLine(-1);
 				Response.Output.WriteLine(ex.Message);
 			}
-            
-            Response.Output.WriteLine(0);
 		}
 
 		private int GetParam(string key)

@@ -181,7 +181,7 @@ namespace Brabetra.Tests.Web
             string skeleton = web.Server("jobs/" + job.ToString("X8") + "/Skeleton.xml");
             File.WriteAllText(skeleton, "<Skeleton><Node NodeID='1'><JtpRef JtpType='100'/><ResIn><ResRef ResID='Page:Pages\\" + page + "'/></ResIn><ResOut><Resource ResID='" + page + "'/></ResOut></Node></Skeleton>");
 
-            Assert.Equal("0\n0\n", web.Get("CheckResRef.aspx?act=check&nodeID=1&jobID=" + job));
+            Assert.Equal("0\n", web.Get("CheckResRef.aspx?act=check&nodeID=1&jobID=" + job));
             Assert.Equal("0\n", web.Get("archive2.aspx?act=convertPdfResource41&jobID=" + job));
             string proc = Regex.Match(File.ReadAllText(skeleton), "<Process ProcID=\"(\\d+)\">\\s*<OrigFile FileName=\"orig.pdf\">\\s*<Resource ResID=\"" + page + "\"").Groups[1].Value;
             Assert.NotEqual("", proc);

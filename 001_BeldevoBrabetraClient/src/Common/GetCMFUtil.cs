@@ -47,6 +47,7 @@ namespace Beldevo.Brabetra.Client.Common
                 //读取参数信息
                 StringBuilder buffer = new StringBuilder(2048);
                 ReadDeviceParamEx(pInst, hFileHandle, ref buffer);
+                if (buffer.Length == 0) return null;
                 iFileAccessor = new INIFileAccessor(buffer.ToString());
                 dict.Add(fileName, iFileAccessor);
                 return iFileAccessor;

@@ -15,7 +15,7 @@ namespace Beldevo.Brabetra.Client.Common
                 return;
             }
 
-            using (FileStream sourceStream = new FileStream(filePath, FileMode.Open))
+            using (FileStream sourceStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 byte[] buffer = new byte[1024];
                 int sourceCount = 0;

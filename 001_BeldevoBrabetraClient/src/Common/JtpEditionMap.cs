@@ -31,9 +31,9 @@ namespace Beldevo.Brabetra.Client.Common
         {
             if ("41COM".Equals(arcType))
             {
-                // The arcType "41COM" maps to Arc_41EN, not Arc_41COM. Any other arcType is
+                // The arcType "41COM" maps to Arc_41COM. Any other arcType is
                 // resolved by version number, and an unknown version falls back to Arc_46EN.
-                return ArcFileEdition.Arc_41EN;
+                return ArcFileEdition.Arc_41COM;
             }
             else
             {

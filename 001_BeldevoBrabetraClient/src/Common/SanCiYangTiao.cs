@@ -73,8 +73,8 @@ namespace Beldevo.Brabetra.Client.Common
 		}
 
 		/// <summary>
-		/// Finds the first knot at or above pos. Past the last knot, j equals iNumber and indexes
-		/// one beyond the data.
+		/// Finds the first knot at or above pos. Past the last knot, the last knot's value is
+		/// returned.
 		/// </summary>
 		public static double calcY256(float pos, int[] x, float [] y, int iNumber)
 		{
@@ -91,6 +91,10 @@ namespace Beldevo.Brabetra.Client.Common
 				}
 			}
 
+			if (j >= iNumber)
+			{
+				return y[iNumber - 1];
+			}
 			double y256 = 0;
 			double a = x[j] - pos;
 			double b = pos - x[j - 1];

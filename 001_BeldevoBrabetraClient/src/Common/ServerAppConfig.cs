@@ -94,6 +94,12 @@ namespace Beldevo.Brabetra.Client.Common
                     FillProperty(JobAspxDict, strVar);
                 }
 
+                strVar = appSettings["ClientManagerAspx"];
+                if (strVar != null)
+                {
+                    FillProperty(ClientManagerAspxDict, strVar);
+                }
+
                 strVar = appSettings["ComposerAspx"];
                 if (strVar != null)
                 {

@@ -22,6 +22,10 @@ namespace Beldevo.Brabetra.Client.Common
         {
             using (RegistryKey hklm = Registry.LocalMachine.OpenSubKey(@"Software\Beldevo\ColorTools"))
             {
+                if (hklm == null)
+                {
+                    return defVal;
+                }
                 return (T)hklm.GetValue(name, defVal);
             }
         }

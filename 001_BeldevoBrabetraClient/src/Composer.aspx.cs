@@ -110,9 +110,10 @@ namespace Beldevo.Brabetra.Client
             var proxy = ClientSession.Client();
 
             // Reply is "0", then the new node id.
+            var nodeID = proxy.Request<RetCreateComposeNode>(
+                new CreateComposeNode() { JobID = Int32.Parse(Request.Params["jobID"]) }).NodeID;
             Response.Output.WriteLine(0);
-            Response.Output.WriteLine(proxy.Request<RetCreateComposeNode>(
-                new CreateComposeNode() { JobID = Int32.Parse(Request.Params["jobID"]) }).NodeID);
+            Response.Output.WriteLine(nodeID);
         }
 
         private void AnalyseSurface()

@@ -247,7 +247,7 @@ namespace Brabetra.Tests.Web
             // A missing parameter; a node or job that is not there.
             Assert.StartsWith("-1\nValue cannot be null", web.Get("local.aspx?act=sortinput"));
             Assert.StartsWith("-1\nNodeCommit: Exception of type 'Beldevo.Brabetra.Process.ENodeMissing'", web.Get("ProcessInfo.aspx?act=gang&jobID=1&nodeID=0&userID=1", "5\n"));
-            Assert.StartsWith("0\n-1\n", web.Get("Composer.aspx?act=addNode&jobID=0"));
+            Assert.StartsWith("-1\n", web.Get("Composer.aspx?act=addNode&jobID=0"));
         }
 
         [Fact]

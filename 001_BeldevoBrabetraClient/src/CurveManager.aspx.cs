@@ -117,6 +117,7 @@ namespace Beldevo.Brabetra.Client
             Stream package = Request.InputStream;
             byte[] buf = new byte[1024 * 1024];
             int retLen = package.Read(buf, 0, buf.Length);
+            EnsurePlainCurveName(curveName);
             Stream stream = new FileStream(tuneCurveDir + curveName + ".tuv", FileMode.Create);
             stream.Write(buf, 0, retLen);
             stream.Close();
@@ -233,6 +234,7 @@ namespace Beldevo.Brabetra.Client
                 path = "PressCurve";
             else if (curveType == TONE_CURVE)
                 path = "TuneCurve";
+            EnsurePlainCurveName(curveName);
             string fileName = ElecrocSvc.Instance.ServerRoot + "\\Resources\\" + path + "\\" + curveName + ".xml";
             StreamReader sr = new StreamReader(fileName);
             string strLine = "";
@@ -308,6 +310,7 @@ namespace Beldevo.Brabetra.Client
                 path = "PressCurve";
             else if (curveType == TONE_CURVE)
                 path = "TuneCurve";
+            EnsurePlainCurveName(curveName);
             string xmlFileName = ElecrocSvc.Instance.ServerRoot + "\\Resources\\" + path + "\\" + curveName + ".xml";
             bool noEeadToEndFlag = true;
             String strLine = "";
@@ -449,6 +452,11 @@ namespace Beldevo.Brabetra.Client
         {
             Response.Output.WriteLine(ERROR_CODE);
         }
+        private static void EnsurePlainCurveName(string curveName)
+        {
+            if (curveName != null && Path.GetFileName(curveName) != curveName)
+                throw new Exception("invalid curve name");
+        }
         /// <summary>
         /// 获取客户端发送过来的曲线名称数组
         /// </summary>
@@ -522,6 +530,7 @@ namespace Beldevo.Brabetra.Client
                     foreach (string curveName in curveNames)
                     {
                         //删除本地曲线
+                        EnsurePlainCurveName(curveName);
                         string fileName = localPath + curveName + ".xml";
                         FileInfo fi = new FileInfo(fileName);
                         if (fi.Exists)

@@ -412,19 +412,32 @@ namespace Beldevo.Brabetra.Client
             String curvePath = GetCurveFile(deviceID, colorMode, curveName);
             // Because RemoveCurve writes its own "0", an import that replaces a file answers with
             // two "0" lines.
+            byte[] originalCurve = null;
             if (File.Exists(curvePath))
             {
+                originalCurve = File.ReadAllBytes(curvePath);
                 RemoveCurve(curveName, colorMode, deviceID);
             }
 
-            //gray再保存
-            if (colorMode.Equals("Gray"))
+            try
             {
-                SaveCurve(curveName, deviceID, colorMode);
+                //gray再保存
+                if (colorMode.Equals("Gray"))
+                {
+                    SaveCurve(curveName, deviceID, colorMode);
+                }
+                else
+                {
+                    SaveCurve(curveName, deviceID);
+                }
             }
-            else
+            catch
             {
-                SaveCurve(curveName, deviceID);
+                if (originalCurve != null)
+                {
+                    File.WriteAllBytes(curvePath, originalCurve);
+                }
+                throw;
             }
 
             //更新调子曲线

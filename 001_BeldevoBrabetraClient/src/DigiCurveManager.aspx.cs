@@ -237,7 +237,7 @@ namespace Beldevo.Brabetra.Client
 
             // The extension is added only when it is missing, so both "a" and "a.crv" export
             // a.crv.
-            if (fileName.EndsWith(CurveConst.DIGITAL_CURVE_FILE_POSTFIX))
+            if (fileName.EndsWith(CurveConst.DIGITAL_CURVE_FILE_POSTFIX) || fileName.EndsWith(CurveConst.DIGITAL_CURVE_DUV_FORMAT))
             {
                 IOUtils.WriteTxtFileToStream(CombineCurvePath(fullpath, fileName), Response.Output);
             }

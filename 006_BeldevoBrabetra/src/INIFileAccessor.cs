@@ -350,7 +350,7 @@ namespace Beldevo.Brabetra.Client
                 }
                 else if (!IsComment(lineRead))
                 {
-                    if (lineRead.Contains(":"))
+                    if (lineRead.Contains(":") && (lineRead.IndexOf("=") == -1 || lineRead.IndexOf(":") < lineRead.IndexOf("=")))
                     {
                         ParseString2(lineRead);
                     }

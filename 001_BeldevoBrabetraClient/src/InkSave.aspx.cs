@@ -158,6 +158,7 @@ namespace Beldevo.Brabetra.Client
             {
                 Response.ClearContent();
                 Response.Output.WriteLine(-1);
+                return;
             }
             else if (firstBlock)
             {
@@ -292,7 +293,7 @@ namespace Beldevo.Brabetra.Client
                 INIFileAccessor oldIniFileAccessor = new INIFileAccessor(new StreamReader(iniFile, Encoding.UTF8));
                 oldParams = InkSaveParam.CreateFromINI(planName, oldIniFileAccessor);
             }
-            FileStream fs = new FileStream(tempIniFile, FileMode.OpenOrCreate);
+            FileStream fs = new FileStream(tempIniFile, FileMode.Create);
             byte[] data = new byte[1024];
             int read;
             while ((read = Request.InputStream.Read(data, 0, data.Length)) != 0)

@@ -321,7 +321,14 @@ namespace Beldevo.Brabetra.Client
 
         private void DeleteInkSaveReport()
         {
-            int daynum = Convert.ToInt32(Request.Params.Get("daynum"));
+            String daynumParam = Request.Params.Get("daynum");
+            if (daynumParam == null)   //not passed parameter: daynum
+            {
+                Response.Output.WriteLine(("-1"));
+                Response.Output.WriteLine("Error parameters");
+                return;
+            }
+            int daynum = Convert.ToInt32(daynumParam);
             DateTime today = DateTime.Now;
             DateTime enddate = today.AddDays(-daynum);
 

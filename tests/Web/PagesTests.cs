@@ -384,6 +384,11 @@ namespace Brabetra.Tests.Web
             Assert.StartsWith("0\n2\nink_C=1.5000\nink_M=2.0000\n", sum);
             Assert.Contains("\nink_Total=7.5000\nnoink_C=4.0000\n", sum);
             Assert.Contains("\nper_C=-62.50 %\n", sum);
+            // a delete without its day count deletes nothing
+            Sql("INSERT INTO InkSaveReport (ResID, SrcResID, ResName, FileName, OPTime, Ink_C, Ink_M, Ink_Y, Ink_K, NoInk_C, NoInk_M, NoInk_Y, NoInk_K)"
+                + " VALUES (1, 1, N'webold', N'a.pdf', @p0, 1, 1, 1, 1, 2, 2, 2, 2)", new DateTime(2020, 1, 1));
+            Assert.Equal("0\n-1\nError parameters\n", web.Get("InkSaveReport.aspx?act=deleteReport"));
+            Assert.NotEqual(0, Convert.ToInt32(Sql("SELECT COUNT(*) FROM InkSaveReport WHERE ResName = N'webold'")));
         }
     }
 }

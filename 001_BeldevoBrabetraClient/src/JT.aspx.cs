@@ -457,7 +457,7 @@ namespace Beldevo.Brabetra.Client
                     }
                     //最新读取的节点位置
                     string[] currBBox = null;
-                    var strCurrBBox = node.BBox.TrimEnd();
+                    var strCurrBBox = node.BBox == null ? null : node.BBox.TrimEnd();
                     if (strCurrBBox == null || strCurrBBox.Length == 0)
                     {
                         currBBox = new string[] { "0", "0", "0", "0" };
@@ -884,7 +884,7 @@ namespace Beldevo.Brabetra.Client
 			string path = ElecrocSvc.Instance.ServerRoot;
 			string baseDir = Path.GetFullPath(path + "\\jt").TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 			path = Path.GetFullPath(path + "\\jt\\" + Request.Params["name"]);
-			if (!path.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
+			if (!path.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase) || path.TrimEnd(Path.DirectorySeparatorChar).Length < baseDir.Length)
 				throw new Exception("parameter error");
 			System.IO.Directory.Delete(path, true);
 		}

@@ -201,6 +201,9 @@ namespace Brabetra.Tests.Web
             Assert.Equal("0\n", web.Get("JT.aspx?act=deletetemplate&name=" + ticket));
             Assert.False(Directory.Exists(web.Server("SERVER/jt/" + ticket)));
             Assert.StartsWith("-1\nparameter error", web.Get("JT.aspx?act=deletetemplate&name=..%2Fjobs"));
+            // without a name nothing is deleted, least of all the template folder
+            Assert.StartsWith("-1\nparameter error", web.Get("JT.aspx?act=deletetemplate"));
+            Assert.True(File.Exists(web.Server("SERVER/jt/jt.ini")));
         }
 
         [Fact]

@@ -390,7 +390,7 @@ namespace Beldevo.Brabetra.Client
                         pdfInfoInRes.m_fBBox = result.BBox;
                         pdfInfoInRes.m_nResType = result.ResType;
                         pdfInfoInRes.m_nSubmitInx = i;
-                        pdfInfoInRes.m_strActualPreName = strPreviewName;
+                        pdfInfoInRes.m_strActualPreName = Path.GetFileName(strPreviewName);
                         pdfInfoInRes.m_bBlank = false;
                         iniStruct.m_PDFInfoList.Add(pdfInfoInRes);
                     }

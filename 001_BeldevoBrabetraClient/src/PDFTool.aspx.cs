@@ -94,8 +94,8 @@ namespace Beldevo.Brabetra.Client
             catch (Exception ex)
             {
                 Response.Write("-1\n");
-                Response.Write(ex.Message);
-                Response.Write(ex.StackTrace.ToString());
+                Response.Write("Request failed");
+                System.Diagnostics.Trace.TraceError(ex.ToString());
                 Response.Flush();
             }
         }

@@ -28,9 +28,10 @@ namespace Beldevo.Brabetra.Client
             }
             catch (Exception ee)
             {
+                Response.Clear();
                 Response.Write("-1\n");
-                Response.Write(ee.Message);
-                Response.Write(ee.StackTrace.ToString());
+                System.Diagnostics.Trace.TraceError(ee.ToString());
+                Response.Write("Request failed");
                 Response.Flush(); 
             }
         }

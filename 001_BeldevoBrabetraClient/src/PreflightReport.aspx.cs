@@ -64,7 +64,7 @@ namespace Beldevo.Brabetra.Client
 
 			foreach(string name in reportsName)
 			{
-				FileInfo file = new FileInfo(reportDir + @"\" + name);
+				FileInfo file = new FileInfo(reportDir + @"\" + Path.GetFileName(name));
 				if(file.Exists) file.Delete();
 			}     
 		}

@@ -358,7 +358,7 @@ namespace Beldevo.Brabetra.Client
             {
                 string backupName = Request.Params.Get("backupName");
                 ElecrocSvc svc = ElecrocSvc.Instance;
-                string file = svc.ServerRoot + "/Backup/" + backupName;
+                string file = GetTempFilePath(svc.ServerRoot + "/Backup/", backupName);
                 ProcessList list = ProcessList.Restore(file);
                 Beldevo.Brabetra.DBSvc.Process[] array = list.Select();
                 WriteProcessList(array);
@@ -390,7 +390,7 @@ namespace Beldevo.Brabetra.Client
             else if (type == "del")
             {
                 string file = Request.Params.Get("file");
-                FileInfo fileInfo = new FileInfo(dirInfo.FullName + "\\" + file);
+                FileInfo fileInfo = new FileInfo(GetTempFilePath(dirInfo.FullName + "\\", file));
                 fileInfo.Delete();
             }
             Response.Flush();
@@ -675,6 +675,12 @@ namespace Beldevo.Brabetra.Client
                             lastErrorOrWarningID = newID;
                             lastCheckTime = timeAtMoment;
                             Response.Output.WriteLine(newID);
+                        }
+                        else
+                        {
+                            lastErrorOrWarningID = 0;
+                            lastCheckTime = timeAtMoment;
+                            Response.Output.WriteLine(0);
                         }
                     }
                     else

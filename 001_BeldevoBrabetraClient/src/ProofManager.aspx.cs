@@ -580,6 +580,7 @@ namespace Beldevo.Brabetra.Client
         {
             string deviceType = Request.Params.Get("deviceType");            
             string filePath = ProofConst.GetProofDriversDir() + "\\" + deviceType;
+            CheckInsideFolder(ProofConst.GetProofDriversDir(), filePath);
             if (File.Exists(filePath))
             {
                 using (TextReader input = new StreamReader(filePath, System.Text.Encoding.Default))
@@ -762,6 +763,7 @@ namespace Beldevo.Brabetra.Client
             int jtpId = int.Parse(Request.Params.Get("jtpID"));
             string ccName = Request.Params.Get("ccName");            
 
+            CheckInsideFolder(ColorConst.GetColorCorrectionDir() + jtpId, ColorConst.GetColorCorrectionDir() + jtpId + "\\" + ccName);
             DirectoryInfo ccRootInfo = new DirectoryInfo(ColorConst.GetColorCorrectionDir() + jtpId + "\\" + ccName);
             Response.Output.WriteLine("0");
             if (ccRootInfo.Exists)

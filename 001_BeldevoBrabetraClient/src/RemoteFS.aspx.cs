@@ -217,8 +217,8 @@ namespace Beldevo.Brabetra.Client
             }
 
             string inifile = GetMetadataFilePath(filepath);
-            int index = inifile.LastIndexOf('\\');
-            string sectionName = inifile.Substring(index + 1);
+            int index = filepath.LastIndexOf('\\');
+            string sectionName = filepath.Substring(index + 1);
             Response.Output.WriteLine("0");
             if (File.Exists(inifile))
             {
@@ -247,8 +247,8 @@ namespace Beldevo.Brabetra.Client
                 return;
             }
             string inifile = GetMetadataFilePath(filepath);
-            int index = inifile.LastIndexOf('\\');
-            string sectionName = inifile.Substring(index + 1);
+            int index = filepath.LastIndexOf('\\');
+            string sectionName = filepath.Substring(index + 1);
 
             Response.Output.WriteLine("0");
 

@@ -82,8 +82,8 @@ namespace Brabetra.Tests.Web
             web.Get(q + "delete&path=" + P(@"Upload\webfs"));
             Assert.Equal("0\n", web.Get(q + "mkdir&path=" + P(@"Upload\webfs")));
             Assert.Equal("0\n", web.Get(q + "upload&path=" + P(@"Upload\webfs\a.txt"), "hello"));
-            Assert.Equal("0\n", web.Get(q + "setmetadata&path=" + P(@"Upload\webfs\a.txt"), "[_dir.ini]\nOwner=web\n"));
-            Assert.Contains("Owner=web", web.Get(q + "getmetadata&path=" + P(@"Upload\webfs")));
+            Assert.Equal("0\n", web.Get(q + "setmetadata&path=" + P(@"Upload\webfs\a.txt"), "[a.txt]\nOwner=web\n"));
+            Assert.Contains("Owner=web", web.Get(q + "getmetadata&path=" + P(@"Upload\webfs\a.txt")));
             Assert.Equal("0\n", web.Get(q + "copyfile&path=" + P(@"Upload\webfs\a.txt") + "&destpath=" + P(@"Upload\webfs\sub\b.txt")));
             Assert.Equal("0\n", web.Get(q + "move&path=" + P(@"Upload\webfs\a.txt") + "&destpath=" + P(@"Upload\webfs\c.txt")));
             Assert.Equal("0\n[Dirs]\nNumber=1\nDir0=sub\n[Files]\nFile0=c.txt\nNumber=1\n", web.Get(q + "list&path=" + P(@"Upload\webfs")));

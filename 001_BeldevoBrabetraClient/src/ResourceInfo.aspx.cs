@@ -158,7 +158,7 @@ namespace Beldevo.Brabetra.Client
 
         void ModifyPage(JobService job)
         {
-            var CatalogName = Request.Params["catName"];
+            var CatalogName = Path.GetFileName(Request.Params["catName"]);
             SpotClient[] SpotInfo = BuildSpotRecList("SpecialColor");
             string specialColorPath = Beldevo.Brabetra.ElecrocSvc.Instance.ServerRoot + "\\Resources\\Spots\\";
             XElement xmlDoc = XElement.Load(Path.Combine(specialColorPath, CatalogName + ".spt"));

@@ -214,7 +214,7 @@ namespace Beldevo.Brabetra.Client
         private void Refresh()
         {
             String type = Request.Params.Get("type");
-            String sqlstr = "select * from specialcolor where CatIndex=" + SqlNumber(type) + "order by SpecialColorID";
+            String sqlstr = "select * from specialcolor where CatIndex=" + SqlNumber(type) + " order by SpecialColorID";
             DBSvc.AccessDB instance = DBSvc.AccessDB.CreateInstance();
             DataSet ds = new DataSet();
             instance.FillDataSet(ds, "SpecialColor", sqlstr);

@@ -203,9 +203,8 @@ namespace Beldevo.Brabetra.Client
 
         IEnumerable<string> ReadLines()
         {
-            byte[] buf = new byte[4096];
-            int len = Request.InputStream.Read(buf, 0, 4096);
-            string content = ASCIIEncoding.ASCII.GetString(buf, 0, len);
+            StreamReader sr = new StreamReader(Request.InputStream, ASCIIEncoding.ASCII);
+            string content = sr.ReadToEnd();
             StringReader read = new StringReader(content);
             while (true)
             {

@@ -216,6 +216,8 @@ namespace Beldevo.Brabetra.Client
                 string signInfo = (string)section["SignInfo"];
                 try
                 {
+                    if (!IsUnderUploadRoot(path + name))
+                        throw new UnauthorizedAccessException("Path is outside the upload root");
                     RemoveTPLFile(path, name);
                     StringBuilder builder = new StringBuilder();
                     builder.Append("DELETE FROM ImpTmpl WHERE ");
@@ -270,6 +272,8 @@ namespace Beldevo.Brabetra.Client
 
             Stream s = Request.InputStream;
             string path = Request.Params.Get("path");
+            if (!IsUnderUploadRoot(path) || !IsUnderUploadRoot(FullName(path, fileName)))
+                throw new UnauthorizedAccessException("Path is outside the upload root");
 
             //为了解决无法在指定路径创建文件夹的问题，在此创建文件夹路径
             DirectoryInfo dirinfo = new DirectoryInfo(path);
@@ -502,6 +506,12 @@ namespace Beldevo.Brabetra.Client
             return "NULL";
         }
 
+        private static bool IsUnderUploadRoot(string path)
+        {
+            string root = Path.GetFullPath(Beldevo.Brabetra.ElecrocSvc.Instance.UploadRoot).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
+
         private void RemoveTPLFile(string path, string filename)
         {
             File.Delete(path + filename);
@@ -540,6 +550,8 @@ namespace Beldevo.Brabetra.Client
             try
             {
                 string path = Request.Params.Get("path");
+                if (!IsUnderUploadRoot(path))
+                    throw new UnauthorizedAccessException("Path is outside the upload root");
                 DirectoryInfo dirInfo = new DirectoryInfo(path);
                 if (!dirInfo.Exists)
                 {

@@ -222,6 +222,13 @@ namespace Beldevo.Brabetra.Client
             return value == null ? string.Empty : value.Replace("'", "''");
         }
 
+        private static void CheckInDir(string dir, string path)
+        {
+            string root = Path.GetFullPath(dir).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+            if (!Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase))
+                throw new Exception("invalid path");
+        }
+
         /// <summary>
         /// 向Writer中写入作业信息
         /// </summary>
@@ -344,6 +351,7 @@ namespace Beldevo.Brabetra.Client
         {
             string resFilePath = Request.Params["resFileName"];
             int jobID = int.Parse(Request.Params["JobID"]);
+            CheckInDir(ElecrocSvc.JobPath(jobID), ElecrocSvc.JobPath(jobID) + "\\" + resFilePath);
             IElecrocClient client = ClientSession.Client();
 
             RestoreRet restoreret = client.Request<RestoreRet>(new RestoringJob
@@ -405,8 +413,11 @@ namespace Beldevo.Brabetra.Client
             string filename = Request.Params.Get("filename");
             int mode = int.Parse(Request.Params.Get("mode"));
 
+            if (user != null && (user == "." || user == ".." || user.IndexOfAny(new[] { '/', '\\', ':' }) >= 0))
+                throw new Exception("invalid path");
             Stream stream = Request.InputStream;
             string destPath = ElecrocSvc.Instance.UploadPath(user);
+            CheckInDir(destPath, destPath + filename);
 
             //创建路径
             DirectoryInfo dir = new DirectoryInfo(destPath);
@@ -517,6 +528,7 @@ namespace Beldevo.Brabetra.Client
                 strDestPath = ElecrocSvc.JobPath(jobID) + transferPath;
             }
 
+            CheckInDir(ElecrocSvc.JobPath(jobID), strDestPath);
             FileInfo destFile = new FileInfo(strDestPath);
 
             DirectoryInfo destDir = destFile.Directory;
@@ -755,6 +767,7 @@ namespace Beldevo.Brabetra.Client
             }
 
             // archive5.x升级
+            CheckInDir(jobPath, jobPath + nodeResFilePath);
             client.Request<RestoreRet>(new RestoringJob
             {
                 JobID = jobID,
@@ -865,7 +878,7 @@ namespace Beldevo.Brabetra.Client
                     }
                     else
                     {
-                        root.RemoveChild(node);
+                        node.ParentNode.RemoveChild(node);
                     }
                 }
             }
@@ -898,6 +911,8 @@ namespace Beldevo.Brabetra.Client
                 int srcType = int.Parse(jtpRefElement.GetAttribute("JtpType"));
                 int destType = JtpEditionMap.MapJtpType(srcType, destEdition);
                 JTPClass jtp = JtpEditionMap.GetJTP(destType);
+                if (jtp == null)
+                    continue;
             int jtpType = jtp.JtpType;
 
 

@@ -214,6 +214,10 @@ namespace elecroc
                 }
 
                 XmlElement mapElem = (XmlElement)nodeElem.SelectSingleNode("map");
+                if (mapElem == null)
+                {
+                    mapElem = (XmlElement)nodeElem.PrependChild(prefXmlDoc.CreateElement("map"));
+                }
                 foreach (XmlElement changeElem in childNodes)
                 {
                     switch (changeElem.Name)

@@ -47,7 +47,7 @@ public class feedback : System.Web.UI.Page
         }
 
         // Every reply starts with a status line; on an exception the content is cleared and
-        // replaced by "-1" plus the exception text.
+        // replaced by "-1".
         Response.Write("0" + "\n");
 
         try
@@ -147,7 +147,7 @@ public class feedback : System.Web.UI.Page
         {
             Response.ClearContent();
             Response.Output.WriteLine("-1");
-            Response.Write(ex);
+            System.Diagnostics.Trace.TraceError(ex.ToString());
         }
         finally
         {

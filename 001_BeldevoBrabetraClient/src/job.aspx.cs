@@ -402,6 +402,11 @@ namespace Beldevo.Brabetra.Client
 		{
 			GarbageCollection gc = ElecrocSvc.Instance.gc;
 
+			if (jobname == null || jobname.Trim().Trim('.').Length == 0 || jobname.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+			{
+				return;
+			}
+
 			// 删除 frame 的合批结果
 			string jobContentPath = Path.Combine(ServerConfig.OutputFrameBmp, jobname);
 			if (Directory.Exists(jobContentPath))

@@ -24,7 +24,7 @@ namespace Beldevo.Brabetra.Client
                 XmlDocument xmlDoc = new XmlDocument();
                 string xmlpath = ElecrocSvc.Instance.ServerRoot;
                 xmlpath += @"\jtp";
-                string jobticket = Request.Params.Get("jtname");
+                string jobticket = System.IO.Path.GetFileName(Request.Params.Get("jtname"));
                 if (jobticket != null)
                 {
                     jobticket = jobticket.Substring(0, jobticket.Length - 4) + @"_Para.xml";
@@ -101,7 +101,7 @@ namespace Beldevo.Brabetra.Client
             #region 加载默认属性
             Response.Output.WriteLine("loading params");
             string strJtp = ElecrocSvc.Instance.ServerRoot;            
-            string sJt = Request.Params.Get("jtname");
+            string sJt = System.IO.Path.GetFileName(Request.Params.Get("jtname"));
             strJtp += @"\jtp\";
             strJtp += sJt;
             try

@@ -138,7 +138,7 @@ namespace Beldevo.Brabetra.Client
 					else if (act == "checkPageResExists")
 						AccessJob.Access(jobID, LockLevel.P_READ, CheckPageResExists);
 					else if (act == "renamePageRes")
-						AccessJob.Access(jobID, LockLevel.P_READ, RenamePageRes);
+						AccessJob.Access(jobID, LockLevel.P_WRITE, RenamePageRes);
 					else if (act == "resDetail")
 						AccessJob.Access(jobID, LockLevel.P_READ, ResListDetail);
 					else if (act == "customPageType")

@@ -48,7 +48,7 @@ namespace Beldevo.Brabetra.Client
             {
                 Response.ClearContent();
                 Response.Output.WriteLine("-1");
-                Response.Output.WriteLine(ex);
+                System.Diagnostics.Trace.WriteLine(ex.ToString());
             }
         }
 

@@ -98,14 +98,14 @@ namespace Beldevo.Brabetra.Client
                 }
                 if (nErr != 0)
                 {
-                    Response.Output.WriteLine("Extract page failed!");
+                    throw new Exception("Extract page failed!");
                 }
 
                 string strXmlConcat = createConcatXml(rotateInfo.m_nRotate, strExtractPath, ref strRotatePath);
                 nErr = PDFToolBox.PDF_Concat(strXmlConcat);
                 if (nErr != 0)
                 {
-                    Response.Output.WriteLine("Rotate page failed!");
+                    throw new Exception("Rotate page failed!");
                 }
 
                 if (pageInfo.m_nResType == 3)
@@ -127,7 +127,7 @@ namespace Beldevo.Brabetra.Client
                 }
                 if (nErr != 0)
                 {
-                    Response.Output.WriteLine("Replace page failed!");
+                    throw new Exception("Replace page failed!");
                 }
                 RotatePreviewImage(rotateInfo.m_nRotate, pageInfo.m_nPageNo, pageInfo.m_nResType, pageInfo.m_strPath);
 
@@ -142,7 +142,7 @@ namespace Beldevo.Brabetra.Client
                         File.Delete(strRotatePath);
                     }
                 }
-                if (File.Exists(pageInfo.m_strPath))
+                if (File.Exists(pageInfo.m_strPath) && File.Exists(strDstPath))
                 {
                     File.Delete(pageInfo.m_strPath);
                     if (File.Exists(strDstPath))

@@ -105,6 +105,7 @@ namespace Beldevo.Brabetra.Client
             catch(Exception ex)
             {
                 strLogText = ex.Message;
+                throw;
             }
 
             Response.Output.WriteLine("0");

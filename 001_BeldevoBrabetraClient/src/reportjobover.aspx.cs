@@ -105,6 +105,22 @@ namespace Beldevo.Brabetra.Client
 			//获取Server的安装路径
 			Microsoft.Win32.RegistryKey reg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Beldevo\\Elecroc");
 			string path = reg.GetValue("Server_SetupDir") as string;
+			// path只是用来找到e3.cfg配置文件的路径，ServerPath才是运行文件的真实路径
+			string cfgFile = path + "\\e3.cfg";
+			if (File.Exists(cfgFile))
+			{
+				StreamReader sr = new StreamReader(cfgFile);
+				string cfgLine;
+				while ((cfgLine = sr.ReadLine()) != null)
+				{
+					if (cfgLine.StartsWith("ServerPath"))
+					{
+						path = cfgLine.Split("=".ToCharArray())[1];
+						break;
+					}
+				}
+				sr.Close();
+			}
 			string jobstatusFile = path + "\\jobstatus.txt";
 			string finishStatus = s + "=finished";
 			if (!File.Exists(jobstatusFile))

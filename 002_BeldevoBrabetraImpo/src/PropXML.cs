@@ -66,9 +66,12 @@ namespace Beldevo.Brabetra.Impo
                     attr = xele1.Attribute("id");
                     if (attr != null && attr.Value == idref)
                     {
-                        // On a leaf match only "Value" is read. A leaf carrying just "CalcValue"
-                        // throws a NullReferenceException instead of falling back.
-                        return xele1.Attribute("Value").Value;
+                        // On a leaf match "Value" is read, else "CalcValue"; with neither, the
+                        // search goes on.
+                        if (xele1.Attribute("Value") != null)
+                            return xele1.Attribute("Value").Value;
+                        else if (xele1.Attribute("CalcValue") != null)
+                            return xele1.Attribute("CalcValue").Value;
                     }
                 }
             }

@@ -339,6 +339,8 @@ namespace Beldevo.Brabetra.Impo
             // then again once (plain) or twice (full and half tone), followed by SpotNum spot
             // cells. For example, 4 colours with half tones and 2 spots give 4*3+2 = 14 cells.
             int totalNum = colorDict.Count * (!isHasFileCut ? 2 : 3) + SpotNum;
+            if (totalNum == 0)
+                return true;
             for (int i = 0; i < Num; i++)
             {
                 int colorIndex = i % totalNum;

@@ -15,7 +15,7 @@ namespace Beldevo.Brabetra.Impo
         public override void SetDefaults()
         {
             base.SetDefaults();
-            Bag.SetFloat(PropName.eMRK_Thick, 0.5f * (72 / 2.54f));
+            Bag.SetFloat(PropName.eMRK_Thick, 0.5f * (72 / 25.4f));
             Bag.SetFloat(PropName.eMRK_Length, 15f);
         }
         public override RectangleF LocalBox()

@@ -106,20 +106,20 @@ namespace Beldevo.Brabetra.Impo
             // The element name selects the mark type. Names that are not a PlaceObjType, and types
             // with no case below, are skipped silently.
             String strId = ((XElement)node).Name.ToString();
+            TPlaceObj markObj = null;
             try
             {
                 PlaceObjType type = (PlaceObjType)Enum.Parse(typeof(PlaceObjType), strId);
-                TPlaceObj markObj = TObjCreator(type);
-                if (markObj != null)
-                {
-                    // The mark is added before Load runs, so a mark whose Load throws stays in the
-                    // list, partly loaded.
-                    FMarks.Add(markObj);
-                    markObj.Load(node);
-                }
+                markObj = TObjCreator(type);
             }
             catch
             {
+            }
+            if (markObj != null)
+            {
+                // The mark is added only after Load succeeds; an exception from Load propagates.
+                markObj.Load(node);
+                FMarks.Add(markObj);
             }
         }
 

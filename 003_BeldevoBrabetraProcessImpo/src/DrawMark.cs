@@ -169,11 +169,11 @@ namespace Beldevo.Brabetra.Process.Impo
             {
                 float offset = point.X;
                 char letter = str[i];
-                // Characters above 255, such as CJK ideographs, use a different horizontal start
-                // from Latin characters. X is restored after each character.
+                // Characters above 255, such as CJK ideographs, start so that an fUnit-wide glyph
+                // is centred in the box. X is restored after each character.
                 if (letter > 255)
                 {
-                    point.X = ClipRc.X - (ClipRc.Width - fUnit) / 2;
+                    point.X = ClipRc.X + (ClipRc.Width - fUnit) / 2;
                 }
                 point.Y = point.Y + fUnit * 1.4f;
                 Canvas.DrawString(new string(letter, 1), font, _brush, point);

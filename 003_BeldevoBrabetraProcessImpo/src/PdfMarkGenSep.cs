@@ -326,6 +326,8 @@ namespace Beldevo.Brabetra.Process.Impo
 		{
 			for (int L = 0; L < SepColor.Length; L++)
 			{
+				CanStroke = false;
+				CanFill = false;
 				foreach (var d in _draw)
 				{
 					d.Invoke(L);

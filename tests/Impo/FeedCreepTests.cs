@@ -46,6 +46,17 @@ namespace Brabetra.Tests.Impo
             Assert.True(feeder.Exhaust());
         }
 
+        /// <summary>Inserted saddle of 8-page signatures: the second signature wraps the first.</summary>
+        [Fact]
+        public void InsertedSaddleNestsSignaturesOfEightPages()
+        {
+            PageFeed feeder = Feeder("saddle-in");
+            feeder.TotalPages = 16;
+            Assert.Equal("8 9 10 11 4 5 6 7", string.Join(" ", feeder.MapPage(8)));
+            feeder.Consume(8);
+            Assert.Equal("12 13 14 15 0 1 2 3", string.Join(" ", feeder.MapPage(8)));
+        }
+
         /// <summary>
         /// Creep grows toward the middle of the signature in steps of two pages, and odd pages go
         /// the other way in X; perfect binding counts from each signature's first page.

@@ -14,7 +14,7 @@ namespace Beldevo.Brabetra.Impo.Render
             int i;
             int GN = Count / 2; // 组页码数量
             int[] j = new Int32[Count];
-            int num = (FCount / 2 - (FConsume / Count) * 2); // 偶数位起始页码, 当前的第一个交界码 = 总页码数/2 - 已消耗页数*2
+            int num = (FCount / 2 - (FConsume / Count) * GN); // 偶数位起始页码, 当前的第一个交界码 = 总页码数/2 - 已消耗组数*GN
             int startCount = FConsume / Count * Count + GN; // 奇数位起始页码,当前的最后一个码加1
 
             for (i = 0; i < GN; i++)

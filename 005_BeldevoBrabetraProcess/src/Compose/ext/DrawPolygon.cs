@@ -100,6 +100,10 @@ namespace Beldevo.Brabetra.Process.Compose.ext
                     {
                         cb.ClosePathStroke();
                     }
+                    if (!_bFill && !_bStroke)
+                    {
+                        cb.NewPath();
+                    }
                 }
             }
             catch

@@ -579,9 +579,10 @@ namespace Beldevo.Brabetra
         {
             foreach(int r in ResID)
             {
-                // An id that is not found gives null to DeleteOnSubmit.
+                // An id that is not found is skipped.
                 StoreResource sr = _edc.StoreResources.Where(o => o.StoreResourceID == r).SingleOrDefault();
-                _edc.StoreResources.DeleteOnSubmit(sr);
+                if (sr != null)
+                    _edc.StoreResources.DeleteOnSubmit(sr);
             }
         }
 

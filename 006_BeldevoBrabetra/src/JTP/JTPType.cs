@@ -193,6 +193,8 @@ namespace Beldevo.Brabetra.JTP
     /// </summary>
     public static class JTPExtension
     {
+        private static readonly object jdfSettingsLock = new object();
+
         public static JTPClass WrapJTP(this DB.JTP jtp)
         {
             return new JTPClass(jtp);
@@ -255,18 +257,33 @@ namespace Beldevo.Brabetra.JTP
             Jdf.JdfWrapper jdf = b.Make((int)node.JtpType);
             XmlElement xml = node.Parameter;
 
-            if (extension != null && extension.Length > 0)
+            lock (jdfSettingsLock)
             {
-                // When extension is non-empty it needs at least two items, and the second must
-                // parse as an integer or int.Parse throws. These values are static, so they are
-                // shared by every wrapper and every submission that follows.
-                Jdf.JdfWrapper.PageRange = extension[0];
-                Jdf.JdfWrapper.PageSplit = int.Parse(extension[1]);
-                Jdf.JdfWrapper.ExportInx = extension.Length > 2 ? extension[2] : null;
-            }
+                var pageRange = Jdf.JdfWrapper.PageRange;
+                var pageSplit = Jdf.JdfWrapper.PageSplit;
+                var exportInx = Jdf.JdfWrapper.ExportInx;
+                try
+                {
+                    if (extension != null && extension.Length > 0)
+                    {
+                        // When extension is non-empty it needs at least two items, and the second must
+                        // parse as an integer or int.Parse throws. These values are static, so they are
+                        // set only while this document is prepared and then restored.
+                        Jdf.JdfWrapper.PageRange = extension[0];
+                        Jdf.JdfWrapper.PageSplit = int.Parse(extension[1]);
+                        Jdf.JdfWrapper.ExportInx = extension.Length > 2 ? extension[2] : null;
+                    }
 
-            // The parameter document is changed in place before it is sent.
-            jdf.PrepareCommit(xml, res);
+                    // The parameter document is changed in place before it is sent.
+                    jdf.PrepareCommit(xml, res);
+                }
+                finally
+                {
+                    Jdf.JdfWrapper.PageRange = pageRange;
+                    Jdf.JdfWrapper.PageSplit = pageSplit;
+                    Jdf.JdfWrapper.ExportInx = exportInx;
+                }
+            }
             return obj.Submit(node, xml, Priority, Comment);
         }
 

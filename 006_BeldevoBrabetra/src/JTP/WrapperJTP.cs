@@ -229,7 +229,7 @@ public class WrapperJTP : IWrapperJTP
                 jtp.JTPStatus = 192; // offer and busy
                 db.SubmitChanges(); // this may throw if there's write conflict
 
-                jtpInCache.JTPStatus = 192; // make sure the cache is synched if write succeeded
+                if (jtpInCache != null) jtpInCache.JTPStatus = 192; // make sure the cache is synched if write succeeded
 
                 return Tuple.Create(jtp.MachineName, jtp.WorkCLSID);
             });
@@ -276,6 +276,7 @@ public class WrapperJTP : IWrapperJTP
         if (rt == 0)
         {
             JTPClass jtpInCache = ServiceHubExtension.Find<IIntKeyCache<JTPClass>>(ExtPoint.Services).Get(JTPID);
+            if (jtpInCache == null) return rt;
             if (succeed == 0)
             {
                 jtpInCache.JTPStatus = 0; // remove both busy and offer mask
@@ -297,7 +298,7 @@ public class WrapperJTP : IWrapperJTP
         JTPClass jtpInCache = ServiceHubExtension.Find<IIntKeyCache<JTPClass>>(ExtPoint.Services).Get(JTPID);
 
         // redirect to DB
-        return DBExtension.AutoSubmit(DBTrans.RepeatableRead(), db =>
+        int rt = DBExtension.AutoSubmit(DBTrans.RepeatableRead(), db =>
         {
             JTPClass jtp = JTPExtension.TryLoadJTP(db, JTPID);
             if (jtp == null) return 1; // no such jtp
@@ -306,12 +307,16 @@ public class WrapperJTP : IWrapperJTP
             jtp.JTPStatus = 128;
             jtp.ErrDes = string.Empty;
 
-            // Update Cache
-            jtpInCache.JTPStatus = 128;
-            jtpInCache.ErrDes = string.Empty;
-
             return 0;
         });
+
+        // Update Cache
+        if (rt == 0 && jtpInCache != null)
+        {
+            jtpInCache.JTPStatus = 128;
+            jtpInCache.ErrDes = string.Empty;
+        }
+        return rt;
     }
 
     /// <summary>

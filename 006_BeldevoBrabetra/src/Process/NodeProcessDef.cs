@@ -79,10 +79,14 @@ namespace Beldevo.Brabetra.Process
                     DateTime stamp;
                     NodeResIn resIn1 = resIn[i];
                     Resource res1 = res[i];
-                    // A reused row whose new resource had no stamp keeps the stamp it already had.
+                    // A reused row whose new resource had no stamp is left with no stamp.
                     if (test.TryGetValue(res1.ID, out stamp))
                     {
                         resIn1.ResStamp = stamp;
+                    }
+                    else
+                    {
+                        resIn1.ResStamp = null;
                     }
                     resIn1.Inx = i;
                     resIn1.Resource = res[i];

@@ -120,7 +120,9 @@ namespace Beldevo.Brabetra.Process
                 });
             }
             
-            // The delegate gets the committed list itself, and the extensions are not passed on.
+            // The delegate gets the committed list itself; extensions are passed on to DoCommitEx when it is set.
+            if (DoCommitEx != null && extensions != null && extensions.Length > 0)
+                return DoCommitEx(DBRow, list, prior, extensions);
             return DoCommit(DBRow, list, prior);
         }
 

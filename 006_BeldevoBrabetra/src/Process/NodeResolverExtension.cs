@@ -232,7 +232,7 @@ namespace Beldevo.Brabetra.Process
 
                 // Splitting on a capturing group keeps the "and"/"or" words as their own entries,
                 // e.g. "a and b" gives "a", "and", "b".
-                string patt = "(and|or)";
+                string patt = @"\b(and|or)\b";
                 string[] condition = Regex.Split(strvalue, patt).Select(o =>o.TrimEnd().TrimStart()).ToArray(); 
                 // Filtered results from several links are appended, so one resource can appear
                 // more than once.

@@ -41,7 +41,7 @@ namespace Beldevo.Brabetra.Process
 
 		public bool SelectAPage( int nPageNo )
 		{
-			return m_alPages.Contains( nPageNo );
+			return m_bSelectAll || m_alPages.Contains( nPageNo );
 		}
 
 		protected void FillPagesArray( string strSelect, int nMaxPageNo )

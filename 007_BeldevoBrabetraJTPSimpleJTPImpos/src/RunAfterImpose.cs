@@ -187,6 +187,8 @@ namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose
                     System.IO.File.Delete(destFileNameTmp);
                 System.IO.File.Move(filePath, destFileNameTmp);
 
+                try
+                {
                 PdfReader reader = new PdfReader(destFileNameTmp);
                 try
                 {
@@ -232,8 +234,16 @@ namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose
                 {
                     reader.Close();
                 }
+                }
+                catch
+                {
+                    if (System.IO.File.Exists(filePath))
+                        System.IO.File.Delete(filePath);
+                    System.IO.File.Move(destFileNameTmp, filePath);
+                    throw;
+                }
                 // The temp copy is deleted only after the reader is closed; if stamping throws, it
-                // is left in place.
+                // is moved back to the original name.
                 System.IO.File.Delete(destFileNameTmp);
                    
             }

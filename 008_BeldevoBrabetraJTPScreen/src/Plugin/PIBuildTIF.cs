@@ -47,6 +47,7 @@ namespace Beldevo.Brabetra.JTP.Screen.Plugin
         {
             private TiffPage _tiff;
             private ContextDict _ctx;
+            private bool _renameConnected;
             public TiffBuilder(IPageDotEvents next,ContextDict ctx):base(next)
             {
                 _ctx = ctx;
@@ -114,14 +115,18 @@ namespace Beldevo.Brabetra.JTP.Screen.Plugin
 
                 // The handler writes to whichever page is current when the rename fires, so
                 // renames arriving after FireReady has run would meet a null field.
-                _ctx.Connect<BmpRenameArgs>((o, a) =>
+                if (!_renameConnected)
                 {
-                    _tiff.AddPlate(new PlateFile
+                    _renameConnected = true;
+                    _ctx.Connect<BmpRenameArgs>((o, a) =>
                     {
-                        Color = a.Color,
-                        PathName = a.FinalPathName
+                        _tiff.AddPlate(new PlateFile
+                        {
+                            Color = a.Color,
+                            PathName = a.FinalPathName
+                        });
                     });
-                });
+                }
 
                 return base.InitPage(ref info, colors, data);
             }

@@ -30,6 +30,7 @@ namespace Beldevo.Brabetra.JTP.Screen.Plugin
         public static bool getVersion;
         public static string machineName;
         public static int PDFVersion;
+        private static uint versionJtpID;
 
         public PICheckKernelVersion()
         {
@@ -90,8 +91,10 @@ namespace Beldevo.Brabetra.JTP.Screen.Plugin
                 if (!PICheckKernelVersion.checkVersion)
                     return;
                 // The kernel version is read once and cached in the static PDFVersion until a new
-                // instance resets getVersion.
-                if (!PICheckKernelVersion.getVersion)
+                // instance resets getVersion or the job's host or JTP id changes.
+                string prevMachine = PICheckKernelVersion.machineName;
+                GetHostName(oper);
+                if (!PICheckKernelVersion.getVersion || String.Compare(prevMachine, PICheckKernelVersion.machineName, true) != 0 || PICheckKernelVersion.versionJtpID != oper.JtpID)
                     GetKernelVersion(oper);
 
                 int iStatCode = 0; string sMsg = "";
@@ -145,13 +148,14 @@ namespace Beldevo.Brabetra.JTP.Screen.Plugin
             private bool SaveJobTicket(string host, string filename, float resolution, uint procID, RipItem item, string jobname)
             {
                 // The file name is built from the host's Output_FrameBmp share, the job name, the
-                // face name and the resolution.
-                string strNetPath = string.Format(@"\\{0}\Output_FrameBmp\\{1}\\{2}_{3}_ticket.txt", host, jobname, filename, resolution);
-                FileStream fs = new FileStream(strNetPath, FileMode.OpenOrCreate, System.IO.FileAccess.Write);
+                // face name and the resolution, plus the process id when it is not 0.
+                string strNetPath = procID != 0
+                    ? string.Format(@"\\{0}\Output_FrameBmp\\{1}\\{2}_{3}_{4}_ticket.txt", host, jobname, filename, resolution, procID)
+                    : string.Format(@"\\{0}\Output_FrameBmp\\{1}\\{2}_{3}_ticket.txt", host, jobname, filename, resolution);
+                FileStream fs = new FileStream(strNetPath, FileMode.Create, System.IO.FileAccess.Write);
                 StreamWriter m_streamWriter = new StreamWriter(fs);
                 m_streamWriter.Flush();
-                // OpenOrCreate does not truncate the file, so writing from the start leaves any
-                // longer old contents after the new ticket.
+                // Create truncates any existing file, so only the new ticket remains.
                 m_streamWriter.BaseStream.Seek(0, SeekOrigin.Begin);
                 m_streamWriter.Write(item.ticket);
                 m_streamWriter.Flush();
@@ -224,6 +228,7 @@ namespace Beldevo.Brabetra.JTP.Screen.Plugin
                 {
                     PICheckKernelVersion.PDFVersion = 0;
                 }
+                PICheckKernelVersion.versionJtpID = operItem.JtpID;
                 PICheckKernelVersion.getVersion = true;
             }
             public static int GetRemoteVersion(uint jtpID, string name)

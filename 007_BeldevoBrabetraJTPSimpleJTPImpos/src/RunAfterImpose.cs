@@ -1,8 +1,8 @@
 using Beldevo.Brabetra;
 using Beldevo.Brabetra.Stock;
-using Beldevo.DocGen.text;
-using Beldevo.DocGen.text.pdf;
-using Beldevo.DocGen.text.xml.xmp;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+using iTextSharp.text.xml.xmp;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -208,7 +208,7 @@ namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose
 
                             using (MemoryStream ms = new MemoryStream())
                             {
-                                XmpWriterOld xmp = new XmpWriterOld(ms);
+                                XmpWriter xmp = new XmpWriter(ms);
 
                                 foreach (KeyValuePair<string, string> o in ln)
                                 {

@@ -9,7 +9,7 @@ mkdir -p "$jobs"
 "$root/scripts/set-registry.py" 'SOFTWARE\Beldevo\Elecroc' "JobPath=$jobs"
 export MONO_IOMAP=all
 xvfb-run -a -s "-screen 0 1024x768x24" bash -c '
-  mono "$0/009_RegDongle/bin/Debug/RegDongle.exe" &
+  mono "$0/RegDongle/bin/Debug/RegDongle.exe" &
   app=$!
   sleep 5
   import -window root "$0/run/regdongle.png"

@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts the web service (001): Debian's fastcgi-mono-server4 serving 001_BeldevoBrabetraClient/web
+# Starts the web service (BeldevoBrabetraClient): Debian's fastcgi-mono-server4 serving BeldevoBrabetraClient/web
 # behind nginx, both on 127.0.0.1, after writing the registry values the code reads. The server's
 # folders are under run/server (Server_SetupDir; SERVER, jobs, Upload inside); the database is the
 # SQL Server stand-in (scripts/start-sqlserver.sh) on 127.0.0.1,1433; the workflow server's stand-in
@@ -8,7 +8,7 @@
 # "start-web.sh stop" ends the service that this checkout started.
 set -e
 root=$(cd "$(dirname "$0")/.." && pwd)
-web="$root/001_BeldevoBrabetraClient/web"
+web="$root/BeldevoBrabetraClient/web"
 server="$root/run/server"
 state="$root/run/web"
 mkdir -p "$state"
@@ -34,11 +34,11 @@ fi
 
 [ -f "$web/bin/BeldevoBrabetraClient.dll" ] || { echo "no $web/bin: build first (dotnet build Brabetra.sln)" >&2; exit 1; }
 
-# The server's folders, with the data files 001 ships (kept where they exist), and the registry
+# The server's folders, with the data files BeldevoBrabetraClient ships (kept where they exist), and the registry
 # values that name them (as Windows paths: MONO_IOMAP=all reads the backslashes as slashes).
 mkdir -p "$server/SERVER/Resources" "$server/SERVER/Sysdata/config" "$server/SERVER/TiffTemp" "$server/jobs" "$server/Upload" \
   "$server/JobAlias" "$server/PostProof" "$server/ColorTools"
-cp -rn "$root/001_BeldevoBrabetraClient/server/." "$server/"
+cp -rn "$root/BeldevoBrabetraClient/server/." "$server/"
 ln -sfn "$server/jobs" "$web/jobs"
 win() { echo "$1" | tr / '\\'; }
 "$root/scripts/set-registry.py" 'SOFTWARE\Beldevo\Elecroc' "Server_SetupDir=$(win "$server")" \
@@ -91,7 +91,7 @@ http {
 EOF
 
 export MONO_IOMAP=all
-# The fonts of %SystemRoot%\fonts that the mark PDFs read (003 PDFMarkGen, 005's text), when not set.
+# The fonts of %SystemRoot%\fonts that the mark PDFs read (PDFMarkGen of BeldevoBrabetraProcessImpo, the text of BeldevoBrabetraProcess), when not set.
 export SystemRoot="${SystemRoot:-$("$root/scripts/windows-fonts.sh")}"
 # The Windows account of the pages that log in to the database with Integrated Security: NTLM
 # through gss-ntlmssp, which reads it from NTLM_USER_FILE (DOMAIN:user:password).

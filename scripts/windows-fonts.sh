@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Makes the fonts folder of %SystemRoot% that the mark PDFs read (003 PDFMarkGen): the Windows font
+# Makes the fonts folder of %SystemRoot% that the mark PDFs read (PDFMarkGen of BeldevoBrabetraProcessImpo): the Windows font
 # files the code names, as links to Debian's fonts (fonts-wqy-zenhei, fonts-droid-fallback,
 # fonts-dejavu-core). Prints the folder to set SystemRoot to: export SystemRoot="$(scripts/windows-fonts.sh)".
 set -e

@@ -1,4 +1,4 @@
-// The caller of 007's booklet imposition (BookletImpose): it registers the services for the
+// The caller of BeldevoBrabetraJTPSimpleJTPImpos's booklet imposition (BookletImpose): it registers the services for the
 // database on a machine, makes a job of four A4 pages, writes the node's ticket and imposes it on
 // the shipped templates. Usage: BookletImposeExample.exe [machine] [job folder]; run.sh runs it.
 using System;

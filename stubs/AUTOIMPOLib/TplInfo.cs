@@ -1,6 +1,6 @@
 // Stand-in for AUTOIMPOLib, the COM library that reads an imposition template (.tpl). There is
 // no COM here: TplInfoClass loads the template with the imposition library's own template model
-// (002's TTemplate) and counts its pages as the render engine does.
+// (BeldevoBrabetraImpo's TTemplate) and counts its pages as the render engine does.
 using System.Linq;
 using Beldevo.Brabetra.Impo;
 

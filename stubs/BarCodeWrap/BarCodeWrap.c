@@ -1,6 +1,6 @@
 /*
  * Stand-in for BarCodeWrap.dll, the native barcode library of the barcode marks (TBarCodeMark in
- * 002's CommentMark.cs). GenerateBarCode writes the bars of para.strText as a 24-bit bitmap at
+ * BeldevoBrabetraImpo's CommentMark.cs). GenerateBarCode writes the bars of para.strText as a 24-bit bitmap at
  * strPath, para.nBmpWidth x para.nBmpHeight pixels: Code 128, set C for an even run of digits,
  * set B otherwise, with a quiet zone of 10 modules unless barcodeGenType is BCGT_NoSpace. The
  * text line under the bars is not drawn. Returns 0, or -1 when nothing could be written.

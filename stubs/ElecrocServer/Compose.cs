@@ -1,4 +1,4 @@
-// Stand-in for the Elecroc workflow server (see Program.cs): the Compose node (005's
+// Stand-in for the Elecroc workflow server (see Program.cs): the Compose node (BeldevoBrabetraProcess's
 // ComposeNodeProcess on the composer's surface XML), the clip node and the PDF tool's nodes and
 // page operations. The clip and the page operations write a new PDF into the job's folder with
 // iTextSharp.LGPLv2.Core (rotate and zoom extract their pages through DocGenWrapper's PDFToolBox)
@@ -51,7 +51,7 @@ namespace Beldevo.Brabetra.ElecrocServer
 
         /// <summary>
         /// The content pages of the surface resource, or of the surface XML that the surface name
-        /// gives (005's ParseSurfaceXml); 1 when there is neither.
+        /// gives (BeldevoBrabetraProcess's ParseSurfaceXml); 1 when there is neither.
         /// </summary>
         RetAnalyseSurface Answer(AnalyseSurface r)
         {

@@ -315,7 +315,7 @@ namespace Beldevo.Brabetra.ElecrocServer
             }
         }
 
-        /// <summary>The colours of a PDF page: its separation when the page is one, else the process colours and its spot colours (007's colorant order).</summary>
+        /// <summary>The colours of a PDF page: its separation when the page is one, else the process colours and its spot colours (BeldevoBrabetraJTPSimpleJTPImpos's colorant order).</summary>
         RetStrList Answer(GetPageColors r)
         {
             var pdf = new Beldevo.PDF.DoPageInfoClass();

@@ -338,7 +338,7 @@ namespace Beldevo.Brabetra.ElecrocServer
         }
 
         /// <summary>
-        /// The surface's page of the merged PDF that its node wrote (007's RunAfterImpose: a page
+        /// The surface's page of the merged PDF that its node wrote (BeldevoBrabetraJTPSimpleJTPImpos's RunAfterImpose: a page
         /// of a PDF file of the node, its Inx the surface's ID), or null when there is none.
         /// </summary>
         public static PageFile MergedPage(Resource surface)

@@ -1,5 +1,5 @@
 // Stand-in for JDFTRANSLATELib, the COM library that reads a pre-press layout JDF (PrePS). There
-// is no COM here: JDFTranslateClass hands the file to the product's own reader, 003's
+// is no COM here: JDFTranslateClass hands the file to the product's own reader, BeldevoBrabetraProcessImpo's
 // PrePSJDFTranslate, and counts the pages of its layout.
 using System.Runtime.InteropServices;
 using Beldevo.Brabetra.Process.Impo;

@@ -3,7 +3,7 @@
 // another name it answers to) kept in one SQLite file (--db), and each database that CREATE
 // DATABASE makes, as the file <name>.db beside it. With --load script.sql it first runs that
 // T-SQL script (batches split at GO lines) when the file does not exist yet.
-//   dotnet SqlServer.dll --db run/server/Elecroc.db --load 006_BeldevoBrabetra/db/Elecroc.sql
+//   dotnet SqlServer.dll --db run/server/Elecroc.db --load BeldevoBrabetra/db/Elecroc.sql
 using System;
 using System.IO;
 using System.Linq;

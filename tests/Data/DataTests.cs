@@ -11,9 +11,9 @@ using Xunit;
 namespace Brabetra.Tests.Data
 {
     /// <summary>
-    /// 006's data jobs against the SQL Server stand-in that .ci/run starts. The tests stand for the
+    /// BeldevoBrabetra's data jobs against the SQL Server stand-in that .ci/run starts. The tests stand for the
     /// host: it registers the data context (from the connection string "Elecroc" of the tests'
-    /// App.config, reusing the current context as 007's ImposeJTP does) and the JTP cache.
+    /// App.config, reusing the current context as BeldevoBrabetraJTPSimpleJTPImpos's ImposeJTP does) and the JTP cache.
     /// </summary>
     public class DataTests
     {

@@ -16,7 +16,7 @@ namespace Brabetra.Tests.Impose
     /// The booklet imposition as its caller runs it: the example (examples/BookletImpose) for the
     /// database's machine (the SQL Server stand-in that .ci/run starts, as the tests' App.config
     /// names it): Initial, a job's pages registered through the data classes, the node's ticket,
-    /// and Run on the shipped templates. Run answers 007's static CheckBeforeRun.ErrorCode, which
+    /// and Run on the shipped templates. Run answers BeldevoBrabetraJTPSimpleJTPImpos's static CheckBeforeRun.ErrorCode, which
     /// the template check tests set too: they are not run side by side.
     /// </summary>
     [Collection("registry")]

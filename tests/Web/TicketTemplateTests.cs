@@ -11,7 +11,7 @@ namespace Brabetra.Tests.Web
     /// <summary>
     /// Ticket templates through the web service: a job's nodes saved as a template (JT's
     /// savetemplate), loaded into another job (loadtemplate) and made into a proof job
-    /// (ProofManager's createprooffile). The nodes are written and read through 006's data classes.
+    /// (ProofManager's createprooffile). The nodes are written and read through BeldevoBrabetra's data classes.
     /// </summary>
     [Collection("registry")]
     public class TicketTemplateTests : IClassFixture<WebHost>

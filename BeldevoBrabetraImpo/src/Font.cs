@@ -246,7 +246,7 @@ namespace Beldevo.Brabetra.Impo
         ShowTextPosition,//条码数字显示位置
         FontSize,//条码文字字号大小
         BothCrossSurface,//正反面均色靶
-        // The names the template model (002) and the imposition JTP read and write. A PropBag key
+        // The names the template model (BeldevoBrabetraImpo) and the imposition JTP read and write. A PropBag key
         // is the member's name, so each name stands once, with its own value.
         Visible,
         PenWidth,

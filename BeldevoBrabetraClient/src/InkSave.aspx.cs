@@ -230,6 +230,9 @@ namespace Beldevo.Brabetra.Client
                     {
                         INIFileAccessor iniFileAccessor = new INIFileAccessor(new StreamReader(iniFile, Encoding.UTF8));
                         InkSaveParam p = InkSaveParam.CreateFromINI(planName, iniFileAccessor);
+                        String iccDir = ElecrocSvc.Instance.ServerRoot + @"\Resources\profile\icc";
+                        if (!p.IccFiles.All(icc => icc.SrcPath.Length == 0 || ElecrocSvc.IsInside(icc.SrcPath, iccDir)))
+                            throw new UnauthorizedAccessException("A source profile is outside " + iccDir);
                         File.Copy(planDir + "\\cmyk_src", p.CMYKInputIccFile.SrcPath, true);
                         File.Copy(planDir + "\\rgb_src", p.RGBInputIccFile.SrcPath, true);
                         File.Copy(planDir + "\\dest_src", p.DestIccFile.SrcPath, true);

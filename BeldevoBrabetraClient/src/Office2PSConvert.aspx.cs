@@ -57,6 +57,9 @@ namespace Beldevo.Brabetra.Client
             //利用服务器请求服务
             try
             {
+                if (!ElecrocSvc.IsInside(TmpFile, ElecrocSvc.Instance.JobRoot, ElecrocSvc.Instance.UploadRoot))
+                    throw new UnauthorizedAccessException("The PostScript file is outside the jobs' and uploads' folders");
+
                 //创建临时文件用于之后的转换
                 DateTime dt = DateTime.Now;
                 string strTime = string.Format("{0:00}{1:00}{2:00}{3:00}{4:00}{5:00}{6:000}",

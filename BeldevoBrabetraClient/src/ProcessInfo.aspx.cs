@@ -210,6 +210,9 @@ namespace Beldevo.Brabetra.Client
                 try
                 {
                     string fileName = path.Substring(path.LastIndexOf("\\") + 1);
+                    string[] folders = { ElecrocSvc.Instance.JobRoot, ElecrocSvc.Instance.UploadRoot };
+                    if (!ElecrocSvc.IsInside(path, folders) || !ElecrocSvc.IsInside(Path.Combine(desPath, fileName), folders))
+                        throw new UnauthorizedAccessException(path);
                     File.Copy(path, Path.Combine(desPath, fileName), true);
                     result += "0";
                 }

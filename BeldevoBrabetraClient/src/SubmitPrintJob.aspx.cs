@@ -132,6 +132,8 @@ namespace Beldevo.Brabetra.Client
                         ElecrocSvc.Instance.ServerSetup, subdir);
                 }
 
+                if (!ElecrocSvc.IsInside(file, ElecrocSvc.Instance.UploadRoot, ElecrocSvc.Instance.JobRoot))
+                    throw new UnauthorizedAccessException("The folder is outside the uploads' and jobs' folders: " + file);
                 DirectoryInfo dir = new DirectoryInfo(file);
                 FileInfo[] files= dir.GetFiles("*.pdf");
                 for (int i = 0; i < files.Length; i++)

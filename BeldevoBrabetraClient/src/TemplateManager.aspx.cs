@@ -320,6 +320,8 @@ namespace Beldevo.Brabetra.Client
         {
             string fileName = Request.Params.Get("fileName");
             int type = int.Parse(Request.Params.Get("type"));
+            if (!Beldevo.Brabetra.ElecrocSvc.IsInside(fileName, Beldevo.Brabetra.ElecrocSvc.Instance.JobRoot))
+                throw new UnauthorizedAccessException("Path is outside the jobs' folder");
 
             Stream s = Request.InputStream;
             byte[] buffer = new byte[s.Length];
@@ -468,6 +470,8 @@ namespace Beldevo.Brabetra.Client
             {
                 string file = reader.ReadLine();
                 if (file == null) break;
+                if (!IsUnderUploadRoot(path + file))
+                    throw new UnauthorizedAccessException("Path is outside the upload root");
                 FileInfo fi = new FileInfo(path + file);
                 if (!fi.Exists) continue;
 

@@ -308,6 +308,7 @@ namespace Beldevo.Brabetra.Client
         private void downLoadJobResFile()
         {
             string ResFileName = Request.Params["resFileName"];
+            CheckInDir(ElecrocSvc.Instance.JobRoot, ResFileName);
             IOUtils.WriteFileToStream(ResFileName, Response.OutputStream);
             Response.Output.WriteLine("0");
         }

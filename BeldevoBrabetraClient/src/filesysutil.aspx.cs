@@ -264,6 +264,7 @@ namespace Beldevo.Brabetra.Client
             string type = Request.Params.Get("type");
             ElecrocSvc es = ElecrocSvc.Instance;
             string profileDir = es.ServerRoot + "/Resources/profile/" + dst;
+            EnsureInsideDir(es.ServerRoot + "/Resources/profile/", profileDir);
             
             DirectoryInfo dir = new DirectoryInfo(profileDir);
             string postfix = "";
@@ -300,6 +301,7 @@ namespace Beldevo.Brabetra.Client
             else if (type == "del")
             {
                 string fileName = Request.Params.Get("file");
+                EnsureInsideDir(dir.FullName, dir.FullName + "\\" + fileName);
                 FileInfo file = new FileInfo(dir.FullName + "\\" + fileName);
                 file.Delete();
             }
@@ -387,6 +389,7 @@ namespace Beldevo.Brabetra.Client
            
             foreach (string iccFile in iccFiles)
             {
+                EnsureInsideDir(ElecrocSvc.Instance.ServerRoot + @"\Resources\profile\icc", iccFile);
                 FileStream iccStream = new FileStream(iccFile, FileMode.Open);
                 byte[] colorMode = new byte[8];
                 iccStream.Seek(16, SeekOrigin.Begin);
@@ -452,6 +455,7 @@ namespace Beldevo.Brabetra.Client
             string rootPath = ElecrocSvc.Instance.JobRoot;
             foreach (string str in strs)
             {
+                EnsureInsideDir(rootPath, rootPath + "\\" + str);
                 FileInfo file = new FileInfo(rootPath + "\\" + str);
                 file.Delete();
             }
@@ -510,6 +514,7 @@ namespace Beldevo.Brabetra.Client
             Response.ClearContent();
             string profileName = Request.Params.Get("filename");
             string path = GetProfilePath();
+            EnsureInsideDir(path, path + profileName);
             FileInfo f = new FileInfo(path + @"\" + profileName);
             if (!f.Exists)
             {
@@ -548,6 +553,7 @@ namespace Beldevo.Brabetra.Client
         {            
             string profileName = Request.Params.Get("filename");
             string path = GetProfilePath();
+            EnsureInsideDir(path, path + profileName);
             FileInfo f = new FileInfo(path + @"\" + profileName);
             if (!f.Exists)
             {
@@ -633,6 +639,7 @@ namespace Beldevo.Brabetra.Client
             string path = Request.Params.Get("path");
 
             string srcpath = ElecrocSvc.Instance.ServerRoot + @"\Resources\profile" + @"\" + path + fileName;
+            EnsureInsideDir(ElecrocSvc.Instance.ServerRoot + @"\Resources\profile", srcpath);
             IOUtils.WriteFileToStream(srcpath, Response.OutputStream);
         }
 

@@ -1027,6 +1027,8 @@ namespace Beldevo.Brabetra.Client
 		private void GetImageForInkHis()
 		{
 			string fileName = Request.Params.Get("tiffPathName");
+			if (!BackupSvc.TiffSvc.IsTiffOutput(fileName))
+				throw new UnauthorizedAccessException("Not in a TIFF output folder: " + fileName);
 			FileInfo file = new FileInfo(fileName);
 			if(!file.Exists)
 			{

@@ -178,6 +178,8 @@ namespace Beldevo.Brabetra.Client.Archive
             EnsureUnder(ElecrocSvc.Instance.ServerRoot + @"\TiffTemp\", tiffDir);
             var tiffPath = tiffDir + @"\" + tiffName;
             EnsureUnder(tiffDir, tiffPath);
+            if (!TiffSvc.IsTiffOutput(destPath))
+                throw new ArgumentException("Invalid path: " + destPath);
             var copyTask = new TiffSvc(tiffPath, destPath);
             var result = ElecrocSvc.Instance.ProcessService(copyTask);
             if ((bool)result)

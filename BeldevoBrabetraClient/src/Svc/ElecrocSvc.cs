@@ -145,6 +145,22 @@ namespace Beldevo.Brabetra
         {
             return Instance.JobAlias + @"\" + name;
         }
+
+        /// <summary>
+        /// True when path lies inside one of the folders (full paths compared, so ".." segments
+        /// cannot leave them); a path that a client names is kept to the folders it may reach.
+        /// </summary>
+        public static bool IsInside(string path, params string[] folders)
+        {
+            string full = Path.GetFullPath(path);
+            foreach (string folder in folders)
+            {
+                string root = Path.GetFullPath(folder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+                if (full.StartsWith(root, StringComparison.OrdinalIgnoreCase) || string.Equals(full + Path.DirectorySeparatorChar, root, StringComparison.OrdinalIgnoreCase))
+                    return true;
+            }
+            return false;
+        }
     }
 
     /// <summary>

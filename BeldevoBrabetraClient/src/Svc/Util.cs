@@ -231,6 +231,17 @@ namespace BackupSvc
             return @"\\" + jtp.MachineName + @"\Output_FrameBmp";
         }
 
+        /// <summary>True when path lies in the TIFF output folder of one of the JTPs.</summary>
+        public static bool IsTiffOutput(string path)
+        {
+            foreach (JTPClass jtp in new JTPList().List)
+            {
+                if (ElecrocSvc.IsInside(path, OutputFrameBmp(jtp)))
+                    return true;
+            }
+            return false;
+        }
+
         public object Process()
         {
             try

@@ -267,6 +267,27 @@ public class feedback : System.Web.UI.Page
             catch (Exception ex)
             {
                 String strMsg = ex.Message;
+                // The server recorded no outcome: record the failure, so that the status polls
+                // answer it instead of "in progress".
+                try
+                {
+                    String statusFile = GetJobPath() + "\\clientZipStatus.xml";
+                    XmlDocument doc = new XmlDocument();
+                    doc.XmlResolver = null;
+                    if (File.Exists(statusFile))
+                        doc.Load(statusFile);
+                    else
+                        doc.AppendChild(doc.CreateElement("Clients"));
+                    XmlElement entry = doc.CreateElement("Client");
+                    entry.SetAttribute("id", cli.processid.ToString());
+                    entry.SetAttribute("result", false.ToString());
+                    entry.SetAttribute("complete", true.ToString());
+                    doc.DocumentElement.PrependChild(entry);
+                    doc.Save(statusFile);
+                }
+                catch (Exception)
+                {
+                }
             }
         }
         return false;

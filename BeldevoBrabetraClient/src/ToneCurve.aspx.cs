@@ -320,7 +320,7 @@ namespace Beldevo.Brabetra.Client
                     }
                     transferCurveSet.AppendChild(transferCurve);
                 }
-                foreach (string sep in spotSeparation)
+                foreach (string sep in spotSeparation ?? new string[0])
                 {
                     XmlElement transferCurve = doc.CreateElement("TransferCurve");
                     int p = sep.IndexOf(")");
@@ -392,8 +392,6 @@ namespace Beldevo.Brabetra.Client
                 AddParameter(cmd, "@SameValue", sameValue);
                 AddParameter(cmd, "@CurveName", curveName);
                 cmd.ExecuteNonQuery();
-                FileInfo fi = new FileInfo(path2);
-                fi.Delete();
                 string filePathName = ElecrocSvc.Instance.ServerRoot + "\\Sysdata\\ColorTuneCurve.xml";
                 XmlDocument doc = new XmlDocument();
                 doc.Load(filePathName);
@@ -434,7 +432,7 @@ namespace Beldevo.Brabetra.Client
                     }
                     transferCurveSet.AppendChild(transferCurve);
                 }
-                foreach (string sep in spotSeparation)
+                foreach (string sep in spotSeparation ?? new string[0])
                 {
                     XmlElement transferCurve = doc.CreateElement("TransferCurve");
                     int p = sep.IndexOf(")");
@@ -460,6 +458,8 @@ namespace Beldevo.Brabetra.Client
                 }
                 doc.DocumentElement.AppendChild(transferCurveSet);
                 string path = path2;
+                FileInfo fi = new FileInfo(path2);
+                fi.Delete();
                 XmlTextWriter writer = new XmlTextWriter(path, null);
                 writer.Formatting = Formatting.Indented;
                 doc.WriteContentTo(writer);

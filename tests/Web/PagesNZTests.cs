@@ -171,6 +171,14 @@ namespace Brabetra.Tests.Web
             Assert.EndsWith("\nDirectValue=1\nNegative=\nIsToneCurve=False\nStandardSeparation0=(Cyan) 123 0 0 255\n"
                 + "SpotSeparation0=(Red) 456 0 0 128\nStandardNumbers=1\nSpotNumbers=1\n", curve);
             File.Delete(web.Server("SERVER/Resources/TuneCurve/" + name + ".xml"));
+
+            // A curve of standard separations alone; an update that fails keeps its file.
+            string gray = name + "g", file = web.Server("SERVER/Resources/TuneCurve/" + gray + ".xml");
+            Assert.Matches("^id=[1-9][0-9]*\n$", web.Get("ToneCurve.aspx?act=insert&CurveType=1&DirectValue=1&Creator=tester&CurveName=" + gray
+                + "&StandardSeparation=" + P("(Gray) 123 0 0 255")));
+            Assert.StartsWith("-1\n", web.Get("ToneCurve.aspx?act=update&SameValue=1&DirectValue=1&curveName=" + gray + "&StandardSeparation=Gray"));
+            Assert.Contains("Separation=\"Gray\"", File.ReadAllText(file));
+            File.Delete(file);
         }
 
         [Fact]

@@ -236,7 +236,7 @@ namespace Beldevo.Brabetra.Process.Impo
                 m_pMarkList.pPageRangeArray[n].BoundingBox.fX2 = 0;
                 m_pMarkList.pPageRangeArray[n].BoundingBox.fY1 = 0;
                 m_pMarkList.pPageRangeArray[n].BoundingBox.fY2 = 0;
-                m_pMarkList.pPageRangeArray[n].bstrFileName = m_strJDFFileName;
+                m_pMarkList.pPageRangeArray[n].bstrFileName = filepath != null && filepath.Attribute("URL") != null ? filepath.Attribute("URL").Value : m_strJDFFileName;
                 long start = 0;
                 long end = 0;
                 string Pageinfo = e.Attribute("Pages").Value;

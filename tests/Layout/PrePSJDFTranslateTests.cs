@@ -47,10 +47,11 @@ namespace Brabetra.Tests.Layout
                 Assert.Equal(600, sheet.pBackSurface.SurfaceContentsBox.fX2);
                 Assert.Equal(3, t.LayoutGetTotalPage());
 
-                // The mark pages are those of the range, moved by the template's start page.
+                // The mark pages are those of the range, moved by the template's start page, in
+                // the file its FileSpec names.
                 PAGE_RANGE[] marks = t.GetMarkList();
                 Assert.Equal(new long[] { 2, 3 }, marks.Select(m => m.PageNo));
-                Assert.All(marks, m => Assert.Equal(Path.GetFileName(path), m.bstrFileName));
+                Assert.All(marks, m => Assert.Equal("marks.pdf", m.bstrFileName));
             }
             finally
             {

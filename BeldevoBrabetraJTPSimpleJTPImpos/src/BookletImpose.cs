@@ -603,7 +603,7 @@ namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose
                         {
                             ren.PartFeeder.Add(item.Key, new FeederLineSaddleStitch()
                             {
-                                TotalPages = pageids.Count
+                                TotalPages = item.Value.Count
                             });
                             ((FeederLineSaddleStitch)ren.PartFeeder[item.Key]).SetGroupCount(p.LineGroupNum);
                         }
@@ -611,7 +611,7 @@ namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose
                         {
                             ren.PartFeeder.Add(item.Key, new FeederOffsetStitch()
                             {
-                                TotalPages = pageids.Count
+                                TotalPages = item.Value.Count
                             });
                             CheckBeforeRun.FeederSetDBT(tpls, ren.PartFeeder[item.Key]);
                         }
@@ -619,14 +619,14 @@ namespace Beldevo.Brabetra.JTP.SimpleJTP.Impose
                         {
                             ren.PartFeeder.Add(item.Key, new FeederSaddleInStitch()
                             {
-                                TotalPages = pageids.Count
+                                TotalPages = item.Value.Count
                             });
                         }
                         else if (p.Binding == BindingMethod.StackAndSaddleStich)
                         {
                             ren.PartFeeder.Add(item.Key, new FeederStackInSaddle()
                             {
-                                TotalPages = pageids.Count
+                                TotalPages = item.Value.Count
                             });
                         }
                     }

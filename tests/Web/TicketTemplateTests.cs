@@ -72,7 +72,8 @@ namespace Brabetra.Tests.Web
         [Fact]
         public void ProofFileMakesTheProofJobsNodesForTheProofJtp()
         {
-            string name = SaveTemplate(164, "40 60 0 0");
+            // The normalizer (type 100) has no JTP of its type here.
+            string name = SaveTemplate(100, "10 20 0 0", 164, "40 60 0 0");
             Directory.CreateDirectory(web.Server("SERVER/Template"));
             File.WriteAllText(web.Server("SERVER/Template/webproof.xml"), "<JDF Type=\"Proof\"/>");
             int jtp = Convert.ToInt32(PagesTests.Sql("INSERT INTO JTPs (JTPName, JTPType, WorkCLSID, XMLLoc, XMLName) VALUES ('webproof', 164, @p0, @p1, 'webproof.xml'); SELECT SCOPE_IDENTITY()",
@@ -84,10 +85,11 @@ namespace Brabetra.Tests.Web
             int job = int.Parse(answer.Split('\n')[2].Substring(6));
             using (var db = new DBContext(Conn))
             {
-                Node node = db.NodesFromJob(job).Single();
-                Assert.Equal(new object[] { 10, 164, jtp, "webproof" }, new object[] { node.NodeID, node.NodeType, node.JtpID, node.Alias });
+                var nodes = db.NodesFromJob(job).OrderBy(o => o.NodeID).ToList();
+                Assert.Equal(new object[] { 10, 100, null, "n0" }, new object[] { nodes[0].NodeID, nodes[0].NodeType, nodes[0].JtpID, nodes[0].Alias });
+                Assert.Equal(new object[] { 11, 164, jtp, "webproof" }, new object[] { nodes[1].NodeID, nodes[1].NodeType, nodes[1].JtpID, nodes[1].Alias });
             }
-            Assert.Contains("Proof", File.ReadAllText(web.Server("jobs/" + job.ToString("X8") + "/Node10.xml")));
+            Assert.Contains("Proof", File.ReadAllText(web.Server("jobs/" + job.ToString("X8") + "/Node11.xml")));
         }
     }
 }

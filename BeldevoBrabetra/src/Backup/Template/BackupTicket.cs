@@ -371,8 +371,14 @@ namespace Beldevo.Brabetra.Backup.Template
     {
         public override Node AutoCreate(DBContext db, NodeBK o, object[] param)
         {
-            // param[1] must be a valid JTP ID because the cache result is used without a null
-            // check.
+            // param[1] is null when no JTP of the node's type exists. The node is then kept
+            // without a JTP, as a template's plain restore keeps it.
+            if (param[1] == null)
+            {
+                var row = new Node { Alias = o.Alias, BBox = o.BBox, JobID = int.Parse(param[0].ToString()), NodeID = int.Parse(param[2].ToString()), NodeType = o.NodeType, Status = o.Status, Tag = o.Tag };
+                db.Context.Nodes.InsertOnSubmit(row);
+                return row;
+            }
             var jtpID = int.Parse(param[1].ToString());
             var jtpClass = ExtPoint.Services.Find<global::Elecroc.Cache.IIntKeyCache<JTPClass>>().Get(jtpID);
             var model = (IJTPNode)db.CreateNode(jtpClass.JTPType, jtpClass.JTPName);

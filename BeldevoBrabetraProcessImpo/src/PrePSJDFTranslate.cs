@@ -241,7 +241,7 @@ namespace Beldevo.Brabetra.Process.Impo
                 long end = 0;
                 string Pageinfo = e.Attribute("Pages").Value;
 
-                string start_str = Pageinfo.Substring(0, Pageinfo.IndexOf('~'));
+                string start_str = Pageinfo.IndexOf('~') < 0 ? Pageinfo : Pageinfo.Substring(0, Pageinfo.IndexOf('~'));
                 string end_str = Pageinfo.Substring(Pageinfo.IndexOf('~') + 1);
                 start = Convert.ToInt32(start_str) + StartPage;
                 end = Convert.ToInt32(end_str) + StartPage;

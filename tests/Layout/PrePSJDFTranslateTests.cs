@@ -22,7 +22,8 @@ namespace Brabetra.Tests.Layout
             + "<ContentObject Ord='1' CTM='1 0 0 1 100 50' ClipBox='100 50 300 350'/></Surface>"
             + "</Sheet></Signature></Layout>"
             + "<RunList ID='Pages'/>"
-            + "<RunList ID='Marks'><RunList Pages='0~1'><LayoutElement><FileSpec URL='marks.pdf'/></LayoutElement></RunList></RunList>"
+            + "<RunList ID='Marks'><RunList Pages='0~1'><LayoutElement><FileSpec URL='marks.pdf'/></LayoutElement></RunList>"
+            + "<RunList Pages='4'><LayoutElement><FileSpec URL='marks.pdf'/></LayoutElement></RunList></RunList>"
             + "</ResourcePool></JDF>";
 
         [Fact]
@@ -47,10 +48,10 @@ namespace Brabetra.Tests.Layout
                 Assert.Equal(600, sheet.pBackSurface.SurfaceContentsBox.fX2);
                 Assert.Equal(3, t.LayoutGetTotalPage());
 
-                // The mark pages are those of the range, moved by the template's start page, in
-                // the file its FileSpec names.
+                // The mark pages are those of the ranges (a single page is one), moved by the
+                // template's start page, in the file its FileSpec names.
                 PAGE_RANGE[] marks = t.GetMarkList();
-                Assert.Equal(new long[] { 2, 3 }, marks.Select(m => m.PageNo));
+                Assert.Equal(new long[] { 2, 3, 6 }, marks.Select(m => m.PageNo));
                 Assert.All(marks, m => Assert.Equal("marks.pdf", m.bstrFileName));
             }
             finally

@@ -1035,6 +1035,7 @@ namespace Beldevo.Brabetra.Client
 			}
 			catch (Exception e)
 			{
+				Response.ClearContent();
 				Response.Output.WriteLine("ClearJobException----------------------------------");
 				Response.Output.WriteLine(e.Message);
 				Response.Output.WriteLine(e.StackTrace);

@@ -95,6 +95,17 @@ namespace Brabetra.Tests.Web
             DateTime t = DateTime.Now;
             Assert.True(File.Exists(Path.Combine(root, "Export", t.Year + "-" + t.Month + "-" + t.Day, name + "_2.ini")));
             Assert.False(File.Exists(Path.Combine(root, name + "_1.ini")));
+
+            // A clear that fails (here the server has no ArchiveSrv.ini) does not answer 0.
+            File.Move(web.Server("ArchiveSrv.ini"), web.Server("ArchiveSrv.kept"));
+            try
+            {
+                Assert.StartsWith("ClearJobException", web.Get("job.aspx?act=clearjob&jobName=" + name));
+            }
+            finally
+            {
+                File.Move(web.Server("ArchiveSrv.kept"), web.Server("ArchiveSrv.ini"));
+            }
         }
 
         [Fact]

@@ -232,7 +232,7 @@ namespace Beldevo.Brabetra.Client
             string url = Request.Params.Get("dir");
             string serverRootPath = ElecrocSvc.Instance.ServerRoot;
             string iisRootPath = serverRootPath.Substring(0, serverRootPath.LastIndexOf("\\") + 1);
-            if (url.Substring(5, 6).ToLower().Equals("upload"))// 用户上传目录                
+            if (url.Length >= 11 && url.Substring(5, 6).ToLower().Equals("upload"))// 用户上传目录                
             {               
                 url = iisRootPath + url.Substring(5);
             }

@@ -160,6 +160,8 @@ namespace Brabetra.Tests.Web
             string user = Name("u");
             Directory.CreateDirectory(web.Server("Upload/" + user + "/sub"));
             Assert.Equal("0\nsub?\n", web.Get("filesysutil.aspx?act=lsdir&dir=file:Upload\\" + user));
+            // A folder named in fewer than eleven characters is listed too.
+            Assert.StartsWith("0\n", web.Get("filesysutil.aspx?act=getallfiles&dir=file:jobs"));
             Assert.EndsWith(@"\run\server\Upload\" + user, web.Get("filesysutil.aspx?act=mappath&path=file:Upload\\" + user));
             Assert.Equal("True", web.Get("filesysutil.aspx?act=netPathExists&netPath=" + Uri.EscapeDataString(web.Server("Upload"))));
 
